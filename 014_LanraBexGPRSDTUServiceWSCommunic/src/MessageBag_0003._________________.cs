@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.IO;
+using WelneTro.DataSerialization;
+
+namespace LanraBex.GPRSDTUService.WSCommunication
+{
+    /// <summary>
+    /// Traffic request; both directions leave the body empty.
+    /// </summary>
+    public class MessageBag0003 : IWSMessageBagParser
+    {
+        public int[] ParsingMsgIDs
+        {
+            get
+            {
+                return new int[] { WSMessageID.WSM_0x00000003 };
+            }
+        }
+
+        /// <summary>
+        /// No body bytes are written.
+        /// </summary>
+        public void BodyToBytes(Stream stream, List<object> pwMessageBagData)
+        {
+
+        }
+
+        public void ParseBody(List<object> pwMessageBagData, byte[] bodyByteArray, ref int offSet)
+        {
+
+        }
+    }
+}

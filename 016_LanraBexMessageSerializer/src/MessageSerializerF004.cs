@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using LanraBex.Entity;
+using LanraBex.Message;
+
+namespace LanraBex.MessageSerializer
+{
+    public class MessageSerializerF004 : LanraBex.Message.Serializer
+    {
+        public override int[] SerializeCommandIDs
+        {
+            get { return new int[] { (int)LanraBexCommand.C2000UploadFeedback }; }
+        }
+        public override LanraBex.Message.LanraBexMessageBag ParseBody(MessageHead head, byte[] bodyBytes)
+        {
+            LanraBexMessageBag bag = new LanraBexMessageBag(head);
+            int scanIndex = 0;
+
+            DateTime time = ParseUtility.ReadDateTime(bodyBytes, ref scanIndex);
+            int indexV = ParseUtility.ReadInt32(bodyBytes, ref scanIndex);
+            int resultLeng = ParseUtility.ReadInt32(bodyBytes, ref scanIndex);
+
+            bag.MessageData.Add(time);
+            bag.MessageData.Add(indexV);
+            bag.MessageData.Add(resultLeng);
+            return bag;
+        }
+        public override void ToBytes(LanraBexMessageBag bag, System.IO.Stream stream)
+        {
+            base.ToBytes(bag, stream);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using LanraBex.Message;
+
+namespace LanraBex.Windows.Common
+{
+    /// <summary>
+    /// FAILED and SUCCESSED keep the values 0 and 1, and the 1000s codes are for password or
+    /// write-protection failures.
+    /// </summary>
+    public enum SettingErrorCode
+    {
+        ILLEGAL_RESPONSE = -1,
+        FAILED = 0,
+        SUCCESSED = 1,
+        PWD_INCORRECT_OR_WRITE_PROTECTED = 1001,
+        WRITE_PROTECTED = 1002,
+        PWD_INCORRECT = 1003,
+        NORMAL_FAILED = 10000
+    }
+}

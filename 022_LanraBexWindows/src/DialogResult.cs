@@ -1,0 +1,18 @@
+using System.Windows;
+
+namespace LanraBex.Windows
+{
+    /// <summary>
+    /// The dialog result a popup dialog returns; Cancel is set by cancel buttons.
+    /// </summary>
+    public enum DialogResult
+    {
+        OK,
+        Cancel,
+        Yes,
+        NO,
+        Abort,
+        Retry,
+        Ignore
+    }
+}

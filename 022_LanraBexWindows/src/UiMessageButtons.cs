@@ -1,0 +1,14 @@
+namespace LanraBex.Windows
+{
+    /// <summary>
+    /// The numbers skip 1, and Null is -1 to mean no buttons.
+    /// </summary>
+    public enum UiMessageButtons
+    {
+        OKButton = 0,
+        OKAndCancelButton = 2,
+        YesNO = 3,
+        YesNOCancel = 4,
+        Null = -1,
+    }
+}

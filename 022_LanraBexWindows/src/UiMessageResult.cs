@@ -1,0 +1,3 @@
+namespace LanraBex.Windows
+{
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using WelneTro.DataSerialization;
+
+namespace LanraBex.GPRSDTUService.DTUCommunication
+{
+    /// <summary>
+    /// DTU响应设置传感器下发 命令
+    /// </summary>
+    public class MessageBagFF8B : IDTUMessageBagParser
+    {
+        /// <summary>
+        /// 解析的消息ID
+        /// </summary>
+        public int[] ParsingMsgIDs
+        {
+            get
+            {
+                // Registered under this single ID only.
+                return new[] { DTUMessageID.DTUM_0x0000FF8B };
+            }
+        }
+
+        /// <summary>
+        /// 把消息体对像的数据转成字节数组，并输出到指定的流对像中
+        /// (不包括消息头和校验码)
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <param name="pwMessageBagData"></param>
+        public void BodyToBytes(Stream stream, List<object> pwMessageBagData)
+        {
+            // Fewer than one element writes no body.
+            if (pwMessageBagData == null || pwMessageBagData.Count < 1)
+            {
+                return;
+            }
+
+            // The element must be a boxed int; the value is written as 4 bytes.
+            BaseParseUtility.WriteObject(stream, (int)pwMessageBagData[0]);
+        }
+
+        /// <summary>
+        /// 把消息体的字节流转成成消息实体数据
+        /// (不包括消息头和校验码)
+        /// </summary>
+        /// <param name="pwMessageBagData"></param>
+        /// <param name="bodyByteArray"></param>
+        public void ParseBody(List<object> pwMessageBagData, byte[] bodyByteArray, ref int offSet)
+        {
+            // Needs 4 body bytes, in the same byte order the writer uses.
+            int ret = BaseParseUtility.ReadInt32(bodyByteArray, ref offSet);
+            pwMessageBagData.Add(ret);
+        }
+    }
+}

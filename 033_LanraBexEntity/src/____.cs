@@ -1,0 +1,101 @@
+using System;
+
+namespace LanraBex.Entity
+{
+    //构造树形列表缩减
+    public enum ClassID
+    {
+        /// <summary>
+        /// Values are set explicitly, so reordering these members does not change their numbers.
+        /// </summary>
+        Root = 0,
+        Server = 1,
+        DeviceGroup = 2,
+        Device = 3,
+        FixedDeviceGroup = 4,
+    }
+
+    /// <summary>
+    /// 字段类型
+    /// </summary>
+    public enum FieldType
+    {
+        /// <summary>
+        /// Byte类型
+        /// </summary>
+        Byte,
+        /// <summary>
+        /// UShort类型
+        /// </summary>
+        UShort,
+        /// <summary>
+        /// Short类型
+        /// </summary>
+        Short,
+        /// <summary>  
+        /// UInt类型
+        /// </summary>
+        UInt,
+        /// <summary>
+        /// Int类型
+        /// </summary>
+        Int,
+        /// <summary>  
+        /// ULong类型
+        /// </summary>
+        ULong,
+        /// <summary>
+        /// Long类型
+        /// </summary>
+        Long,
+        /// <summary>
+        /// Float类型
+        /// </summary>
+        Float,
+        /// <summary>
+        /// Double类型
+        /// </summary>
+        Double,
+        /// <summary>
+        /// 字符串类型
+        /// </summary>
+        String,
+        /// <summary>
+        /// 布尔类型
+        /// </summary>
+        Bool,
+        /// <summary>
+        /// IP类型
+        /// </summary>
+        IP,
+        /// <summary>
+        /// MAC类型
+        /// </summary>
+        MAC,
+        /// <summary>
+        /// Byte数组类型
+        /// </summary>
+        Bytes,
+        /// <summary>
+        /// 型番类型
+        /// </summary>
+        Model,
+        /// <summary>
+        /// 型番字符串类型
+        /// </summary>
+        ModelString,
+        /// <summary>
+        /// 版本号类型
+        /// </summary>
+        Version,
+        /// <summary>
+        /// 波特率类型
+        /// </summary>
+        Baudrate,
+        /// <summary>
+        /// 分割线
+        /// </summary>
+        Divide,
+    }
+
+}

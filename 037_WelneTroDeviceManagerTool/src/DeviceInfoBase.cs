@@ -1,0 +1,24 @@
+namespace WelneTro.DeviceManagerTool
+{
+    public abstract class DeviceInfoBase
+    {
+
+        private int m_Lenth;
+
+        /// <summary>
+        /// Bytes this item occupies; DeviceInfo advances its read offset by it.
+        /// </summary>
+        public int Lenth
+        {
+            get { return m_Lenth; }
+            protected set { m_Lenth = value; }
+        }
+
+        public abstract void SetBytes(byte[] data, int offset);
+
+
+        public abstract byte[] GetBytes();
+
+
+    }
+}
