@@ -13,5 +13,17 @@ namespace WelneTro.Communication.Sockets
         /// 使用 Socket.SendAsync / RecvAsync , SocketAsyncEventArgs 使用
         /// </summary>
         SAEA = 2,  // 使用 Socket.SendAsync / RecvAsync , SocketAsyncEventArgs 使用
+        /// <summary>
+        /// 同 APM (Socket.BeginAccept/BeginSend/BeginReceive), 调用者使用的别名
+        /// </summary>
+        BeginAccept = APM,
+        /// <summary>
+        /// 同 APM (Asynchronous Programming Model), 调用者使用的别名
+        /// </summary>
+        Asynchronous = APM,
+        /// <summary>
+        /// 同 SAEA (Socket.AcceptAsync/SendAsync/ReceiveAsync), 调用者使用的别名
+        /// </summary>
+        ListenAsync = SAEA,
     }
 }

@@ -129,7 +129,7 @@ namespace WelneTro.Communication.Sockets
                 default:
                     string errMsg = String.Format("实例化Tcp服务器的时候使用了未实现的Socket模式: {0}",
                                                     socketImpMode);
-                    TestHelper.OutputMsg(errMsg, isShowBox: true);
+                    TestHelper.OutputMsg(errMsg, true);
                     break;
             }
         }

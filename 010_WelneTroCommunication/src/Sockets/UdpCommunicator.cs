@@ -176,7 +176,7 @@ namespace WelneTro.Communication.Sockets
                 string errMsg = String.Format("启动Udp通讯对象失败, 原因: {0}",
                                     ex.Message);
 
-                TestHelper.OutputMsg(errMsg, isShowBox: true);
+                TestHelper.OutputMsg(errMsg, true);
             }
         }
         private void ReceiveCallback(IAsyncResult ar)
@@ -235,7 +235,7 @@ namespace WelneTro.Communication.Sockets
                 CloseCore();
                 string errMsg = String.Format("接收Udp客户端的消息失败, 原因: {0}",
                                                     ex.Message);
-                TestHelper.OutputMsg(errMsg, isShowBox: true);
+                TestHelper.OutputMsg(errMsg, true);
             }
         }
         protected override void MessageBagParsed(TMessageBag messageBag)
@@ -284,7 +284,7 @@ namespace WelneTro.Communication.Sockets
             {
                 string errMsg = String.Format("SendDataToRemote发送Udp客户端的消息失败, 原因: {0}",
                                                     ex.Message);
-                TestHelper.OutputMsg(errMsg, isShowBox: true);
+                TestHelper.OutputMsg(errMsg, true);
             };
             return;
         }
@@ -310,7 +310,7 @@ namespace WelneTro.Communication.Sockets
                 CloseCore();
                 string errMsg = String.Format("发送Udp客户端的消息失败, 原因: {0}",
                                                     ex.Message);
-                TestHelper.OutputMsg(errMsg, isShowBox: true);
+                TestHelper.OutputMsg(errMsg, true);
             };
         }
 
@@ -337,7 +337,7 @@ namespace WelneTro.Communication.Sockets
             {
                 string errMsg = String.Format("关闭Udp通讯对象失败, 原因: {0}",
                                                                 ex.Message);
-                TestHelper.OutputMsg(errMsg, isShowBox: true);
+                TestHelper.OutputMsg(errMsg, true);
 
             }
             finally

@@ -107,7 +107,7 @@ namespace WelneTro.Communication.Sockets.SAEA
                 {
                     if (m_socket == null)
                     {
-                        if (IPAddress.TryParse(this.IPAddress, out ip))
+                        if (System.Net.IPAddress.TryParse(this.IPAddress, out ip))
                         {
                             ipe = new IPEndPoint(ip, this.ListenPort);
 
