@@ -5,8 +5,6 @@ using System.Linq;
 using System.Timers;
 using WelneTro.Communication;
 using WelneTro.Communication.Sockets;
-using WelneTro.Communication.Sockets.Kernel;
-using WelneTro.DumpHelper;
 
 namespace WelneTro.BaseService
 {
