@@ -66,7 +66,7 @@ namespace WelneTro
                 {
                     // Keeps the trailing backslash so the folder names below can be appended
                     // directly.
-                    string strBaseDir = strLocation.Substring(0, strLocation.LastIndexOf("\\")) + "\\";
+                    string strBaseDir = strLocation.Substring(0, strLocation.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar;
                     m_strLogPath = strBaseDir + "Log\\";
                     if (!Directory.Exists(m_strLogPath))
                     {
@@ -123,7 +123,7 @@ namespace WelneTro
             int lastPoint = strPath.LastIndexOf(".");
             if (lastPoint != -1)
             {
-                int lastSlash = strPath.LastIndexOf("\\");
+                int lastSlash = strPath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (lastSlash != -1)
                 {
                     m_strAppName = strPath.Substring(lastSlash + 1, lastPoint - lastSlash);

@@ -269,17 +269,12 @@ namespace WelneTro.MessagePackaging
 
                             if (checkSuceeded)
                             {
-                                byte[] messageArray = new byte[this.HeadArray.Length + this.BodyArray.Length + checkCodeArray.Length];
+                                byte[] messageArray = new byte[this.HeadArray.Length + this.BodyArray.Length];
                                 int copyCount = 0;
                                 Buffer.BlockCopy(this.HeadArray, 0, messageArray, copyCount, this.HeadArray.Length);
                                 copyCount += this.HeadArray.Length;
                                 Buffer.BlockCopy(this.BodyArray, 0, messageArray, copyCount, this.BodyArray.Length);
                                 copyCount += this.BodyArray.Length;
-                                if (checkCodeArray.Length > 0)
-                                {
-                                    Buffer.BlockCopy(checkCodeArray, 0, messageArray, copyCount, checkCodeArray.Length);
-                                    copyCount += checkCodeArray.Length;
-                                }
 
                                 MessagePackagSuceededEventArgs<TMessageHead> e = new MessagePackagSuceededEventArgs<TMessageHead>(this.m_messageHead, messageWithoutCheckCodeArray, checkCodeArray, messageArray);
                                 try
