@@ -25,7 +25,7 @@ namespace WelneTro
         /// <summary>
         /// Uses the custom name only when defaults are switched off and a custom name is set.
         /// Otherwise it falls back to m_strAppName, which may still be empty if the executable path
-        /// had no dot or backslash.
+        /// had no dot or path separator.
         /// </summary>
         private static string LogFileName
         {
@@ -64,7 +64,7 @@ namespace WelneTro
                 string strLocation = entryAssembly.Location;
                 if (strLocation != null && strLocation != string.Empty)
                 {
-                    // Keeps the trailing backslash so the folder names below can be appended
+                    // Keeps the trailing separator so the folder names below can be appended
                     // directly.
                     string strBaseDir = strLocation.Substring(0, strLocation.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar;
                     m_strLogPath = strBaseDir + "Log\\";
