@@ -33,16 +33,16 @@ namespace Tests.Base
         [InlineData(EncryptionType.AES)]
         [InlineData(EncryptionType.DES)]
         [InlineData(EncryptionType.TripleDES)]
-        public void DecryptWithWrongKeyDoesNotGiveThePlainText(EncryptionType type)
+        public void DecryptWithWrongKeyGivesNull(EncryptionType type)
         {
             BaseEncrypt encrypt;
             Assert.True(BaseEncrypt.TryGetEncrypt(type, out encrypt));
             byte[] plain = Encoding.UTF8.GetBytes("设备配置 device config 0123456789");
             byte[] cipher = encrypt.Encrypt(plain, Key);
 
-            // A wrong key almost always breaks the PKCS7 padding, which Decrypt reports as null.
+            // With these inputs the wrong key breaks the PKCS7 padding: Decrypt logs it and gives null.
             byte[] result = encrypt.Decrypt(cipher, "X" + Key.Substring(1));
-            Assert.True(result == null || !Encoding.UTF8.GetString(result).Contains("device config"));
+            Assert.Null(result);
         }
 
         [Fact]
