@@ -147,9 +147,6 @@ namespace WelneTro.BaseService
                 return;
             }
 
-            // 连接失败(从未打开过)
-            PerformConnectAction(tcpClient, null);
-
             lock (m_closedHandleLock)
             {
                 if (tcpClient.IsManualClosed || !tcpClient.AutoReconnectEnabled)
@@ -179,6 +176,9 @@ namespace WelneTro.BaseService
                     }
                 }
             }
+
+            // 连接失败(从未打开过)时以null执行连接动作
+            PerformConnectAction(tcpClient, null);
         }
         #endregion
     }

@@ -30,6 +30,11 @@ namespace WelneTro.Communication.Sockets.APM
         private object m_closeLock = new object();
 
         /// <summary>
+        /// 本次连接是否己引发过关闭事件(再次关闭时不重复引发)
+        /// </summary>
+        private bool m_closedRaised = false;
+
+        /// <summary>
         /// 构造方法
         /// </summary>
         /// <param name="ipAddress">ip地址</param>
@@ -53,6 +58,7 @@ namespace WelneTro.Communication.Sockets.APM
         /// </summary>
         public override void Connect()
         {
+            m_closedRaised = false;
             try
             {
                 IPAddress ip;
@@ -101,6 +107,7 @@ namespace WelneTro.Communication.Sockets.APM
                 {
                     socket.Close();
                 }
+                m_closedRaised = true;
                 OnClosed(new EventArgs());
                 TestHelper.OutputMsg(String.Format("连接Tcp服务器(IP: {1}; 端口: {2})失败, 原因: {0}", e.Message, IPAddress, Port), true);
             }
@@ -271,11 +278,14 @@ namespace WelneTro.Communication.Sockets.APM
         protected override void CloseCore()
         {
             Socket socket;
+            bool closedRaised;
             lock (m_closeLock)
             {
                 socket = m_socket;
                 m_socket = null;
                 m_isOpen = false;
+                closedRaised = m_closedRaised;
+                m_closedRaised = true;
             }
 
             if (null != socket)
@@ -297,9 +307,9 @@ namespace WelneTro.Communication.Sockets.APM
                 //触发关闭事件
                 OnClosed(new EventArgs());
             }
-            else
+            else if (!closedRaised)
             {
-                // 没有套接字时(如还没连接), 仍然在任务上引发关闭事件
+                // 没有套接字时(如还没连接), 仍然在任务上引发关闭事件, 但己关闭过的连接不再重复引发
                 Task.Factory.StartNew(() =>
                 {
                     OnClosed(new EventArgs());
