@@ -139,13 +139,13 @@ namespace WelneTro.Utility.MultiLanguage
 
         /// <summary>
         /// Writes the chosen language key into the first attribute of the root's first child in
-        /// language\LanguageConfig.xml under the application main folder.
+        /// Language\LanguageConfig.xml under the application main folder.
         /// </summary>
         public static void SaveChangeMuliLanXml(string laugueKey)
         {
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
-            var xmlConfigFilePath = Services.Path.ApplicationMainFolder + "language\\LanguageConfig.xml";
+            var xmlConfigFilePath = Path.Combine(Services.Path.ApplicationMainFolder, "Language", "LanguageConfig.xml");
             if (File.Exists(xmlConfigFilePath))
             {
                 // When the file is missing the document stays empty, DocumentElement is null and
@@ -181,7 +181,7 @@ namespace WelneTro.Utility.MultiLanguage
             string laugueKeyXml = string.Empty;
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
-            var xmlConfigFilePath = Services.Path.ApplicationMainFolder + "language\\LanguageConfig.xml";
+            var xmlConfigFilePath = Path.Combine(Services.Path.ApplicationMainFolder, "Language", "LanguageConfig.xml");
             if (File.Exists(xmlConfigFilePath))
             {
                 xmldoc.Load(xmlConfigFilePath);
