@@ -8,7 +8,7 @@ namespace LanraBex.Entity
     /// 网络模块参数
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
-    public class NetWorkParameters
+    public partial class NetWorkParameters
     {
 		/// <summary>
 		/// With sequential layout and 1-byte packing, field order and types define the marshaled

@@ -6,7 +6,7 @@ using System.ComponentModel;
 namespace LanraBex.Entity
 {
     //网口信息
-    public class NetWorkParameters : INotifyPropertyChanged
+    public partial class NetWorkParameters : INotifyPropertyChanged
     {
         /// <summary>
         /// These are the settings for one network port. Not every member notifies: NetIndex,

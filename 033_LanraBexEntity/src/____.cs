@@ -13,6 +13,39 @@ namespace LanraBex.Entity
         DeviceGroup = 2,
         Device = 3,
         FixedDeviceGroup = 4,
+        /// <summary>
+        /// 已连接未创建的设备分组（每个服务器下一个）
+        /// </summary>
+        Device_C2000_Transparent = 5,
+        Channel = 6,
+
+        // 同一类型在各处使用的其他名称
+        RootNode = Root,
+        SERVER = Server,
+        Directory = DeviceGroup,
+        CLASS_CONTROL_GROUP = DeviceGroup,
+        BaseDeviceObject = DeviceGroup,
+        DEVICE = Device,
+        device = Device,
+        BaseDevice = Device,
+        DeviceInfo = Device,
+        CLASS_CONTROL_VIEW = Device,
+        UnknownDevice = Device_C2000_Transparent,
+        AllDevices = Device_C2000_Transparent,
+    }
+
+    /// <summary>
+    /// ClassID 扩展方法
+    /// </summary>
+    public static class ClassIDExtension
+    {
+        /// <summary>
+        /// 判断类型是否为 parent 或其子类型，同 BaseNameObject.IsObjectFrom
+        /// </summary>
+        public static bool IsObjectFrom(this ClassID child, ClassID parent)
+        {
+            return BaseNameObject.IsObjectFrom(child, parent);
+        }
     }
 
     /// <summary>
