@@ -145,7 +145,7 @@ namespace WelneTro.Utility.MultiLanguage
         {
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
-            var xmlConfigFilePath = Path.Combine(Services.Path.ApplicationMainFolder, "Language", "LanguageConfig.xml");
+            var xmlConfigFilePath = Path.Combine(PathService.Current.ApplicationMainFolder, "Language", "LanguageConfig.xml");
             if (File.Exists(xmlConfigFilePath))
             {
                 // When the file is missing the document stays empty, DocumentElement is null and
@@ -181,7 +181,7 @@ namespace WelneTro.Utility.MultiLanguage
             string laugueKeyXml = string.Empty;
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
-            var xmlConfigFilePath = Path.Combine(Services.Path.ApplicationMainFolder, "Language", "LanguageConfig.xml");
+            var xmlConfigFilePath = Path.Combine(PathService.Current.ApplicationMainFolder, "Language", "LanguageConfig.xml");
             if (File.Exists(xmlConfigFilePath))
             {
                 xmldoc.Load(xmlConfigFilePath);

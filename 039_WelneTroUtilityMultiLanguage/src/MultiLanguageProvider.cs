@@ -158,7 +158,7 @@ namespace WelneTro.Utility.MultiLanguage
 
         private void EnsureLoaded()
         {
-            if (m_loadedFolder != Services.Path.ApplicationMainFolder)
+            if (m_loadedFolder != PathService.Current.ApplicationMainFolder)
             {
                 Load(null);
             }
@@ -169,7 +169,7 @@ namespace WelneTro.Utility.MultiLanguage
         /// </summary>
         private void Load(string language)
         {
-            string folder = Services.Path.ApplicationMainFolder;
+            string folder = PathService.Current.ApplicationMainFolder;
             string languageFolder = Path.Combine(folder, "Language");
 
             if (string.IsNullOrEmpty(language))

@@ -7,6 +7,7 @@ namespace WelneTro.Utility.MultiLanguage
     /// </summary>
     public class PathService
     {
+        private static PathService s_current;
         private readonly string m_applicationMainFolder;
 
         /// <summary>
@@ -16,7 +17,22 @@ namespace WelneTro.Utility.MultiLanguage
         public PathService(string applicationMainFolder)
         {
             m_applicationMainFolder = applicationMainFolder;
-            Services.Path = this;
+            s_current = this;
+        }
+
+        /// <summary>
+        /// 最后注册的路径服务，未注册时指向程序所在目录
+        /// </summary>
+        public static PathService Current
+        {
+            get
+            {
+                if (s_current == null)
+                {
+                    s_current = new PathService(AppDomain.CurrentDomain.BaseDirectory);
+                }
+                return s_current;
+            }
         }
 
         /// <summary>

@@ -6,28 +6,13 @@ namespace WelneTro.Utility.MultiLanguage
 {
     /// <summary>
     /// 多语言服务入口
+    /// 也可用 using static WelneTro.Utility.MultiLanguage.Services 直接使用 Language、Text。
+    /// 程序主目录见 PathService.Current（不放在这里，免得 using static 时与 System.IO.Path 冲突）。
     /// </summary>
     public static class Services
     {
-        private static PathService s_path;
         private static readonly LanguageService s_language = new LanguageService();
         private static readonly TextService s_text = new TextService();
-
-        /// <summary>
-        /// 路径服务，未注册时指向程序所在目录
-        /// </summary>
-        public static PathService Path
-        {
-            get
-            {
-                if (s_path == null)
-                {
-                    s_path = new PathService(AppDomain.CurrentDomain.BaseDirectory);
-                }
-                return s_path;
-            }
-            internal set { s_path = value; }
-        }
 
         /// <summary>
         /// 语言服务
