@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using WelneTro.TreeView.Tree;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.Utility.MultiLanguage.Services;
+using static WelneTro.Utility.MultiLanguage.Services;
 using LanraBex.DeviceAPI;
 using LanraBex.Entity;
 using LanraBex.Helper;
