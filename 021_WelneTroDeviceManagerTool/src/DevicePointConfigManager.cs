@@ -8,7 +8,7 @@ using System.IO;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.Utility.MultiLanguage.Services;
+using static WelneTro.Utility.MultiLanguage.Services;
 
 namespace WelneTro.DeviceManagerTool
 {
