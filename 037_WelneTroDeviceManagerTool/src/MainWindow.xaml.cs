@@ -35,7 +35,7 @@ using System.Xml.Linq;
 using System.Collections.ObjectModel;
 using LanraBex.GPRSDTUService.DTUCommunication;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.Utility.MultiLanguage.Services;
+using static WelneTro.Utility.MultiLanguage.Services;
 using System.Net;
 using LanraBex.DeviceAPI.Internal;
 using System.Diagnostics;
