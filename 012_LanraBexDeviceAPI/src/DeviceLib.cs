@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace LanraBex.DeviceAPI
 {
  
-    public enum enumFenretecHandleType
+    public enum FenretecHandleType
     {
         /// <summary>
         /// These numbers must match the native handle-type values exactly. Renumbering any of them
@@ -256,16 +256,6 @@ namespace LanraBex.DeviceAPI
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
         public DestinationHostStruct[] DestinationHost;
-    };
-
-    public struct SocketSettingStruct
-    {
-        public int WorkType;
-        public int Port;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-        public string ServerName;
-        public int ServerPort;
-        public int IsUseLanraBex;
     };
 
     public struct MultiComSettingStruct
