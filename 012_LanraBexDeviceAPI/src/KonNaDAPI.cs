@@ -224,9 +224,9 @@ namespace LanraBex.DeviceAPI
         /// <param name="hRunThreadHandle_OnTcpClose"></param>
         /// <returns></returns>
         public static IntPtr CreateTcpConnectW(string swIp, Int32 nPort,
-                                       Int32 dwModbusIntervalTime,
-                                       FN_lpOnTcpOpen lpfn_OnTcpOpen, IntPtr pParam_OnTcpOpen, Int32 hRunThreadHandle_OnTcpOpen,
-                                       FN_lpOnTcpClose lpfn_OnTcpClose, IntPtr pParam_OnTcpClose, Int32 hRunThreadHandle_OnTcpClose)
+                                       Int32 dwModbusIntervalTime = 0,
+                                       FN_lpOnTcpOpen lpfn_OnTcpOpen = null, IntPtr pParam_OnTcpOpen = default(IntPtr), Int32 hRunThreadHandle_OnTcpOpen = 0,
+                                       FN_lpOnTcpClose lpfn_OnTcpClose = null, IntPtr pParam_OnTcpClose = default(IntPtr), Int32 hRunThreadHandle_OnTcpClose = 0)
         {
             try
             {
