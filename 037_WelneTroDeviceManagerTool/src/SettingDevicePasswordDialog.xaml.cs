@@ -251,10 +251,10 @@ namespace WelneTro.DeviceManagerTool
                     // A UDP connection from this local address to the device's IP, using ports
                     // 21677 and 21678.
                     IntPtr communication = KonNaDAPI.CreateUdpConnectW(21677, 21678, localip, netDevice.IPAddress, 0);
-                    if (KonNaDAPI.DravaZoHandleIsTrue(communication))
+                    if (KonNaDAPI.KanNaDHandleIsTrue(communication))
                     {
                         IntPtr device = KonNaDAPI.CreateNetworkDeviceW(netDevice.ModelId, IntPtr.Zero, netDevice.MACAddress);
-                        if (KonNaDAPI.DravaZoHandleIsTrue(device))
+                        if (KonNaDAPI.KanNaDHandleIsTrue(device))
                         {
                             // Model 769 takes both password strings encrypted with its MAC bytes;
                             // other models take the parsed numeric values.
