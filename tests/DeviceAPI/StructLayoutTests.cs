@@ -36,9 +36,11 @@ namespace Tests.DeviceAPI
         [InlineData(typeof(C2000COMSETTING), 972)]
         public void C2000SettingRecords_EndInTheExtensionBlockTheCallersWrite(Type type, int tail)
         {
+            var marshalAs = (MarshalAsAttribute)Attribute.GetCustomAttribute(type.GetField("pbUnused"), typeof(MarshalAsAttribute));
             int offset = Marshal.OffsetOf(type, "pbUnused").ToInt32();
+            Assert.Equal(tail, marshalAs.SizeConst);
+            Assert.Equal(1024, offset + tail);
             Assert.Equal(1024, Marshal.SizeOf(type));
-            Assert.Equal(tail, Marshal.SizeOf(type) - offset);
         }
 
         [Fact]
