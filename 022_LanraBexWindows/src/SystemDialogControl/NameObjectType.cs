@@ -1,4 +1,3 @@
-using WelneTro.Tree;
 
 namespace LanraBex.Windows.SystemDialogControl
 {

@@ -7,29 +7,6 @@ using System.Xml;
 namespace LanraBex.Windows.SystemDialogControl
 {
     /// <summary>
-    /// 查看方式
-    /// </summary>
-    public enum FileInfoView
-    {
-        /// <summary>
-        /// 详细
-        /// </summary>
-        Detail = 0,
-        /// <summary>
-        /// 大图标
-        /// </summary>
-        BigIcon = 1,
-        /// <summary>
-        /// 中图标
-        /// </summary>
-        MiddleIcon = 2,
-        /// <summary>
-        /// 小图标
-        /// </summary>
-        SmallIcon = 3
-    }
-
-    /// <summary>
     /// 保存文件信息
     /// </summary>
     public class SaveFileDialogSetting
