@@ -13,6 +13,11 @@ namespace LanraBex.Windows
         NO,
         Abort,
         Retry,
-        Ignore
+        Ignore,
+        // Other spellings callers use for the members above
+        YES = Yes,
+        No = NO,
+        None = OK,
+        Success = OK,
     }
 }

@@ -10,5 +10,11 @@ namespace LanraBex.Windows
         YesNO = 3,
         YesNOCancel = 4,
         Null = -1,
+        // Other spellings callers use for the members above
+        OKCancel = OKAndCancelButton,
+        OKAndCancel = OKAndCancelButton,
+        OKAndCanel = OKAndCancelButton,
+        YesNo = YesNO,
+        YesOrNo = YesNO,
     }
 }

@@ -19,7 +19,9 @@ namespace LanraBex.Windows.Controls.Editor
         Decimal = 4,
         MachineCode = 5,
         Double = 6,
-        Time = 7
+        Time = 7,
+        // Other spelling callers use for the member above
+        PosInteger = Numeric
 
     }
 }
