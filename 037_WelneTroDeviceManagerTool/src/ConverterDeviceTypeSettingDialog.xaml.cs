@@ -93,7 +93,7 @@ namespace WelneTro.DeviceManagerTool
         /// <param name="e">事件数据</param>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = DialogResult.Canceled;
+            this.DialogResult = DialogResult.Cancel;
         }
 
         /// <summary>

@@ -465,7 +465,7 @@ namespace WelneTro.DeviceManagerTool
             }
             // deleteList is captured by the callback, so the rows removed are the ones selected
             // when Delete was clicked, even if the selection changes while the prompt is shown.
-            UiMessageBox.ShowDialog("是否删除选择的寄存器", "提示", UiMessageButtons.OkCanel, dialogResult =>
+            UiMessageBox.ShowDialog("是否删除选择的寄存器", "提示", UiMessageButtons.OKAndCancelButton, dialogResult =>
             {
                 if (dialogResult == DialogResult.OK)
                 {

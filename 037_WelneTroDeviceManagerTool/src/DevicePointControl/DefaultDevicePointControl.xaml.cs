@@ -124,7 +124,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     case (int)ControlType.Float:
                     case (int)ControlType.AnalogValue:
                         {
-                            this.txtDevicePointValue.CheckType = ValueCheckType.Float;
+                            this.txtDevicePointValue.CheckType = ValueCheckType.Double;
                             this.txtDevicePointValue.MinValue = CurrentDevicePoint.MinValue;
                             // MaxValue is cast to int here, so a fractional maximum is cut down,
                             // e.g. 99.9 becomes 99, while the range check in GetDevicePointValue
@@ -146,7 +146,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                             }
                             else
                             {
-                                this.txtDevicePointValue.CheckType = ValueCheckType.Integer;
+                                this.txtDevicePointValue.CheckType = ValueCheckType.Numeric;
                             }
                             this.txtDevicePointValue.MinValue = CurrentDevicePoint.MinValue;
                             this.txtDevicePointValue.MaxValue = (int)CurrentDevicePoint.MaxValue;

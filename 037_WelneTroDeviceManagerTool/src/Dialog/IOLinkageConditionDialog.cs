@@ -137,12 +137,12 @@ namespace WelneTro.DeviceManagerTool.Dialog
                     }
                 }
             }
-            this.DialogResult = LanraBex.Windows.DialogResult.R_OK;
+            this.DialogResult = LanraBex.Windows.DialogResult.OK;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = LanraBex.Windows.DialogResult.R_Cancel;
+            this.DialogResult = LanraBex.Windows.DialogResult.Cancel;
         }
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)

@@ -589,7 +589,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
         /// </summary>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = DialogResult.CANCEL;
+            this.DialogResult = DialogResult.Cancel;
         }
 
         /// <summary>
@@ -711,7 +711,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
                 return;
             }
 
-            UiMessageBox.ShowDialog("是否删除选择的联动配置?", "提示", UiMessageButtons.OKCANCEL,
+            UiMessageBox.ShowDialog("是否删除选择的联动配置?", "提示", UiMessageButtons.OKAndCancelButton,
                 (dialogResult) =>
                 {
                     if (dialogResult == DialogResult.OK)
