@@ -53,7 +53,7 @@ namespace LanraBex.GPRSDTUTool.Controls
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = DialogResult.Close;
+            this.DialogResult = DialogResult.Cancel;
         }
     }
 }
