@@ -212,7 +212,7 @@ namespace Tool.Framework
         /// <param name="e"></param>
         private void Min_Window(object sender, ExecutedRoutedEventArgs e)
         {
-            this.WindowState = LanraBex.Windows.UiWindowState.Minimize;
+            this.WindowState = LanraBex.Windows.UiWindowState.Minimized;
         }
 
         #region 系统菜单
