@@ -325,120 +325,120 @@ namespace LanraBex.DeviceAPI
         #endregion
 
         #region C2000API 串口服务器接口(以MAC地址寻址)
-        //C2000API的各个成员调用的SDK入口;设备由MAC地址字符串指定,结构体数组由调用者按容量分配,
+        //C2000API的各个成员调用的SDK入口(VCom.DeviceAPI.dll,见LanraBexDeviceSearchHelper);设备由MAC地址字符串指定,结构体数组由调用者按容量分配,
         //计数参数传入容量,返回实际填写的个数
 
         /// <summary>UDP广播搜索串口服务器,返回搜索到的设备数量</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int SearchDevice([In, Out] DEVICEINFO[] pDeviceInfo, int nDeviceCount, int nTimeout);
 
         /// <summary>按MAC地址获取设备信息,非0表示成功</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetDeviceInfo(string lpszMac, ref DEVICEINFO pDeviceInfo, int nTimeout);
 
         /// <summary>获取SDK内置的全部型号ID,返回型号个数</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetAllModelID([In, Out] uint[] pModelID, int nCount);
 
         /// <summary>获取型号的网口/Socket/串口数量,0表示SDK中没有该型号</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetC2000ModelInfo(uint dwModel, [In, Out] C2000MODEL[] pModel);
 
         /// <summary>获取型号名称,nCount为lpszModel的字符容量</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetModelString(uint dwModel, StringBuilder lpszModel, int nCount);
 
         /// <summary>读取C2000格式的设置(网口,Socket,串口),非0表示成功</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetC2000Setting(string lpszMac, [In, Out] C2000NETSETTING[] pNS, ref int nNetCount,
             [In, Out] C2000SOCKETSETTING[] pSS, ref int nSocketCount, [In, Out] C2000COMSETTING[] pCS, ref int nComCount, uint dwTimeout);
 
         /// <summary>读取mini2000(M208 V1.7)格式的设置,非0表示成功</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetC2000Setting(string lpszMac, [In, Out] M208_V1_7[] pNS, ref int nNetCount,
             [In, Out] C2000SOCKETSETTING[] pSS, ref int nSocketCount, [In, Out] M208_V1_7_SubDevice[] pCS, ref int nComCount, uint dwTimeout);
 
         /// <summary>写入C2000格式的设置,非0表示成功(需ApplySetting后生效)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int SetC2000Setting(string lpszMac, C2000NETSETTING[] pNS, int nNetCount,
             C2000SOCKETSETTING[] pSS, int nSocketCount, C2000COMSETTING[] pCS, int nComCount, uint dwTimeout);
 
         /// <summary>写入mini2000(M208 V1.7)格式的设置,非0表示成功</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int SetC2000Setting(string lpszMac, M208_V1_7[] pNS, int nNetCount,
             C2000SOCKETSETTING[] pSS, int nSocketCount, M208_V1_7_SubDevice[] pCS, int nComCount, uint dwTimeout);
 
         /// <summary>使写入的设置生效,非0表示成功</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int ApplySetting(string lpszMac, uint dwTimeout);
 
         /// <summary>读取设备运行状态(网口,Socket,串口),非0表示成功</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetC2000Status(string lpszMac, [In, Out] C2000NETSTATUS[] pNS, ref int nNetCount,
             [In, Out] C2000SOCKETSTATUS[] pSS, ref int nSocketCount, [In, Out] C2000COMSTATUS[] pCS, ref int nComCount, uint dwTimeout);
 
         /// <summary>自定义格式读取设置:发送pParam,设置数据写入pData,nDataLength传入容量返回实际长度</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool GetC2000SettingV2(string lpszMac, byte[] pParam, int nParamLength, byte[] pData, ref int nDataLength, int nTimeout);
 
         /// <summary>自定义格式写入设置,设备返回的错误信息写入pErrInfo</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool SetC2000SettingV2(string lpszMac, byte[] pData, int nDataLength, byte[] pErrInfo, int nErrInfoLength, int nTimeout);
 
         /// <summary>读取SDK对该设备使用的字节序(0大端,1小端)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool GetC2000LittleEndian(string lpszMac, ref int nLittleEndian);
 
         /// <summary>设置SDK对该设备使用的字节序(0大端,1小端)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool SetC2000LittleEndian(string lpszMac, int nLittleEndian);
 
         /// <summary>校验设备密码</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool VerifyC2000Password(string lpszMac, int nPassword, int nTimeout);
 
         /// <summary>修改设备数字密码</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool SetC2000Password(string lpszMac, int nOldPassword, int nNewPassword, int nTimeout);
 
         /// <summary>修改设备字符串密码(字节数组)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool SetC2000PasswordV2(string lpszMac, byte[] pOldPassword, int nOldLength, byte[] pNewPassword, int nNewLength, int nTimeout);
 
         /// <summary>恢复设备出厂密码,dwDevicePassword为设备密码系数</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool ResetC2000Password(string lpszMac, uint dwDevicePassword, int nTimeout);
 
         /// <summary>读取网页登录密码</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetWebPassword(string lpszMac, StringBuilder lpszPassword, int nCount, int nTimeout);
 
         /// <summary>修改网页登录密码</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int SetWebPassword(string lpszMac, StringBuilder lpszOldPassword, StringBuilder lpszNewPassword, int nTimeout);
 
         /// <summary>修改设备名称</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int SetC2000Name(string lpszMac, StringBuilder lpszName, int nTimeout);
 
         /// <summary>读取串口编号,每个串口24字节(4字节自动上传标志+20字节编号)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool GetC2000Ident(string lpszMac, IntPtr pIdent, int nComCount, int nTimeout);
 
         /// <summary>写入串口编号,每个串口24字节(4字节自动上传标志+20字节编号)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool SetC2000Ident(string lpszMac, IntPtr pIdent, int nComCount, int nTimeout);
 
         /// <summary>重建SDK与设备通讯的Socket(nProtocol:6 TCP,17 UDP;dwIP高字节为第一段)</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool CreateSocket(int nProtocol, uint dwIP, ushort wPort, int nTimeout);
 
         /// <summary>向设备发送nCmd命令及数据,应答写入pRecvData,nRecvLength传入容量返回实际长度</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern bool SendDataToC2000(string lpszMac, int nCmd, byte[] pSendData, int nSendLength, byte[] pRecvData, ref int nRecvLength, int nTimeout);
 
         /// <summary>上一次设置操作的错误码</summary>
-        [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("VCom.DeviceAPI.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetLastSettingError();
         #endregion
 
