@@ -8,7 +8,7 @@ using System.IO;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.Utility.MultiLanguage.Services;
+using static WelneTro.Utility.MultiLanguage.Services;
 
 namespace WelneTro.DeviceManagerTool
 {
@@ -549,7 +549,7 @@ namespace WelneTro.DeviceManagerTool
                                 // IsReverse is applied first so a ConversionType attribute on the
                                 // same element overrides it.
                                 if (config.Attribute("IsReverse") != null)
-                                    devicePoint.ConversionType = Convert.ToBoolean(config.Attribute("IsReverse").Value.Trim()) ? DataConversionType.Word : DataConversionType.None;
+                                    devicePoint.ConversionType = Convert.ToBoolean(config.Attribute("IsReverse").Value.Trim()) ? DataConversionType.HighRegister : DataConversionType.LowRegister;
                                 if (config.Attribute("ConversionType") != null)
                                 {
                                     // The number is cast straight to the enum with no range check.
