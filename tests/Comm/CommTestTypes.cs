@@ -71,6 +71,13 @@ namespace Tests.Comm
         protected override TestBag MessageBagByMsgHead(TestHead head) { return new TestBag(head); }
     }
 
+    /// <summary>The same client in SAEA mode (SocketAsyncEventArgs with pooled send buffers).</summary>
+    public class SaeaTestTcpClient : TestTcpClient
+    {
+        protected SaeaTestTcpClient(Socket socket) : base(socket) { }
+        public SaeaTestTcpClient(string ip, int port) : base(ip, port) { SetImpMode(SocketImpMode.SAEA); }
+    }
+
     /// <summary>The same client, wrapping every bag in the wrap protocol and sending keep-alives every 100 ms.</summary>
     public class WrapTestTcpClient : TestTcpClient
     {

@@ -92,6 +92,36 @@ namespace Tests.Comm
         }
 
         [Fact]
+        public void SaeaClient_SendsLargeRequestInParts_AndGetsItsResponse()
+        {
+            var manager = new EchoClientManager();
+            Assert.True(manager.StartListen(IP, 42007));
+            var client = new SaeaTestTcpClient(IP, 42007);
+            try
+            {
+                var opened = new ManualResetEventSlim();
+                client.Opened += (s, e) => opened.Set();
+                client.Connect();
+                Assert.True(opened.Wait(Wait), "client did not connect");
+                client.Set();
+
+                byte[] data = new byte[5000]; // queued as 2048 + 2048 + 924 bytes
+                new Random(1).NextBytes(data);
+                var done = new TaskCompletionSource<TestBag>();
+                client.SendMessageBag(new TestBag(1, data), (c, rsp, req, timeout, u) => done.TrySetResult(rsp), 5000);
+
+                Assert.True(done.Task.Wait(Wait), "no response");
+                Assert.NotNull(done.Task.Result);
+                Assert.Equal(data, done.Task.Result.Data);
+            }
+            finally
+            {
+                client.Close();
+                manager.StopListen();
+            }
+        }
+
+        [Fact]
         public void Request_WithNoAnswer_TimesOut_AndCallbackSaysSo()
         {
             var manager = new EchoClientManager();
