@@ -12,7 +12,7 @@ namespace WelneTro.Communication.SSLs.UiOverlapped
         /// Returns one shared factory per socket kind; threadCount takes effect only on the first
         /// call for that kind, later calls get the existing factory unchanged.
         /// </summary>
-        public static UiOverlappedSocketFactory GetSocketFactory(UiOverlappedSocketFactory.SocketType socketType, UInt32 threadCount)
+        public static UiOverlappedSocketFactory GetSocketFactory(UiOverlappedSocketFactory.SocketType socketType, UInt32 threadCount = 0)
         {
             UiOverlappedSocketFactory socketFactory = null;
             // A socketType other than the two handled here leaves socketFactory null, so callers
