@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.Utility.MultiLanguage.Services;
+using static WelneTro.Utility.MultiLanguage.Services;
 
 
 namespace WelneTro.Services
@@ -78,7 +78,7 @@ namespace WelneTro.Services
                 if (appAssembly != null)
                 {   
                     //调试或在线程序运行都指向公共(程序)目录
-                    m_strAppPath = System.IO.Path.GetDirectoryName(appAssembly.Location)+"\\";
+                    m_strAppPath = System.IO.Path.GetDirectoryName(appAssembly.Location)+System.IO.Path.DirectorySeparatorChar;
                 }
 
                 // A failure to register multiple languages is logged but does not stop the
@@ -228,7 +228,7 @@ namespace WelneTro.Services
             {
                 // The name is the configuration folder with the Config prefix removed; for
                 // example, "C:\App\Config\Station1" gives "Station1".
-                return WorkStationConfigPath.Replace(ConfigPath + "\\", "");
+                return WorkStationConfigPath.Replace(ConfigPath + Path.DirectorySeparatorChar, "");
             }
         }
 
@@ -329,7 +329,7 @@ namespace WelneTro.Services
                     // Help starts from the application's Help folder; for example, "C:\App\Help\"
                     // plus language "zh-CN" plus folder "Station1" gives
                     // "C:\App\Help\zh-CN\Station1".
-                    m_strHelpPath = m_strAppPath + @"Help\";
+                    m_strHelpPath = m_strAppPath + "Help" + Path.DirectorySeparatorChar;
 
                     string strLanguageHelpPath;
 
@@ -349,7 +349,7 @@ namespace WelneTro.Services
                     // station folder, with no language level.
                     if (Directory.Exists(strLanguageHelpPath))
                     {
-                        m_strHelpPath = strLanguageHelpPath + @"\" + strStationConfigPath;
+                        m_strHelpPath = Path.Combine(strLanguageHelpPath, strStationConfigPath);
                     }
                     else
                     {
