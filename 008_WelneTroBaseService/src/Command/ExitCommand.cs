@@ -1,4 +1,3 @@
-using WelneTro.Services.CallBack;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows;
 
@@ -17,7 +16,7 @@ namespace WelneTro.BaseService.Command
             // The dialog result arrives in a callback, so exit happens only when the user confirms
             // with OK; Cancel leaves the service running.
             UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.ExitServiceConfirm"), MultiLanguageHelper.GetMultiLanguage("Common.Exit"),
-                UiMessageButtons.OKAndCancel, dialogResult =>
+                UiMessageButtons.OKAndCancelButton, dialogResult =>
                 {
                     if (dialogResult == DialogResult.OK)
                     {
