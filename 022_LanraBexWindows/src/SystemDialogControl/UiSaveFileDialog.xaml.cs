@@ -851,7 +851,7 @@ namespace LanraBex.Windows.SystemDialogControl
         {
             NameObject oNameObject = e.NewValue as NameObject;
             // The computer node and entries with an empty path cannot be browsed and are skipped.
-            if ( oNameObject != null && oNameObject.NameObjectType != NameObjectType.MyCompute && oNameObject.Path != "" )
+            if ( oNameObject != null && oNameObject.NameObjectType != NameObjectType.MyComputer && oNameObject.Path != "" )
             {
                 this.DropdownPath = oNameObject.Path;
             }
