@@ -803,7 +803,7 @@ namespace LanraBex.Entity
         /// end, so a failure gives an empty array. Field types with no case here, such as MAC or
         /// Version, also give an empty array.
         /// </summary>
-        public static byte[] ObjectToBytes(object objectValue, FieldType devicePointType, bool isReverse, Int32 len = 0, double ratio = 1.0)
+        public static byte[] ObjectToBytes(object objectValue, FieldType devicePointType = FieldType.Int, bool isReverse = false, Int32 len = 0, double ratio = 1.0)
         {
             List<byte> valueBytes = new List<byte>();
             try

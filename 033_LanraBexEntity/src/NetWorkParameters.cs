@@ -724,5 +724,158 @@ namespace LanraBex.Entity
             }
         }
         #endregion
+
+        #region 设置项(C2SHH0301CK2、A2SMD4240AF7等型号)
+        private bool m_CanSetDevicePwd;                    //是否可以设置设备密码
+        private bool m_CanSetModbusPort;                    //是否可以设置Modbus端口
+        private bool m_CanSetAPPwd;                    //是否可以设置AP密码
+        private bool m_CanSetSTAIP;                    //是否可以设置STA IP
+        private bool m_CanSetDDNS;                    //是否可以设置DDNS
+        private bool m_CanSetRouteTable;                    //是否可以设置路由表
+        private Visibility m_LowerDeviceCacheVisibility;                    //下位机缓存设置是否显示
+        private bool m_LowerDeviceCache;                    //下位机数据缓存
+        private int m_LowerDeviceActiveTime;                    //下位机活动时间
+        private int m_LowerDeviceValidTime;                    //下位机数据有效时间
+
+        //是否可以设置设备密码
+        public bool CanSetDevicePwd
+        {
+            get
+            {
+                return m_CanSetDevicePwd;
+            }
+            set
+            {
+                m_CanSetDevicePwd = value;
+                OnPropertyChanged("CanSetDevicePwd");
+            }
+        }
+
+        //是否可以设置Modbus端口
+        public bool CanSetModbusPort
+        {
+            get
+            {
+                return m_CanSetModbusPort;
+            }
+            set
+            {
+                m_CanSetModbusPort = value;
+                OnPropertyChanged("CanSetModbusPort");
+            }
+        }
+
+        //是否可以设置AP密码
+        public bool CanSetAPPwd
+        {
+            get
+            {
+                return m_CanSetAPPwd;
+            }
+            set
+            {
+                m_CanSetAPPwd = value;
+                OnPropertyChanged("CanSetAPPwd");
+            }
+        }
+
+        //是否可以设置STA IP
+        public bool CanSetSTAIP
+        {
+            get
+            {
+                return m_CanSetSTAIP;
+            }
+            set
+            {
+                m_CanSetSTAIP = value;
+                OnPropertyChanged("CanSetSTAIP");
+            }
+        }
+
+        //是否可以设置DDNS
+        public bool CanSetDDNS
+        {
+            get
+            {
+                return m_CanSetDDNS;
+            }
+            set
+            {
+                m_CanSetDDNS = value;
+                OnPropertyChanged("CanSetDDNS");
+            }
+        }
+
+        //是否可以设置路由表
+        public bool CanSetRouteTable
+        {
+            get
+            {
+                return m_CanSetRouteTable;
+            }
+            set
+            {
+                m_CanSetRouteTable = value;
+                OnPropertyChanged("CanSetRouteTable");
+            }
+        }
+
+        //下位机缓存设置是否显示
+        public Visibility LowerDeviceCacheVisibility
+        {
+            get
+            {
+                return m_LowerDeviceCacheVisibility;
+            }
+            set
+            {
+                m_LowerDeviceCacheVisibility = value;
+                OnPropertyChanged("LowerDeviceCacheVisibility");
+            }
+        }
+
+        //下位机数据缓存
+        public bool LowerDeviceCache
+        {
+            get
+            {
+                return m_LowerDeviceCache;
+            }
+            set
+            {
+                m_LowerDeviceCache = value;
+                OnPropertyChanged("LowerDeviceCache");
+            }
+        }
+
+        //下位机活动时间
+        public int LowerDeviceActiveTime
+        {
+            get
+            {
+                return m_LowerDeviceActiveTime;
+            }
+            set
+            {
+                m_LowerDeviceActiveTime = value;
+                OnPropertyChanged("LowerDeviceActiveTime");
+            }
+        }
+
+        //下位机数据有效时间
+        public int LowerDeviceValidTime
+        {
+            get
+            {
+                return m_LowerDeviceValidTime;
+            }
+            set
+            {
+                m_LowerDeviceValidTime = value;
+                OnPropertyChanged("LowerDeviceValidTime");
+            }
+        }
+        #endregion
     }
 }

@@ -129,6 +129,24 @@ namespace LanraBex.Entity
         /// 分割线
         /// </summary>
         Divide,
+        // 设置处理类(LanraBex.Windows.Setting)使用的其他写法，与上面的成员同值
+        Int32 = Int,
+        INT32 = Int,
+        INT = Int,
+        FTI32 = Int,
+        Int32_T = Int,
+        Byte4 = Int,
+        UInt32 = UInt,
+        UINT32 = UInt,
+        UINT = UInt,
+        UInt32_T = UInt,
+        FTU32 = UInt,
+        DWORD = UInt,
+        Dword = UInt,
+        T_UINT4 = UInt,
+        Int16 = Short,
+        FTI16 = Short,
+        WORD = UShort,
     }
 
 }
