@@ -8,6 +8,9 @@ namespace LanraBex.Windows.Common
         LowRegister,
         HighRegister,
         LowBits,
-        HighBits
+        HighBits,
+        // 点位配置 IsReverse=false/true
+        None,
+        Revert
     }
 }

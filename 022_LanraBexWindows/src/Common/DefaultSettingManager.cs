@@ -336,7 +336,7 @@ namespace LanraBex.Windows.Common
                                 if (!isVerifyResult)
                                 {
                                     VerifyC2000PasswordDialog verifyPwdDialog = new VerifyC2000PasswordDialog(device.MAC);
-                                    verifyPwdDialog.ShowDialog((object obj, WelneTro.WindowsAPI.UiWindowStateChangedEventArgs args) =>
+                                    verifyPwdDialog.ShowDialog((object obj, UiWindowStateChangedEventArgs args) =>
                                     {
                                         if (verifyPwdDialog.DialogResult == DialogResult.OK)
                                         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LanraBex.Windows.Streamer;
 using LanraBex.Entity;
 using LanraBex.DeviceAPI;
 using LanraBex.Helper;

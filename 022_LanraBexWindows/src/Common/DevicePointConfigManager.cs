@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using KnDataAccess;
-using LanraBex.Windows.Device;
+using LanraBex.Entity;
 using System.Windows;
 using WelneTro;
 using System.IO;
@@ -192,7 +191,7 @@ namespace LanraBex.Windows.Common
                 }
                 catch (Exception ex)
                 {
-                    TestHelper.OutputMsg("加载DevicePointConfig.xml文件出错，原因：" + ex.Message, true);
+                    WelneTro.TestHelper.OutputMsg("加载DevicePointConfig.xml文件出错，原因：" + ex.Message, true);
                 }
             }
 

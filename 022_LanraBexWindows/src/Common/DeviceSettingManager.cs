@@ -542,7 +542,7 @@ namespace LanraBex.Windows.Common
                                 // and settings save happen in the callback.
                                 dialog.ShowDialog((sender1, args) =>
                                 {
-                                    if (dialog.DialogResult == WelneTro.WindowsAPI.Enumerate.UiDialogResult.Yes)
+                                    if (dialog.DialogResult == DialogResult.Yes)
                                     {
                                         setNameResult = SetC2000Name(obj.MAC, obj.IP, new StringBuilder(obj.Name));
                                         if (setNameResult != 0)

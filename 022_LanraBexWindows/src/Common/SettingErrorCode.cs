@@ -17,3 +17,17 @@ namespace LanraBex.Windows.Common
         NORMAL_FAILED = 10000
     }
 }
+
+namespace LanraBex.Windows
+{
+    public static class SettingErrorCodeExtensions
+    {
+        /// <summary>
+        /// 是否为具体的失败原因(除成功以外已定义的错误码)，此时可用Services.GetText取得说明
+        /// </summary>
+        public static bool IsFailed(this LanraBex.Windows.Common.SettingErrorCode code)
+        {
+            return code != LanraBex.Windows.Common.SettingErrorCode.SUCCESSED && System.Enum.IsDefined(typeof(LanraBex.Windows.Common.SettingErrorCode), code);
+        }
+    }
+}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using LanraBex.Entity;
 using System.Linq;
-using WelneTro.FlashControl;
 using WelneTro.Utility.MultiLanguage;
 
 namespace LanraBex.Windows.Setting
@@ -15,7 +14,7 @@ namespace LanraBex.Windows.Setting
     {
         public A1TMM1111HF6Handler()
         {
-            this.ModelId = (int)EnumModelId.A1TMM1111HF6;
+            this.ModelId = (uint)ModelTypeEnum.A1TMM1111HF6;
             // These are the expected byte lengths of this model's setting and status blocks.
             this.SettingDataLength = 560;
             this.StatusDataLength = 360;

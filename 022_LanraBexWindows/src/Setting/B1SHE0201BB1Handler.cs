@@ -265,7 +265,7 @@ namespace LanraBex.Windows.Setting
                 byteList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketCountPerCom].UseSocket)), FieldType.Int));
                 for (int j = 0; j < socketCountPerCom; j++)
                 {
-                    byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerName, FieldType.SString, false, 64));
+                    byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerName, FieldType.String, false, 64));
                     byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerPort, FieldType.Int));
                 }
 

@@ -258,7 +258,7 @@ namespace LanraBex.Windows.Setting
                 for (int j = 0; j < socketN; j++)
                 {
                     //对端IP
-                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketN + j].PeerName, FieldType.String, 64));
+                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketN + j].PeerName, FieldType.String, false, 64));
                     //对端端口
                     list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketN + j].PeerPort, FieldType.Int32));
                 }

@@ -309,7 +309,7 @@ namespace LanraBex.Windows.Setting
                 list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen].LocalPort, FieldType.INT));
                 for (int j = 0; j < perlen; j++)
                 {
-                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen + j].PeerName, FieldType.ASCII, false, 64));
+                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen + j].PeerName, FieldType.String, false, 64));
                     list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen + j].PeerPort, FieldType.INT));
                 }
                 // Writes the inverse of UseSocket, matching the read in SettingFromBytes.
@@ -391,7 +391,7 @@ namespace LanraBex.Windows.Setting
                 list.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * perlen].UseSocket)), FieldType.INT));
                 for (int j = 0; j < perlen; j++)
                 {
-                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen + j].PeerName, FieldType.ASCII, false, 64));
+                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen + j].PeerName, FieldType.String, false, 64));
                     list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * perlen + j].PeerPort, FieldType.INT));
                 }
 

@@ -6,7 +6,6 @@ using LanraBex.Windows.Common;
 using LanraBex.Entity;
 using LanraBex.DeviceAPI;
 using LanraBex.DataTest;
-using LanraBex.Windows.Setting.Common;
 using System.Threading;
 using WelneTro.Utility.MultiLanguage;
 

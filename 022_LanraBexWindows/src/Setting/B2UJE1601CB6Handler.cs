@@ -20,7 +20,7 @@ namespace LanraBex.Windows.Setting
         public B2UJE1601CB6Handler()
             : base()
         {
-            ModelId = (int)CurModel.B2UJE1601CB6;
+            ModelId = (uint)ModelTypeEnum.B2UJE1601CB6;
 
             SettingDataLength = 472;
             StatusDataLength = 132;
@@ -104,7 +104,7 @@ namespace LanraBex.Windows.Setting
                 // Only packLen bytes are consumed here, so the offset ends at a different place
                 // when the length is below 40; nothing is read after this field.
                 byte[] keepbytes = DeviceDataParse.ReadBytes(data, ref offset, packLen);
-                if (obj.NetWorkList[0].KeepPackType == (int)KeepliveType.KeeplivePack_HEX)
+                if (obj.NetWorkList[0].KeepPackType == (int)eKeeplivePackType.HEX)
                 {
                     // In hex mode the bytes are shown as space-separated pairs, for example 0x0A
                     // 0xFF becomes "0A FF".
@@ -201,7 +201,7 @@ namespace LanraBex.Windows.Setting
                     {
                         regLen = 0;
                     }
-                    if (com.RegisterType == (int)KeepliveType.KeeplivePack_HEX)
+                    if (com.RegisterType == (int)eKeeplivePackType.HEX)
                     {
                         com.RegisterData = BitConverter.ToString(bytes, 0, regLen).Replace("-", " ");
                     }

@@ -328,13 +328,13 @@ namespace LanraBex.Windows.Setting
             bytes.AddRange(DeviceDataParse.ObjectToBytes(com.Parity, FieldType.Byte4, true));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(com.Stopbit, FieldType.Byte4, true));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(com.FlowCtrl, FieldType.Byte4, true));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(com.IntervalTimeout, FieldType.Byte3, true));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(com.MaxFrameLength, FieldType.Byte3, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(com.IntervalTimeout, FieldType.UInt, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(com.MaxFrameLength, FieldType.UInt, true));
             // These four zero fields occupy the reserved region that ComParamFromBytes skips.
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.Byte3, true));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.Byte3, true));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.Byte3, true));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.Byte3, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(com.WorkMode, FieldType.Byte4, true));
 
             for (int i = 0; i < 6; i++)

@@ -189,7 +189,7 @@ namespace LanraBex.Windows.Setting
                 {
                     // Peer names occupy a fixed 64-character field, matching the 64-byte read, so
                     // longer names do not shift the following fields.
-                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen + j].PeerName, FieldType.Char, false, 64));
+                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen + j].PeerName, FieldType.String, false, 64));
                     list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen + j].PeerPort));
                 }
 

@@ -182,7 +182,7 @@ namespace LanraBex.Windows.Setting
                 settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].LocalPort, FieldType.INT32));
                 for (int j = 0; j < socketCountPerCom; j++)
                 {
-                    settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerName, FieldType.STR, false, 64));
+                    settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerName, FieldType.String, false, 64));
                     settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerPort, FieldType.INT32));
                 }
                 settingBytes.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketCountPerCom].UseSocket)), FieldType.INT32));
@@ -260,9 +260,9 @@ namespace LanraBex.Windows.Setting
         {
             var ParityList = new List<KeyValuePair<int, string>>()
                 {
-                    new KeyValuePair<int, string>((int)Parity.No,WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("Common.No")),
-                    new KeyValuePair<int, string>((int)Parity.Odd,WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("Common.OddCheck")),
-                    new KeyValuePair<int, string>((int)Parity.Even,WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("Common.EvenCheck")),
+                    new KeyValuePair<int, string>((int)ComParityEnum.None,WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("Common.No")),
+                    new KeyValuePair<int, string>((int)ComParityEnum.Odd,WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("Common.OddCheck")),
+                    new KeyValuePair<int, string>((int)ComParityEnum.Even,WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("Common.EvenCheck")),
                 };
             return ParityList;
         }
@@ -271,9 +271,9 @@ namespace LanraBex.Windows.Setting
         {
             var StopBitList = new List<KeyValuePair<int, string>>()
                 {
-                    new KeyValuePair<int, string>((int)StopBit.One, "1"),
-                    new KeyValuePair<int, string>((int)StopBit.OneAndOneHalf,"1.5"),
-                    new KeyValuePair<int, string>((int)StopBit.Two,"2")
+                    new KeyValuePair<int, string>((int)ComStopBitEnum.N1, "1"),
+                    new KeyValuePair<int, string>((int)ComStopBitEnum.N1_5,"1.5"),
+                    new KeyValuePair<int, string>((int)ComStopBitEnum.N2,"2")
                 };
             return StopBitList;
         }

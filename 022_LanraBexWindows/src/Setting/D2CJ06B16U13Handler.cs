@@ -240,12 +240,12 @@ namespace LanraBex.Windows.Setting
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.Parity, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.Stopbit, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.FlowCtrl, FieldType.T_UINT4));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.IntervalTimeout, FieldType.T_UINT8));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.MaxFrameLength, FieldType.T_UINT8));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.T_UINT8));//RS485Delay1
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.T_UINT8));//RS485Delay2
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.T_UINT8));//Reserved1
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.T_UINT8));//Reserved2
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.IntervalTimeout, FieldType.UInt));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.MaxFrameLength, FieldType.UInt));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//RS485Delay1
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//RS485Delay2
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//Reserved1
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//Reserved2
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.WorkMode, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.ComForwardingMode, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(cpara.RegisterSwitch), FieldType.T_UINT4));

@@ -1,7 +1,6 @@
 using LanraBex.Entity;
 using LanraBex.Message;
 using LanraBex.DeviceAPI;
-using LanraBex.Setting;
 using WelneTro.HelpManager;
 using LanraBex.Helper;
 

@@ -289,13 +289,13 @@ namespace LanraBex.Windows.Setting
             data.AddRange(DeviceDataParse.ObjectToBytes(com.Parity, FieldType.UINT32, true));
             data.AddRange(DeviceDataParse.ObjectToBytes(com.Stopbit, FieldType.UINT32, true));
             data.AddRange(DeviceDataParse.ObjectToBytes(com.FlowCtrl, FieldType.UINT32, true));
-            data.AddRange(DeviceDataParse.ObjectToBytes(com.IntervalTimeout, FieldType.USHORT32, true));
-            data.AddRange(DeviceDataParse.ObjectToBytes(com.MaxFrameLength, FieldType.USHORT32, true));
+            data.AddRange(DeviceDataParse.ObjectToBytes(com.IntervalTimeout, FieldType.UInt, true));
+            data.AddRange(DeviceDataParse.ObjectToBytes(com.MaxFrameLength, FieldType.UInt, true));
             // Four reserved zero words fill the 16 bytes that ComParamFromBytes skips.
-            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.USHORT32, true));//begintime
-            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.USHORT32, true));//endtime
-            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.USHORT32, true));
-            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.USHORT32, true));
+            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));//begintime
+            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));//endtime
+            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));
+            data.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt, true));
             data.AddRange(DeviceDataParse.ObjectToBytes(com.WorkMode, FieldType.UINT32, true));
 
             // 根据实际使用情况，socket相关参数为多个socket共用，每次只能一个socket工作

@@ -11,7 +11,6 @@ using LanraBex.DeviceAPI;
 using LanraBex.Helper;
 using LanraBex.Message;
 using LanraBex.Windows.Common;
-using LanraBex.Windows.Network;
 using WelneTro.HelpManager;
 
 
@@ -483,7 +482,7 @@ namespace LanraBex.Windows.Setting
 
                 for (int j = 0; j < SocketCountPerCOM; j++)
                 {
-                    data.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * SocketCountPerCOM + j].PeerName, FieldType.FTChar, false, 64, 1));
+                    data.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * SocketCountPerCOM + j].PeerName, FieldType.String, false, 64, 1));
                     data.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * SocketCountPerCOM + j].PeerPort, FieldType.FTI32, false, 0, 1));
                 }
 
@@ -619,7 +618,7 @@ namespace LanraBex.Windows.Setting
 
                 for (int j = 0; j < SocketCountPerCOM; j++)
                 {
-                    data.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * SocketCountPerCOM + j].PeerName, FieldType.FTChar, false, 64, 1));
+                    data.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * SocketCountPerCOM + j].PeerName, FieldType.String, false, 64, 1));
                     data.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * SocketCountPerCOM + j].PeerPort, FieldType.FTI32, false, 0, 1));
                 }
 
