@@ -93,7 +93,7 @@ namespace WelneTro.LoraDeviceManager
         /// <param name="register">寄存器地址</param>
         /// <param name="count">寄存器个数</param>
         /// <param name="callback">回调</param>
-        public void ReadRegister(int address, int funCode, int register, int count, Action<bool, byte[]> callback)
+        public virtual void ReadRegister(int address, int funCode, int register, int count, Action<bool, byte[]> callback)
         {
             Task.Factory.StartNew(() =>
             {
@@ -187,11 +187,19 @@ namespace WelneTro.LoraDeviceManager
                 }
             }
 
-            byte[] frame = dataList.GetRange(0, frameLength).ToArray();
+            return ParseReadReply(dataList.GetRange(0, frameLength).ToArray(), address, funCode);
+        }
+
+        /// <summary>
+        /// 校验一帧完整应答并取出数据部分, CRC错误、地址或功能码不符(含异常应答)返回null
+        /// </summary>
+        private static byte[] ParseReadReply(byte[] frame, int address, int funCode)
+        {
+            int frameLength = frame.Length;
             ushort crc = CalcCRC(frame, frameLength - 2);
             if (frame[frameLength - 2] != (byte)crc || frame[frameLength - 1] != (byte)(crc >> 8))
             {
-                TestHelper.OutputMsg(string.Format("串口{0}地址{1}应答CRC错误", Com, address), true);
+                TestHelper.OutputMsg(string.Format("地址{0}应答CRC错误", address), true);
                 return null;
             }
 
