@@ -10,6 +10,7 @@ using System.Security.Principal;
 using WelneTro.DumpHelper;
 using Newtonsoft.Json;
 using System.Xml.Linq;
+using SyvoRo.Uninstall;
 
 namespace SyvoRo.SetupV2
 {

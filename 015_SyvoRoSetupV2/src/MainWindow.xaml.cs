@@ -11,7 +11,7 @@ using Microsoft.Win32;
 using System.Xml.Linq;
 using System.Threading;
 using NetFwTypeLib;
-using NM.Setup.Windows;
+using SyvoRo.Uninstall;
 using WelneTro.DumpHelper;
 using WelneTro.Utility.MultiLanguage;
 using System.Runtime.InteropServices;
