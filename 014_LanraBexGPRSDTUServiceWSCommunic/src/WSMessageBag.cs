@@ -24,6 +24,11 @@ namespace LanraBex.GPRSDTUService.WSCommunication
 
         }
 
+        public WSMessageBag(uint messageID)
+            : this((int)messageID)
+        {
+        }
+
         public List<object> MessageData { get; set; }
 
         /// <summary>

@@ -13,6 +13,10 @@ namespace LanraBex.GPRSDTUService.WSCommunication
         DeviceNotFound = WSResultCodeHelper.ERROR_FIX | 4,
         SendFailed = WSResultCodeHelper.ERROR_FIX | 5,
         ParseFailed = WSResultCodeHelper.ERROR_FIX | 6,
+        Success = OK,
+        NotFoundDTUOnline = DeviceNotFound,
+        WriteDTUMessageError = SendFailed,
+        WriteDTUMappingError = WSResultCodeHelper.ERROR_FIX | 7,
     }
 
     public static class WSResultCodeHelper

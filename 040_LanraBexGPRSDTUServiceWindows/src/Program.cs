@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using LanraBex.GPRSDTUService.Processing;
+using WelneTro;
+
+namespace LanraBex.GPRSDTUService.Windows
+{
+    /// <summary>
+    /// GPRS DTU 服务的启动
+    /// </summary>
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            SettingInfo settingInfo = SettingManager.Single.GetSettingInfo();
+
+            //消息管理器先在主线程建好
+            var dtuDeviceManager = DTUDeviceManager.Single;
+            var dtuMessageManager = DTUMessageManager.Single;
+            var lanrabexMessageManager = LANRABEXMessageManager.Single;
+
+            //DTU设备连接
+            DTUProtocolHandler dtuHandler = new DTUProtocolHandler();
+            dtuHandler.ClientManager.StartListen(settingInfo.ListenIP, settingInfo.DTUPort);
+
+            //GPRS DTU 工具连接
+            WSProtocolHandler wsHandler = new WSProtocolHandler();
+            wsHandler.ClientManager.StartListen(settingInfo.ListenIP, settingInfo.WSPort);
+
+            //每个映射端口一个虚拟串口监听
+            foreach (int port in DTUMappingConfig.Single.GetMappingConfig().Values)
+            {
+                if (port > 0)
+                {
+                    new LANRABEXProtocolHandler().ClientManager.StartListen(settingInfo.ListenIP, port);
+                }
+            }
+
+            //Http升级服务
+            DeviceUpgradeHelper.Single.Start(settingInfo.UpgradePort);
+
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
