@@ -45,7 +45,7 @@ namespace LanraBex.GPRSDTUService.Processing
 			if (e!= null && e.MessageBag!=null)
 			{
 				
-				switch (e.MessageBag.MessageBagHead.MsgID)
+				switch ((uint)e.MessageBag.MessageBagHead.MsgID)
 				{
 					case (uint)WS_MSG_ID.DTU_DATA_REQ:
                         {
