@@ -2,7 +2,6 @@ using LanraBex.GPRSDTUService.TorriTia;
 using LanraBex.GPRSDTUService.DTUCommunication;
 using WelneTro.BaseService;
 using System.Net.Sockets;
-using WelneTro.ClassService;
 using LanraBex.GPRSDTUService.WSCommunication;
 using WelneTro.Communication;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using WelneTro.DataSerialization;
+using WelneTro;
 
 namespace LanraBex.GPRSDTUService.DTUCommunication
 {
