@@ -1,7 +1,7 @@
 using System;
-using System.Threading;
+using System.Drawing;
+using WelneTro.BaseService;
 using LanraBex.GPRSDTUService.Processing;
-using WelneTro;
 
 namespace LanraBex.GPRSDTUService.Windows
 {
@@ -40,7 +40,8 @@ namespace LanraBex.GPRSDTUService.Windows
             //Http升级服务
             DeviceUpgradeHelper.Single.Start(settingInfo.UpgradePort);
 
-            Thread.Sleep(Timeout.Infinite);
+            //托盘程序，直到退出
+            BaseServiceApp.SingleInstance.Run(SystemIcons.Application, "GPRS DTU 服务", new WelneTro.BaseService.ContextMenu());
         }
     }
 }
