@@ -73,8 +73,8 @@ namespace LanraBex.GPRSDTUService.Processing
                     var settingInfo = SettingManager.Single.GetSettingInfo();
                     //组合文件路径
                     string fileFullName = System.IO.Path.Combine(settingInfo.UpgradeFilePath, sFilename);
-                    // Files outside the upgrade folder are refused. When the file is refused or
-                    // missing, this branch never closes the response.
+                    // Files outside the upgrade folder are refused. A refused or missing file gets
+                    // an empty reply.
                     if (IsInUpgradeFolder(settingInfo.UpgradeFilePath, fileFullName) && File.Exists(fileFullName))
                     {
                         HttpFileVerify httpFileVerify = new HttpFileVerify();
@@ -99,6 +99,10 @@ namespace LanraBex.GPRSDTUService.Processing
                         catch
                         {
                         }
+                    }
+                    else
+                    {
+                        httpcontext.Response.OutputStream.Close();
                     }
                 }
                 else if(filename.Contains(".bin"))//升级服务获取文件
