@@ -5,10 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using LanraBex.Message;
-using LanraBex.Message.Command;
-using LanraBex.Message.WaveMessage;
 using SocketLib;
-using Helper;
 using WelneTro.Utility.MultiLanguage;
 
 namespace LanraBex.DataTest
@@ -111,9 +108,7 @@ namespace LanraBex.DataTest
                 if (_CurrentDOControl != null)
                 {
                     string _fileName = "unknown.png";
-                    // DOValue already holds the display state, because Button_Click stores
-                    // ValueConvert of the device value. Converting it again here inverts it a
-                    // second time when m_IsRebel is set.
+                    // DOValue holds the device value; it is converted here to the display state.
                     switch (ValueConvert(_CurrentDOControl.DOValue, _CurrentDOControl.m_IsRebel))
                     {
                         case 0:
@@ -169,7 +164,7 @@ namespace LanraBex.DataTest
                 // After a successful write the value is read back from the device rather than
                 // assumed, so the image shows the real switch state.
                 int _value = SocketAPI.GetSwitchValue(m_CurrentConntedId, PortNum);
-                this.DOValue = ValueConvert(_value,m_IsRebel);
+                this.DOValue = _value;
             }
             else
             {

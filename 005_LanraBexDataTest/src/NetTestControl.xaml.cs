@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using WelneTro.Utility.MultiLanguage;
+using SocketLib;
 using LanraBex.Helper;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
