@@ -15,6 +15,7 @@ using System.Windows.Automation.Peers;
 using System.Windows.Shapes;
 using System.Linq;
 using WelneTro.Utility.MultiLanguage;
+using WelneTro;
 
 
 namespace Tool.Framework

@@ -13,6 +13,8 @@ using LanraBex.Windows;
 using System.Xml;
 using WelneTro.Utility.MultiLanguage;
 using System.Windows.Interop;
+using WelneTro;
+using RECT = WelneTro.WindowsAPI.RECT;
 
 namespace Tool.Framework
 {
@@ -138,6 +140,11 @@ namespace Tool.Framework
             if (toolBtn != null)
             {
                 toolBtn.Click += OnToolSysBtnClick;
+            }
+            Button settingBtn = this.Template.FindName("SettingBtn", this) as Button;
+            if (settingBtn != null)
+            {
+                settingBtn.Click += OnSettingBtnClick;
             }
         }
 
@@ -471,11 +478,28 @@ namespace Tool.Framework
         /// </summary>
         public event RoutedEventHandler ToolSysBtnClick;
 
+        /// <summary>
+        /// 设置按钮（模板中的SettingBtn）点击
+        /// </summary>
+        public event EventHandler<EventArgs> SettingClick;
+
+        private void OnSettingBtnClick(object sender, RoutedEventArgs e)
+        {
+            if (SettingClick != null)
+            {
+                SettingClick(this, EventArgs.Empty);
+            }
+        }
+
         private void OnToolSysBtnClick(object sender, RoutedEventArgs e)
         {
             try
             {
                 Button toolBtn = sender as Button;
+                if (ToolSysBtnClick != null)
+                {
+                    ToolSysBtnClick(sender, e);
+                }
                 if (toolBtn != null)
                 {
                     // A new menu is built on each click so it lists only the languages other than

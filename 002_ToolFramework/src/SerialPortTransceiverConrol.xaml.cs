@@ -12,6 +12,8 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Collections.ObjectModel;
 using WelneTro.Utility.MultiLanguage;
+using WelneTro;
+using LanraBex.Windows.Controls.Editor;
 
 namespace Tool.Framework
 {

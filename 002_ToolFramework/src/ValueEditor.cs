@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using System.Windows.Threading;
 using WelneTro.Utility.MultiLanguage;
+using LanraBex.Windows.Controls.Editor;
 
 
 namespace Tool.Framework

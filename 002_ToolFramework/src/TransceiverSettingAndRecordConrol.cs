@@ -1,0 +1,19 @@
+namespace Tool.Framework
+{
+    /// <summary>
+    /// 网络收发界面：与串口收发界面相同的设置、发送、记录区（多语言键即为本类名），
+    /// 另外带着同一窗口的串口调试界面
+    /// </summary>
+    public class TransceiverSettingAndRecordConrol : SerialPortTransceiverConrol
+    {
+        public TransceiverSettingAndRecordConrol(FrameworkWindow mainWindow)
+            : base(mainWindow)
+        {
+        }
+
+        /// <summary>
+        /// 同一窗口里的串口调试界面
+        /// </summary>
+        public SerialPortTransceiverConrol SerialPortDebugCtrl { get; set; }
+    }
+}
