@@ -801,6 +801,7 @@ namespace SyvoRo.NetAssistant
                     string target = string.Format("{0}:{1}", ip, port);
                     if (m_UDPManager.SendData(data, ip, port, out error))
                     {
+                        isSend = true;
                         m_Container.Send(data, string.Format(""));
                     }
                     else
@@ -858,6 +859,7 @@ namespace SyvoRo.NetAssistant
                     }
                     if (succeed.Length > 0)
                     {
+                        isSend = true;
                         m_Container.Send(data, succeed.ToString());
                     }
                     if (failList.Count > 0)
