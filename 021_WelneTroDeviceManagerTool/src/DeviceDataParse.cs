@@ -900,7 +900,7 @@ namespace WelneTro.DeviceManagerTool
         /// <param name="len"></param>
         /// <param name="ratio"></param>
         /// <returns></returns>
-        public static byte[] ObjectToBytes(object objectValue, FieldType devicePointType, bool isReverse, int len=0, double ratio = 1)
+        public static byte[] ObjectToBytes(object objectValue, FieldType devicePointType, bool isReverse = false, int len=0, double ratio = 1)
         {
             List<byte> bList = new List<byte>();
             try
@@ -1260,6 +1260,19 @@ namespace WelneTro.DeviceManagerTool
             }
 
             return bList.ToArray();
+        }
+
+        /// <summary>
+        /// 按值本身的类型转换字节数据（小端）：uint/int 写 4 字节，ushort/short 写 2 字节，byte 写 1 字节
+        /// </summary>
+        public static byte[] ObjectToBytes(object objectValue)
+        {
+            if (objectValue is uint) return ObjectToBytes(objectValue, FieldType.UInt);
+            if (objectValue is int) return ObjectToBytes(objectValue, FieldType.Int);
+            if (objectValue is ushort) return ObjectToBytes(objectValue, FieldType.UShort);
+            if (objectValue is short) return ObjectToBytes(objectValue, FieldType.Short);
+            if (objectValue is byte) return ObjectToBytes(objectValue, FieldType.Byte);
+            throw new ArgumentException("ObjectToBytes: unsupported type " + (objectValue == null ? "null" : objectValue.GetType().FullName));
         }
 
         /// <summary>

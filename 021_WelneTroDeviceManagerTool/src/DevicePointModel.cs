@@ -584,6 +584,14 @@ namespace WelneTro.DeviceManagerTool
         LowRegister = 0x00,        //低地址寄存器
         HighRegister = 0x01,       //高地址寄存器
         LowBits = 0x02,            //低BIT
-        HighBits = 0x03            //高BIT
+        HighBits = 0x03,           //高BIT
+
+        //调用方使用的其它转换方式
+        NoConver = LowRegister,    //不转换（按C#底层小端解析）
+        LowHigh = 0x04,            //每个寄存器内高低字节互换，如 AA BB CC DD -> BB AA DD CC
+        HighLow = 0x05,            //整个数值倒序，如 AA BB CC DD -> DD CC BB AA
+        ReverseSequence = 0x06,    //按位取值时每个寄存器内字节互换
+        Big = 0x07,                //大端
+        NetworkByteOrder = 0x08    //网络字节序
     }
 }

@@ -42,6 +42,14 @@ namespace WelneTro.DeviceManagerTool
         /// The explicit codes 0x00 to 0x12 give these values; renumbering changes what any stored
         /// or exchanged codes mean.
         /// </summary>
-        Divide = 0x12           //除法
+        Divide = 0x12,          //除法
+
+        //调用方使用的其它写法（同一类型的别名）
+        UInt16 = UShort, Ushort = UShort, USHORT = UShort, UINT16 = UShort, _16Bit = UShort,
+        Int16 = Short,
+        UInt32 = UInt, UINT32 = UInt, UINT = UInt, DWord = UInt, UnsignedInt = UInt, _32Bit = UInt,
+        Int32 = Int, int32 = Int, INT = Int, SINT32 = Int, _32BitSigned = Int,
+        Real = Float,
+        BOOL = Bool
     }
 }

@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
 using System.Text;
-using LanraBex.DeviceAPI.TransportLayer;
-using LanraBex.Entity.DeviceInterface;
-using WelneTro.DataProvider;
 using WelneTro.DataSerialization;
-using WelneTro.Device;
-using WelneTro.DeviceManagerTool.DeviceDataFormat;
-using LanraBex.DeviceAPI.CommandApi;
 using WelneTro.Utility;
-using WelneTro.DumpHelper;
-using DeviceConfigLib;
 
 namespace WelneTro.DeviceManagerTool
 {

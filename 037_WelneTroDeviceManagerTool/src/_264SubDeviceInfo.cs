@@ -1,4 +1,3 @@
-using DeviceConfigLib;
 using System;
 using LanraBex.Entity;
 using WelneTro.Utility.MultiLanguage;

@@ -1,4 +1,3 @@
-using DeviceConfigLib;
 using System.Collections.Generic;
 using System.Linq;
 using LanraBex.Entity;

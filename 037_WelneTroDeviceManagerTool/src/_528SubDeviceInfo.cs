@@ -1,5 +1,4 @@
 using WelneTro.Utility.MultiLanguage;
-using Tool.Framework.Public;
 using Tool.Framework;
 
 namespace WelneTro.DeviceManagerTool

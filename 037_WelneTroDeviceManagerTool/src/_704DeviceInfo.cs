@@ -1,4 +1,3 @@
-using DeviceConfigLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

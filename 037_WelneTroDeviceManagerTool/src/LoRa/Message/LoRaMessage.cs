@@ -110,8 +110,8 @@ namespace WelneTro.DeviceManagerTool.LoRa.Message
 			// The CRC has to be computed after the body is written, because it covers every byte
 			// written so far.
 			MemoryStream ms = new MemoryStream();
-			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( Head, FieldType.UInt16, true ) );
-			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( Id, FieldType.UInt32, true ) );
+			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( Head, FieldType.UInt16, true ) );
+			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( Id, FieldType.UInt32, true ) );
 			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, ( byte )Command );
 
 			byte[] bodyBytes = BodyToBytes();
@@ -125,7 +125,7 @@ namespace WelneTro.DeviceManagerTool.LoRa.Message
 			ushort crcValue = CheckCodeAlgorithmHelper.CRC16AC( crcData );
 			// The CRC is serialized with the byte-order flag set to false, the opposite of the
 			// header fields.
-			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( crcValue,FieldType.UInt16, false ) );
+			WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( crcValue,FieldType.UInt16, false ) );
 			return ms.ToArray();
 		}
 		/// <summary>
@@ -138,13 +138,13 @@ namespace WelneTro.DeviceManagerTool.LoRa.Message
 			if( data.Length >= 10 )
 			{
 				int index = 0;
-				ushort head = WelneTro.DataSerialization.DeviceDataParse.ReadUInt16( data, ref index );
+				ushort head = DeviceDataParse.ReadUInt16( data, ref index );
 				if( head != LoRaMessage.Head )
 				{
 					return false;
 				}
-				uint id = WelneTro.DataSerialization.DeviceDataParse.ReadUInt32( data, ref index );
-				byte cmd = WelneTro.DataSerialization.DeviceDataParse.ReadByte( data,ref index);
+				uint id = DeviceDataParse.ReadUInt32( data, ref index );
+				byte cmd = DeviceDataParse.ReadByte( data,ref index);
                 // The fixed length is the 7 header bytes plus any length field plus the 2 CRC
                 // bytes. For example, a one-byte length gives 7 + 1 + 2 = 10.
                 ushort bodyLength = 0;
@@ -161,12 +161,12 @@ namespace WelneTro.DeviceManagerTool.LoRa.Message
                     }
                     else
                     {
-                        bodyLength = WelneTro.DataSerialization.DeviceDataParse.ReadUInt16(data, ref index);
+                        bodyLength = DeviceDataParse.ReadUInt16(data, ref index);
                     }
                 }
                 else if (cmd <= 0x05)
                 {
-                    bodyLength = WelneTro.DataSerialization.DeviceDataParse.ReadByte(data, ref index);
+                    bodyLength = DeviceDataParse.ReadByte(data, ref index);
                     messageFixedLength = 10;
                 }
                 else

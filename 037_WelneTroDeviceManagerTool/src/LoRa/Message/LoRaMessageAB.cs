@@ -17,8 +17,8 @@ namespace WelneTro.DeviceManagerTool.LoRa.Message
 				int start = ( int )MessageData[ 0 ];
 				int count = ( int )MessageData[ 1 ];
 				MemoryStream ms = new MemoryStream();
-				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( ( UInt16 )start, FieldType.UInt16, true ) );
-				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( ( UInt16 )count, FieldType.UInt16, true ) );
+				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( ( UInt16 )start, FieldType.UInt16, true ) );
+				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( ( UInt16 )count, FieldType.UInt16, true ) );
 				return ms.ToArray();
 			}
 			return null;

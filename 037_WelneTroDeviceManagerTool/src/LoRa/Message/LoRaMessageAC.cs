@@ -21,9 +21,9 @@ namespace WelneTro.DeviceManagerTool.LoRa.Message
 				MemoryStream ms = new MemoryStream();
 				// The length prefix counts the 2-byte type and the 2-byte address plus the server
 				// bytes. For example, 6 server bytes give 10.
-				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( ( UInt16 ) ( 4 + deviceServer.Length ), FieldType.UInt16, true ) );
-                WelneTro.DataSerialization.BaseParseUtility.WriteObject(ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes(type, FieldType.UInt16, true));
-				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, WelneTro.DataSerialization.DeviceDataParse.ObjectToBytes( ( UInt16 )loraAddr, FieldType.UInt16, true ) );
+				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( ( UInt16 ) ( 4 + deviceServer.Length ), FieldType.UInt16, true ) );
+                WelneTro.DataSerialization.BaseParseUtility.WriteObject(ms, DeviceDataParse.ObjectToBytes(type, FieldType.UInt16, true));
+				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, DeviceDataParse.ObjectToBytes( ( UInt16 )loraAddr, FieldType.UInt16, true ) );
 				WelneTro.DataSerialization.BaseParseUtility.WriteObject( ms, deviceServer );
 				return ms.ToArray();
 			}

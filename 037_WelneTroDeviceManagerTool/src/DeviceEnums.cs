@@ -1,0 +1,40 @@
+namespace WelneTro.DeviceManagerTool
+{
+    /// <summary>
+    /// Modbus 功能码（SyncModbusCmd 的 nModbusFunCode）
+    /// </summary>
+    public enum ModbusFunCode
+    {
+        ReadHoldingRegisters = 0x03,   //读保持寄存器
+    }
+
+    /// <summary>
+    /// 动态库（KonNaDAPI）命令返回码：0 表示成功，错误码见 LanraBex.DeviceAPI.CmdResultCode
+    /// </summary>
+    public enum KonNaDAPIError
+    {
+        KND_SUCCESS = 0,
+    }
+
+    /// <summary>
+    /// 设备型号ID
+    /// </summary>
+    public enum Model
+    {
+        LoraWuXian = 13091,            //LORA无线转换器（主界面的 LoRa 面板）
+    }
+
+    /// <summary>
+    /// 设备点显示格式（DevicePointModel.DevicePointDisplayFormat）：1=IP 2=机型 3=版本号 5=恢复参数配置，
+    /// 其它为查表或原样显示
+    /// </summary>
+    public enum DataFormat
+    {
+        Normal = 0,
+        IP = 1,
+        Model = 2,
+        Version = 3,
+        FloatIEEE754_LW = 4,           //IEEE754浮点，低字在前（占两个地址，不与同址点重复编组）
+        Restore = 5,
+    }
+}
