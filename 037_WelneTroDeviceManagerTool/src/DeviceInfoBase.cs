@@ -16,6 +16,14 @@ namespace WelneTro.DeviceManagerTool
 
         public abstract void SetBytes(byte[] data, int offset);
 
+        /// <summary>
+        /// 从数据开头解析
+        /// </summary>
+        public void SetBytes(byte[] data)
+        {
+            SetBytes(data, 0);
+        }
+
 
         public abstract byte[] GetBytes();
 
