@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using LanraBex.Message;
+using LanraBex.MessageID;
 using LanraBex.Windows.Dialog;
 using LanraBex.Helper;
 using WelneTro.Utility.MultiLanguage;
@@ -144,7 +145,7 @@ namespace LanraBex.Windows.Common
         {
             if (communication != null)
             {
-                LanraBexMessageBag msgbag = new LanraBexMessageBag((int)ESendCMD.S_CMD_GET_CONFIG_FILE);
+                LanraBexMessageBag msgbag = new LanraBexMessageBag(LanraBexMsgID.GetServerAllConfigFile);
 
                 communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg)
                 {
@@ -172,7 +173,7 @@ namespace LanraBex.Windows.Common
         {
             if (communication != null && fileNameList.Count > 0)
             {
-                LanraBexMessageBag msgbag = new LanraBexMessageBag((int)ESendCMD.S_CMD_GET_BACK_CONFIG_FILE);
+                LanraBexMessageBag msgbag = new LanraBexMessageBag(LanraBexMsgID.DownloadConfigFile);
                 msgbag.MessageData.Add(fileNameList[0]);
 
                 communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg)

@@ -1,5 +1,6 @@
 using System;
 using LanraBex.Message;
+using LanraBex.MessageID;
 using LanraBex.Helper;
 using LanraBex.Windows.Dialog;
 
@@ -30,7 +31,7 @@ namespace LanraBex.Windows.Common
         {
             if (communication != null)
             {
-                LanraBexMessageBag msgbag = new LanraBexMessageBag((int)ESendCMD.S_CMD_START_FORWARD);
+                LanraBexMessageBag msgbag = new LanraBexMessageBag(LanraBexMsgID.StartOrStopSerialPortDataForward);
                 msgbag.MessageData.Add(status);
 
                 communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg)
@@ -52,7 +53,7 @@ namespace LanraBex.Windows.Common
         {
             if (communication != null && communication.ServerInfo != null)
             {
-                LanraBexMessageBag msgbag = new LanraBexMessageBag((int)ESendCMD.S_CMD_GET_FORWARD_STATUS);
+                LanraBexMessageBag msgbag = new LanraBexMessageBag(LanraBexMsgID.GetDataForwardStatus);
 
                 communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndBag, LanraBexMessageBag sndBag)
                 {
