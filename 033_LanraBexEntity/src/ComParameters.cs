@@ -69,11 +69,12 @@ namespace LanraBex.Entity
         int m_ComForwardingMode;
         bool m_ShowComForwardingModeByStatus;
         /// <summary>
-        /// Visibility members can be bound straight to a control's Visibility. Both start
+        /// Visibility members can be bound straight to a control's Visibility (the fields keep the
+        /// value as int, so the class loads where WPF is absent). Both start
         /// Collapsed, so the data-cache box and the timeout fields stay hidden until code sets them
         /// to Visible.
         /// </summary>
-        Visibility m_DataCacheVisibility = Visibility.Collapsed;
+        int m_DataCacheVisibility = (int)Visibility.Collapsed;
         bool m_DataCache;
         uint m_ComFrameStartLen;
         uint m_ComFrameStartByteOrder;
@@ -88,7 +89,7 @@ namespace LanraBex.Entity
         int m_RegisterType;
         int m_RegisterLength;
         string m_RegisterData = "";
-        Visibility m_ExtParamVisible = Visibility.Collapsed;
+        int m_ExtParamVisible = (int)Visibility.Collapsed;
         int m_HeadTimeOut;
         int m_AliveTime;
         int m_CacheValidTime;
@@ -516,11 +517,11 @@ namespace LanraBex.Entity
         {
             get
             {
-                return m_DataCacheVisibility;
+                return (Visibility)m_DataCacheVisibility;
             }
             set
             {
-                m_DataCacheVisibility = value;
+                m_DataCacheVisibility = (int)value;
                 OnPropertyChanged("DataCacheVisibility");
             }
         }
@@ -675,11 +676,11 @@ namespace LanraBex.Entity
         {
             get
             {
-                return m_ExtParamVisible;
+                return (Visibility)m_ExtParamVisible;
             }
             set
             {
-                m_ExtParamVisible = value;
+                m_ExtParamVisible = (int)value;
                 OnPropertyChanged("ExtParamVisible");
             }
         }

@@ -732,7 +732,7 @@ namespace LanraBex.Entity
         private bool m_CanSetSTAIP;                    //是否可以设置STA IP
         private bool m_CanSetDDNS;                    //是否可以设置DDNS
         private bool m_CanSetRouteTable;                    //是否可以设置路由表
-        private Visibility m_LowerDeviceCacheVisibility;                    //下位机缓存设置是否显示
+        private int m_LowerDeviceCacheVisibility;                    //下位机缓存设置是否显示(Visibility的值，字段不用WPF类型)
         private bool m_LowerDeviceCache;                    //下位机数据缓存
         private int m_LowerDeviceActiveTime;                    //下位机活动时间
         private int m_LowerDeviceValidTime;                    //下位机数据有效时间
@@ -826,11 +826,11 @@ namespace LanraBex.Entity
         {
             get
             {
-                return m_LowerDeviceCacheVisibility;
+                return (Visibility)m_LowerDeviceCacheVisibility;
             }
             set
             {
-                m_LowerDeviceCacheVisibility = value;
+                m_LowerDeviceCacheVisibility = (int)value;
                 OnPropertyChanged("LowerDeviceCacheVisibility");
             }
         }
