@@ -327,7 +327,7 @@ namespace LanraBex.Windows.Common
             try
             {
                 this.m_ModelConfigList = new Dictionary<int, DeviceModelConfigInfo>();
-                string file = AppDomain.CurrentDomain.BaseDirectory + "Config\\DeviceConfig.xml";
+                string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\DeviceConfig.xml");
                 if (File.Exists(file))
                 {
                     XElement content = XElement.Load(file);

@@ -223,7 +223,7 @@ namespace LanraBex.Windows.Common
         private FieldType GetFieldType(string fieldTypeString)
         {
             FieldType result = FieldType.Int;
-            Enum.TryParse<FieldType>(fieldTypeString, true, out result);
+            if (!Enum.TryParse<FieldType>(fieldTypeString, true, out result)) { result = FieldType.Int; }
             return result;
         }
 
