@@ -145,7 +145,7 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
             if (data != null && data.Length > 16)
             {
                 var head = DTUMessageHead.ParseHead(data);
-                if (data.Length >= 16 + head.BodyLength + 2)
+                if (head != null && data.Length >= 16 + head.BodyLength + 2)
                 {
                     // The body length comes from the array size, not from head.BodyLength, so
                     // trailing bytes beyond one frame end up in the body. With 16 + 5 + 2 = 23
@@ -165,7 +165,7 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
                 }
             }
 
-            // Null means the data was too short for the length the head declared.
+            // Null means the data has no valid head or is too short for the length the head declared.
             return bag;
         }
     }
