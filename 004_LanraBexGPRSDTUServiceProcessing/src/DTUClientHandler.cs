@@ -39,10 +39,20 @@ namespace LanraBex.GPRSDTUService.Processing
         {
             if (tcpClient != null)
             {
+                TestHelper.OutputMsg(string.Format("DTU设备打开连接，IP：{0} 端口：{1}", tcpClient.IPAddress, tcpClient.Port),true);
+            }
+        }
+
+        /// <summary>
+        /// 基类在开始接收数据前调用，事件在此订阅，连接后马上发来的注册包也能收到
+        /// </summary>
+        protected override void RegisterMessageBagHandler()
+        {
+            DTUTcpClient tcpClient = this.Communicator as DTUTcpClient;
+            if (tcpClient != null)
+            {
                 tcpClient.Closed += new EventHandler<EventArgs>(tcpClient_Closed);
                 tcpClient.MessageBagReceived += new EventHandler<MessageBagEventArgs<DTUMessageHead, DTUMessageBag>>(tcpClient_MessageBagReceived);
-
-                TestHelper.OutputMsg(string.Format("DTU设备打开连接，IP：{0} 端口：{1}", tcpClient.IPAddress, tcpClient.Port),true);
             }
         }
 

@@ -15,8 +15,14 @@ namespace LanraBex.GPRSDTUService.Processing
 		public WSClientHandler(WSTcpClient tcpClient)
 			: base(tcpClient)
 		{
+		}
 
-
+		/// <summary>
+		/// 基类在开始接收数据前调用，事件在此订阅，连接后马上发来的请求也能收到
+		/// </summary>
+		protected override void RegisterMessageBagHandler()
+		{
+			WSTcpClient tcpClient = this.Communicator as WSTcpClient;
 			if (tcpClient != null)
 			{
 				tcpClient.Closed += new EventHandler<EventArgs>(tcpClient_Closed);
