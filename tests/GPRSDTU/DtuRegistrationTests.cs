@@ -39,6 +39,20 @@ namespace Tests.GPRSDTU
         }
 
         [Fact]
+        public void RegistrationSentRightAfterConnecting_IsAnswered()
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                ulong serial = 0x2008151433019000UL + (ulong)i;
+                using (FakeDtu dtu = new FakeDtu())
+                {
+                    DTUMessageBag ff04 = dtu.Register(serial);
+                    Assert.True(ff04 != null, "registration " + i + " was not answered");
+                }
+            }
+        }
+
+        [Fact]
         public void SecondRegistrationOfASerial_ClosesTheFirstConnection_AndKeepsTheSecond()
         {
             const ulong serial = 0x2008151433010002;

@@ -22,9 +22,12 @@ namespace Tests.GPRSDTU
     public class GprsDtuService : IDisposable
     {
         public const string IP = "127.0.0.1";
-        public const int DtuPort = 44000;
-        public const int WsPort = 44001;
-        public const int HttpPort = 44002;
+        // a block of ports in 44000-44099 that no other run of these tests holds: DTU, WS, upgrade HTTP, two virtual COM
+        public static int DtuPort { get; private set; }
+        public static int WsPort { get { return DtuPort + 1; } }
+        public static int HttpPort { get { return DtuPort + 2; } }
+        public static int VcomPort1 { get { return DtuPort + 3; } }
+        public static int VcomPort2 { get { return DtuPort + 4; } }
 
         public DTUProtocolHandler Dtu { get; private set; }
         public WSProtocolHandler Ws { get; private set; }
@@ -45,10 +48,34 @@ namespace Tests.GPRSDTU
             var lanrabexManager = LANRABEXMessageManager.Single;
 
             Dtu = new DTUProtocolHandler();
-            Assert.True(Dtu.ClientManager.StartListen(IP, DtuPort));
             Ws = new WSProtocolHandler();
-            Assert.True(Ws.ClientManager.StartListen(IP, WsPort));
+            for (DtuPort = 44000; DtuPort < 44100; DtuPort += 10)
+            {
+                if (PortsFree() && Dtu.ClientManager.StartListen(IP, DtuPort) && Ws.ClientManager.StartListen(IP, WsPort))
+                {
+                    break;
+                }
+            }
+            Assert.True(DtuPort < 44100);
             DeviceUpgradeHelper.Single.Start(HttpPort);
+        }
+
+        private static bool PortsFree()
+        {
+            try
+            {
+                foreach (int port in new[] { DtuPort, WsPort, HttpPort, VcomPort1, VcomPort2 })
+                {
+                    TcpListener listener = new TcpListener(System.Net.IPAddress.Any, port);
+                    listener.Start();
+                    listener.Stop();
+                }
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
@@ -66,10 +93,10 @@ namespace Tests.GPRSDTU
         private readonly TcpClient m_client;
         private readonly NetworkStream m_stream;
 
-        public FakeDtu(int port = GprsDtuService.DtuPort)
+        public FakeDtu()
         {
             m_client = new TcpClient();
-            m_client.Connect(GprsDtuService.IP, port);
+            m_client.Connect(GprsDtuService.IP, GprsDtuService.DtuPort);
             m_stream = m_client.GetStream();
         }
 

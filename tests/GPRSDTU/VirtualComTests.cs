@@ -34,7 +34,7 @@ namespace Tests.GPRSDTU
         public void VirtualComClientOnAMappedPort_ExchangesBytesWithItsDtu()
         {
             const ulong serial = 0x2008151433010030;
-            const int port = 44030;
+            int port = GprsDtuService.VcomPort1;
             Assert.True(DTUMappingConfig.Single.Save(new Dictionary<ulong, int> { { serial, port } }));
             LANRABEXProtocolHandler vcom = new LANRABEXProtocolHandler();
             Assert.True(vcom.ClientManager.StartListen(GprsDtuService.IP, port));
@@ -74,7 +74,7 @@ namespace Tests.GPRSDTU
         public void VirtualComClient_IsClosedWhenItsDtuIsOffline()
         {
             const ulong serial = 0x2008151433010031;
-            const int port = 44031;
+            int port = GprsDtuService.VcomPort2;
             Assert.True(DTUMappingConfig.Single.Save(new Dictionary<ulong, int> { { serial, port } }));
             LANRABEXProtocolHandler vcom = new LANRABEXProtocolHandler();
             Assert.True(vcom.ClientManager.StartListen(GprsDtuService.IP, port));

@@ -39,22 +39,22 @@ namespace Tests.GPRSDTU
         {
             using (FakeTool tool = new FakeTool())
             {
-                Dictionary<ulong, int> mapping = new Dictionary<ulong, int> { { 0x2008151433010021, 44021 }, { 0x2008151433010022, 44022 } };
+                Dictionary<ulong, int> mapping = new Dictionary<ulong, int> { { 0x2008151433010021, 44121 }, { 0x2008151433010022, 44122 } };
                 WSMessageBag setResponse = tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, mapping);
                 Assert.NotNull(setResponse);
                 Assert.True(setResponse.MessageBagHead.IsSucceeded);
 
                 // the same port given to another serial moves to it
-                setResponse = tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, new Dictionary<ulong, int> { { 0x2008151433010023, 44022 } });
+                setResponse = tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, new Dictionary<ulong, int> { { 0x2008151433010023, 44122 } });
                 Assert.True(setResponse.MessageBagHead.IsSucceeded);
 
                 WSMessageBag response = tool.Request((int)WS_MSG_ID.DTU_MAPPING_REQ);
                 Assert.True(response.MessageBagHead.IsSucceeded);
                 Dictionary<ulong, int> read = (Dictionary<ulong, int>)response.MessageData[0];
-                Assert.Equal(44021, read[0x2008151433010021]);
-                Assert.Equal(44022, read[0x2008151433010023]);
+                Assert.Equal(44121, read[0x2008151433010021]);
+                Assert.Equal(44122, read[0x2008151433010023]);
                 Assert.False(read.ContainsKey(0x2008151433010022));
-                Assert.Contains("SerialNumber=\"" + 0x2008151433010023 + "\" Port=\"44022\"",
+                Assert.Contains("SerialNumber=\"" + 0x2008151433010023 + "\" Port=\"44122\"",
                     File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "DTUMappingConfig.xml")));
             }
         }
@@ -121,6 +121,22 @@ namespace Tests.GPRSDTU
                 Assert.NotNull(response);
                 Assert.Equal(WSResultCode.NotFoundDTUOnline, response.MessageBagHead.ResultCode);
                 Assert.False(response.MessageBagHead.IsSucceeded);
+            }
+        }
+
+        [Fact]
+        public void Tool_CommandThatIsNotADtuFrame_IsAnsweredWithAnError()
+        {
+            const ulong serial = 0x2008151433010027;
+            using (FakeDtu dtu = new FakeDtu())
+            using (FakeTool tool = new FakeTool())
+            {
+                Assert.NotNull(dtu.Register(serial));
+                byte[] frame = FakeDtu.NewBag(0xFF09, serial).ToBytes();
+                frame[0] ^= 0xFF;
+                WSMessageBag response = tool.Request((int)WS_MSG_ID.DTU_DATA_REQ, serial, frame);
+                Assert.NotNull(response);
+                Assert.Equal(WSResultCode.WriteDTUMappingError, response.MessageBagHead.ResultCode);
             }
         }
 
