@@ -20,8 +20,8 @@ namespace LanraBex.Message
         #region 属性
 
         /// <summary>
-        /// 100000 ms; the timeout is stored with each pending request, but nothing in this class
-        /// reads it back or expires entries.
+        /// 100000 ms; the timeout is stored with each pending request, and a reply that arrives
+        /// after it is not passed to the request's callback.
         /// </summary>
         const int DEFAULT_TIMEOUT_VALUE = 5000 * 20;
         /// <summary>
@@ -170,7 +170,7 @@ namespace LanraBex.Message
                     //是否找到AckHead 
                     if (m_SendBagDataList.ContainsKey(e.MessageHead.OrderID))
                     {
-                        if (m_SendBagDataList[e.MessageHead.OrderID].Callback != null)
+                        if (m_SendBagDataList[e.MessageHead.OrderID].Callback != null && (DateTime.Now - m_SendBagDataList[e.MessageHead.OrderID].SendTime).TotalMilliseconds <= m_SendBagDataList[e.MessageHead.OrderID].TimeoutValue)
                         {
                             // The callback gets the parsed reply and the original request bag. The
                             // entry is removed afterwards, so each OrderID is answered once.
@@ -296,15 +296,15 @@ namespace LanraBex.Message
         {
             try
             {
-                if (Application.Current != null && m_messagePackager != null)
+                if (m_messagePackager != null)
                 {
                     // Bytes are packaged on the WPF dispatcher thread, so packager state is
                     // touched by one thread only and the receive events fire on the UI thread.
-                    // With no Application, incoming data is dropped without a log entry.
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    // With no Application, they are packaged on the receiving thread.
+                    ApplicationDispatcher.BeginInvoke(new Action(() =>
                     {
                         m_messagePackager.PackageMessage(buffer);
-                    }), null);
+                    }));
                 }
             }
             catch (Exception ex)

@@ -23,6 +23,14 @@ namespace LanraBex.Message
         }
 
         /// <summary>
+        /// 带命令初始化消息包（命令码为无符号数）
+        /// </summary>
+        /// <param name="cmdId"></param>
+        public LanraBexMessageBag(uint cmdId) : this((int)cmdId)
+        {
+        }
+
+        /// <summary>
         /// 带命令初始化消息包
         /// </summary>
         /// <param name="head"></param>

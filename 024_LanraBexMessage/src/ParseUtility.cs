@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Net.Sockets;
+using VARENUM = System.Runtime.InteropServices.VarEnum;
 
 namespace LanraBex.Message
 {

@@ -47,7 +47,7 @@ namespace LanraBex.Message
         {
             // Each "dll" element names an assembly under the base directory whose Serializer types
             // get registered.
-            string filename = AppDomain.CurrentDomain.BaseDirectory + "\\Config\\MessageConfig.xml";
+            string filename = AppDomain.CurrentDomain.BaseDirectory + "/Config/MessageConfig.xml";
             if (File.Exists(filename))
             {
                 XElement root = null;
@@ -73,7 +73,7 @@ namespace LanraBex.Message
                     var dllName = ele.Attribute("FileName").Value;
                     try
                     {
-                        var filepath = AppDomain.CurrentDomain.BaseDirectory + dllName;
+                        var filepath = AppDomain.CurrentDomain.BaseDirectory + "/" + dllName;
                         try
                         {
                             // The assembly variable is not reset per element, so a failed load

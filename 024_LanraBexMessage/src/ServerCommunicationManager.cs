@@ -164,7 +164,7 @@ namespace LanraBex.Message
                 //连接通讯
                 if (communicator != null)//与服务器通讯成功
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    ApplicationDispatcher.BeginInvoke(new Action(() =>
                     {
                         LanraBexMessageBag sendBag = new LanraBexMessageBag((uint)MessageType.LoginHostRequested);//发送登陆到服务器的请求
                         sendBag.MessageData.Add(ClientWindowHandler);
