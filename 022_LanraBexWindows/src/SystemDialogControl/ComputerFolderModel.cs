@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Media;
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 using WelneTro.WindowsAPI;
 using LanraBex.Windows.SystemDialogControl.ComputerObject;
 using WelneTro.Utility.MultiLanguage;

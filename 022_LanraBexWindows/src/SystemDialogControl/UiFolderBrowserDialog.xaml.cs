@@ -4,9 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 using WelneTro.WindowsAPI;
-using WelneTro.FlashControl;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows.SystemDialogControl.ComputerObject;
 using System.Collections.ObjectModel;
@@ -18,7 +17,7 @@ namespace LanraBex.Windows.SystemDialogControl
 {
     public partial class UiFolderBrowserDialog : BasePopupDialog
     {
-        private FolderBrouserDialogSetting m_openFileDialogSetting;
+        private OpenFileDialogSetting m_openFileDialogSetting;
         string m_selectPath = string.Empty;
 
         public UiFolderBrowserDialog()
@@ -46,7 +45,7 @@ namespace LanraBex.Windows.SystemDialogControl
         /// </summary>
         private void Init()
         {
-            m_openFileDialogSetting = new FolderBrouserDialogSetting();
+            m_openFileDialogSetting = new OpenFileDialogSetting();
 
             InitDirtionaryPath();
         }

@@ -74,9 +74,12 @@ namespace LanraBex.Windows.SystemDialogControl.ComputerObject
 
         protected abstract NameObjectType GetNameObjectType();
 
+        /// <summary>
+        /// 路径（调用方把对象的字符串当作路径使用）
+        /// </summary>
         public override string ToString()
         {
-            return ShortName;
+            return Path;
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-namespace LanraBex.Windows.SystemDialogControl
+namespace LanraBex.Windows
 {
     /// <summary>
     /// 文件对话框用到的图片处理：系统图标、图片尺寸、压缩和缩略图

@@ -1,4 +1,4 @@
-namespace LanraBex.Windows.SystemDialogControl
+namespace LanraBex.Windows
 {
     /// <summary>
     /// 文件对话框所用系统图标在 shell32.dll 中的序号
@@ -37,5 +37,12 @@ namespace LanraBex.Windows.SystemDialogControl
         /// 我的文档
         /// </summary>
         SHIL_LARGE_MYDOCS2 = 126,
+
+        // Other spellings callers use for the members above
+        Folder = SHIL_LARGE_FOLDER,
+        DIRECTORY_CLOSE = SHIL_LARGE_FOLDER,
+        Drive = SHIL_LARGE_DRIVE,
+        MyComputer = SHIL_LARGE_PC,
+        Desktop = SHIL_LARGE_DESKTOP,
     }
 }
