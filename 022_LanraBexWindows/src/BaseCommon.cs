@@ -15,7 +15,6 @@ using WelneTro.HelpManager;
 using WelneTro.TreeView;
 using LanraBex.Windows.Common;
 using LanraBex.Windows;
-using LanraBex.Windows.Setting;
 
 namespace LanraBex.Windows
 {
