@@ -16,5 +16,6 @@ namespace LanraBex.Windows
         OKAndCanel = OKAndCancelButton,
         YesNo = YesNO,
         YesOrNo = YesNO,
+        OK = OKButton,
     }
 }

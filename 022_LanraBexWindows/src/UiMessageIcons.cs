@@ -11,5 +11,7 @@ namespace LanraBex.Windows
         Warning,
         Tips,
         Null = -1,
+        // Other spelling callers use for the member above
+        Message = Tips,
     }
 }
