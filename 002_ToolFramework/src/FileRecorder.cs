@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Windows.Media;
 using WelneTro;
 
 namespace Tool.Framework
@@ -24,7 +23,7 @@ namespace Tool.Framework
             Append(Environment.NewLine + info);
         }
 
-        public void AddRecord(string title, string info, string data, Brush brush)
+        public void AddRecord(string title, string info, string data, object brush)
         {
             Append(Environment.NewLine + title + "  " + info + Environment.NewLine + data);
         }

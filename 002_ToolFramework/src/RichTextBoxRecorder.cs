@@ -30,12 +30,17 @@ namespace Tool.Framework
             ScrollToEnd();
         }
 
-        public void AddRecord(string title, string info, string data, Brush brush)
+        public void AddRecord(string title, string info, string data, object brush)
         {
             Paragraph p = new Paragraph();
             p.Inlines.Add(new Run(title + "  " + info));
             p.Inlines.Add(new LineBreak());
-            p.Inlines.Add(new Run(data) { Foreground = brush });
+            Run run = new Run(data);
+            if (brush is Brush)
+            {
+                run.Foreground = (Brush)brush;
+            }
+            p.Inlines.Add(run);
             Document.Blocks.Add(p);
             ScrollToEnd();
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace Tool.Framework
 {
@@ -29,7 +28,7 @@ namespace Tool.Framework
             AppendLine(info);
         }
 
-        public void AddRecord(string title, string info, string data, Brush brush)
+        public void AddRecord(string title, string info, string data, object brush)
         {
             AppendLine(title + "  " + info + Environment.NewLine + data);
         }
