@@ -1,4 +1,3 @@
-using SyvoRo.SerialAssistant;
 using System;
 using System.Linq;
 using System.Text;

@@ -37,4 +37,13 @@ namespace WelneTro.DeviceManagerTool
         FloatIEEE754_LW = 4,           //IEEE754浮点，低字在前（占两个地址，不与同址点重复编组）
         Restore = 5,
     }
+
+    /// <summary>
+    /// 设备型号标志位（DeviceModelInfo.Flag，取自动态库的设备配置）：bit0 子设备，bit6 支持UDP
+    /// </summary>
+    [System.Flags]
+    public enum DeviceFlagEnum
+    {
+        Multi = 1 << 1,                //可挂接级联子设备（主界面显示“搜索”子设备）
+    }
 }

@@ -30,30 +30,30 @@ namespace WelneTro.DeviceManagerTool
             if (device is NetDevice)
             {
                 NetDevice netDevice = (NetDevice)device;
-                if (netDevice.DeviceType == DeviceType.LANRABEX)
+                if (netDevice.DeviceClass == SyvoroClass.LANRABEX)
                 {
                     // The lambda runs once with the TCP handle when the connection callback fires,
                     // or at once with a failed handle when no connection could be started.
                     this.CreateConnectHandle(netDevice.IPAddress, netDevice.Port,
                         (connectHandle) =>
                         {
-                            if (SyvoRo.KonNaDAPI.KanNaDHandleIsTrue(connectHandle))
+                            if (LanraBex.DeviceAPI.KonNaDAPI.KanNaDHandleIsTrue(connectHandle))
                             {
-                                IntPtr deviceHandle = SyvoRo.KonNaDAPI.CreateNetworkDeviceW(netDevice.ModelId, connectHandle, netDevice.MACAddress);
-                                if (SyvoRo.KonNaDAPI.KanNaDHandleIsTrue(deviceHandle))
+                                IntPtr deviceHandle = LanraBex.DeviceAPI.KonNaDAPI.CreateNetworkDeviceW(netDevice.ModelId, connectHandle, netDevice.MACAddress);
+                                if (LanraBex.DeviceAPI.KonNaDAPI.KanNaDHandleIsTrue(deviceHandle))
                                 {
                                     // On success the action is not invoked here; it is only called
                                     // on the failure paths.
-                                    SyvoRo.KonNaDAPI.BindDeviceAndConnect(deviceHandle, connectHandle);
+                                    LanraBex.DeviceAPI.KonNaDAPI.BindDeviceAndConnect(deviceHandle, connectHandle);
                                     // "A:255" is passed through as-is to the connection options
                                     // once the device is bound.
-                                    SyvoRo.KonNaDAPI.SetConnectOptW(connectHandle, "A:255");
+                                    LanraBex.DeviceAPI.KonNaDAPI.SetConnectOptW(connectHandle, "A:255");
                                 }
                                 else
                                 {
                                     // The connection handle is closed here because no device
                                     // handle took ownership of it.
-                                    SyvoRo.KonNaDAPI.CloseKndHandle(connectHandle);
+                                    LanraBex.DeviceAPI.KonNaDAPI.CloseKndHandle(connectHandle);
                                     if (action != null)
                                         action();
                                 }
@@ -97,8 +97,8 @@ namespace WelneTro.DeviceManagerTool
             {
                 // The connection is bound to the current thread's loop for both its event and its
                 // send arguments.
-                int loopId = SyvoRo.KonNaDAPI.KND_GetCurrentThread(-1);
-                handle = SyvoRo.KonNaDAPI.CreateTcpConnectW(ip, port, 0,
+                int loopId = LanraBex.DeviceAPI.KonNaDAPI.KND_GetCurrentThread(-1);
+                handle = LanraBex.DeviceAPI.KonNaDAPI.CreateTcpConnectW(ip, port, 0,
                             (connection_handle, tcp_handle, param_ptr) =>
                             {
                                 if (action != null)
@@ -111,7 +111,7 @@ namespace WelneTro.DeviceManagerTool
 
             // Covers a blank IP, a port of 0 or less, or a failed create; the action then receives
             // IntPtr.Zero or the failed handle.
-            if (!SyvoRo.KonNaDAPI.KanNaDHandleIsTrue(handle))
+            if (!LanraBex.DeviceAPI.KonNaDAPI.KanNaDHandleIsTrue(handle))
             {
                 if (action != null)
                     action(handle);

@@ -280,7 +280,7 @@ namespace WelneTro.DeviceManagerTool.LoRa
             {
                 Message.LoRaMessage receiveMsg = null;
 
-                if (Message.LoRaMessage.FromBytes(data, out receiveMsg))
+                if (Message.LoRaMessage.FromBytes(data, ref receiveMsg))
                 {
                     if (receiveMsg != null)
                     {
