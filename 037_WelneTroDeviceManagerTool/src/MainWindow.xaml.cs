@@ -179,7 +179,7 @@ namespace WelneTro.DeviceManagerTool
             txtTitle.Content = MultiLanguageHelper.GetMultiLanguage("Common.Title") + " " + s_Version;
 
             //加载菜单框样式
-            this.Resources.MergedDictionaries.Add(Application.LoadComponent(new Uri("/MAXControls;component/Themes\\Generic.xaml", UriKind.Relative)) as ResourceDictionary);
+            this.Resources.MergedDictionaries.Add(Application.LoadComponent(new Uri("/WelneTro.DeviceManagerTool;component/Themes/Generic.xaml", UriKind.Relative)) as ResourceDictionary);
             //加载设备型号信息
             LoadDeviceModel();
             //初始化串口的搜索参数
