@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System.IO;
 using LanraBex.Entity;
 using WelneTro;
-using DeviceConfigLib;
 using WelneTro.Utility.MultiLanguage;
 
 namespace WelneTro.DeviceManagerTool

@@ -8,8 +8,6 @@ using System.IO;
 using LanraBex.Windows;
 using LanraBex.Windows.UiDataGridViewControl;
 using System.Collections;
-using LanraBex.Data;
-using LanraBex.Windows.UiListDataGridControl;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using System.Windows.Ink;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using LanraBex.Windows;
-using WelneTro.GPRSDTU;
-using WelneTro.Device;
 using System.Collections.ObjectModel;
 
 namespace WelneTro.DeviceManagerTool

@@ -1,4 +1,3 @@
-using DeviceConfigLib;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -12,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.DeviceAPI;
-using LanraBex.DeviceAPI.DAP;
 using LanraBex.Entity;
 using LanraBex.Windows;
 using LanraBex.Windows.Common;

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using WelneTro;
 using LanraBex.Windows;
 using System.Collections.ObjectModel;
-using WelneTro.Communication.Protocols.CustomV2;
 using LanraBex.Entity;
 
 namespace WelneTro.DeviceManagerTool.Dialog

@@ -15,7 +15,6 @@ using WelneTro.DeviceManagerTool.DevicePointControl;
 using WelneTro.DumpHelper;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Entity;
-using LanraBex.FileTransmission;
 using LanraBex.Windows;
 
 namespace WelneTro.DeviceManagerTool.Zigbee

@@ -13,7 +13,6 @@ namespace WelneTro.DeviceManagerTool.Zigbee
 {
     using WelneTro.DeviceManagerTool.DevicePointControl;
     using WelneTro.DeviceManagerTool.Zigbee;
-    using WelneTro.Protocol.Config.ConfigSample;
     using WelneTro.Utility.MultiLanguage;
 
     /// <summary>
