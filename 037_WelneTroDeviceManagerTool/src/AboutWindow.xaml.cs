@@ -24,7 +24,7 @@ namespace WelneTro.DeviceManagerTool
         {
             InitializeComponent();
 
-            string lanStr = Services.Language.CurrentLanguage;
+            string lanStr = WelneTro.Utility.MultiLanguage.Services.Language.CurrentLanguage;
             try
             {
                 //設置Logo

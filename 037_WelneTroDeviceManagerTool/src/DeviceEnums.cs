@@ -46,4 +46,13 @@ namespace WelneTro.DeviceManagerTool
     {
         Multi = 1 << 1,                //可挂接级联子设备（主界面显示“搜索”子设备）
     }
+
+    /// <summary>
+    /// 串口服务器透传命令码（C2000API.SendDataToC2000），与 LanraBex.Windows 的预置命令对话框所用相同
+    /// </summary>
+    public enum CommandType
+    {
+        SetPresetCommmand = 0xFF03,    //设置一个串口的预置命令
+        GetPresetCommmand = 0xFF41,    //读取一个串口的预置命令
+    }
 }

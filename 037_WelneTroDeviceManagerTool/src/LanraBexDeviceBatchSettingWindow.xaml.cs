@@ -68,7 +68,7 @@ namespace WelneTro.DeviceManagerTool
             {
                 // Com codes are loaded before the pages are built, which show them when this flag
                 // is set.
-                DeviceSettingManager.Singleton.LoadComCodes(obj.MAC, obj.ComList);
+                LanraBex.Windows.Common.DeviceSettingManager.Singleton.LoadComCodes(obj.MAC, obj.ComList);
             }
 
             // The lower device settings area is shown only when a data-distribution page was
@@ -453,7 +453,7 @@ namespace WelneTro.DeviceManagerTool
 
                     // The result dialog waits for the user before calling back, so the caller sees
                     // the outcome only after the message is dismissed.
-                    DeviceSettingManager.Singleton.SetDeviceDetailInfo(m_CurrentDeviceObject, (result) =>
+                    LanraBex.Windows.Common.DeviceSettingManager.Singleton.SetDeviceDetailInfo(m_CurrentDeviceObject, (result) =>
                     {
                         string tip = "";
                         if (result)

@@ -46,7 +46,7 @@ namespace WelneTro.DeviceManagerTool
                     try
                     {
                         // Remote setting is closed before the search starts.
-                        DeviceSettingManager.Singleton.CloseRemoteSetting();
+                        LanraBex.Windows.Common.DeviceSettingManager.Singleton.CloseRemoteSetting();
                         // At most 300 devices are read; the count passed must match the array
                         // length. The last argument appears to be the wait time.
                         DEVICEINFO[] deviceinfoArr = new DEVICEINFO[300];

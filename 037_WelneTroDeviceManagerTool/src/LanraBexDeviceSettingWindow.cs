@@ -44,7 +44,7 @@ namespace WelneTro.DeviceManagerTool
             WIFIParamSettingPage wifiParamSettingPage = null;
             // obj is dereferenced here before the null test below, so a null obj throws at this
             // call.
-            DeviceModelConfigInfo config = DeviceModelManager.Singleton.GetModelConfig((int)obj.ModelId);
+            DeviceModelConfigInfo config = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig((int)obj.ModelId);
             if (obj != null && config != null)
             {
                 if (!string.IsNullOrEmpty(config.NetParameterText))
@@ -79,7 +79,7 @@ namespace WelneTro.DeviceManagerTool
                 {
                     if (!isStatusView)
                     {
-                        if (DeviceSettingManager.Singleton.VersionCompare(config.CustomSettingVersion, obj.Version))
+                        if (LanraBex.Windows.Common.DeviceSettingManager.Singleton.VersionCompare(config.CustomSettingVersion, obj.Version))
                         {
                             CJModbusSettingPage cjModbusSettingPage = new CJModbusSettingPage(obj.ModelId, isStatusView);
                             AddContentControl(cjModbusSettingPage);
@@ -104,10 +104,10 @@ namespace WelneTro.DeviceManagerTool
             }
 
             // Port codes are loaded before the port pages are built, so those pages can show them.
-            bool isSettingComCode = DeviceModelManager.Singleton.IsSettingComCode((int)obj.ModelId,obj.Version);
+            bool isSettingComCode = LanraBex.Windows.Common.DeviceModelManager.Singleton.IsSettingComCode((int)obj.ModelId,obj.Version);
             if (isSettingComCode)
             {
-                DeviceSettingManager.Singleton.LoadComCodes(obj.MAC, obj.ComList);
+                LanraBex.Windows.Common.DeviceSettingManager.Singleton.LoadComCodes(obj.MAC, obj.ComList);
             }
             // A true result means a data-distribution page was built, which also shows the
             // lower-device settings on the network page.
@@ -131,7 +131,7 @@ namespace WelneTro.DeviceManagerTool
             this.m_ComInfoSettingPageList.Clear();
             if (obj != null)
             {
-                DeviceModelConfigInfo config = DeviceModelManager.Singleton.GetModelConfig((int)obj.ModelId);
+                DeviceModelConfigInfo config = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig((int)obj.ModelId);
 
                 if (config != null)
                 {
@@ -345,7 +345,7 @@ namespace WelneTro.DeviceManagerTool
                     settingAction = new Action(() =>
                     {
                         Dictionary<int, List<int>> comPortListDic = new Dictionary<int, List<int>>();
-                        DeviceModelConfigInfo modelInfo = DeviceModelManager.Singleton.GetModelConfig((int)m_CurrentDeviceObject.ModelId);
+                        DeviceModelConfigInfo modelInfo = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig((int)m_CurrentDeviceObject.ModelId);
                         // Assumes each port has the same number of sockets; an empty ComList makes
                         // this divide by zero. For example, 8 sockets over 4 ports gives 2.
                         int socketCount = m_CurrentDeviceObject.SocketList.Length / m_CurrentDeviceObject.ComList.Length;
@@ -399,7 +399,7 @@ namespace WelneTro.DeviceManagerTool
 
                         // For models that need it, the password is verified before the write,
                         // under the shared API lock that serializes calls into C2000API.
-                        if (DeviceModelManager.Singleton.IsVerifyC2000Password((int)m_CurrentDeviceObject.ModelId,m_CurrentDeviceObject.Version))
+                        if (LanraBex.Windows.Common.DeviceModelManager.Singleton.IsVerifyC2000Password((int)m_CurrentDeviceObject.ModelId,m_CurrentDeviceObject.Version))
                         {
                             lock (LanraBex.DeviceAPI.C2000API.s_C2000APILock)
                             {
@@ -407,7 +407,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                         }
 
-                        DeviceSettingManager.Singleton.SetDeviceDetailInfo(m_CurrentDeviceObject, (result) =>
+                        LanraBex.Windows.Common.DeviceSettingManager.Singleton.SetDeviceDetailInfo(m_CurrentDeviceObject, (result) =>
                         {
                             //点击确定设置完成  
                             string tipInfo = "";

@@ -81,7 +81,7 @@ namespace WelneTro.DeviceManagerTool
                     return;
                 }
             }
-            DeviceSettingManager.Singleton.SetDeviceDetailInfo(m_CurrentDeviceObject, (result) =>
+            LanraBex.Windows.Common.DeviceSettingManager.Singleton.SetDeviceDetailInfo(m_CurrentDeviceObject, (result) =>
                 {
                     if (action != null)
                     {

@@ -49,7 +49,7 @@ namespace WelneTro.DeviceManagerTool
         {
             List<KeyValuePair< int, string>> listItem=new List<KeyValuePair<int,string>>();
 
-            foreach (var config in DeviceModelManager.Singleton.GetAllModelConfig())
+            foreach (var config in LanraBex.Windows.Common.DeviceModelManager.Singleton.GetAllModelConfig())
             {
                 listItem.Add(new KeyValuePair<int, string>(config.ModelId, config.DeviceModelName));
             }

@@ -48,7 +48,7 @@ namespace WelneTro.DeviceManagerTool
 					// 0 for them.
 					return;
 				}
-				DeviceModelConfigInfo config = DeviceModelManager.Singleton.GetModelConfig(device.ModelId);
+				DeviceModelConfigInfo config = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig(device.ModelId);
 				if (config != null)
 				{
 					m_PasswordType = config.PasswordType;

@@ -592,7 +592,7 @@ namespace WelneTro.DeviceManagerTool
                     return null;
                 }
 
-                ret = Tool.Framework.DeviceDataParse.IPStringToBytes(ip);
+                ret = DeviceDataParse.IPStringToBytes(ip);
             }
             catch
             {

@@ -209,7 +209,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
                         // The check uses the version stored in the file, not the version read from
                         // the device. The password call sits under the shared C2000 lock so it
                         // does not interleave with other C2000 calls from concurrent workers.
-                        if (DeviceModelManager.Singleton.IsVerifyC2000Password(info.Device.ModelId, baseDevice.Version))
+                        if (LanraBex.Windows.Common.DeviceModelManager.Singleton.IsVerifyC2000Password(info.Device.ModelId, baseDevice.Version))
                         {
                             lock (C2000API.s_C2000APILock)
                             {

@@ -40,7 +40,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
         {
             this.Height = 650;
             m_ComCount = 1;
-            DeviceModelConfigInfo modelConfig = DeviceModelManager.Singleton.GetModelConfig(m_Device.ModelId);
+            DeviceModelConfigInfo modelConfig = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig(m_Device.ModelId);
             if (modelConfig != null 
                 && modelConfig.ComCount > 0) 
             {

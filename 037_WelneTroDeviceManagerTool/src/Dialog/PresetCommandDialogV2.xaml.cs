@@ -46,7 +46,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
             m_ComCount = 1;
             // The port count falls back to 1 when the model has no config or reports zero or fewer
             // ports.
-            DeviceModelConfigInfo modelConfig = DeviceModelManager.Singleton.GetModelConfig(m_Device.ModelId);
+            DeviceModelConfigInfo modelConfig = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig(m_Device.ModelId);
             if (modelConfig != null 
                 && modelConfig.ComCount > 0) 
             {

@@ -39,8 +39,8 @@ namespace WelneTro.DeviceManagerTool.Dialog
         private void Init()
         {
             List<KeyValuePair<int, string>> typeList = new List<KeyValuePair<int, string>>();
-            typeList.Add(new KeyValuePair<int, string>((int)PackType.Hex, EnumHelper.GetEnumDesc(PackType.Hex)));
-            typeList.Add(new KeyValuePair<int, string>((int)PackType.String, EnumHelper.GetEnumDesc(PackType.String)));
+            typeList.Add(new KeyValuePair<int, string>((int)PackType.HEX, EnumHelper.GetEnumDesc(PackType.HEX)));
+            typeList.Add(new KeyValuePair<int, string>((int)PackType.ASCII, EnumHelper.GetEnumDesc(PackType.ASCII)));
             columnCommandType.ItemsSource = typeList;
         }
 
@@ -109,7 +109,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
                     UiMessageBox.ShowDialog("预置命令不能为空!", null);
                     return false;
                 }
-                if (cmd.CommandType == (int)PackType.String)
+                if (cmd.CommandType == (int)PackType.ASCII)
                 {
                     for (int x = 0; x < cmd.Command.Length; x++)
                     {

@@ -136,7 +136,7 @@ namespace WelneTro.DeviceManagerTool.Zigbee
         /// </summary>
         /// <param name="devicePoint"></param>
         /// <param name="isWriteOnly"></param>
-        public virtual void BindingDevicePoint(DevicePointModel devicePoint, bool isWriteOnly)
+        public virtual void BindingDevicePoint(DevicePointModel devicePoint, bool isWriteOnly = false)
         {
             // Detach from the previous point first so a rebound control stops reacting to the old
             // point's changes.
