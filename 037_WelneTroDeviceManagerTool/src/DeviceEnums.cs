@@ -37,4 +37,22 @@ namespace WelneTro.DeviceManagerTool
         FloatIEEE754_LW = 4,           //IEEE754浮点，低字在前（占两个地址，不与同址点重复编组）
         Restore = 5,
     }
+
+    /// <summary>
+    /// 设备型号标志位（DeviceModelInfo.Flag，取自动态库的设备配置）：bit0 子设备，bit6 支持UDP
+    /// </summary>
+    [System.Flags]
+    public enum DeviceFlagEnum
+    {
+        Multi = 1 << 1,                //可挂接级联子设备（主界面显示“搜索”子设备）
+    }
+
+    /// <summary>
+    /// 串口服务器透传命令码（C2000API.SendDataToC2000），与 LanraBex.Windows 的预置命令对话框所用相同
+    /// </summary>
+    public enum CommandType
+    {
+        SetPresetCommmand = 0xFF03,    //设置一个串口的预置命令
+        GetPresetCommmand = 0xFF41,    //读取一个串口的预置命令
+    }
 }
