@@ -218,18 +218,18 @@ namespace LanraBex.Windows.Setting
         byte[] SettingToBytes(BaseDeviceObject obj)
         {
             List<byte> data = new List<byte>();
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.VerifyPassword, FieldType.ULong));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.VerifyPassword, FieldType.UInt));
             data.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPAddr));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].LocalPort, FieldType.ULong));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].LocalPort, FieldType.UInt));
             data.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPNetMask));
             data.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPGateway));
             data.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.NetWorkList[0].UseStaticIP)), FieldType.Int));
             data.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].ServerIP, 64));
             data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].ServerPort, FieldType.Int));
             data.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].WorkMode, FieldType.ULong));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].AutoUpload ? 1 : 0, FieldType.Byte));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].DeviceID, FieldType.Byte));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].WorkMode, FieldType.UInt));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].AutoUpload ? 1 : 0, FieldType.Short));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].DeviceID, FieldType.Short));
             data.AddRange(DeviceDataParse.StringToBytes(obj.Name, 20));
             // Uses the same channel-major socket layout as SettingFromBytes. Fields must be
             // appended in exactly the order they are read there.
@@ -252,11 +252,11 @@ namespace LanraBex.Windows.Setting
                 data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.Int));
                 data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.Int));
                 data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.Int));
-                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.ULong));
-                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.ULong));
+                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UInt));
+                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UInt));
                 data.AddRange(new byte[16]);
-                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Byte));
-                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Byte));
+                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Short));
+                data.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Short));
             }
             data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].NetWorkType, FieldType.Int));
             data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].APChannel, FieldType.Int));
@@ -264,8 +264,8 @@ namespace LanraBex.Windows.Setting
             data.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].APPwd, 64));
             data.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].STASSID, 32));
             data.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].STAPwd, 64));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].RegisterSwitch, FieldType.ULong));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].RegisterType, FieldType.ULong));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].RegisterSwitch, FieldType.UInt));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].RegisterType, FieldType.UInt));
             // The registration data is converted and then copied into a zero-filled 40-byte block.
             // Anything past 40 bytes is dropped. The length written is the clamped count, so a
             // later read never asks for more than the block holds.
@@ -277,11 +277,11 @@ namespace LanraBex.Windows.Setting
                 length = temp.Length;
             }
             Array.Copy(datat, temp, length);
-            data.AddRange(DeviceDataParse.ObjectToBytes(length, FieldType.ULong));
+            data.AddRange(DeviceDataParse.ObjectToBytes(length, FieldType.UInt));
             data.AddRange(temp);
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.ULong));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.ULong));
-            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.ULong));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.UInt));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.UInt));
+            data.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.UInt));
             temp = new byte[40];
             // The heartbeat packet is converted by type the same way and clamped to the same
             // 40-byte block.

@@ -203,10 +203,10 @@ namespace LanraBex.Windows.Setting
                 list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity));
                 list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit));
                 list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl));
-                // Frame interval and frame length are written with FieldType.ULong to match the
+                // Frame interval and frame length are written with FieldType.UInt to match the
                 // ReadUInt32 calls used when reading them.
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.ULong));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.ULong));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UInt));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UInt));
                 list.AddRange(new byte[16]);//无线终端信息
                 list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode));
                 list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode));

@@ -208,9 +208,9 @@ namespace LanraBex.Windows.Setting
             bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].LocalPort, FieldType.Int32));
             bufferList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPNetMask));
             bufferList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPGateway));
-            bufferList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!System.Convert.ToBoolean(obj.NetWorkList[0].UseStaticIP)), FieldType.Bool));
+            bufferList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!System.Convert.ToBoolean(obj.NetWorkList[0].UseStaticIP)), FieldType.Int));
             bufferList.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].ServerIP, 64, true));
-            bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].ServerPort, FieldType.Bool));
+            bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].ServerPort, FieldType.Int));
             bufferList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
             bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].WorkMode, FieldType.Int32));
             bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].AutoUpload?1:0, FieldType.Int16));
@@ -222,26 +222,26 @@ namespace LanraBex.Windows.Setting
             {
                 // Work mode, local port and the use-socket flag are written from the port's first
                 // socket only. Values on the other sockets of that port are not sent.
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount].WorkMode, FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount].LocalPort, FieldType.Bool));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount].WorkMode, FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount].LocalPort, FieldType.Int));
                 for (int j = 0; j < m_socketCount; j++)
                 {
                     bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount + j].PeerName, FieldType.String, false, 64));
-                    bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount + j].PeerPort, FieldType.Bool));
+                    bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * m_socketCount + j].PeerPort, FieldType.Int));
                 }
 
                 // 以处理passive只能用第一个socket的问题
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!System.Convert.ToBoolean(obj.SocketList[i * m_socketCount].UseSocket)), FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.Bool));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!System.Convert.ToBoolean(obj.SocketList[i * m_socketCount].UseSocket)), FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.Int));
                 bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.Int32));
                 bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.Int32));
                 bufferList.AddRange(new byte[16]);
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Bool));
-                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Bool));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Int));
+                bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Int));
             }
 
             bufferList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].RegisterSwitch, FieldType.Int32));
@@ -271,7 +271,7 @@ namespace LanraBex.Windows.Setting
                 length = keeplivedata.Length;
             }
             Array.Copy(temp, keeplivedata, length);
-            bufferList.AddRange(DeviceDataParse.ObjectToBytes(length, FieldType.Bool));
+            bufferList.AddRange(DeviceDataParse.ObjectToBytes(length, FieldType.Int));
             bufferList.AddRange(keeplivedata);
 
             // The 20-byte StrVerifyPassword trails the block and has no counterpart in
