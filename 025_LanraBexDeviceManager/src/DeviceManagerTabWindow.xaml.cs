@@ -17,7 +17,7 @@ using LanraBex.Windows.Common;
 using System.Threading;
 using LanraBex.Windows;
 using System.Windows.Threading;
-using LanraBex.Windows.FrameworkWindowHolder;
+using static LanraBex.Windows.FrameworkWindowHolder;
 using LanraBex.Helper;
 
 namespace LanraBex.DeviceManager
