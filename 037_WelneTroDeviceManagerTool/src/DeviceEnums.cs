@@ -55,4 +55,26 @@ namespace WelneTro.DeviceManagerTool
         SetPresetCommmand = 0xFF03,    //设置一个串口的预置命令
         GetPresetCommmand = 0xFF41,    //读取一个串口的预置命令
     }
+
+    /// <summary>
+    /// 设备点类别（DevicePointModel.DevicePointClassId，点表第3列）：20 开关量，22 数值，21/23 模拟量，24 时间
+    /// </summary>
+    public enum ControlType
+    {
+        Digital = 20,
+        Float = 21,
+        Int = 22,
+        AnalogValue = 23,
+        DateTime = 24,
+    }
+
+    /// <summary>
+    /// 串口类型（DeviceComWorkType.xml 中的 232/485/422）
+    /// </summary>
+    public enum ComWorkType_e
+    {
+        RS232 = 1,
+        RS485 = 2,
+        RS422 = 3,
+    }
 }
