@@ -11,6 +11,8 @@ using LanraBex.Windows;
 using LanraBex.Windows.UiDataGridViewControl;
 using WelneTro.DeviceManagerTool.Common;
 
+using IOType = WelneTro.DeviceManagerTool.Common.IOPointTypeEnum;
+
 namespace WelneTro.DeviceManagerTool.Dialog
 {
     /// <summary>

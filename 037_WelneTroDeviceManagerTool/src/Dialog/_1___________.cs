@@ -6,18 +6,13 @@ using LanraBex.Entity;
 using LanraBex.Windows;
 using LanraBex.DeviceAPI;
 using Newtonsoft.Json;
-using DeviceConfigLib;
-using DeviceConfigLib.DataCache;
-using LanraBex.Controls;
 using System.IO.Ports;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using CDDevice;
 using LanraBex.Windows.UiDataGridViewControl;
-using LanraBex.Public;
-using LanraBex.Public.UiSyncCommand;
-using MAXControls.Helper;
 using WelneTro.DataSerialization;
+
+using El_Kond_PointTypeEnum = WelneTro.DeviceManagerTool.Common.IOPointTypeEnum;
 
 namespace WelneTro.DeviceManagerTool.Dialog
 {
