@@ -11,7 +11,6 @@ using LanraBex.Entity;
 using System.Linq.Expressions;
 using System.Xml.Linq;
 using System.IO;
-using WelneTro.DeviceManagerTool.DeviceHelper;
 using System.Net;
 using System.Net.Sockets;
 using LanraBex.Windows.Controls;

@@ -10,20 +10,14 @@ using System.Windows.Threading;
 using LanraBex.Entity;
 using LanraBex.DeviceAPI;
 using LanraBex.Message;
-using LanraBex.Message.Protocol;
-using LanraBex.DataAnalysisUnit;
 using LanraBex.Windows;
 using LanraBex.Windows.Controls;
 using LanraBex.GPRSDTUService.DTUCommunication;
 
-using SyvoRo.SerialAssistant;
 using WelneTro.DeviceManagerTool;
 using WelneTro.DeviceManagerTool.Converter;
 using WelneTro.Communication;
-using WelneTro.Communication.Protocol.Modbus;
-using WelneTro.Communication.Protocol;
 using WelneTro.DataSerialization;
-using LanraBex.DataCommunication.Protocol;
 using WelneTro.Utility.MultiLanguage;
 
 namespace WelneTro.DeviceManagerTool

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
-namespace WelneTro.MultiControls
+namespace LanraBex.Windows
 {
     /// <summary>
     /// 播放GIF动画的图片控件（如加载中的菊花图）：StartAnimate 开始循环播放，StopAnimate 停在第一帧

@@ -39,7 +39,6 @@ using static WelneTro.Utility.MultiLanguage.Services;
 using System.Net;
 using LanraBex.DeviceAPI.Internal;
 using System.Diagnostics;
-using WelneTro.MultiControls;
 using System.Data;
 
 namespace WelneTro.DeviceManagerTool

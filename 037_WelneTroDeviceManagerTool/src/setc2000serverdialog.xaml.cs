@@ -4,7 +4,6 @@ using System.Linq;
 using LanraBex.Windows;
 using LanraBex.Message;
 using System.Windows.Controls;
-using LanraBex.Entity.ExceptionHandler;
 using LanraBex.Entity;
 using System.Windows;
 using System.Collections.ObjectModel;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Input;
 using LanraBex.Windows;
 using LanraBex.Message;
-using LanraBex.Entity.ExceptionHandler;
 using LanraBex.Entity;
 using System.Threading;
 using System.Windows;
