@@ -19,5 +19,6 @@ namespace LanraBex.Windows
         No = NO,
         None = OK,
         Success = OK,
+        Close = Cancel,
     }
 }
