@@ -2,8 +2,8 @@ using System;
 using System.Windows;
 
 using WelneTro;
-using WelneTro.Util;
-using WelneTro.DeviceManagement.Definations;
+using WelneTro.BaseService;
+using WelneTro.Communication;
 
 using LanraBex.Windows;
 using LanraBex.GPRSDTUService.Processing;

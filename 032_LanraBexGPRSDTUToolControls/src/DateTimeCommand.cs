@@ -55,11 +55,11 @@ namespace LanraBex.GPRSDTUTool.Controls
                     GPRSDTUDeviceInfo deviceInfo = selectedItems.ElementAt(0);
                     // The relay bag carries two items: [0] is the target serial number and [1] is
                     // the inner DTU bag as bytes.
-                    WSMessageBag msgBag = new WSMessageBag((int)WSMessageType.UseMessage);
+                    WSMessageBag msgBag = new WSMessageBag((int)WSMessageID.WSM_0x00000001);
                     msgBag.MessageData.Add(deviceInfo.DeviceSerialNumber);
 
                     //将原消息封装到双向服务消息的正文相应区
-                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageType.SetDateTime);
+                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF83);
                     dtuMsgBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                     //将要设置的时间添加进消息体
                     dtuMsgBag.MessageData.Add(dateTimePage.NowTime);
@@ -175,7 +175,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                 {
                     // Over serial the DTU bag is sent directly, without the relay wrapper, and the
                     // callback receives the parsed DTU reply.
-                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageType.SetDateTime);
+                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF83);
                     dtuMsgBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                     //将要设置的时间添加进消息体
                     dtuMsgBag.MessageData.Add(dateTimePage.NowTime);
@@ -267,11 +267,11 @@ namespace LanraBex.GPRSDTUTool.Controls
                 atPage.PageFinished += (oj, oe) =>
                 {
                     GPRSDTUDeviceInfo deviceInfo = selectedItems.ElementAt(0);
-                    WSMessageBag msgBag = new WSMessageBag((int)WSMessageType.UseMessage);
+                    WSMessageBag msgBag = new WSMessageBag((int)WSMessageID.WSM_0x00000001);
                     msgBag.MessageData.Add(deviceInfo.DeviceSerialNumber);
 
                     //将原消息封装到双向服务消息的正文相应区
-                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageType.AT);
+                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF11);
                     dtuMsgBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                     //将AT指令添加进消息体
                     dtuMsgBag.MessageData.Add(atPage.ATCode);
@@ -376,7 +376,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                 GPRS_DTU_ATPage atPage = new GPRS_DTU_ATPage();
                 atPage.PageFinished += (oj, oe) =>
                 {
-                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageType.AT);
+                    DTUMessageBag dtuMsgBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF11);
                     dtuMsgBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                     //将AT指令添加进消息体
                     dtuMsgBag.MessageData.Add(atPage.ATCode);

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 
 using LanraBex.Windows;
 using LanraBex.Windows.Controls;
-using LanraBex.Windows.Controls.DataGridHelper;
 using LanraBex.Windows.Controls.Editor;
 using WelneTro;
 using WelneTro.BaseService;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using LanraBex.Windows;
-using LanraBex.Windows.Controls.Dialog;
 using WelneTro;
 using WelneTro.Utility.MultiLanguage;
 

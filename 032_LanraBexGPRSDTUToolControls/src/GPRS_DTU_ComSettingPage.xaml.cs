@@ -4,11 +4,9 @@ using WelneTro;
 using System.Windows;
 using LanraBex.Windows;
 using LanraBex.Windows.Controls;
-using LanraBex.Windows.Controls.Base;
 using LanraBex.Windows.Controls.Editor;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using WelneTro.Controls.Editor;
 
 namespace LanraBex.GPRSDTUTool.Controls
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using WelneTro;
-using WelneTro.Util;
-using WelneTro.SystemSettings;
 using WelneTro.BaseService;
 using WelneTro.Communication;
 

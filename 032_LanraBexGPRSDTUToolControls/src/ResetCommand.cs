@@ -42,12 +42,12 @@ namespace LanraBex.GPRSDTUTool.Controls
 			{
 				GPRSDTUDeviceInfo devInfo = Query.ElementAt(0);
 
-				WSMessageBag reqBag = new WSMessageBag(WSCommandCode.ClientReq_Reset);
+				WSMessageBag reqBag = new WSMessageBag(WSMessageID.WSM_0x00000001);
 				reqBag.MessageData.Add(devInfo.DeviceSerialNumber);
 
                 // The unit-level reset frame travels inside the server request, after the serial
                 // number, so the server can forward it to that unit.
-                DTUMessageBag reqDTUBag = new DTUMessageBag(DTUCommandCode.DTU_C_ResetReq);
+                DTUMessageBag reqDTUBag = new DTUMessageBag(DTUMessageID.DTUM_0x0000FF87);
                 reqDTUBag.MessageBagHead.DeviceNumber = devInfo.DeviceSerialNumber;
 
 				reqBag.MessageData.Add(reqDTUBag.ToBytes());
@@ -113,7 +113,7 @@ namespace LanraBex.GPRSDTUTool.Controls
             {
                 GPRSDTUDeviceInfo devInfo = Query.ElementAt(0);
 
-                DTUMessageBag reqDTUBag = new DTUMessageBag(DTUCommandCode.DTU_C_ResetReq);
+                DTUMessageBag reqDTUBag = new DTUMessageBag(DTUMessageID.DTUM_0x0000FF87);
                 reqDTUBag.MessageBagHead.DeviceNumber = devInfo.DeviceSerialNumber;
 
                 // The reply handler is empty, so the outcome of the reset is never reported.

@@ -6,8 +6,6 @@ using System.Windows;
 using WelneTro;
 using WelneTro.BaseService;
 using WelneTro.Communication;
-using WelneTro.Communication.DTU;
-using WelneTro.Communication.DTU.Property;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows;
 using LanraBex.GPRSDTUService.DTUCommunication;
@@ -56,9 +54,9 @@ namespace LanraBex.GPRSDTUTool.Controls
                             // Only the first selected device is reset; the selection is read when
                             // the user confirms, not when the command starts.
                             GPRSDTUDeviceInfo deviceInfo = selectedItems.ElementAt(0);
-                            WSMessageBag packetBag = new WSMessageBag((int)WSMessageCode.SendCommadToDTU);
+                            WSMessageBag packetBag = new WSMessageBag((int)WSMessageID.WSM_0x00000001);
                             packetBag.MessageData.Add(deviceInfo.DeviceSerialNumber);
-                            DTUMessageBag pBag = new DTUMessageBag((int)DTUFunctionCode.RestoreFactoryData);
+                            DTUMessageBag pBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF85);
                             pBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                             // The old password entered on the page is the only payload of the
                             // reset frame.
@@ -176,7 +174,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                 passwordPage.IsVerifyPassword = true;
                 passwordPage.PageFinished += (oj, oe) =>
                 {
-                    DTUMessageBag pBag = new DTUMessageBag((int)DTUFunctionCode.RestoreFactoryData);
+                    DTUMessageBag pBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF85);
                     pBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                     pBag.MessageData.Add(passwordPage.OldPassword);
                     // A null or empty reply is reported as no response.

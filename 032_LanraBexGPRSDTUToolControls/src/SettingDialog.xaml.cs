@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using LanraBex.Windows;
-using WelneTro.Communication.DTU.Property;
 using WelneTro.Communication;
 using WelneTro.BaseService;
-using WelneTro.Communication.DTU;
 using LanraBex.GPRSDTUService.WSCommunication;
 
 namespace LanraBex.GPRSDTUTool.Controls

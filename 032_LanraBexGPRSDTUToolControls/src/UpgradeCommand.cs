@@ -6,8 +6,6 @@ using System.Windows;
 using WelneTro;
 using WelneTro.BaseService;
 using WelneTro.Communication;
-using WelneTro.Communication.DTU;
-using WelneTro.Communication.DTU.Property;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows;
 using LanraBex.GPRSDTUService.DTUCommunication;
@@ -48,7 +46,7 @@ namespace LanraBex.GPRSDTUTool.Controls
             if (selectedItems != null && selectedItems.Count() > 0)
             {
                 //请求升级文件
-                WSMessageBag reqBg = new WSMessageBag((int)WSMessageCode.RequestUpgradeFileName);
+                WSMessageBag reqBg = new WSMessageBag((int)WSMessageID.WSM_0x00000006);
                 tempHandler.Communicator.SendMessageBag(reqBg, (comm, rndmsg, sndMsg, isTimeout, userData) =>
                 {
                     // The page and message boxes are created on the UI thread, whatever thread the
@@ -85,13 +83,13 @@ namespace LanraBex.GPRSDTUTool.Controls
                             // Only the first selected device receives the command, even when
                             // several are selected.
                             GPRSDTUDeviceInfo deviceInfo = selectedItems.ElementAt(0);
-                            WSMessageBag packetBag = new WSMessageBag((int)WSMessageCode.SendCommadToDTU);
+                            WSMessageBag packetBag = new WSMessageBag((int)WSMessageID.WSM_0x00000001);
                             packetBag.MessageData.Add(deviceInfo.DeviceSerialNumber);
 
                             // Settings are read again at send time, so values saved in the
                             // settings dialog after the page opened still apply.
                             SettingInfo settingInfo = SettingHelper.Single.GetSettingInfo();
-                            DTUMessageBag pBag = new DTUMessageBag((int)DTUFunctionCode.Upgrade);
+                            DTUMessageBag pBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF89);
                             pBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                             pBag.MessageData.Add(settingInfo.UpgradeServerIP);
                             pBag.MessageData.Add(settingInfo.UpgradePort);
