@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using WelneTro.BaseService;
+using WelneTro.BaseService.Command;
+using WelneTro.Utility.MultiLanguage;
 using LanraBex.GPRSDTUService.Processing;
 
 namespace LanraBex.GPRSDTUService.Windows
@@ -40,8 +42,11 @@ namespace LanraBex.GPRSDTUService.Windows
             //Http升级服务
             DeviceUpgradeHelper.Single.Start(settingInfo.UpgradePort);
 
-            //托盘程序，直到退出
-            BaseServiceApp.SingleInstance.Run(SystemIcons.Application, "GPRS DTU 服务", new WelneTro.BaseService.ContextMenu());
+            //托盘程序(选项、退出)，直到退出
+            WelneTro.BaseService.ContextMenu menu = new WelneTro.BaseService.ContextMenu();
+            menu.Add(MultiLanguageHelper.GetMultiLanguage("Common.Option"), new OptionCommand(new Options()));
+            menu.Add(MultiLanguageHelper.GetMultiLanguage("Common.Exit"), new ExitCommand());
+            BaseServiceApp.SingleInstance.Run(SystemIcons.Application, "GPRS DTU 服务", menu);
         }
     }
 }
