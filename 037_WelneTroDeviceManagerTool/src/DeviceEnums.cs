@@ -77,4 +77,13 @@ namespace WelneTro.DeviceManagerTool
         RS485 = 2,
         RS422 = 3,
     }
+
+    /// <summary>
+    /// 4G IO 设备的上报协议（_4GIODeviceInfo.ProtocolType）：0 为Socket（默认），1 为MQTT
+    /// </summary>
+    public enum ProtocolTypeEnum
+    {
+        SOCKET = 0,
+        MQTT = 1,
+    }
 }

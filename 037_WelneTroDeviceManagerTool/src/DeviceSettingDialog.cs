@@ -847,14 +847,14 @@ namespace WelneTro.DeviceManagerTool
                         if (m_DeviceInfo.DeviceInfoList[0] is _704DeviceInfo)
                         {
                             var deviceInfo = m_DeviceInfo.DeviceInfoList[0] as _704DeviceInfo;
-                            m_SearchNetDeviceInfo.Port = deviceInfo.Port;
-                            m_SearchNetDeviceInfo.Id = deviceInfo.DeviceID;
+                            m_SearchNetDeviceInfo.Port = (int)deviceInfo.Port;
+                            m_SearchNetDeviceInfo.Id = (int)deviceInfo.DeviceID;
                         }
                         else if (m_DeviceInfo.DeviceInfoList[0] is _224DeviceInfo)
                         {
                             var deviceInfo = m_DeviceInfo.DeviceInfoList[0] as _224DeviceInfo;
-                            m_SearchNetDeviceInfo.Port = deviceInfo.Port;
-                            m_SearchNetDeviceInfo.Id = deviceInfo.DeviceID;
+                            m_SearchNetDeviceInfo.Port = (int)deviceInfo.Port;
+                            m_SearchNetDeviceInfo.Id = (int)deviceInfo.DeviceID;
                         }
 
                         UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.SettingSucceed"), dialogResult =>

@@ -102,7 +102,7 @@ namespace WelneTro.DeviceManagerTool
                 // later inside the callbacks are not caught here.
                 try
                 {
-                    ServerCommunicationManager.Singleton.GetCommunication((communication) =>
+                    LanraBex.Message.ServerCommunicationManager.Singleton.GetCommunication((communication) =>
                     {
                         SearchIODevice(communication, new Action(() =>
                         {

@@ -925,7 +925,7 @@ namespace WelneTro.DeviceManagerTool
                                                     }
                                                     collection.Add(info);
                                                 }
-                                                new LanraBex.Windows.Dialog.LanraBexStatusDialog(collection).ShowDialog();
+                                                new LanraBexStatusDialog(collection).ShowDialog();
                                             }
                                             else
                                             {
@@ -991,7 +991,7 @@ namespace WelneTro.DeviceManagerTool
                                                     info.Port = s.Port;
                                                 }
                                                 collection.Add(info);
-                                                new LanraBex.Windows.Dialog.LanraBexStatusDialog(collection).ShowDialog();
+                                                new LanraBexStatusDialog(collection).ShowDialog();
                                             }
                                             else
                                             {
@@ -1061,11 +1061,11 @@ namespace WelneTro.DeviceManagerTool
                         }
                         if (deviceObj.ModelId == 599)
                         {
-                            new LanraBex.Windows.Dialog.LanraBexM208SettingWindow(deviceObj, true).ShowDialog();
+                            new LanraBexM208SettingWindow(deviceObj, true).ShowDialog();
                         }
                         else
                         {
-                            new LanraBex.Windows.Dialog.LanraBexDeviceSettingWindow(deviceObj, true).ShowDialog();
+                            new LanraBexDeviceSettingWindow(deviceObj, true).ShowDialog();
                         }
                     }
                 }
@@ -1762,7 +1762,7 @@ namespace WelneTro.DeviceManagerTool
             {
                 if (communication != null)
                 {
-                    new LanraBex.Windows.Dialog.LANRABEXServerSettingDialog(communication).ShowDialog();
+                    new LANRABEXServerSettingDialog(communication).ShowDialog();
                 }
                 else
                 {
@@ -1974,11 +1974,11 @@ namespace WelneTro.DeviceManagerTool
                                 }
                                 else if (dataObj.ModelId == 599)
                                 {
-                                    new LanraBex.Windows.Dialog.LanraBexM208SettingWindow(dataObj).ShowDialog();
+                                    new LanraBexM208SettingWindow(dataObj).ShowDialog();
                                 }
                                 else
                                 {
-                                    new LanraBex.Windows.Dialog.LanraBexDeviceSettingWindow(dataObj).ShowDialog();
+                                    new LanraBexDeviceSettingWindow(dataObj).ShowDialog();
                                 }
                             }
                         }
@@ -2021,7 +2021,7 @@ namespace WelneTro.DeviceManagerTool
                                         deviceInfo.IsRemoteSetting = true;
                                         if (deviceInfo.ModelId == 599)
                                         {
-                                            new LanraBex.Windows.Dialog.LanraBexM208SettingWindow(deviceInfo).ShowDialog(
+                                            new LanraBexM208SettingWindow(deviceInfo).ShowDialog(
                                                 new EventHandler<UiWindowStateChangedEventArgs>((sender, args) =>
                                                 {
                                                     LanraBex.Windows.Common.DeviceSettingManager.Singleton.CloseRemoteSetting();
@@ -2031,7 +2031,7 @@ namespace WelneTro.DeviceManagerTool
                                         }
                                         else
                                         {
-                                            new LanraBex.Windows.Dialog.LanraBexDeviceSettingWindow(deviceInfo).ShowDialog(
+                                            new LanraBexDeviceSettingWindow(deviceInfo).ShowDialog(
                                                 new EventHandler<UiWindowStateChangedEventArgs>((sender, args) =>
                                                 {
                                                     LanraBex.Windows.Common.DeviceSettingManager.Singleton.CloseRemoteSetting();
