@@ -316,6 +316,15 @@ namespace WelneTro.DeviceManagerTool
             set { SetValue(CanMappingLanraBexProperty, value); }
         }
 
+        //依赖属性：多连接（多个服务器）参数是否显示，由页面上的开关切换
+        public static readonly DependencyProperty MultiConnectParamVisibleProperty =
+            DependencyProperty.Register("MultiConnectParamVisible", typeof(Visibility), typeof(BaseComSettingPage), new PropertyMetadata(Visibility.Collapsed));
+        public Visibility MultiConnectParamVisible
+        {
+            get { return (Visibility)GetValue(MultiConnectParamVisibleProperty); }
+            set { SetValue(MultiConnectParamVisibleProperty, value); }
+        }
+
         //依赖属性：Socket工作方式：0=TCP客户端 1=TCP服务器 2=UDP指定 3=UDP普通
         public static readonly DependencyProperty SocketWorkTypeProperty =
             DependencyProperty.Register("SocketWorkType", typeof(int), typeof(BaseComSettingPage), new PropertyMetadata(0, (obj, args) =>

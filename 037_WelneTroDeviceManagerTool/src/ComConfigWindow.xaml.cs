@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WelneTro.Utility.MultiLanguage;
-using Tool.Framework.PublicParams;
 using Tool.Framework;
 using WelneTro.Communication;
 

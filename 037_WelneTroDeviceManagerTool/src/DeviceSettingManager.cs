@@ -7,9 +7,9 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using LanraBex.Entity;
-using SyvoRo = LanraBex.DeviceAPI;
 namespace WelneTro.DeviceManagerTool
 {
+    using SyvoRo = LanraBex.DeviceAPI;
     /// <summary>
     /// Singleton that reads and writes device configuration over UDP broadcast, TCP or serial
     /// connections.
