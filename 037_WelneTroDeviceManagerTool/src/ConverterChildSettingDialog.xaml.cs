@@ -32,7 +32,7 @@ namespace WelneTro.DeviceManagerTool
 
         System.Collections.ObjectModel.ObservableCollection<ConverterChildDeviceInfo> m_ConverterChildDeviceInfoList = new System.Collections.ObjectModel.ObservableCollection<ConverterChildDeviceInfo>();
 
-        public ConverterChildSettingDialog(NetDevice device,bool isRemote)
+        public ConverterChildSettingDialog(NetDevice device,bool isRemote = false)
         {
             InitializeComponent();
             this.Header = MultiLanguageHelper.GetMultiLanguage("子设备配置");

@@ -36,7 +36,7 @@ namespace WelneTro.DeviceManagerTool
         /// </summary>
         /// <param name="device">设备</param>
         /// <param name="isRemote">是否远程设置</param>
-        public ConverterDeviceTypeSettingDialog(NetDevice device, bool isRemote)
+        public ConverterDeviceTypeSettingDialog(NetDevice device, bool isRemote = false)
         {
             this.InitializeComponent();
 

@@ -28,7 +28,10 @@ namespace WelneTro.DeviceManagerTool
         LANRABEX,
         DTU,
         S3,
-        Lora
+        Lora,
+        //旧名称：IO设备
+        GPRS = IO,
+        M1 = IO
     }
 
     #region modbus网关设置结构体

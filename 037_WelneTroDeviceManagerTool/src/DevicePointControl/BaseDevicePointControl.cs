@@ -111,7 +111,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     if (pointTarget == null || string.IsNullOrEmpty(point.PVRDesc))
                     {
                         TestHelper.OutputLog(string.Format("设备点{0}关联的范围点[index: {1}]为空({2})或范围点定义为空({3})",
-                            point.DevicePointName, point.PVRIndex, (pointTarget == null), string.IsNullOrEmpty(point.PVRDesc)), LogLevel.Warning);
+                            point.DevicePointName, point.PVRIndex, (pointTarget == null), string.IsNullOrEmpty(point.PVRDesc)), LogLevel.Warn);
                         resultAction(true, "");
                         return;
                     }
@@ -119,7 +119,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     if (!int.TryParse(pointTarget.DevicePointValue, out pointValue))
                     {
                         TestHelper.OutputLog(string.Format("设备点{0}关联的范围点[index: {1}]的当前点值[{2}]不是整数", 
-                            point.DevicePointName, point.PVRIndex, pointTarget.DevicePointValue), LogLevel.Warning);
+                            point.DevicePointName, point.PVRIndex, pointTarget.DevicePointValue), LogLevel.Warn);
                         resultAction(true, "");
                         return;
                     }
@@ -135,7 +135,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     else
                     {
                         TestHelper.OutputLog(string.Format("设备点{0}关联的范围点[index: {1}]的当前点值[{2}]没有关联数据范围",
-                            point.DevicePointName, point.PVRIndex, pointTarget.DevicePointValue), LogLevel.Warning);
+                            point.DevicePointName, point.PVRIndex, pointTarget.DevicePointValue), LogLevel.Warn);
                     }
 
                     resultAction(true, "");
@@ -203,7 +203,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     // A server-type device uses its own MAC for the connect handle; a cascaded
                     // device borrows its parent's handle and gets no communication without a
                     // parent.
-                    if (netDevice.DeviceType == NetDeviceType.Server) //客户端连接
+                    if (netDevice.DeviceType == DeviceTypeEnum.NetWorkDevice) //客户端连接
                     {
                         netDevice.ServerHandle = ServerCommunicationManager.Single.GetDeviceConnectHandle(netDevice.MACAddress);
                         communication = new NetWorkClientCommunication(netDevice);

@@ -142,7 +142,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     NetDevice netDevice = device as NetDevice;
                     // A communicator uses its own MAC for the server handle. Other network devices
                     // use their parent's MAC, so ParentDevice must be set.
-                    if (netDevice.DeviceType == DeviceType.Communicator)
+                    if (netDevice.DeviceType == DeviceTypeEnum.NetWorkDevice)
                     {
                         netDevice.ServerHandle = ServerCommunicationManager.Single.GetDeviceConnectHandle(netDevice.MACAddress);
                         comm = new NetWorkClientCommunication(netDevice);                        

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using WelneTro.Utility.MultiLanguage;
+using LanraBex.Windows;
 
 namespace WelneTro.DeviceManagerTool.DevicePointControl
 {
@@ -53,7 +54,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
             {
                 // The dotted address is sent as a uint. The false argument is passed through to
                 // IPStringToInt unchanged.
-                devicePointValue = (uint)WelneTro.Utility.DeviceDataParse.IPStringToInt(txtIP.Value, false);
+                devicePointValue = (uint)DeviceDataParse.IPStringToInt(txtIP.Value, false);
             }
             else
             {

@@ -120,7 +120,7 @@ namespace WelneTro.DeviceManagerTool.LoRa
                 NetDevice nd = device as NetDevice;
                 if (nd.DeviceClass == SyvoroClass.GPRS || nd.DeviceClass == SyvoroClass.LANRABEX)
                 {
-                    if (nd.DeviceType == SyvoroDeviceType.LANRABEXNetWork)
+                    if (nd.DeviceType == DeviceTypeEnum.NetWorkDevice)
                     {
                         // Network details are fetched only once per device; IsGetData is set after
                         // a successful fetch.
