@@ -1930,15 +1930,14 @@ namespace WelneTro.DeviceManagerTool
 
         private void RemoteSettingController_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            WelneTro.DeviceManagerTool.Dialog.RemoteSettingDialog rsDlg = new WelneTro.DeviceManagerTool.Dialog.RemoteSettingDialog();
+            LanraBex.Windows.Dialog.RemoteSettingDialog rsDlg = new LanraBex.Windows.Dialog.RemoteSettingDialog();
             rsDlg.ShowDialog(new EventHandler<UiWindowStateChangedEventArgs>((s, args) =>
             {
                 //确定转换串口服务器
                 if (rsDlg.DialogResult == LanraBex.Windows.DialogResult.OK)
                 {
-                    // The port text comes from the dialog and is converted here, so non-numeric
-                    // input throws inside this handler.
-                    NetDeviceSetting(rsDlg.IP, Convert.ToInt32(rsDlg.Port));
+                    // The dialog has already opened remote setting on this IP and port.
+                    NetDeviceSetting(rsDlg.GetRemoteIP(), Convert.ToInt32(rsDlg.GetRemotePort()));
                 }
             }), false, false);
         }
