@@ -4,10 +4,9 @@ namespace Tests.Message
 {
     /// <summary>
     /// The message tests share the SerializerManager and ServerCommunicationManager singletons and
-    /// run background socket threads; they run as one collection, not alongside other test classes
-    /// (under Mono, loading the serializer assembly while other classes load theirs crashed the host).
+    /// their LostConnected/Logined events, so they run one after another.
     /// </summary>
-    [CollectionDefinition("Message", DisableParallelization = true)]
+    [CollectionDefinition("Message")]
     public class MessageCollection
     {
     }
