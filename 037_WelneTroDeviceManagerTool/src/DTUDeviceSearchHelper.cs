@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using LanraBex.GPRSDTUService.DTUCommunication;
+using LanraBex.GPRSDTUTool.Controls;
 
 namespace WelneTro.DeviceManagerTool
 {
@@ -99,7 +100,7 @@ namespace WelneTro.DeviceManagerTool
                                 {
                                     device.ModelString = deviceInfo.DeviceType.ToString();
                                 }
-                                byte[] b = BitConverter.GetBytes(deviceInfo.Version).Reverse().ToArray();
+                                byte[] b = Enumerable.Reverse(BitConverter.GetBytes(deviceInfo.Version)).ToArray();
                                 var version = string.Format("{0}.{1}.{2}.{3}", b[0].ToString(), b[1].ToString(),
                                     b[2].ToString(), b[3].ToString());
                                 device.Version = version;
@@ -201,9 +202,16 @@ namespace WelneTro.DeviceManagerTool
                                 deviceInfo.DeviceObject = device.DeviceObject as GPRSDTUDeviceInfo;
                                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    // The client stays open and passes to the settings window,
-                                    // which then owns it; it is disposed here only on failure.
-                                    BaseGPRS_DTUSettingWindow window = new BaseGPRS_DTUSettingWindow(client, deviceInfo);
+                                    // The settings window opens the port itself when it writes,
+                                    // so this client lets the port go first.
+                                    client.Dispose();
+                                    BaseGPRS_DTUSettingWindow window = new BaseGPRS_DTUSettingWindow(deviceInfo);
+                                    window.IsSerialPort = true;
+                                    window.SelectedCom = string.Format("COM{0}", device.Com);
+                                    window.SelectedBaudrate = device.Baudrate;
+                                    window.SelectedDataBit = device.DataBit;
+                                    window.SelectedStopBit = device.StopBit;
+                                    window.SelectedParity = Convert.ToInt32(device.Parity);
                                     window.ShowDialog();
                                 }));
                             }
