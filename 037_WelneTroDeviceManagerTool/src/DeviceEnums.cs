@@ -36,6 +36,10 @@ namespace WelneTro.DeviceManagerTool
         Version = 3,
         FloatIEEE754_LW = 4,           //IEEE754浮点，低字在前（占两个地址，不与同址点重复编组）
         Restore = 5,
+        V32_UINT32 = 6,                //32位无符号数按波特率选择编辑（设置对话框用 BaudRateDevicePointControl）
+
+        //设置对话框使用的名称（ShowFormat）
+        IP_PORT_UINT32 = IP,           //32位无符号数按IP显示与编辑
     }
 
     /// <summary>

@@ -5,6 +5,8 @@ using System.Windows.Controls;
 using LanraBex.Windows;
 using WelneTro.Utility.MultiLanguage;
 
+using ShowFormat = WelneTro.DeviceManagerTool.DataFormat;
+
 namespace WelneTro.DeviceManagerTool.DevicePointControl
 {
     /// <summary>
@@ -58,6 +60,16 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
         {
             get { return m_SettingFailedTip; }
             set { m_SettingFailedTip = value; }
+        }
+
+        private SetPointValueAction m_SetPointValue;
+        /// <summary>
+        /// 设置测点值：为空时经 DevicePointControlManager 写入设备，否则由调用方写入（如经LoRa链路）
+        /// </summary>
+        public SetPointValueAction SetPointValue
+        {
+            get { return m_SetPointValue; }
+            set { m_SetPointValue = value; }
         }
 
         private PointValueVerifyAction m_PointValueVerify;
@@ -207,7 +219,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                                 // re-enabled whether the write succeeds or fails.
                                 this.btnOK.IsEnabled = false;
                                 // 设置测点值
-                                DevicePointControlManager.Single.SetDevicePointValue(this.m_Communication, this.m_CurrentDevice, this.m_CurrentDevicePoint, devicePointValue, (result) =>
+                                Action<bool> setResult = (result) =>
                                 {
                                     this.Dispatcher.BeginInvoke(new Action(() =>
                                     {
@@ -237,7 +249,15 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                                         }
                                         this.btnOK.IsEnabled = true;
                                     }));
-                                });
+                                };
+                                if (this.m_SetPointValue != null)
+                                {
+                                    this.m_SetPointValue(devicePointValue, setResult);
+                                }
+                                else
+                                {
+                                    DevicePointControlManager.Single.SetDevicePointValue(this.m_Communication, this.m_CurrentDevice, this.m_CurrentDevicePoint, devicePointValue, setResult);
+                                }
                             });
                         }
                     }));
