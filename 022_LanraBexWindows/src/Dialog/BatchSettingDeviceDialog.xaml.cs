@@ -13,7 +13,6 @@ using LanraBex.Helper;
 using LanraBex.Windows.Common;
 using LanraBex.Windows.Controls;
 using LanraBex.Windows.Dialog;
-using LanraBex.Windows.Entity;
 using WelneTro.Utility.MultiLanguage;
 using System.Threading;
 

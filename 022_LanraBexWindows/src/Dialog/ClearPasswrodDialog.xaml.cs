@@ -74,7 +74,7 @@ namespace LanraBex.Windows.Dialog
                 SettingErrorCode setCode = (SettingErrorCode)C2000API.GetLastSettingError();
                 if (setCode.IsFailed())
                 {
-                    UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("ClearPasswrodDialog.ClearPasswordFailedReason", this) + setCode.GetText());
+                    UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("ClearPasswrodDialog.ClearPasswordFailedReason", this) + Services.GetText(setCode));
                 }
                 else
                 {

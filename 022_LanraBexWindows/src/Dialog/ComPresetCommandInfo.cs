@@ -5,6 +5,7 @@ using System.Linq;
 using LanraBex.Entity;
 using LanraBex.Message;
 using LanraBex.Windows.Common;
+using FieldType = LanraBex.Entity.FieldType;
 
 namespace LanraBex.Windows.Dialog
 {

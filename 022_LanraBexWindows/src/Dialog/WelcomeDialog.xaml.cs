@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -53,7 +54,71 @@ namespace LanraBex.Windows.Dialog
             set { SetValue(WelcomeImageProperty, value); }
         }
 
+        public static readonly DependencyProperty InitStatusTextProperty =
+            DependencyProperty.Register("InitStatusText", typeof(string), typeof(WelcomeDialog),
+            new UIPropertyMetadata(null));
+        /// <summary>
+        /// 欢迎界面上显示的加载状态文字
+        /// </summary>
+        public string InitStatusText
+        {
+            get { return (string)GetValue(InitStatusTextProperty); }
+            set { SetValue(InitStatusTextProperty, value); }
+        }
+
         #endregion
+
+        /// <summary>
+        /// 在独立的界面线程中创建并显示欢迎界面，创建后通过action返回（之后须经其Dispatcher访问）
+        /// </summary>
+        /// <param name="action">返回创建的欢迎界面</param>
+        /// <param name="title">标题</param>
+        /// <param name="imagePath">图片路径，文件不存在时使用默认图片</param>
+        /// <param name="dialogTypeName">欢迎界面类名（本命名空间中WelcomeDialog或其子类）</param>
+        /// <param name="closedHandler">欢迎界面关闭时的处理</param>
+        public static void CreateWelcomeDialog(Action<WelcomeDialog> action, string title, string imagePath, string dialogTypeName, EventHandler closedHandler)
+        {
+            Thread thread = new Thread(() =>
+            {
+                WelcomeDialog dialog = null;
+                try
+                {
+                    Type dialogType = typeof(WelcomeDialog);
+                    if (!string.IsNullOrEmpty(dialogTypeName))
+                    {
+                        dialogType = typeof(WelcomeDialog).Assembly.GetType(typeof(WelcomeDialog).Namespace + "." + dialogTypeName) ?? dialogType;
+                    }
+                    dialog = (WelcomeDialog)Activator.CreateInstance(dialogType);
+                    dialog.Title = title;
+                    if (!string.IsNullOrEmpty(imagePath) && File.Exists(imagePath))
+                    {
+                        dialog.WelcomeImage = new BitmapImage(new Uri(imagePath));
+                    }
+                    // 窗口关闭后结束该线程的消息循环
+                    dialog.Closed += (sender, e) => dialog.Dispatcher.InvokeShutdown();
+                    if (closedHandler != null)
+                    {
+                        dialog.Closed += closedHandler;
+                    }
+                    dialog.Show();
+                }
+                catch
+                {
+                    dialog = null;
+                }
+                if (action != null)
+                {
+                    action(dialog);
+                }
+                if (dialog != null)
+                {
+                    System.Windows.Threading.Dispatcher.Run();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+        }
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
