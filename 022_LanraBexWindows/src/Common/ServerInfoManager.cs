@@ -31,7 +31,7 @@ namespace LanraBex.Windows.Common
         /// </summary>
         private string ConfigFileName
         {
-            get { return AppDomain.CurrentDomain.BaseDirectory + "Config\\ServerInfoConfig.xml"; }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ServerInfoConfig.xml"); }
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace LanraBex.Windows.Common
                     xEle.SetAttributeValue("Port", info.Port);
                     xRoot.Add(xEle);
                 }
-                Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Config");
+                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFileName));
                 xDoc.Save(ConfigFileName);
             }
             catch (Exception ex)

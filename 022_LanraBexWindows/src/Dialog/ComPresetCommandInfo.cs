@@ -6,6 +6,7 @@ using LanraBex.Entity;
 using LanraBex.Message;
 using LanraBex.Windows.Common;
 using FieldType = LanraBex.Entity.FieldType;
+using DeviceDataParse = LanraBex.Entity.DeviceDataParse;
 
 namespace LanraBex.Windows.Dialog
 {
