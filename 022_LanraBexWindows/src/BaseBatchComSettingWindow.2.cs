@@ -4,7 +4,6 @@ using LanraBex.Entity;
 using LanraBex.Windows.Controls;
 using LanraBex.Windows.Common;
 using WelneTro.Utility.MultiLanguage;
-using LanraBex.Windows.Page.Entity;
 
 namespace LanraBex.Windows
 {

@@ -14,7 +14,7 @@ namespace LanraBex.Windows
     /// <summary>
     /// 多台设备通信
     /// </summary>
-    public class BaseBatchComSettingWindow : BaseSettingWindow
+    public partial class BaseBatchComSettingWindow : BaseSettingWindow
     {
         List<BaseDeviceObject> m_DeviceList;
 

@@ -1,6 +1,5 @@
 namespace LanraBex.Windows.Controls
 {
-	using WelneTro.FlashControl;
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;

@@ -19,7 +19,7 @@ namespace LanraBex.Windows.Controls
     /// <summary>
     /// DataDistributionBatchComSettingPage.xaml 的交互逻辑
     /// </summary>
-    public partial class DataDistributionBatchComSettingPage : UserControl, WizardWindow.IWizardContent
+    public partial class DataDistributionBatchComSettingPage : UserControl, IWizardContent
     {
         #region 字段
         private int m_ModelId;

@@ -10,7 +10,6 @@ using LanraBex.Entity;
 using LanraBex.Windows.Helper;
 using LanraBex.Windows.Controls.Editor;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.Utility.MultiLanguage.Providers;
 
 namespace LanraBex.Windows.Controls
 {

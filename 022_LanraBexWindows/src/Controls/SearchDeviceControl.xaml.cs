@@ -10,11 +10,9 @@ using System.Windows.Media.Imaging;
 using LanraBex.Entity;
 using LanraBex.Windows.Common;
 using LanraBex.DataTest;
-using LanraBex.Win32Utility;
 using LanraBex.DeviceAPI;
 using LanraBex.Message;
 using System.Xml.Linq;
-using LanraBex.Message.C2000;
 using LanraBex.Windows.Dialog;
 using WelneTro.Utility.MultiLanguage;
 
