@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using LanraBex.Windows.Programs.Common;
 using WelneTro.Services;
 
 
