@@ -123,7 +123,7 @@ namespace LanraBex.Windows
             });
             while (isWait)
             {
-                UiApplication.DoEvents();
+                WelneTro.UiApplication.DoEvents();
             }
             return returnResult;
         }
