@@ -36,6 +36,11 @@ namespace LanraBex.Message
         FetchNetRelayTimeout = 0x0000000C,
 
         /// <summary>
+        /// 批量设置虚拟串口映射（重新绑定串口关系：是否映射到同一串口、虚拟串口号）
+        /// </summary>
+        VSP_BulkSettingMessageType = 0x00010003,
+
+        /// <summary>
         /// 设置C2000监听端口
         /// </summary>
         SetListenC2000Port = 0x00020003,
