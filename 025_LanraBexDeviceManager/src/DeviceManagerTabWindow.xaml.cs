@@ -17,7 +17,7 @@ using LanraBex.Windows.Common;
 using System.Threading;
 using LanraBex.Windows;
 using System.Windows.Threading;
-using LanraBex.Windows.FrameworkWindowHolder;
+using static LanraBex.Windows.FrameworkWindowHolder;
 using LanraBex.Helper;
 
 namespace LanraBex.DeviceManager
@@ -270,7 +270,7 @@ namespace LanraBex.DeviceManager
                                 index++;
                             }
                         }
-                        UiApplication.DoEvents();
+                        WelneTro.UiApplication.DoEvents();
                     }
                     // A fully cancelled or fully unreadable batch differs here: cancel shows
                     // nothing, while zero devices obtained without a cancel reports that no device

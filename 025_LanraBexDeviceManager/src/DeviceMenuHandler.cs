@@ -8,26 +8,9 @@ using LanraBex.Windows.Common;
 using LanraBex.Message;
 using WelneTro.Utility.MultiLanguage;
 using System.Windows;
-using LanraBex.Windows.CommonSettings;
-using LanraBex.DeviceManager.V2D;
 using LanraBex.Windows.Dialog;
 using LanraBex.Windows.Controls;
-using LanraBex.Windows.CommonSettings.V4D;
-using LanraBex.Windows.NewSettings.Base.Common;
-using LanraBex.Windows.M208Settings;
-using LanraBex.Windows.RemoteSettings;
-using LanraBex.Windows.NewSettings.Base.M208;
-using LanraBex.Windows.NewSettings.C300;
-using LanraBex.Windows.NewSettings.P501;
-using LanraBex.Windows.NewDMSettings.DM2D7;
-using LanraBex.Windows.NewSettings.LoadIO;
 using LanraBex.Tree;
-using LanraBex.Windows.NewSettings.IO502;
-using LanraBex.Windows.NewSettings.DM4D;
-using LanraBex.Entity.EntityHelper;
-using LanraBex.Windows.NewSettings.H571;
-using LanraBex.Windows.NewSettings.P300;
-using LanraBex.Windows.NewSettings.IO504;
 
 namespace LanraBex.DeviceManager
 {

@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using System.Windows.Input;
 using LanraBex.Entity;
 using WelneTro.TreeView;
-using TreeItem = LanraBex.Tree.TreeItem;
 using LanraBex.Message;
 using LanraBex.Helper;
 using LanraBex.Windows;

@@ -16,6 +16,8 @@ using LanraBex.Windows.Dialog;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Message;
 using LanraBex.Entity;
+using LanraBex.MessageID;
+using RECT = WelneTro.WindowsAPI.RECT;
 
 namespace LanraBex.Framework
 {
@@ -750,7 +752,7 @@ namespace LanraBex.Framework
             if (communication != null)
             {
                 //发送驱动安装命令
-                LanraBexMessageBag sendMsg = new LanraBexMessageBag((int)LanraBexMessageId.InstallDriverRequest);
+                LanraBexMessageBag sendMsg = new LanraBexMessageBag(LanraBexMsgID.InstallDriver);
 
                 // The install runs as a chain. The status query is only sent from inside the
                 // install callback, after a success code, so the status always describes the state
@@ -761,7 +763,7 @@ namespace LanraBex.Framework
                     {
                         // The captured sendMsg variable is reused for the second request. The
                         // outer lambda has already received its reply by this point.
-                        sendMsg = new LanraBexMessageBag((int)LanraBexMessageId.GetAllStatusRequest);
+                        sendMsg = new LanraBexMessageBag(LanraBexMsgID.InitDriver);
 
                         communication.SendMessageBag(sendMsg, (comm1, rndMsg1, sndMsg1) =>
                         {
@@ -811,7 +813,7 @@ namespace LanraBex.Framework
             if (communication != null)
             {
                 //发送驱动安卸载命令
-                LanraBexMessageBag sendMsg = new LanraBexMessageBag((int)LanraBexMessageId.UninstallDriverRequest);
+                LanraBexMessageBag sendMsg = new LanraBexMessageBag(LanraBexMsgID.UnloadingDriver);
 
                 communication.SendMessageBag(sendMsg, (comm, rndMsg, sndMsg) =>
                 {
