@@ -29,5 +29,13 @@ namespace LanraBex.Windows
         {
             return code != LanraBex.Windows.Common.SettingErrorCode.SUCCESSED && System.Enum.IsDefined(typeof(LanraBex.Windows.Common.SettingErrorCode), code);
         }
+
+        /// <summary>
+        /// 错误码的说明文本
+        /// </summary>
+        public static string GetText(this LanraBex.Windows.Common.SettingErrorCode code)
+        {
+            return WelneTro.Utility.MultiLanguage.Services.GetText(code);
+        }
     }
 }

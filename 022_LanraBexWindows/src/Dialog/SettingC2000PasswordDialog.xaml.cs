@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows.Common;
 using LanraBex.DeviceAPI;
-using WelneTro.FlashControl;
 using WelneTro.HelpManager;
 
 namespace LanraBex.Windows.Dialog
