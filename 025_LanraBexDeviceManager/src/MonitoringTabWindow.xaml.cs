@@ -12,6 +12,7 @@ using System.Windows.Input;
 using LanraBex.Entity;
 using WelneTro.TreeView;
 using LanraBex.Message;
+using LanraBex.MessageID;
 using LanraBex.Helper;
 using LanraBex.Windows;
 using WelneTro.Utility.MultiLanguage;
@@ -493,7 +494,7 @@ namespace LanraBex.DeviceManager
             {
                 // The registration key is the device MAC plus the port index narrowed to short.
                 // DeleteMonitoring must send the same pair to cancel it.
-                LanraBexMessageBag request = new LanraBexMessageBag((int)MessageDefine.CmdID.注册监视功能);
+                LanraBexMessageBag request = new LanraBexMessageBag(LanraBexMsgID.AddMonitoringPort);
                 KeyValuePair<string, short> device = new KeyValuePair<string, short>(m_ComInfo.MAC, (short)m_ComInfo.ComIndex);//MAC地址和串口索引号
                 request.MessageData.Add(device);
                 m_Communication.SendMessageBag(request, null, 100000);
@@ -512,7 +513,7 @@ namespace LanraBex.DeviceManager
 
             if (null != m_Communication && null != m_ComInfo)
             {
-                LanraBexMessageBag request = new LanraBexMessageBag((int)MessageDefine.CmdID.取消注册监视功能);
+                LanraBexMessageBag request = new LanraBexMessageBag(LanraBexMsgID.DeleteMonitoringPort);
                 KeyValuePair<string, short> device = new KeyValuePair<string, short>(m_ComInfo.MAC, (short)m_ComInfo.ComIndex);//MAC地址和串口索引号
                 request.MessageData.Add(device);
                 m_Communication.SendMessageBag(request, null, 100000);
@@ -601,7 +602,7 @@ namespace LanraBex.DeviceManager
             {
                 switch (e.MessageBag.CmdID)
                 {
-                    case (int)MessageDefine.CmdID.虚拟串口_COM_写数据到串口:
+                    case LanraBexMsgID.WriteSerialPortData:
                         {
                             // Virtual-COM messages are matched by the VirtualCom number at index
                             // 1. They only light a lamp and carry no data to display.
@@ -616,7 +617,7 @@ namespace LanraBex.DeviceManager
 
                             break;
                         }
-                    case (int)MessageDefine.CmdID.虚拟串口_COM_回显信息:
+                    case LanraBexMsgID.WriteSerialPortNoData:
                         {
                             if (e.MessageBag.MessageData.Count > 1 && null != m_ComInfo && (int)e.MessageBag.MessageData[1] == m_ComInfo.VirtualCom)
                             {
@@ -629,7 +630,7 @@ namespace LanraBex.DeviceManager
 
                             break;
                         }
-                    case (int)MessageDefine.CmdID.虚拟串口_COM发送数据字节数:
+                    case LanraBexMsgID.WriteSerialPortDataToBuffer:
                         {
                             if (e.MessageBag.MessageData.Count > 1 && null != m_ComInfo && (int)e.MessageBag.MessageData[1] == m_ComInfo.VirtualCom)
                             {
@@ -641,7 +642,7 @@ namespace LanraBex.DeviceManager
                             }
                             break;
                         }
-                    case (int)MessageDefine.CmdID.虚拟串口_COM接收数据字节数:
+                    case LanraBexMsgID.WriteSerialPortNoDataToBuffer:
                         {
                             if (e.MessageBag.MessageData.Count > 1 && null != m_ComInfo && (int)e.MessageBag.MessageData[1] == m_ComInfo.VirtualCom)
                             {
@@ -654,7 +655,7 @@ namespace LanraBex.DeviceManager
 
                             break;
                         }
-                    case (int)MessageDefine.CmdID.数据收发_C2000_发送消息返回数据到COM:
+                    case LanraBexMsgID.ReceivedNetData:
                         {
                             // Indices 0 to 5 are read below: time, the MAC at 2, the port at 3,
                             // the length at 4 and the bytes at 5.
@@ -681,7 +682,7 @@ namespace LanraBex.DeviceManager
 
                             break;
                         }
-                    case (int)MessageDefine.CmdID.数据收发_C2000_发送消息返回数据到C2000:
+                    case LanraBexMsgID.ReceivedNetNoData:
                         {
                             if (e.MessageBag.MessageData.Count > 4)
                             {
@@ -700,7 +701,7 @@ namespace LanraBex.DeviceManager
 
                             break;
                         }
-                    case (int)MessageDefine.CmdID.串口_C2000_发送数据:
+                    case LanraBexMsgID.SendNetData:
                         {
                             if (e.MessageBag.MessageData.Count > 5)
                             {
@@ -721,7 +722,7 @@ namespace LanraBex.DeviceManager
 
                             break;
                         }
-                    case (int)MessageDefine.CmdID.串口_C2000_发送数据失败:
+                    case LanraBexMsgID.SendNetNoData:
                         {
                             if (e.MessageBag.MessageData.Count > 4)
                             {
