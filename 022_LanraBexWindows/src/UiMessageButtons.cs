@@ -16,6 +16,7 @@ namespace LanraBex.Windows
         OKAndCanel = OKAndCancelButton,
         YesNo = YesNO,
         YesOrNo = YesNO,
+        YESANDNO = YesNO,
         OK = OKButton,
     }
 }

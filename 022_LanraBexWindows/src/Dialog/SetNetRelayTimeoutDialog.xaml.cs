@@ -66,7 +66,7 @@ namespace LanraBex.Windows.Dialog
                             }
                         }
 
-                        LanraBexMessageBag msgInfo = new LanraBexMessageBag(LanraBex.Message.MessageType.FetchNetRelayTimeout);
+                        LanraBexMessageBag msgInfo = new LanraBexMessageBag((int)LanraBex.Message.MessageType.FetchNetRelayTimeout);
                         communication.SendMessageBag(msgInfo, (LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg) =>
                             {
                                 if (rndMsg.Head.ErrorCode == ResponseResult.SUCCESS)
@@ -117,7 +117,7 @@ namespace LanraBex.Windows.Dialog
                         {
                             end = i;
                             DelayCompensationInfo info = m_NetRelayTimeoutInfoList[NetRelayTimeoutKeys[i]];
-                            LanraBexMessageBag msgInfo = new LanraBexMessageBag(LanraBex.Message.MessageType.SettingNetRalyTimeout);
+                            LanraBexMessageBag msgInfo = new LanraBexMessageBag((int)LanraBex.Message.MessageType.SettingNetRalyTimeout);
                             (msgInfo.MessageData as List<object>).Add(info.ComId);
                             (msgInfo.MessageData as List<object>).Add(info.DelayTime);
 

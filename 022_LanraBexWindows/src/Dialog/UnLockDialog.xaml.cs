@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using WelneTro.Controls;
 using LanraBex.Windows.Controls;
 using LanraBex.Windows.Common;
 using LanraBex.Message;
 using LanraBex.Entity;
 using LanraBex.Helper;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.DataBinding;
 
 namespace LanraBex.Windows.Dialog
 {
