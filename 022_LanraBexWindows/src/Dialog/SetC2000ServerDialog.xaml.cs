@@ -126,7 +126,7 @@ namespace LanraBex.Windows.Dialog
                             });
                         }
                         else
-                            UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetC2000ServerDialog.SettingFail", this) + MultiLanguage.Services.GetText(rndMsg.Head.ErrorCode));
+                            UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetC2000ServerDialog.SettingFail", this) + WelneTro.Utility.MultiLanguage.Services.GetText(rndMsg.Head.ErrorCode));
                     }), 100000);
                 }
                 else
@@ -329,7 +329,7 @@ namespace LanraBex.Windows.Dialog
                         // does not wait for this result.
                         if (rndMsg.Head.ErrorCode != ResponseResult.Success)
                         {
-                            TestHelper.WriteLog("配置文件C2000ServerConfig.xml上传失败，原因：" + MultiLanguage.Services.GetText(rndMsg.Head.ErrorCode));
+                            TestHelper.WriteLog("配置文件C2000ServerConfig.xml上传失败，原因：" + WelneTro.Utility.MultiLanguage.Services.GetText(rndMsg.Head.ErrorCode));
                         }
                     }), 100000);
                 }
