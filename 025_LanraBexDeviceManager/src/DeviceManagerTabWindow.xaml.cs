@@ -270,7 +270,7 @@ namespace LanraBex.DeviceManager
                                 index++;
                             }
                         }
-                        UiApplication.DoEvents();
+                        WelneTro.UiApplication.DoEvents();
                     }
                     // A fully cancelled or fully unreadable batch differs here: cancel shows
                     // nothing, while zero devices obtained without a cancel reports that no device
