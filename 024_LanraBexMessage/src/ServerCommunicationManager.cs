@@ -8,6 +8,7 @@ using System.Threading;
 using LanraBex.Message;
 using System.Windows;
 using LanraBex.Helper;
+using System.Xml.Linq;
 
 namespace LanraBex.Message
 {
@@ -374,6 +375,109 @@ namespace LanraBex.Message
             return communication;
         }
        
+
+        /// <summary>
+        /// 本机服务（工具连接端口）配置文件
+        /// </summary>
+        private static readonly string s_ServerConfigFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ServerConfig.xml");
+        /// <summary>
+        /// 本机服务信息
+        /// </summary>
+        private ServerInfo m_LocalServerInfo;
+
+        /// <summary>
+        /// 初始化：按配置的工具连接端口连接本机服务
+        /// </summary>
+        public void Init()
+        {
+            ServerInfo serverInfo = new ServerInfo();
+            serverInfo.ServerIP = "127.0.0.1";
+            try
+            {
+                if (File.Exists(s_ServerConfigFile))
+                {
+                    XElement root = XElement.Load(s_ServerConfigFile);
+                    XElement portElement = root.Element("Port");
+                    int port;
+                    if (portElement != null && int.TryParse(portElement.Value, out port))
+                    {
+                        serverInfo.Port = port;
+                    }
+                }
+            }
+            catch
+            {
+                TestHelper.WriteLog(string.Format("读取服务配置文件失败：{0}", s_ServerConfigFile));
+            }
+            m_LocalServerInfo = serverInfo;
+            GetCommunication((Action<LanraBexServerTcpCommunication>)null);
+        }
+
+        /// <summary>
+        /// 获取与本机服务的通讯对象，未连接时先连接
+        /// </summary>
+        /// <param name="action">在界面线程上回调，连接失败时为null</param>
+        public void GetCommunication(Action<LanraBexServerTcpCommunication> action)
+        {
+            if (m_LocalServerInfo == null)
+            {
+                Init();
+            }
+            ServerInfo serverInfo = m_LocalServerInfo;
+            LanraBexServerTcpCommunication communication = GetCommunication(serverInfo);
+            if (communication != null)
+            {
+                if (action != null)
+                {
+                    action(communication);
+                }
+                return;
+            }
+            Connect(serverInfo, (communicator, comm) =>
+            {
+                if (communicator != null)
+                {
+                    lock (m_ServerConntecedList)
+                    {
+                        m_ServerConntecedList[serverInfo] = comm;
+                    }
+                }
+                if (action != null)
+                {
+                    ApplicationDispatcher.BeginInvoke(() => action(communicator));
+                }
+            });
+        }
+
+        /// <summary>
+        /// 保存本机服务的工具连接端口，下次连接时使用
+        /// </summary>
+        public void SaveServerConfig(int port)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(s_ServerConfigFile));
+                new XElement("ServerConfig", new XElement("Port", port)).Save(s_ServerConfigFile);
+            }
+            catch
+            {
+                TestHelper.WriteLog(string.Format("保存服务配置文件失败：{0}", s_ServerConfigFile));
+            }
+            if (m_LocalServerInfo != null && m_LocalServerInfo.Port != port)
+            {
+                //端口改变后断开旧连接，下次按新端口连接
+                LanraBex.Comm.VComm comm;
+                lock (m_ServerConntecedList)
+                {
+                    m_ServerConntecedList.TryGetValue(m_LocalServerInfo, out comm);
+                }
+                m_LocalServerInfo.Port = port;
+                if (comm != null)
+                {
+                    comm.DisConnection();
+                }
+            }
+        }
 
         /// <summary>
         /// 失去远程服务器的连接响应
