@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SyvoRo.NetAssistant;
-using SyvoRo.SerialAssistant;
 using MAXControls;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -26,7 +25,6 @@ using LanraBex.Windows;
 using LanraBex.Windows.Common;
 using LanraBex.Windows.Dialog;
 using System.IO;
-using WelneTro.GP2GPRSDTUService;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -37,7 +35,6 @@ using LanraBex.GPRSDTUService.DTUCommunication;
 using WelneTro.Utility.MultiLanguage;
 using static WelneTro.Utility.MultiLanguage.Services;
 using System.Net;
-using LanraBex.DeviceAPI.Internal;
 using System.Diagnostics;
 using System.Data;
 
@@ -925,7 +922,7 @@ namespace WelneTro.DeviceManagerTool
                                                     }
                                                     collection.Add(info);
                                                 }
-                                                new LanraBex.Windows.Dialog.LanraBexStatusDialog(collection).ShowDialog();
+                                                new LanraBexStatusDialog(collection).ShowDialog();
                                             }
                                             else
                                             {
@@ -991,7 +988,7 @@ namespace WelneTro.DeviceManagerTool
                                                     info.Port = s.Port;
                                                 }
                                                 collection.Add(info);
-                                                new LanraBex.Windows.Dialog.LanraBexStatusDialog(collection).ShowDialog();
+                                                new LanraBexStatusDialog(collection).ShowDialog();
                                             }
                                             else
                                             {
@@ -1061,11 +1058,11 @@ namespace WelneTro.DeviceManagerTool
                         }
                         if (deviceObj.ModelId == 599)
                         {
-                            new LanraBex.Windows.Dialog.LanraBexM208SettingWindow(deviceObj, true).ShowDialog();
+                            new LanraBexM208SettingWindow(deviceObj, true).ShowDialog();
                         }
                         else
                         {
-                            new LanraBex.Windows.Dialog.LanraBexDeviceSettingWindow(deviceObj, true).ShowDialog();
+                            new LanraBexDeviceSettingWindow(deviceObj, true).ShowDialog();
                         }
                     }
                 }
@@ -1762,7 +1759,7 @@ namespace WelneTro.DeviceManagerTool
             {
                 if (communication != null)
                 {
-                    new LanraBex.Windows.Dialog.LANRABEXServerSettingDialog(communication).ShowDialog();
+                    new LANRABEXServerSettingDialog(communication).ShowDialog();
                 }
                 else
                 {
@@ -1933,15 +1930,14 @@ namespace WelneTro.DeviceManagerTool
 
         private void RemoteSettingController_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            WelneTro.DeviceManagerTool.Dialog.RemoteSettingDialog rsDlg = new WelneTro.DeviceManagerTool.Dialog.RemoteSettingDialog();
+            LanraBex.Windows.Dialog.RemoteSettingDialog rsDlg = new LanraBex.Windows.Dialog.RemoteSettingDialog();
             rsDlg.ShowDialog(new EventHandler<UiWindowStateChangedEventArgs>((s, args) =>
             {
                 //确定转换串口服务器
                 if (rsDlg.DialogResult == LanraBex.Windows.DialogResult.OK)
                 {
-                    // The port text comes from the dialog and is converted here, so non-numeric
-                    // input throws inside this handler.
-                    NetDeviceSetting(rsDlg.IP, Convert.ToInt32(rsDlg.Port));
+                    // The dialog has already opened remote setting on this IP and port.
+                    NetDeviceSetting(rsDlg.GetRemoteIP(), Convert.ToInt32(rsDlg.GetRemotePort()));
                 }
             }), false, false);
         }
@@ -1974,11 +1970,11 @@ namespace WelneTro.DeviceManagerTool
                                 }
                                 else if (dataObj.ModelId == 599)
                                 {
-                                    new LanraBex.Windows.Dialog.LanraBexM208SettingWindow(dataObj).ShowDialog();
+                                    new LanraBexM208SettingWindow(dataObj).ShowDialog();
                                 }
                                 else
                                 {
-                                    new LanraBex.Windows.Dialog.LanraBexDeviceSettingWindow(dataObj).ShowDialog();
+                                    new LanraBexDeviceSettingWindow(dataObj).ShowDialog();
                                 }
                             }
                         }
@@ -2021,7 +2017,7 @@ namespace WelneTro.DeviceManagerTool
                                         deviceInfo.IsRemoteSetting = true;
                                         if (deviceInfo.ModelId == 599)
                                         {
-                                            new LanraBex.Windows.Dialog.LanraBexM208SettingWindow(deviceInfo).ShowDialog(
+                                            new LanraBexM208SettingWindow(deviceInfo).ShowDialog(
                                                 new EventHandler<UiWindowStateChangedEventArgs>((sender, args) =>
                                                 {
                                                     LanraBex.Windows.Common.DeviceSettingManager.Singleton.CloseRemoteSetting();
@@ -2031,7 +2027,7 @@ namespace WelneTro.DeviceManagerTool
                                         }
                                         else
                                         {
-                                            new LanraBex.Windows.Dialog.LanraBexDeviceSettingWindow(deviceInfo).ShowDialog(
+                                            new LanraBexDeviceSettingWindow(deviceInfo).ShowDialog(
                                                 new EventHandler<UiWindowStateChangedEventArgs>((sender, args) =>
                                                 {
                                                     LanraBex.Windows.Common.DeviceSettingManager.Singleton.CloseRemoteSetting();

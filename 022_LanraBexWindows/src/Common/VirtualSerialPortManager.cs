@@ -6,10 +6,13 @@ using LanraBex.MessageID;
 namespace LanraBex.Windows.Common
 {
     /// <summary>
-    /// 服务器虚拟串口管理类（虚拟串口列表、C2000串口与虚拟串口的绑定关系）
+    /// 虚拟串口管理类，通过服务器连接读取虚拟串口、读取和设置C2000端口与虚拟串口的绑定关系
     /// </summary>
     public class VirtualSerialPortManager
     {
+        /// <summary>
+        /// 服务器连接
+        /// </summary>
         private LanraBexServerTcpCommunication m_Communication;
 
         public VirtualSerialPortManager(LanraBexServerTcpCommunication communication)
@@ -18,28 +21,25 @@ namespace LanraBex.Windows.Common
         }
 
         /// <summary>
-        /// 获取服务器上所有虚拟串口号；应答中每项为(串口号,状态)，失败时返回空列表
+        /// 获取服务器上所有的虚拟串口号
         /// </summary>
+        /// <param name="action">串口号列表，失败时为空列表</param>
         public void GetAllVirtualSerialPort(Action<List<int>> action)
         {
             if (m_Communication != null)
             {
                 LanraBexMessageBag msgbag = new LanraBexMessageBag(LanraBexMsgID.GetSerialPortInfo);
+
                 m_Communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg)
                 {
                     List<int> portList = new List<int>();
-                    if (rndMsg.Head.ErrorCode == ResponseResult.OK)
+                    if (rndMsg.Head.ErrorCode == ResponseResult.Success)
                     {
-                        foreach (object item in rndMsg.MessageData)
+                        //应答为(串口号,串口状态)列表
+                        foreach (object obj in rndMsg.MessageData)
                         {
-                            if (item is KeyValuePair<int, int>)
-                            {
-                                int com = ((KeyValuePair<int, int>)item).Key;
-                                if (!portList.Contains(com))
-                                {
-                                    portList.Add(com);
-                                }
-                            }
+                            KeyValuePair<int, int> port = (KeyValuePair<int, int>)obj;
+                            portList.Add(port.Key);
                         }
                     }
                     if (action != null)
@@ -51,51 +51,40 @@ namespace LanraBex.Windows.Common
         }
 
         /// <summary>
-        /// 获取C2000串口与虚拟串口的绑定关系。应答：是否全部映射到同一虚拟串口(int)、该虚拟串口号(int)，
-        /// 其后每项为(虚拟串口号,(MAC,串口序号))；返回的字典为MAC -> (串口序号 -> 虚拟串口号)
+        /// 获取C2000端口与虚拟串口的绑定关系
         /// </summary>
+        /// <param name="action">是否全部映射到同一个虚拟串口、映射到的虚拟串口号、MAC->(端口索引->虚拟串口号)；失败时为false,0,null</param>
         public void GetC2000BindingVirtualSerialPort(Action<bool, int, Dictionary<string, Dictionary<int, int>>> action)
         {
             if (m_Communication != null)
             {
                 LanraBexMessageBag msgbag = new LanraBexMessageBag(LanraBexMsgID.GetSerialPortAndC2000PortBinding);
+
                 m_Communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg)
                 {
-                    bool isMappingSameLanraBex = false;
+                    bool isMappingSame = false;
                     int lanrabex = 0;
-                    Dictionary<string, Dictionary<int, int>> result = new Dictionary<string, Dictionary<int, int>>(StringComparer.OrdinalIgnoreCase);
-                    if (rndMsg.Head.ErrorCode == ResponseResult.OK && rndMsg.MessageData.Count >= 2)
+                    Dictionary<string, Dictionary<int, int>> result = null;
+                    if (rndMsg.Head.ErrorCode == ResponseResult.Success && rndMsg.MessageData.Count > 2)
                     {
-                        isMappingSameLanraBex = Convert.ToInt32(rndMsg.MessageData[0]) != 0;
-                        lanrabex = Convert.ToInt32(rndMsg.MessageData[1]);
-                        for (int i = 2; i < rndMsg.MessageData.Count; i++)
-                        {
-                            if (rndMsg.MessageData[i] is KeyValuePair<int, KeyValuePair<string, int>>)
-                            {
-                                KeyValuePair<int, KeyValuePair<string, int>> binding = (KeyValuePair<int, KeyValuePair<string, int>>)rndMsg.MessageData[i];
-                                Dictionary<int, int> comIndex2LanraBex;
-                                if (!result.TryGetValue(binding.Value.Key, out comIndex2LanraBex))
-                                {
-                                    comIndex2LanraBex = new Dictionary<int, int>();
-                                    result.Add(binding.Value.Key, comIndex2LanraBex);
-                                }
-                                comIndex2LanraBex[binding.Value.Value] = binding.Key;
-                            }
-                        }
+                        isMappingSame = (int)rndMsg.MessageData[0] != 0;
+                        lanrabex = (int)rndMsg.MessageData[1];
+                        result = rndMsg.MessageData[2] as Dictionary<string, Dictionary<int, int>>;
                     }
                     if (action != null)
                     {
-                        action(isMappingSameLanraBex, lanrabex, result);
+                        action(isMappingSame, lanrabex, result);
                     }
                 }, 100000);
             }
         }
 
         /// <summary>
-        /// 设置C2000串口与虚拟串口的绑定关系，每项为(虚拟串口号,(MAC,串口序号))；
-        /// 回调：是否成功、错误码、状态号（应答首项，0x8000位表示需重启设备生效）
+        /// 设置C2000端口与虚拟串口的绑定关系
         /// </summary>
-        public void SetC2000BindingVirtualSerialPort(List<KeyValuePair<int, KeyValuePair<string, int>>> setList, Action<bool, ResponseResult, int> action)
+        /// <param name="setList">虚拟串口号->(MAC,端口索引)</param>
+        /// <param name="action">服务器返回的绑定列表、错误代码、状态编号(0x8000位表示需重启设备生效)</param>
+        public void SetC2000BindingVirtualSerialPort(List<KeyValuePair<int, KeyValuePair<string, int>>> setList, Action<List<KeyValuePair<int, KeyValuePair<string, int>>>, ResponseResult, int> action)
         {
             if (m_Communication != null)
             {
@@ -104,16 +93,20 @@ namespace LanraBex.Windows.Common
                 {
                     msgbag.MessageData.Add(item);
                 }
+
                 m_Communication.SendMessageBag(msgbag, delegate(LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg)
                 {
-                    int statusId = 0;
-                    if (rndMsg.MessageData.Count > 0 && rndMsg.MessageData[0] is int)
+                    List<KeyValuePair<int, KeyValuePair<string, int>>> result = new List<KeyValuePair<int, KeyValuePair<string, int>>>();
+                    if (rndMsg.Head.ErrorCode == ResponseResult.Success)
                     {
-                        statusId = (int)rndMsg.MessageData[0];
+                        foreach (object obj in rndMsg.MessageData)
+                        {
+                            result.Add((KeyValuePair<int, KeyValuePair<string, int>>)obj);
+                        }
                     }
                     if (action != null)
                     {
-                        action(rndMsg.Head.ErrorCode == ResponseResult.OK, rndMsg.Head.ErrorCode, statusId);
+                        action(result, rndMsg.Head.ErrorCode, rndMsg.Head.StatusID);
                     }
                 }, 100000);
             }
