@@ -90,4 +90,28 @@ namespace WelneTro.DeviceManagerTool
         SOCKET = 0,
         MQTT = 1,
     }
+
+    /// <summary>
+    /// 安装驱动应答的状态位（应答头StatusID）：Reset=需重启电脑生效
+    /// </summary>
+    public enum InstallDriverResult
+    {
+        Reset = 0x8000,
+    }
+
+    /// <summary>
+    /// 初始化驱动应答的状态位（应答头StatusID）：Reset=需重启电脑生效
+    /// </summary>
+    public enum InitDriverResult
+    {
+        Reset = 0x8000,
+    }
+
+    /// <summary>
+    /// 卸载驱动应答的状态位（应答头StatusID）：Reset=需重启电脑生效
+    /// </summary>
+    public enum UnloadDriverResult
+    {
+        Reset = 0x8000,
+    }
 }

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using LanraBex.Message;
+using LanraBex.MessageID;
 using LanraBex.Windows;
 using LanraBex.Windows.Common;
 using WelneTro.Utility.MultiLanguage;
@@ -137,14 +138,14 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_InstallDriver);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.InstallDriver);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     if (rndMsg.Head.ErrorCode == ResponseResult.RESPONSERESULT_SUCCESS)
                     {
                         // Init is sent only after install succeeds. Both commands wait up to
                         // 100000 for a reply.
-                        msg = new LanraBexMessageBag((int)CmdType.CommandType_InitDriver);
+                        msg = new LanraBexMessageBag(LanraBexMsgID.InitDriver);
                         m_Communication.SendMessageBag(msg, (comm1, rndMsg1, sndMsg1) =>
                         {
                             if (rndMsg1.Head.ErrorCode == ResponseResult.RESPONSERESULT_SUCCESS)
@@ -188,7 +189,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_UnloadDriver);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.UnloadingDriver);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     if (rndMsg.Head.ErrorCode == ResponseResult.RESPONSERESULT_SUCCESS)
@@ -297,7 +298,7 @@ namespace WelneTro.DeviceManagerTool
                                                     // The local config is saved only after every
                                                     // server-side step succeeds, so the tool port it
                                                     // records matches the port the server listens on.
-                                                    ServerCommunicationManager.Singleton.SaveServerConfig(ToolConnectPort);
+                                                    LanraBex.Message.ServerCommunicationManager.Singleton.SaveServerConfig(ToolConnectPort);
                                                     UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.SettingSucceed"), (dialogResult) =>
                                                     {
                                                         this.DialogResult = DialogResult.OK;
@@ -442,7 +443,7 @@ namespace WelneTro.DeviceManagerTool
             // methods, which report false instead.
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_GetAllVirtualSerialPortEx);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.GetSerialPortInfo);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     var portList = new List<int>();
@@ -469,7 +470,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_GetInfomationEx);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.GetSerialPortAndC2000PortBinding);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     Dictionary<string, Dictionary<int, int>> result = new Dictionary<string, Dictionary<int, int>>();
@@ -508,7 +509,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_SetInformationEx);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.ReBindingSerialPortAndC2000Port);
                 // The server expects a mapping flag (1 or 0) followed by the port number, in that
                 // order.
                 msg.MessageData.Add(MappingSameLanraBex ? 1 : 0);
@@ -543,7 +544,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_ReadWipcSynchronousEnable);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.GetIsOpenSynchronous);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     bool result = false;
@@ -574,7 +575,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_SetWipcSynchronousEnable);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.SetIsOpenSynchronous);
                 msg.MessageData.Add(Convert.ToInt32(ParamSyncEnabled));
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
@@ -603,7 +604,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_GetWipcRemotingPort);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.GetC2000ListenningPort);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     // Falls back to 8000, the same default as C2000ConnectPortProperty, when the
@@ -636,7 +637,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_ReadSupportPort);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.GetClientListenningPort);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
                     // Falls back to 9786, the same default as ToolConnectPortProperty, when the
@@ -669,7 +670,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_SetUpWipcRemotingPort);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.SetC2000ListenningPort);
                 msg.MessageData.Add(C2000ConnectPort);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
@@ -693,7 +694,7 @@ namespace WelneTro.DeviceManagerTool
         {
             if (m_Communication != null)
             {
-                LanraBexMessageBag msg = new LanraBexMessageBag((int)CmdType.CommandType_SetSupportPort);
+                LanraBexMessageBag msg = new LanraBexMessageBag(LanraBexMsgID.SetClientListenningPort);
                 msg.MessageData.Add(ToolConnectPort);
                 m_Communication.SendMessageBag(msg, (comm, rndMsg, sndMsg) =>
                 {
