@@ -5,9 +5,7 @@ using LanraBex.Entity;
 using LanraBex.Windows.Common;
 using LanraBex.Windows.Controls.Editor;
 using WelneTro.Utility.MultiLanguage;
-using WelneTro.WindowsAPI.Controls;
 
-using WelneTro.WindowsAPI.Type;
 using System.Windows;
 using System.Windows.Controls;
 namespace LanraBex.Windows.Controls
