@@ -8,20 +8,17 @@ using LanraBex.Message;
 namespace LanraBex.Windows.Common
 {
     /// <summary>
-    /// 服务器地址管理类：服务器列表保存在 Config\ServerInfo.xml（ServerInfo 节点的 ServerName、ServerIP、Port 属性），
-    /// 列表中的对象在程序运行期间共用，修改后调用 UpdateServerInfo 保存
+    /// 服务器地址列表管理类（登录对话框和服务器管理对话框使用），列表保存在Config\ServerInfoConfig.xml
     /// </summary>
     public class ServerInfoManager
     {
         public static ServerInfoManager Singleton
         {
-            get
-            {
-                return Nested.Singleton;
-            }
+            get { return Nested.Singleton; }
         }
 
         private readonly object m_Lock = new object();
+
         private List<ServerInfo> m_ServerInfoList = new List<ServerInfo>();
 
         private ServerInfoManager()
@@ -32,13 +29,13 @@ namespace LanraBex.Windows.Common
         /// <summary>
         /// 配置文件路径
         /// </summary>
-        private string ConfigFile
+        private string ConfigFileName
         {
-            get { return AppDomain.CurrentDomain.BaseDirectory + "Config\\ServerInfo.xml"; }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ServerInfoConfig.xml"); }
         }
 
         /// <summary>
-        /// 获取服务器列表
+        /// 获取服务器地址列表（列表为新建的，其中的ServerInfo与管理类中的为同一对象）
         /// </summary>
         public List<ServerInfo> GetServerInfoList()
         {
@@ -61,6 +58,17 @@ namespace LanraBex.Windows.Common
         }
 
         /// <summary>
+        /// 服务器信息已直接修改，保存当前列表
+        /// </summary>
+        public void UpdateServerInfo()
+        {
+            lock (m_Lock)
+            {
+                SaveServerInfo();
+            }
+        }
+
+        /// <summary>
         /// 删除服务器并保存
         /// </summary>
         public void DeleteServerInfo(ServerInfo serverInfo)
@@ -73,68 +81,52 @@ namespace LanraBex.Windows.Common
         }
 
         /// <summary>
-        /// 列表中的服务器信息已修改，保存
-        /// </summary>
-        public void UpdateServerInfo()
-        {
-            lock (m_Lock)
-            {
-                SaveServerInfo();
-            }
-        }
-
-        /// <summary>
-        /// 加载服务器列表，文件不存在或出错时为空列表
+        /// 读取服务器列表：Config根节点下每个Server节点的Name、IP、Port属性
         /// </summary>
         private void LoadServerInfo()
         {
             try
             {
-                if (File.Exists(ConfigFile))
+                if (File.Exists(ConfigFileName))
                 {
-                    XElement root = XElement.Load(ConfigFile);
-                    foreach (XElement element in root.Elements("ServerInfo"))
+                    XElement root = XElement.Load(ConfigFileName);
+                    foreach (XElement item in root.Elements("Server"))
                     {
-                        ServerInfo serverInfo = new ServerInfo();
-                        serverInfo.ServerName = element.Attribute("ServerName") == null ? "" : element.Attribute("ServerName").Value;
-                        serverInfo.ServerIP = element.Attribute("ServerIP") == null ? "" : element.Attribute("ServerIP").Value;
-                        serverInfo.Port = element.Attribute("Port") == null ? 0 : Convert.ToInt32(element.Attribute("Port").Value);
-                        m_ServerInfoList.Add(serverInfo);
+                        ServerInfo info = new ServerInfo();
+                        info.ServerName = (string)item.Attribute("Name");
+                        info.ServerIP = (string)item.Attribute("IP");
+                        if (item.Attribute("Port") != null)
+                        {
+                            info.Port = Convert.ToInt32(item.Attribute("Port").Value);
+                        }
+                        m_ServerInfoList.Add(info);
                     }
                 }
             }
             catch (Exception ex)
             {
-                TestHelper.WriteLog("加载服务器列表失败，原因：" + ex.Message);
+                TestHelper.WriteLog("读取服务器列表失败，原因：" + ex.Message);
             }
         }
 
-        /// <summary>
-        /// 保存服务器列表
-        /// </summary>
         private void SaveServerInfo()
         {
             try
             {
-                XDocument doc = new XDocument();
-                doc.Declaration = new XDeclaration("1.0", "utf-8", "yes");
-                XElement root = new XElement("ServerInfoList");
-                foreach (ServerInfo serverInfo in m_ServerInfoList)
+                XDocument xDoc = new XDocument();
+                xDoc.Declaration = new XDeclaration("1.0", "utf-8", "yes");
+                XElement xRoot = new XElement("Config");
+                xDoc.Add(xRoot);
+                foreach (ServerInfo info in m_ServerInfoList)
                 {
-                    XElement element = new XElement("ServerInfo");
-                    element.SetAttributeValue("ServerName", serverInfo.ServerName);
-                    element.SetAttributeValue("ServerIP", serverInfo.ServerIP);
-                    element.SetAttributeValue("Port", serverInfo.Port);
-                    root.Add(element);
+                    XElement xEle = new XElement("Server");
+                    xEle.SetAttributeValue("Name", info.ServerName);
+                    xEle.SetAttributeValue("IP", info.ServerIP);
+                    xEle.SetAttributeValue("Port", info.Port);
+                    xRoot.Add(xEle);
                 }
-                doc.Add(root);
-
-                string dir = Path.GetDirectoryName(ConfigFile);
-                if (!Directory.Exists(dir))
-                {
-                    Directory.CreateDirectory(dir);
-                }
-                doc.Save(ConfigFile);
+                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFileName));
+                xDoc.Save(ConfigFileName);
             }
             catch (Exception ex)
             {

@@ -10,11 +10,9 @@ using System.Windows.Media.Imaging;
 using LanraBex.Entity;
 using LanraBex.Windows.Common;
 using LanraBex.DataTest;
-using LanraBex.Win32Utility;
 using LanraBex.DeviceAPI;
 using LanraBex.Message;
 using System.Xml.Linq;
-using LanraBex.Message.C2000;
 using LanraBex.Windows.Dialog;
 using WelneTro.Utility.MultiLanguage;
 
@@ -552,7 +550,7 @@ namespace LanraBex.Windows.Controls
                         }
                         // Pumps dispatcher messages so the remote dialog and its callback can run
                         // while this handler loops on the UI thread.
-                        UiApplication.DoEvents();
+                        WelneTro.UiApplication.DoEvents();
                     }
                     // If no device could be reached, a message is shown instead of an empty batch
                     // window.
@@ -657,7 +655,7 @@ namespace LanraBex.Windows.Controls
                 mAdornerLayer = AdornerLayer.GetAdornerLayer(this);
                 mAdornerLayer.Add(adorner);
                 DataObject data = new DataObject(row.DataContext);
-                DragDrop.DoDragDrop(this, data, DragDropEffects.Move);
+                System.Windows.DragDrop.DoDragDrop(this, data, DragDropEffects.Move);
                 // The adorner is removed and the field cleared once the blocking DoDragDrop
                 // returns, so later drag queries do nothing.
                 if (mAdornerLayer != null)

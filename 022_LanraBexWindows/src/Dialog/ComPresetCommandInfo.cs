@@ -5,6 +5,8 @@ using System.Linq;
 using LanraBex.Entity;
 using LanraBex.Message;
 using LanraBex.Windows.Common;
+using FieldType = LanraBex.Entity.FieldType;
+using DeviceDataParse = LanraBex.Entity.DeviceDataParse;
 
 namespace LanraBex.Windows.Dialog
 {

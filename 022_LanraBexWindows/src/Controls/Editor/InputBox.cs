@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -6,19 +8,20 @@ using System.Windows.Input;
 namespace LanraBex.Windows.Controls.Editor
 {
     /// <summary>
-    /// 注册包、心跳包等数据的输入框：IsHex 时只接受十六进制字符和空格（输入和粘贴都检查），
-    /// IsASCII 时接受任意文本。两种方式由页面按包类型切换。
+    /// 十六进制/ASCII输入框：十六进制时只接受0-9、A-F和空格；切换格式时把已有内容转换为另一种格式显示
     /// </summary>
     public class InputBox : TextBox
     {
+        public InputBox()
+        {
+            DataObject.AddPastingHandler(this, OnPaste);
+        }
+
+        #region 属性
         public static readonly DependencyProperty IsHexProperty =
-            DependencyProperty.Register("IsHex", typeof(bool), typeof(InputBox), new UIPropertyMetadata(false));
-
-        public static readonly DependencyProperty IsASCIIProperty =
-            DependencyProperty.Register("IsASCII", typeof(bool), typeof(InputBox), new UIPropertyMetadata(true));
-
+            DependencyProperty.Register("IsHex", typeof(bool), typeof(InputBox), new UIPropertyMetadata(false, OnFormatChanged));
         /// <summary>
-        /// 是否为十六进制输入
+        /// 是否十六进制格式
         /// </summary>
         public bool IsHex
         {
@@ -26,45 +29,66 @@ namespace LanraBex.Windows.Controls.Editor
             set { SetValue(IsHexProperty, value); }
         }
 
+        public static readonly DependencyProperty IsASCIIProperty =
+            DependencyProperty.Register("IsASCII", typeof(bool), typeof(InputBox), new UIPropertyMetadata(true, OnFormatChanged));
         /// <summary>
-        /// 是否为ASCII输入
+        /// 是否ASCII格式
         /// </summary>
         public bool IsASCII
         {
             get { return (bool)GetValue(IsASCIIProperty); }
             set { SetValue(IsASCIIProperty, value); }
         }
+        #endregion
 
-        public InputBox()
+        private static void OnFormatChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            this.PreviewTextInput += new TextCompositionEventHandler(InputBox_PreviewTextInput);
-            DataObject.AddPastingHandler(this, new DataObjectPastingEventHandler(InputBox_Pasting));
-        }
-
-        /// <summary>
-        /// 十六进制方式下，只接受十六进制字符和空格
-        /// </summary>
-        private static bool IsHexText(string text)
-        {
-            foreach (char c in text)
+            InputBox box = d as InputBox;
+            if (box == null || !(bool)e.NewValue || string.IsNullOrEmpty(box.Text))
             {
-                if (!Uri.IsHexDigit(c) && c != ' ')
+                return;
+            }
+            try
+            {
+                if (e.Property == IsHexProperty)
                 {
-                    return false;
+                    //ASCII -> 十六进制
+                    box.Text = BitConverter.ToString(Encoding.ASCII.GetBytes(box.Text)).Replace("-", " ");
+                }
+                else
+                {
+                    //十六进制 -> ASCII
+                    string hex = box.Text.Replace(" ", "");
+                    byte[] data = new byte[hex.Length / 2];
+                    for (int i = 0; i < data.Length; i++)
+                    {
+                        data[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+                    }
+                    box.Text = Encoding.ASCII.GetString(data);
                 }
             }
-            return true;
+            catch
+            {
+                box.Text = string.Empty;
+            }
         }
 
-        private void InputBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        private static bool IsHexText(string text)
+        {
+            return text.All(c => c == ' ' || Uri.IsHexDigit(c));
+        }
+
+        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             if (IsHex && !IsHexText(e.Text))
             {
                 e.Handled = true;
+                return;
             }
+            base.OnPreviewTextInput(e);
         }
 
-        private void InputBox_Pasting(object sender, DataObjectPastingEventArgs e)
+        private void OnPaste(object sender, DataObjectPastingEventArgs e)
         {
             if (IsHex)
             {
