@@ -114,4 +114,21 @@ namespace WelneTro.DeviceManagerTool
     {
         Reset = 0x8000,
     }
+
+    /// <summary>
+    /// 串口服务器型号ID（设置窗口按型号选页面）
+    /// </summary>
+    public enum E_Model : uint
+    {
+        MODEL_UDEV_COM_B = 789,       //数据分发型号（0x0315），串口页为数据分发页
+        CJ_MODBUS_3 = 0x1112,         //CJ08B06K23数据采集器，网络参数扩展区为其Modbus参数，有单独的Modbus设置页
+    }
+
+    /// <summary>
+    /// 串口服务器Socket工作模式（SocketParameters.WorkMode，同GeneralDeviceComInfoPage的工作方式列表）
+    /// </summary>
+    public enum E_WorkMode : byte
+    {
+        TCPServer = 1,
+    }
 }
