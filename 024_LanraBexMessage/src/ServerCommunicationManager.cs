@@ -470,6 +470,7 @@ namespace LanraBex.Message
                 lock (m_ServerConntecedList)
                 {
                     m_ServerConntecedList.TryGetValue(m_LocalServerInfo, out comm);
+                    m_ServerConntecedList.Remove(m_LocalServerInfo);
                 }
                 m_LocalServerInfo.Port = port;
                 if (comm != null)
