@@ -390,6 +390,15 @@ namespace LanraBex.Message
         /// </summary>
         public void Init()
         {
+            LoadServerConfig();
+            GetCommunication((Action<LanraBexServerTcpCommunication>)null);
+        }
+
+        /// <summary>
+        /// 读取本机服务配置的工具连接端口（无配置时为ServerInfo的默认端口）
+        /// </summary>
+        private void LoadServerConfig()
+        {
             ServerInfo serverInfo = new ServerInfo();
             serverInfo.ServerIP = "127.0.0.1";
             try
@@ -410,7 +419,6 @@ namespace LanraBex.Message
                 TestHelper.WriteLog(string.Format("读取服务配置文件失败：{0}", s_ServerConfigFile));
             }
             m_LocalServerInfo = serverInfo;
-            GetCommunication((Action<LanraBexServerTcpCommunication>)null);
         }
 
         /// <summary>
@@ -421,7 +429,7 @@ namespace LanraBex.Message
         {
             if (m_LocalServerInfo == null)
             {
-                Init();
+                LoadServerConfig();
             }
             ServerInfo serverInfo = m_LocalServerInfo;
             LanraBexServerTcpCommunication communication = GetCommunication(serverInfo);
