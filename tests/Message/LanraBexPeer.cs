@@ -16,6 +16,7 @@ namespace Tests.Message
     {
         private readonly TcpListener m_Listener;
         private readonly Func<LanraBexMessageBag, LanraBexMessageBag> m_Answer;
+        private TcpClient m_Client;
         private NetworkStream m_Stream;
 
         public readonly BlockingCollection<LanraBexMessageBag> Requests = new BlockingCollection<LanraBexMessageBag>();
@@ -56,6 +57,7 @@ namespace Tests.Message
             {
                 using (TcpClient client = m_Listener.AcceptTcpClient())
                 {
+                    m_Client = client;
                     m_Stream = client.GetStream();
                     MessagePackager<MessageHead> packager = new MessagePackager<MessageHead>(MessageHead.HeadLength, 4, CheckCodePosition.End);
                     packager.HeadChecker = MessageHead.Parse;
@@ -86,9 +88,16 @@ namespace Tests.Message
             }
         }
 
+        /// <summary>
+        /// Stops listening and closes the connection, so no thread stays blocked in a socket call.
+        /// </summary>
         public void Dispose()
         {
             m_Listener.Stop();
+            if (m_Client != null)
+            {
+                m_Client.Close();
+            }
         }
     }
 }
