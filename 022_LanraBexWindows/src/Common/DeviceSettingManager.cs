@@ -215,6 +215,23 @@ namespace LanraBex.Windows.Common
             return deviceDetailInfo;
         }
         /// <summary>
+        /// 获取设备的详细参数：isSearch为true时先搜索设备（同GetDeviceDetailInfo(mac)，空mac为第一台设备），
+        /// 为false时设备已搜索到，按mac直接读取设备信息
+        /// </summary>
+        public BaseDeviceObject GetDeviceDetailInfo(string mac, bool isSearch)
+        {
+            if (isSearch)
+            {
+                return GetDeviceDetailInfo(mac);
+            }
+            DEVICEINFO deviceInfo = new DEVICEINFO();
+            if (GetDeviceInfo(mac, ref deviceInfo) == 0)
+            {
+                return null;
+            }
+            return GetDeviceDetailInfo(deviceInfo);
+        }
+        /// <summary>
         /// 根据设备详细信息获取设备详细设置信息
         /// </summary>
         /// <param name="deviceInfo"></param>
