@@ -132,3 +132,22 @@ namespace WelneTro.DeviceManagerTool
         TCPServer = 1,
     }
 }
+
+namespace WelneTro.DeviceManagerTool
+{
+    /// <summary>
+    /// D2000系列设备的型号ID（264字节参数块的设备，_264SubDeviceSettingPage按它选择串口选项和主机配置）。
+    /// 本仓库没有给出这些型号的ID：成员按声明顺序取值，只保持页面比较所依赖的次序
+    /// （输入设备在InputDeviceMax及以下，H264G_1至H264G_3连续，编码器在Encoder及以上）。
+    /// </summary>
+    public enum D2000_DeviceType
+    {
+        InputDeviceMax,
+        H264G_1,
+        H264G_2,
+        H264G_3,
+        H384G_2,
+        Treater,
+        Encoder,
+    }
+}
