@@ -6,6 +6,9 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Windows.Media.Animation;
 
+// The MX controls' default styles are in this assembly's Themes/Generic.xaml
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace WelneTro.DeviceManagerTool
 {
 	public class App : Application
