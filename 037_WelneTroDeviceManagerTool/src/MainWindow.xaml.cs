@@ -478,14 +478,14 @@ namespace WelneTro.DeviceManagerTool
                         }
                         // The MAC in the file is replaced with the target device's, so one
                         // exported file can be imported into another device.
-                        deviceInfo.MAC = device.MACAddress;
+                        deviceInfo.MAC = device.MACAddress.Replace(':', '.');
                         // On models that need it, password 0 is verified under the shared C2000
                         // lock before the imported settings are written.
                         if (LanraBex.Windows.Common.DeviceModelManager.Singleton.IsVerifyC2000Password(device.ModelId, deviceInfo.Version))
                         {
                             lock (C2000API.s_C2000APILock)
                             {
-                                C2000API.VerifyC2000Password(device.MACAddress, 0, 500);
+                                C2000API.VerifyC2000Password(deviceInfo.MAC, 0, 500);
                             }
                         }
                         LanraBex.Windows.Common.DeviceSettingManager.Singleton.SetDeviceDetailInfo(deviceInfo, result =>
@@ -531,7 +531,7 @@ namespace WelneTro.DeviceManagerTool
 
                 if (device.IsLanraBex())
                 {
-                    var deviceInfo = LanraBex.Windows.Common.DeviceSettingManager.Singleton.GetDeviceDetailInfo(device.MACAddress);
+                    var deviceInfo = LanraBex.Windows.Common.DeviceSettingManager.Singleton.GetDeviceDetailInfo(device.MACAddress.Replace(':', '.'));
                     if (deviceInfo == null)
                     {
                         UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.GetDataFailed"));
@@ -1045,7 +1045,7 @@ namespace WelneTro.DeviceManagerTool
                     var device = mi.Tag as NetDevice;
                     if (device != null)
                     {
-                        var deviceObj = LanraBex.Windows.Common.DeviceStatusManager.Singleton.GetDeviceStatusInfo(device.MACAddress);
+                        var deviceObj = LanraBex.Windows.Common.DeviceStatusManager.Singleton.GetDeviceStatusInfo(device.MACAddress.Replace(':', '.'));
                         if (deviceObj == null)
                         {
                             UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.GetDataFailed"));
@@ -1649,8 +1649,7 @@ namespace WelneTro.DeviceManagerTool
             RecoveryDeviceSettingDialog dialog = new RecoveryDeviceSettingDialog();
             dialog.ShowDialog(new EventHandler<UiWindowStateChangedEventArgs>((s, args) =>
             {
-                // The dialog's default result value is treated as confirmation.
-                if (dialog.DialogResult == default(LanraBex.Windows.DialogResult))
+                if (dialog.DialogResult == LanraBex.Windows.DialogResult.Yes)
                 {
                     var modelConfigInfo = LanraBex.Windows.Common.DeviceModelManager.Singleton.GetModelConfig(dialog.ModelId);
                     if (modelConfigInfo != null)
@@ -3540,7 +3539,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                             else
                             {
-                                var dataObj = LanraBex.Windows.Common.DeviceSettingManager.Singleton.GetDeviceDetailInfo(netDevice.MACAddress);
+                                var dataObj = LanraBex.Windows.Common.DeviceSettingManager.Singleton.GetDeviceDetailInfo(netDevice.MACAddress.Replace(':', '.'));
                                 if (dataObj != null && dataObj.NetWorkList != null && dataObj.NetWorkList.Length > 0)
                                 {
                                     //获取串口服务器的端口号必须用户修改自己
