@@ -114,11 +114,11 @@ namespace LanraBex.Windows
 
         /// <summary>
         /// 完成设置，结果通过 action 返回；返回 true 时窗口以 OK 关闭。
-        /// 默认先离开当前页，离开成功即完成。
+        /// 调用前当前页已离开（BtnOK_Click），默认即完成。
         /// </summary>
         public virtual void Finished(Action<bool> action)
         {
-            action(ExitCurrentPage());
+            action(true);
         }
 
         /// <summary>
@@ -155,6 +155,11 @@ namespace LanraBex.Windows
 
         protected virtual void BtnOK_Click(object sender, RoutedEventArgs e)
         {
+            // 与切换页面一样先离开当前页，页面上的修改才进入要发送的数据
+            if (!ExitCurrentPage())
+            {
+                return;
+            }
             m_btnOK.IsEnabled = false;
             Finished((result) =>
             {
