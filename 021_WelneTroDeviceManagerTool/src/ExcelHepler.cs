@@ -236,12 +236,12 @@ namespace WelneTro.DeviceManagerTool
                             newCell.SetCellValue(dataTable.Columns[j].ColumnName.ToString());
                         }
                         NPOI.SS.Util.CellRangeAddress range = null;
-                        // Always true after the clamp above; even a one-row span adds a
-                        // single-cell merged region.
+                        // Always true after the clamp above; a one-row header is not merged
+                        // (NPOI refuses a merged region of a single cell).
                         if (columnHeaderRowSpan>=1)
                         {
                             range = new NPOI.SS.Util.CellRangeAddress(0, columnHeaderRowSpan-1, j, j);
-                            sheet.AddMergedRegion(range);
+                            if (columnHeaderRowSpan > 1) sheet.AddMergedRegion(range);
                             dataRow = sheet.GetRow(0);
                             newCell = dataRow.GetCell(j);
                             newCell.CellStyle = centerStyle;

@@ -47,6 +47,35 @@ namespace Tests.DeviceManagerTool
             }
         }
 
+        /// <summary>
+        /// The header export (name/point lists, converter register tables): one header row is
+        /// not merged, so the rows below it are written.
+        /// </summary>
+        [Fact]
+        public void ExcelExportWithHeader_WritesHeaderThenRows()
+        {
+            var t = new DataTable();
+            t.Columns.Add("Name");
+            t.Columns.Add("Point");
+            t.Rows.Add("DI1", "1");
+            var ds = new DataSet();
+            ds.Tables.Add(t);
+            string file = Path.Combine(Path.GetTempPath(), "dmt_header_" + Guid.NewGuid().ToString("N") + ".xls");
+            try
+            {
+                bool ok = false;
+                ExcelHepler.Export(ds, file, true, (result, message) => ok = result);
+                Assert.True(ok);
+                DataTable read = ExcelHepler.Import(file);
+                Assert.Equal(new object[] { "Name", "Point" }, read.Rows[0].ItemArray);
+                Assert.Equal(new object[] { "DI1", "1" }, read.Rows[1].ItemArray);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void ExcelImport_MissingOrBadFile_GivesEmptyTable()
         {
