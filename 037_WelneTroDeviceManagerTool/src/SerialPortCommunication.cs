@@ -102,10 +102,12 @@ namespace WelneTro.DeviceManagerTool
                 TestHelper.OutputMsg(string.Format("打开串口{0}失败!", m_Device.Com), true);
                 return false;
             }
-            // Same option text as the other serial paths of the tool: baud rate, parity code, data
-            // bits and stop bits of the device as found by the search.
+            // Same option text as the other serial paths of the tool: baud rate, parity letter (the
+            // first of its name, as SearchSerialPortDevice sends it), data bits and stop bits of the
+            // device as found by the search.
+            string parity = SerialPortCommonManager.Single.GetParityString(Convert.ToInt32(m_Device.Parity));
             int ret = KonNaDAPI.SetConnectOptW(connectHandle, string.Format("S:{0},{1},{2},{3}", m_Device.Baudrate,
-                m_Device.Parity, m_Device.DataBit, m_Device.StopBit));
+                parity == "" ? "N" : parity.Substring(0, 1), m_Device.DataBit, m_Device.StopBit));
             if (ret != 0)
             {
                 TestHelper.OutputMsg(string.Format("设置串口{0}参数失败，结果码：{1}", m_Device.Com, ret), true);
