@@ -549,7 +549,7 @@ namespace WelneTro.DeviceManagerTool
                                 // IsReverse is applied first so a ConversionType attribute on the
                                 // same element overrides it.
                                 if (config.Attribute("IsReverse") != null)
-                                    devicePoint.ConversionType = Convert.ToBoolean(config.Attribute("IsReverse").Value.Trim()) ? DataConversionType.HighRegister : DataConversionType.LowRegister;
+                                    devicePoint.ConversionType = Convert.ToBoolean(config.Attribute("IsReverse").Value.Trim()) ? DataConversionType.HighLow : DataConversionType.NoConver;
                                 if (config.Attribute("ConversionType") != null)
                                 {
                                     // The number is cast straight to the enum with no range check.
