@@ -29,8 +29,8 @@ namespace WelneTro.LoraDeviceManager
 
         /// <summary>
         /// Returns at once: the scan runs on a pool task, and the callback runs later on the WPF
-        /// dispatcher thread. It gets true only if every address answered, and true with an empty
-        /// list when startAddress exceeds endAddress.
+        /// dispatcher thread. It gets true with the devices found once the scan ends (an empty list
+        /// when startAddress exceeds endAddress), and false when the port does not open.
         /// </summary>
         public void SearchDevice(string com, int baudrate, int dataBit, int stopBit, int parity, int startAddress, int endAddress, Action<bool, List<LoraDeviceInfo>> action)
         {
@@ -75,8 +75,8 @@ namespace WelneTro.LoraDeviceManager
 
         /// <summary>
         /// Reads one address at a time, because each next read starts from the previous read's
-        /// callback. The first address with no valid reply ends the scan with false, and deviceList
-        /// keeps the devices found before it.
+        /// callback. The first address with no valid reply ends the scan, and deviceList keeps the
+        /// devices found before it.
         /// </summary>
         private void OnSearchDevice(DeviceClient client, int currentAddress, int endAddress, List<LoraDeviceInfo> deviceList, Action<bool> action)
         {
@@ -112,7 +112,7 @@ namespace WelneTro.LoraDeviceManager
                 {
                     if (action != null)
                     {
-                        action(false);
+                        action(true);
                     }
                 }
             });

@@ -40,13 +40,14 @@ namespace Tests.Small
         }
 
         [Fact]
-        public void Scan_stops_at_the_first_address_without_a_valid_reply()
+        public void Scan_stops_at_the_first_address_without_a_valid_reply_and_gives_the_devices_found()
         {
             // 1 and 2 answer, 3 stays silent, 4 would answer but must never be asked.
             var client = new AnsweringClient(addr => addr == 3 ? null : new byte[] { 0x01, (byte)addr });
             var (result, found) = Scan(client, 1, 5);
 
-            Assert.False(result);
+            // The main window lists the found devices only on true.
+            Assert.True(result);
             Assert.Equal(new[] { 1, 2 }, found.Select(d => d.Address));
             // The register's bytes arrive high byte first.
             Assert.Equal(new[] { 0x0101, 0x0102 }, found.Select(d => d.DeviceType));
@@ -57,7 +58,7 @@ namespace Tests.Small
             // A one-byte answer is too short for the 16-bit device type and also ends the scan.
             var shortReply = new AnsweringClient(addr => addr == 8 ? new byte[] { 0x01 } : new byte[] { 0x00, 0x02 });
             var (shortResult, shortFound) = Scan(shortReply, 7, 9);
-            Assert.False(shortResult);
+            Assert.True(shortResult);
             Assert.Equal(new[] { 7 }, shortFound.Select(d => d.Address));
         }
 
