@@ -486,8 +486,17 @@ namespace Tool.Framework
                 return;
 
             // The ASCII flag decides how the typed text is parsed. Anything else is treated as hex
-            // text.
-            byte[] data = Config.IsSendASCII ? Output.ASCIIStringToBytes(message) : Output.HexStringToBytes(message);
+            // text; text that is not hex is reported in the record, as empty input is.
+            byte[] data;
+            try
+            {
+                data = Config.IsSendASCII ? Output.ASCIIStringToBytes(message) : Output.HexStringToBytes(message);
+            }
+            catch (FormatException ex)
+            {
+                AddLog(ex.Message);
+                return;
+            }
             // The empty array lets the Concat below run the same way when no CRC is requested.
             byte[] dataFormat = new byte[0];
             if (Config.IsAutoCRC)

@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Controls.Primitives;
+
 namespace Tool.Framework
 {
     /// <summary>
@@ -11,9 +14,23 @@ namespace Tool.Framework
         {
         }
 
+        private SerialPortTransceiverConrol m_SerialPortDebugCtrl;
+
         /// <summary>
-        /// 同一窗口里的串口调试界面
+        /// 同一窗口里的串口调试界面，显示在网络界面旁边（左右各半）
         /// </summary>
-        public SerialPortTransceiverConrol SerialPortDebugCtrl { get; set; }
+        public SerialPortTransceiverConrol SerialPortDebugCtrl
+        {
+            get { return m_SerialPortDebugCtrl; }
+            set
+            {
+                m_SerialPortDebugCtrl = value;
+                UIElement networkContent = (UIElement)Content;
+                UniformGrid panel = new UniformGrid() { Columns = 2 };
+                Content = panel;
+                panel.Children.Add(networkContent);
+                panel.Children.Add(value);
+            }
+        }
     }
 }
