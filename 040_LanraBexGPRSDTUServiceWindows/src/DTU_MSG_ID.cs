@@ -1,5 +1,3 @@
-using LanraBex.GPRSDTUService.DTUCommunication;
-
 namespace LanraBex.GPRSDTUService.Windows
 {
     /// <summary>
@@ -8,8 +6,9 @@ namespace LanraBex.GPRSDTUService.Windows
     public enum DTU_MSG_ID
     {
         /// <summary>
-        /// DTU固件升级请求（升级服务器地址，端口，升级文件名，升级类型），DTU以0xFF8A应答
+        /// 不等DTU应答、服务即时回复的固件升级请求。本仓库没有给出它的值：工具的升级命令0xFF89由DTU以0xFF8A应答，
+        /// 工具按这个应答报告成败，所以它照常转发；这里取0，没有DTU消息用它
         /// </summary>
-        MSG_DTU_FIRM_UPDATE_REQ = DTUMessageID.DTUM_0x0000FF89,
+        MSG_DTU_FIRM_UPDATE_REQ = 0,
     }
 }
