@@ -178,6 +178,8 @@ namespace LanraBex.GPRSDTUService.Processing
                                     if (isOK)
                                     {
                                         resCode = WSResultCode.Success;
+                                        //新映射的端口不用重启服务就能连接
+                                        LANRABEXProtocolHandler.StartListen(mappingInfo.Values);
                                     }
                                 }
 							}

@@ -31,13 +31,7 @@ namespace LanraBex.GPRSDTUService.Windows
             wsHandler.ClientManager.StartListen(settingInfo.ListenIP, settingInfo.WSPort);
 
             //每个映射端口一个虚拟串口监听
-            foreach (int port in DTUMappingConfig.Single.GetMappingConfig().Values)
-            {
-                if (port > 0)
-                {
-                    new LANRABEXProtocolHandler().ClientManager.StartListen(settingInfo.ListenIP, port);
-                }
-            }
+            LANRABEXProtocolHandler.StartListen(DTUMappingConfig.Single.GetMappingConfig().Values);
 
             //Http升级服务
             DeviceUpgradeHelper.Single.Start(settingInfo.UpgradePort);
