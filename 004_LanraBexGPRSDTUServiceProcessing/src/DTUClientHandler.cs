@@ -192,8 +192,9 @@ namespace LanraBex.GPRSDTUService.Processing
         /// </summary>
         private void tcpClient_Closed(object sender, EventArgs e)
         {
-            // Only a registered connection has device state to release.
-            if (this.m_GPRSDTUDeviceInfo != null)
+            // Only a registered connection has device state to release, and only while it is the
+            // device's current link: a DTU that reconnected keeps its virtual COM client.
+            if (this.m_GPRSDTUDeviceInfo != null && DTUDeviceManager.Single.GetGPRSDTUDeviceInfo(m_GPRSDTUDeviceInfo.DeviceSerialNumber).Value == this)
             {
                 //移除设备
                 DTUDeviceManager.Single.RemoveDTUDevice(m_GPRSDTUDeviceInfo.DeviceSerialNumber, this.GetHashCode());

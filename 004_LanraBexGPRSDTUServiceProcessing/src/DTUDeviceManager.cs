@@ -151,17 +151,18 @@ namespace LanraBex.GPRSDTUService.Processing
             {
                 lock (m_GPRSDTUDeviceListLock)
                 {
-                    // On reconnection the old client is closed and replaced. Its later close
-                    // callback does not remove the new entry, because the hash codes differ.
-                    if (m_GPRSDTUDeviceList.ContainsKey(info.DeviceSerialNumber))
+                    // On reconnection the new client is stored first, then the old one is closed.
+                    // Its close callback then finds a newer link: it neither removes the new entry
+                    // (the hash codes differ) nor closes the device's virtual COM client.
+                    KeyValuePair<GPRSDTUDeviceInfo, DTUClientHandler> oldHandler;
+                    bool exists = m_GPRSDTUDeviceList.TryGetValue(info.DeviceSerialNumber, out oldHandler);
+                    m_GPRSDTUDeviceList[info.DeviceSerialNumber] = new KeyValuePair<GPRSDTUDeviceInfo, DTUClientHandler>(info, handler);
+                    if (exists)
                     {
-                        var oldHandler=m_GPRSDTUDeviceList[info.DeviceSerialNumber];
                         oldHandler.Value.TcpClient.Close();
-                        m_GPRSDTUDeviceList.Remove(info.DeviceSerialNumber);
                         
                         TestHelper.OutputMsg("设备连接已存在，序列号：" +ConvertMac(info.DeviceSerialNumber),true);
                     }
-                    m_GPRSDTUDeviceList.Add(info.DeviceSerialNumber, new KeyValuePair<GPRSDTUDeviceInfo, DTUClientHandler>(info, handler));
                 }
                 
                 //计时
