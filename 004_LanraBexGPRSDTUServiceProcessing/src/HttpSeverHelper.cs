@@ -74,13 +74,22 @@ namespace LanraBex.GPRSDTUService.Processing
 
                     if (HttpRequestEvent != null)
                     {
-                        HttpRequestEvent(context);//触发事件
+                        try
+                        {
+                            HttpRequestEvent(context);//触发事件
+                        }
+                        catch (Exception ex)
+                        {
+                            // A request that fails is dropped; the server goes on with the next.
+                            TestHelper.OutputMsg("Http升级服务处理请求出错，原因：" + ex.Message, true);
+                            context.Response.Abort();
+                        }
                     }
                 }
                 catch
                 {
-                    // Any failure closes the listener for good, and no further requests are
-                    // accepted.
+                    // A failure of the listener itself closes it for good, and no further
+                    // requests are accepted.
                     listener.Close();
                 }
             }
