@@ -22,12 +22,16 @@ namespace Tests.GPRSDTU
     public class GprsDtuService : IDisposable
     {
         public const string IP = "127.0.0.1";
-        // a block of ports in 44000-44099 that no other run of these tests holds: DTU, WS, upgrade HTTP, two virtual COM
+        // a block of ports in 44000-44099 that no other run of these tests holds: DTU, WS, upgrade HTTP, six virtual COM
         public static int DtuPort { get; private set; }
         public static int WsPort { get { return DtuPort + 1; } }
         public static int HttpPort { get { return DtuPort + 2; } }
         public static int VcomPort1 { get { return DtuPort + 3; } }
         public static int VcomPort2 { get { return DtuPort + 4; } }
+        public static int VcomPort3 { get { return DtuPort + 5; } }
+        public static int VcomPort4 { get { return DtuPort + 6; } }
+        public static int VcomPort5 { get { return DtuPort + 7; } }
+        public static int VcomPort6 { get { return DtuPort + 8; } }
 
         public DTUProtocolHandler Dtu { get; private set; }
         public WSProtocolHandler Ws { get; private set; }
@@ -64,7 +68,7 @@ namespace Tests.GPRSDTU
         {
             try
             {
-                foreach (int port in new[] { DtuPort, WsPort, HttpPort, VcomPort1, VcomPort2 })
+                foreach (int port in new[] { DtuPort, WsPort, HttpPort, VcomPort1, VcomPort2, VcomPort3, VcomPort4, VcomPort5, VcomPort6 })
                 {
                     TcpListener listener = new TcpListener(System.Net.IPAddress.Any, port);
                     listener.Start();

@@ -90,6 +90,19 @@ namespace Tests.GPRSDTU
         }
 
         [Fact]
+        public void AFileShorterThanItsTrailer_DoesNotEndTheServer()
+        {
+            string folder = SettingManager.Single.GetSettingInfo().UpgradeFilePath;
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "short_fw.bin"), new byte[10]);
+            byte[] firmware = MakeFirmware(100, 0x599);
+            File.WriteAllBytes(Path.Combine(folder, "good_fw.bin"), firmware);
+
+            Assert.Empty(RawGet("/short_fw.bin.verify"));
+            Assert.Equal(firmware, Get("/good_fw.bin.bin"));
+        }
+
+        [Fact]
         public void RefusesAFileOutsideTheUpgradeFolder()
         {
             string folder = SettingManager.Single.GetSettingInfo().UpgradeFilePath;

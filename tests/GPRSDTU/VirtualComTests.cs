@@ -71,6 +71,41 @@ namespace Tests.GPRSDTU
         }
 
         [Fact]
+        public void DtuThatReconnects_KeepsItsVirtualComClient()
+        {
+            const ulong serial = 0x2008151433010032;
+            int port = GprsDtuService.VcomPort6;
+            Assert.True(DTUMappingConfig.Single.Save(new Dictionary<ulong, int> { { serial, port } }));
+            LANRABEXProtocolHandler vcom = new LANRABEXProtocolHandler();
+            Assert.True(vcom.ClientManager.StartListen(GprsDtuService.IP, port));
+            try
+            {
+                using (FakeDtu oldLink = new FakeDtu())
+                using (FakeDtu newLink = new FakeDtu())
+                using (TcpClient client = new TcpClient())
+                {
+                    Assert.NotNull(oldLink.Register(serial));
+                    client.Connect(GprsDtuService.IP, port);
+                    client.ReceiveTimeout = 5000;
+                    Assert.NotNull(oldLink.Receive(DTUMessageFuncCode.DTU_COM_On));
+
+                    // the same DTU registers on a new link: the old one is dropped, forwarding goes on over the new one
+                    Assert.NotNull(newLink.Register(serial));
+                    Assert.NotNull(newLink.Receive(DTUMessageFuncCode.DTU_COM_On));
+                    Assert.True(oldLink.WaitClosed());
+
+                    byte[] fromDevice = { 0x01, 0x03, 0x02, 0x00, 0x2B };
+                    newLink.Send(FakeDtu.NewBag(DTUMessageFuncCode.DTU_COM_Trans, serial, 1, fromDevice));
+                    Assert.Equal(fromDevice, ReadSome(client.GetStream(), fromDevice.Length));
+                }
+            }
+            finally
+            {
+                vcom.ClientManager.StopListen();
+            }
+        }
+
+        [Fact]
         public void VirtualComClient_IsClosedWhenItsDtuIsOffline()
         {
             const ulong serial = 0x2008151433010031;

@@ -39,23 +39,71 @@ namespace Tests.GPRSDTU
         {
             using (FakeTool tool = new FakeTool())
             {
-                Dictionary<ulong, int> mapping = new Dictionary<ulong, int> { { 0x2008151433010021, 44121 }, { 0x2008151433010022, 44122 } };
+                int port1 = GprsDtuService.VcomPort4, port2 = GprsDtuService.VcomPort5;
+                Dictionary<ulong, int> mapping = new Dictionary<ulong, int> { { 0x2008151433010021, port1 }, { 0x2008151433010022, port2 } };
                 WSMessageBag setResponse = tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, mapping);
                 Assert.NotNull(setResponse);
                 Assert.True(setResponse.MessageBagHead.IsSucceeded);
 
                 // the same port given to another serial moves to it
-                setResponse = tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, new Dictionary<ulong, int> { { 0x2008151433010023, 44122 } });
+                setResponse = tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, new Dictionary<ulong, int> { { 0x2008151433010023, port2 } });
                 Assert.True(setResponse.MessageBagHead.IsSucceeded);
 
                 WSMessageBag response = tool.Request((int)WS_MSG_ID.DTU_MAPPING_REQ);
                 Assert.True(response.MessageBagHead.IsSucceeded);
                 Dictionary<ulong, int> read = (Dictionary<ulong, int>)response.MessageData[0];
-                Assert.Equal(44121, read[0x2008151433010021]);
-                Assert.Equal(44122, read[0x2008151433010023]);
+                Assert.Equal(port1, read[0x2008151433010021]);
+                Assert.Equal(port2, read[0x2008151433010023]);
                 Assert.False(read.ContainsKey(0x2008151433010022));
-                Assert.Contains("SerialNumber=\"" + 0x2008151433010023 + "\" Port=\"44122\"",
+                Assert.Contains("SerialNumber=\"" + 0x2008151433010023 + "\" Port=\"" + port2 + "\"",
                     File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "DTUMappingConfig.xml")));
+            }
+        }
+
+        [Fact]
+        public void Tool_MappingSaved_OpensItsVirtualComPortWithoutARestart()
+        {
+            const ulong serial = 0x2008151433010028;
+            int port = GprsDtuService.VcomPort3;
+            using (FakeDtu dtu = new FakeDtu())
+            using (FakeTool tool = new FakeTool())
+            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient())
+            {
+                Assert.NotNull(dtu.Register(serial));
+                Assert.True(tool.Request((int)WS_MSG_ID.DTU_SET_MAPPING_REQ, new Dictionary<ulong, int> { { serial, port } }).MessageBagHead.IsSucceeded);
+
+                client.Connect(GprsDtuService.IP, port);
+                DTUMessageBag comOn = dtu.Receive(DTUMessageFuncCode.DTU_COM_On);
+                Assert.NotNull(comOn);
+                Assert.Equal(serial, comOn.MessageBagHead.DeviceNumber);
+            }
+        }
+
+        [Fact]
+        public void Tool_UpgradeCommand_GetsTheDtusAnswer()
+        {
+            const ulong serial = 0x2008151433010029;
+            using (FakeDtu dtu = new FakeDtu())
+            using (FakeTool tool = new FakeTool())
+            {
+                Assert.NotNull(dtu.Register(serial));
+                // the frame 032's UpgradeCommand sends: upgrade server, port, file, upgrade type
+                byte[] upgrade = FakeDtu.NewBag(DTUMessageID.DTUM_0x0000FF89, serial, GprsDtuService.IP, GprsDtuService.HttpPort, "dtu_v2.bin", 1).ToBytes();
+
+                WSMessageBag response = null;
+                System.Threading.Thread toolThread = new System.Threading.Thread(() => response = tool.Request((int)WS_MSG_ID.DTU_DATA_REQ, serial, upgrade));
+                toolThread.Start();
+
+                DTUMessageBag relayed = dtu.Receive(DTUMessageID.DTUM_0x0000FF89);
+                Assert.NotNull(relayed);
+                Assert.Equal("dtu_v2.bin", relayed.MessageData[2]);
+                dtu.Send(FakeDtu.NewBag(DTUMessageID.DTUM_0x0000FF8A, serial, (byte)0));
+
+                Assert.True(toolThread.Join(15000));
+                Assert.True(response.MessageBagHead.IsSucceeded);
+                DTUMessageBag answer = DTUMessageBag.ParseFromBytes((byte[])response.MessageData[1]);
+                Assert.Equal(DTUMessageID.DTUM_0x0000FF8A, answer.MessageBagHead.MsgID);
+                Assert.Equal(0, Convert.ToInt32(answer.MessageData[0]));
             }
         }
 
