@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.CompilerServices;
 using WelneTro.BaseService;
 using WelneTro.BaseService.Command;
 using WelneTro.Utility.MultiLanguage;
@@ -36,11 +37,20 @@ namespace LanraBex.GPRSDTUService.Windows
             //Http升级服务
             DeviceUpgradeHelper.Single.Start(settingInfo.UpgradePort);
 
-            //托盘程序(选项、退出)，直到退出
+            //托盘程序(退出；服务没有可设置的选项)，直到退出。退出确认是WPF对话框(UiMessageBox)，要有WPF的Application对象才显示；Mono没有WPF
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                NewWpfApplication();
+            }
             WelneTro.BaseService.ContextMenu menu = new WelneTro.BaseService.ContextMenu();
-            menu.Add(MultiLanguageHelper.GetMultiLanguage("Common.Option"), new OptionCommand(new Options()));
             menu.Add(MultiLanguageHelper.GetMultiLanguage("Common.Exit"), new ExitCommand());
             BaseServiceApp.SingleInstance.Run(SystemIcons.Application, "GPRS DTU 服务", menu);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void NewWpfApplication()
+        {
+            new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
         }
     }
 }
