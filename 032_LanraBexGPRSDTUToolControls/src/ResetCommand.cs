@@ -19,6 +19,11 @@ namespace LanraBex.GPRSDTUTool.Controls
 	public class ResetCommand : ICommand
 	{
 		/// <summary>
+		/// 复位请求的DTU消息ID（原名DTUCommandCode.DTU_C_ResetReq）。本仓库没有给出它的值，这里取0xFF87
+		/// </summary>
+		private const int ResetMsgID = DTUMessageID.DTUM_0x0000FF87;
+
+		/// <summary>
 		/// Sends a reset for the first selected unit through the server. The completion callback is
 		/// invoked exactly once on every path: at once when inputs are missing or the list is
 		/// empty, otherwise after the reply or timeout.
@@ -47,7 +52,7 @@ namespace LanraBex.GPRSDTUTool.Controls
 
                 // The unit-level reset frame travels inside the server request, after the serial
                 // number, so the server can forward it to that unit.
-                DTUMessageBag reqDTUBag = new DTUMessageBag(DTUMessageID.DTUM_0x0000FF87);
+                DTUMessageBag reqDTUBag = new DTUMessageBag(ResetMsgID);
                 reqDTUBag.MessageBagHead.DeviceNumber = devInfo.DeviceSerialNumber;
 
 				reqBag.MessageData.Add(reqDTUBag.ToBytes());
@@ -113,7 +118,7 @@ namespace LanraBex.GPRSDTUTool.Controls
             {
                 GPRSDTUDeviceInfo devInfo = Query.ElementAt(0);
 
-                DTUMessageBag reqDTUBag = new DTUMessageBag(DTUMessageID.DTUM_0x0000FF87);
+                DTUMessageBag reqDTUBag = new DTUMessageBag(ResetMsgID);
                 reqDTUBag.MessageBagHead.DeviceNumber = devInfo.DeviceSerialNumber;
 
                 // The reply handler is empty, so the outcome of the reset is never reported.

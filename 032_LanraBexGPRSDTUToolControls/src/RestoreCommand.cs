@@ -19,6 +19,11 @@ namespace LanraBex.GPRSDTUTool.Controls
     /// </summary>
     public class RestoreCommand : ICommand
     {
+        /// <summary>
+        /// 恢复出厂设置请求的DTU消息ID（原名DTUFunctionCode.RestoreFactoryData）。本仓库没有给出它的值，这里取消息体为8字节文本（旧密码）的0xFF85
+        /// </summary>
+        private const int RestoreMsgID = DTUMessageID.DTUM_0x0000FF85;
+
         #region ICommand 成员
 
         public void Execute(System.Collections.IList args, WelneTro.BaseService.TcpServerComHandler<WSMessageHead, WSMessageBag> tempHandler, System.Action action)
@@ -56,7 +61,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                             GPRSDTUDeviceInfo deviceInfo = selectedItems.ElementAt(0);
                             WSMessageBag packetBag = new WSMessageBag((int)WSMessageID.WSM_0x00000001);
                             packetBag.MessageData.Add(deviceInfo.DeviceSerialNumber);
-                            DTUMessageBag pBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF85);
+                            DTUMessageBag pBag = new DTUMessageBag(RestoreMsgID);
                             pBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                             // The old password entered on the page is the only payload of the
                             // reset frame.
@@ -174,7 +179,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                 passwordPage.IsVerifyPassword = true;
                 passwordPage.PageFinished += (oj, oe) =>
                 {
-                    DTUMessageBag pBag = new DTUMessageBag((int)DTUMessageID.DTUM_0x0000FF85);
+                    DTUMessageBag pBag = new DTUMessageBag(RestoreMsgID);
                     pBag.MessageBagHead.DeviceNumber = deviceInfo.DeviceSerialNumber;
                     pBag.MessageData.Add(passwordPage.OldPassword);
                     // A null or empty reply is reported as no response.
