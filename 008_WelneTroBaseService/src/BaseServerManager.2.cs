@@ -24,10 +24,11 @@ namespace WelneTro.BaseService
         }
 
         /// <summary>
-        /// 关闭主连接
+        /// 关闭主连接, 并停止保活定时器(管理器用完)
         /// </summary>
         public void CloseMainConnection()
         {
+            StopKeepAliveTimer();
             TTcpClient mainTcpClient = m_mainTcpClient;
             if (null != mainTcpClient)
             {
