@@ -95,6 +95,35 @@ namespace Tests.ProcessWatcher
         }
 
         [Fact]
+        public void UnansweredRequest_TimeoutReplyReachesCallback()
+        {
+            // 023 retries a login on this reply; a watcher that accepts the pipe and never answers.
+            var server = new PWServer(m_pipeName, 200);
+            string msg;
+            Assert.True(server.Start(out msg), msg);
+            server.BeginAcceptNamePipeClient(ar => server.EndAcceptNamePipeClient(ar), server);
+
+            try
+            {
+                var client = Connect(new QuickTimeoutClient(m_pipeName));
+                var login = new PWMessageBag((int)PWOffer.Login4Client);
+                login.MessageData.Add(1234);
+                login.MessageData.Add(m_app);
+                login.MessageData.Add("biz");
+                PWMessageBag reply = null;
+                var replied = new ManualResetEvent(false);
+                client.SendMessageBag(login, (comm, msgRnd, msgRst) => { reply = msgRnd; replied.Set(); }, 300);
+
+                Assert.True(replied.WaitOne(WAIT));
+                Assert.Equal(PWResultCode.Timeout, reply.MessageBagHead.ResultCode);
+            }
+            finally
+            {
+                server.Stop(out msg);
+            }
+        }
+
+        [Fact]
         public void Heartbeats_KeepWatchedBusinessAlive()
         {
             var business = StartBusiness();
@@ -218,9 +247,9 @@ namespace Tests.ProcessWatcher
             return process;
         }
 
-        private PWClient Connect()
+        private PWClient Connect(PWClient client = null)
         {
-            var client = new PWClient(m_pipeName);
+            client = client ?? new PWClient(m_pipeName);
             m_clients.Add(client);
             var opened = new ManualResetEvent(false);
             client.Opened += (s, e) => opened.Set();
@@ -275,6 +304,14 @@ namespace Tests.ProcessWatcher
             string stat = "/proc/" + pid + "/stat";
             // A killed process whose parent is gone may linger as a zombie until it is reaped.
             return File.Exists(stat) && File.ReadAllText(stat).Split(')')[1].Trim()[0] != 'Z';
+        }
+
+        /// <summary>A PWClient that looks for timed-out requests every 100 ms instead of every 30 s.</summary>
+        private class QuickTimeoutClient : PWClient
+        {
+            public QuickTimeoutClient(string pipeName) : base(pipeName) { }
+
+            public override int TimeoutCheckInterval { get { return 100; } }
         }
 
         private static bool WaitFor(Func<bool> condition)
