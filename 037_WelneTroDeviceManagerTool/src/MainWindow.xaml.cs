@@ -2225,7 +2225,7 @@ namespace WelneTro.DeviceManagerTool
                             if (KonNaDAPI.KanNaDHandleIsTrue(serialPortConnectHandle))
                             {
                                 var ret = LanraBex.DeviceAPI.KonNaDAPI.SetConnectOptW(serialPortConnectHandle, string.Format("S:{0},{1},{2},{3}", device.Baudrate,
-                                    device.Parity, device.DataBit, device.StopBit));
+                                    (SerialPortCommonManager.Single.GetParityString(Convert.ToInt32(device.Parity)) + "N").Substring(0, 1), device.DataBit, device.StopBit));
                                 if (ret == 0)
                                 {
                                     var serialPortDeviceHandle = KonNaDAPI.CreateSerialPortDevice(device.ModelId, device.Address485, serialPortConnectHandle);
