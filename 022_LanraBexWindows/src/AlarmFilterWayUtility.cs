@@ -89,7 +89,7 @@ namespace LanraBex.Windows
                 List<UiAlarmFilterWay> result = new List<UiAlarmFilterWay>();
                 foreach(var key in dictAlarmFilterWay.Keys)
                 {
-                    if(dictAlarmFilterWay[key].ObjectClassId == (int)UiClassID.CLASS_ALARMFILTERWAY_PROALARMLEVEL)
+                    if(dictAlarmFilterWay[key].ObjectClassId == UiClassID.CLASS_ALARMFILTERWAY_PROALARMLEVEL)
                     {
                         // Sorting rule: the predefined-level scheme always goes to index 0, the
                         // custom-level scheme right after it, the check-result scheme after those,
@@ -97,14 +97,14 @@ namespace LanraBex.Windows
                         // brush, custom, pro} comes out as {pro, custom, brush, other}.
                         result.Insert(0, dictAlarmFilterWay[key]);
                     }
-                    else if (dictAlarmFilterWay[key].ObjectClassId == (int)UiClassID.CLASS_ALARMFILTERWAY_CUSTOMALARMLEVEL)
+                    else if (dictAlarmFilterWay[key].ObjectClassId == UiClassID.CLASS_ALARMFILTERWAY_CUSTOMALARMLEVEL)
                     {
                         // When the list is empty, the custom-level scheme is appended. A
                         // predefined-level scheme that arrives later is still inserted ahead of it
                         // at index 0.
                         if(result.Count > 0)
                         {
-                            if (result[0].ObjectClassId == (int)UiClassID.CLASS_ALARMFILTERWAY_PROALARMLEVEL)
+                            if (result[0].ObjectClassId == UiClassID.CLASS_ALARMFILTERWAY_PROALARMLEVEL)
                             {
                                 // A predefined-level scheme already sits at index 0, so the
                                 // custom-level scheme goes directly behind it.
@@ -123,14 +123,14 @@ namespace LanraBex.Windows
                             result.Add(dictAlarmFilterWay[key]);
                         }
                     }
-                    else if (dictAlarmFilterWay[key].ObjectClassId == (int)UiClassID.CLASS_ALARMFILTERWAY_BRUSHRESULT)
+                    else if (dictAlarmFilterWay[key].ObjectClassId == UiClassID.CLASS_ALARMFILTERWAY_BRUSHRESULT)
                     {
                         // A check-result scheme belongs behind the predefined-level and
                         // custom-level schemes. It only looks at index 1 when there are at least
                         // two entries. With zero or one entries it is appended.
                         if (result.Count > 1)
                         {
-                            if (result[1].ObjectClassId == (int)UiClassID.CLASS_ALARMFILTERWAY_CUSTOMALARMLEVEL)
+                            if (result[1].ObjectClassId == UiClassID.CLASS_ALARMFILTERWAY_CUSTOMALARMLEVEL)
                             {
                                 // Index 1 holds the custom-level scheme, so there are two level
                                 // schemes in front and the check-result scheme goes to index 2.
@@ -282,7 +282,7 @@ namespace LanraBex.Windows
             {
                 if (ResultCodeEnumJudgeHelper.IsFailed(rndMsg.Head.ErrorCode))
                 {
-                    TestHelper.OutputErrorMsg(Services.GetText(rndMsg.Head.ErrorCode), true);
+                    WelneTro.TestHelper.OutputErrorMsg(Services.GetText(rndMsg.Head.ErrorCode), true);
                 }
                 else
                 {

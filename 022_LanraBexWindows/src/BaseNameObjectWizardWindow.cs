@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using WelneTro.Utility.MultiLanguage;
 using WelneTro.UiObject;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageCommonStruct;
 using System.Diagnostics.CodeAnalysis;
 using WelneTro.Common;
 using WelneTro;
-using WelneTro.UiMessageWorkStationStruct;
 using System.Threading;
 using WelneTro.MessageCommonStruct;
 

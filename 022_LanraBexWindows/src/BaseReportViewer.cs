@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data;
 using LanraBex.Windows.Dialog;
-using LanraBex.Windows.ViewModel;
 using WelneTro;
 using WelneTro.Reporting;
 using WelneTro.Utility.MultiLanguage;
@@ -177,7 +176,7 @@ namespace LanraBex.Windows
 
         }
 
-        void m_reportControl_ReportException(object sender, ExceptionEventArgs e)
+        void m_reportControl_ReportException(object sender, WelneTro.Reporting.ExceptionEventArgs e)
         {
             UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("BaseReportViewer.ExceptionInfo", this) + e.ExceptionInfo.Message.ToString(), MultiLanguageHelper.GetMultiLanguage("BaseReportViewer.SystemTip", this));
         }

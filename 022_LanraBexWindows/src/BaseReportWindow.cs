@@ -11,10 +11,7 @@ using System.Xml;
 using System.Windows.Input;
 using WelneTro.Services;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageCommonStruct;
-using WelneTro.UiMessageDeviceStruct;
 using WelneTro.MessageCommonStruct;
-using WelneTro.MessageUiServerStruct;
 using WelneTro.Utility;
 using WelneTro.Tree;
 using WelneTro.Reporting;
@@ -154,7 +151,7 @@ namespace LanraBex.Windows
             ReportTemplateSaveAsDialog dialog = new ReportTemplateSaveAsDialog();
             dialog.ShowDialog(delegate(object obj, UiWindowStateChangedEventArgs args)
             {
-                if (dialog.DialogResult == UiDialogResult.OK)
+                if (dialog.DialogResult == DialogResult.OK)
                 {
                     try
                     {
@@ -646,7 +643,7 @@ namespace LanraBex.Windows
         {
             string cacheFilePath = string.Format(@"{0}\{1}\Report\", WelneTro.Services.UiServices.Path.CachePath, WelneTro.Services.UiServices.Path.WorkStationName);
             string customReportPath = string.Format(@"{0}CustomReport.xml", cacheFilePath);
-            string reportRelationPath = new PathService().WorkStationConfigPath + @"\" + folderName + @"\ReportRelation.xml";
+            string reportRelationPath = WelneTro.Services.UiServices.Path.WorkStationConfigPath + @"\" + folderName + @"\ReportRelation.xml";
             if (File.Exists(reportRelationPath))
             {
                 if (!Directory.Exists(cacheFilePath))

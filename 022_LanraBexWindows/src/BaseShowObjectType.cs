@@ -455,7 +455,7 @@ namespace LanraBex.Windows
             catch (Exception ex)
             {
                 // On error the partly filled menu is still returned rather than null.
-                TestHelper.OutputErrorMsg(string.Format("生成右键菜单失败,原因:{0}", ex.Message), true);
+                WelneTro.TestHelper.OutputErrorMsg(string.Format("生成右键菜单失败,原因:{0}", ex.Message), true);
             }
             return _currentMenu;
         }
@@ -528,7 +528,7 @@ namespace LanraBex.Windows
             }
             catch (Exception ex)
             {
-                TestHelper.OutputErrorMsg(string.Format("生成右键菜单失败,原因:{0}", ex.Message), true);
+                WelneTro.TestHelper.OutputErrorMsg(string.Format("生成右键菜单失败,原因:{0}", ex.Message), true);
             }
             return _currentMenu;
         }
@@ -574,7 +574,7 @@ namespace LanraBex.Windows
             }
             catch (Exception ex)
             {
-                TestHelper.OutputErrorMsg(string.Format("生成右键菜单失败,原因:{0}", ex.Message), true);
+                WelneTro.TestHelper.OutputErrorMsg(string.Format("生成右键菜单失败,原因:{0}", ex.Message), true);
             }
             return _currentMenu;
         }

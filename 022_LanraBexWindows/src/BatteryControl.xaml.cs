@@ -7,14 +7,10 @@ using System.Windows.Controls;
 using WelneTro.Common;
 using WelneTro.Services;
 using WelneTro.UiMessage;
-using WelneTro.UiMsg.Messagers;
 using WelneTro.UiObject;
 using System.Reflection;
-using WelneTro.UiMessageDeviceStruct;
 using WelneTro.MessageCommonStruct;
-using WelneTro.UiMessageCommonStruct;
 using LanraBex.Helper;
-using WelneTro.ProgressBarControl;
 
 namespace LanraBex.Windows
 {

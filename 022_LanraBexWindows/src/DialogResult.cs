@@ -19,6 +19,7 @@ namespace LanraBex.Windows
         No = NO,
         None = OK,
         Success = OK,
+        Ok = OK,
         Close = Cancel,
     }
 }

@@ -11,5 +11,9 @@ namespace LanraBex.Windows
         void AddTabWindow(ITabWindow window, Visibility closeButtonVisibility = Visibility.Collapsed);
         void DeleteTabWindow(TabItem tabItem);
         ITabWindow GetTabWindow(int index);
+        /// <summary>
+        /// The workstation servers' connections and object tree the screens work on.
+        /// </summary>
+        SyvoRo.Data.ServerManager ServerManager { get; }
     }
 }

@@ -14,7 +14,6 @@ using LanraBex.Windows.SystemDialogControl;
 using WelneTro.MessageCommonStruct;
 using LanraBex.Windows.Dialog;
 using LanraBex.Helper;
-using WelneTro.UiTypeDefinition;
 
 
 namespace LanraBex.Windows
@@ -399,7 +398,7 @@ namespace LanraBex.Windows
 
 		private void btnBrowse_Click(object sender, RoutedEventArgs e)
 		{
-			UiOpenFileDialog openFile = new UiOpenFileDialog();
+			UiSaveFileDialog openFile = new UiSaveFileDialog();
 
 			// The text before "|" is localized; the extension list after it is a fixed filter
 			// pattern.

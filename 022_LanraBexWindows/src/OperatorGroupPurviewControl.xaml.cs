@@ -6,17 +6,12 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 using WelneTro.Tree;
 using WelneTro.UiObject;
-using WelneTro.Resource;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageWorkStationStruct;
-using UiBusinessLogic;
 using System.Linq;
 using SyvoRo.Data;
-using WelneTro.UiMessageCommonStruct;
-using WelneTro.UiMessageDeviceStruct;
 
 namespace LanraBex.Windows
 {
@@ -186,7 +181,7 @@ namespace LanraBex.Windows
         /// level of these nodes, opens the matching row, and recurses into its children until the
         /// target is reached or no row matches.
         /// </summary>
-        private void ExpandOneNode(ReadOnlyCollection<TreeNode> treeNodes, UiTreeDataNode nameObjectNode)
+        private void ExpandOneNode(ObservableCollection<TreeNode> treeNodes, UiTreeDataNode nameObjectNode)
         {
             if (treeNodes.Count > 0)
             {
@@ -218,7 +213,7 @@ namespace LanraBex.Windows
         /// Opens each row whose object is the parent or an ancestor of a node with rights, then
         /// recurses into the rows below it. Rows that are already open are not searched further.
         /// </summary>
-        private void ExpandTreeListNode(ReadOnlyCollection<TreeNode> TreeNodeList)
+        private void ExpandTreeListNode(ObservableCollection<TreeNode> TreeNodeList)
         {
             foreach (TreeNode node in TreeNodeList)
             {
@@ -335,7 +330,7 @@ namespace LanraBex.Windows
                             if (e2.NewWindowState == UiWindowState.Closed)
                             {
                                 
-                                if (frmSecurityObject.DialogResult == UiDialogResult.OK)
+                                if (frmSecurityObject.DialogResult == DialogResult.OK)
                                 {
                                     if (cmb.ItemsSource as ObservableCollection<UiPrivilegeObject> != null && frmSecurityObject.PrivilegeObject != null)
                                     {
@@ -381,7 +376,7 @@ namespace LanraBex.Windows
                         {
                             if (e2.NewWindowState == UiWindowState.Closed)
                             {
-                                if (frmSecurityObject.DialogResult == UiDialogResult.OK)
+                                if (frmSecurityObject.DialogResult == DialogResult.OK)
                                 {
                                     if ((cmb.ItemsSource as ObservableCollection<UiPrivilegeLock>) != null && frmSecurityObject.PrivilegeLock != null)
                                     {

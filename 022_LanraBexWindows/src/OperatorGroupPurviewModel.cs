@@ -10,11 +10,9 @@ using WelneTro.UiObject;
 using WelneTro.Services;
 using WelneTro.Tree;
 using SyvoRo.Data;
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 using WelneTro.UiMessage;
 using WelneTro.MessageCommonStruct;
-using WelneTro.UiMessageDeviceStruct;
-using WelneTro.UiMessageWorkStationStruct;
 using WelneTro.Utility.MultiLanguage;
 using System.Collections;
 

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using WelneTro;
 using WelneTro.MessageCommonStruct;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageCommonStruct.common;
 using WelneTro.UiObject;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows.SystemDialogControl;
@@ -88,10 +87,10 @@ namespace LanraBex.Windows
         private void InitOperatorGroupSetUI()
         {
             txtOperatorGroupName.Text = m_operatorGroup.FullName;
-            UiClassEnum operatorGroupClass = m_operatorGroup.ObjectClassId;
+            UiClassID operatorGroupClass = m_operatorGroup.ObjectClassId;
             // Only groups of class OperatorGroup may be renamed; other classes get a read-only
             // name.
-            if (operatorGroupClass != UiClassEnum.OperatorGroup)
+            if (operatorGroupClass != UiClassID.OperatorGroup)
             {
                 txtOperatorGroupName.IsEnabled = false;
             }
@@ -124,12 +123,12 @@ namespace LanraBex.Windows
 
         private void btnExportIn_Click(object sender, RoutedEventArgs e)
         {
-            UiOpenFileDialog dlg = new UiOpenFileDialog();
+            UiSaveFileDialog dlg = new UiSaveFileDialog();
             dlg.Filter = "xml(*.xml)|*.xml";
             string fileName = string.Empty;
             dlg.ShowDialog(delegate(object senderX, UiWindowStateChangedEventArgs eX)
             {
-                if (dlg.DialogResult == UiDialogResult.Success)
+                if (dlg.DialogResult == DialogResult.Success)
                 {
                     fileName = dlg.FileName;
                     // Only a non-empty path is read; the dialog result alone is not trusted to

@@ -7,9 +7,8 @@ using System.Windows.Media;
 using System.Windows.Data;
 
 
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 
-using UiMessageSystemTipDefinition;
 
 namespace LanraBex.Windows
 {

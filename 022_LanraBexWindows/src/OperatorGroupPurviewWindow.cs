@@ -7,16 +7,9 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using WelneTro.MessageCommonStruct;
 using WelneTro.UiObject;
-using WelneTro.ClientNodeType;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageCommonStruct;
-using WelneTro.UiMessageDeviceStruct;
-using WelneTro.UiMessageWorkStationStruct;
-using WelneTro.UiFactory;
 using WelneTro.UiGlobal;
-using WelneTro.UiMessageLockStruct;
 using WelneTro.Common;
-using WelneTro.UiFactoryInterface;
 
 namespace LanraBex.Windows
 {

@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 using WelneTro.MessageCommonStruct;
 using WelneTro.Tree;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageWorkStationStruct;
 using WelneTro.UiObject;
 using WelneTro.Utility.MultiLanguage;
 using LanraBex.Windows;

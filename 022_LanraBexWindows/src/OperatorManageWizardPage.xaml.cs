@@ -88,7 +88,7 @@ namespace LanraBex.Windows
             // Removed after the first call so the icon registration and filter items are added
             // only once.
             this.TreeView.Loaded -= TreeView_Loaded;
-            UiServices.TreeIcons.Register(this.TreeView);
+            TreeIconsConfigService.Register(this.TreeView);
             // The tree shows only operator groups, with IsControlSubs set on that filter, and
             // operators.
             this.TreeView.LeafNodeFiterItems.AddRange(new FilterItem[] { new FilterItem(){ClassaID = (int)UiClassID.OperatorGroup,IsControlSubs=true} ,
@@ -424,7 +424,7 @@ namespace LanraBex.Windows
                 {
                     if (eX.NewWindowState == UiWindowState.Closed)
                     {
-                        if (operatorDetailWizard.DialogResult)
+                        if (operatorDetailWizard.DialogResult == DialogResult.OK)
                         {
 
                         }
@@ -610,7 +610,7 @@ namespace LanraBex.Windows
                 {
                     if (eX.NewWindowState == UiWindowState.Closed)
                     {
-                        if (operatorGroupWizard.DialogResult)
+                        if (operatorGroupWizard.DialogResult == DialogResult.OK)
                         {
 
                         }
@@ -637,7 +637,7 @@ namespace LanraBex.Windows
                 {
                     if (eX.NewWindowState == UiWindowState.Closed)
                     {
-                        if (operatorGroupWizard.DialogResult)
+                        if (operatorGroupWizard.DialogResult == DialogResult.OK)
                         {
 
                         }

@@ -6,8 +6,6 @@ using System.Windows.Documents;
 using WelneTro.UiObject;
 using WelneTro.UiMessage;
 using WelneTro.MessageCommonStruct;
-using WelneTro.UiMessageWorkStationStruct;
-using WelneTro.UiMessageDeviceStruct;
 
 namespace LanraBex.Windows
 {

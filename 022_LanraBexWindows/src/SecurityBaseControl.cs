@@ -1,19 +1,15 @@
 using System;
 using System.Windows.Controls;
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 using System.Windows.Data;
 using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
 using WelneTro.Common;
 using System.Windows.Interop;
-using WelneTro.DataControl;
-using UiMessage;
 using LanraBex.Helper;
-using LanraBex.Helper.Common;
 using WelneTro.TreeView;
 using WelneTro.Services;
-using WelneTro.UiMessageCommonStruct;
 using LanraBex.DeviceAPI;
 using WelneTro.Utility.MultiLanguage;
 

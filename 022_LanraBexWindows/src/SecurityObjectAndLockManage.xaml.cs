@@ -1,19 +1,16 @@
-using Syvoro.WindowsControls;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using UiMessageBox;
 using WelneTro.MessageCommonStruct;
 using WelneTro.Tree;
-using WelneTro.TreeListView.Tree;
+using MAXControls;
 using WelneTro.UiMessage;
 using WelneTro.UiObject;
 using WelneTro.Utility.MultiLanguage;
 using SyvoRo.Data;
-using Wizard.Contract;
 
 namespace LanraBex.Windows
 {
@@ -322,7 +319,7 @@ namespace LanraBex.Windows
                     }
                     else
                     {
-                        UiMessageBox.UiMessageBox.ShowDialog("删除安全对象失败，原因：" + Services.GetText(rstMsg.Head.ErrorCode), null);
+                        UiMessageBox.ShowDialog("删除安全对象失败，原因：" + Services.GetText(rstMsg.Head.ErrorCode), null);
                     }
                 }
             }
@@ -344,7 +341,7 @@ namespace LanraBex.Windows
                 {
                     if (item.ObjectClassId != UiClassID.PrivilegeObject)//过滤缺省安全对象
                     {
-                        UiMessageBox.UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SecurityObjectAndLockManage.DeleteTip", this) + item.FullName,
+                        UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SecurityObjectAndLockManage.DeleteTip", this) + item.FullName,
                             MultiLanguageHelper.GetMultiLanguage("SecurityObjectAndLockManage.Tip", this), null);
                         return;
                     }
@@ -352,7 +349,7 @@ namespace LanraBex.Windows
             }
             // The delete runs only when the user confirms with OK; the dialog is answered through
             // a callback, not a return value.
-            UiMessageBox.UiMessageBox.ShowDialog(
+            UiMessageBox.ShowDialog(
                 MultiLanguageHelper.GetMultiLanguage("SecurityObjectAndLockManage.JudjeDeleteTip", this),
                 MultiLanguageHelper.GetMultiLanguage("SecurityObjectAndLockManage.Tip", this), UiMessageButtons.OKAndCancelButton,
                 delegate(DialogResult dialogResult)
@@ -395,7 +392,7 @@ namespace LanraBex.Windows
             if (this.listBoxSecurityObject.SelectedNameObject.Count < 1)
             {
                 string strText = Services.Text.GetText("SecurityObjectManage.ChooseItem");
-                UiMessageBox.UiMessageBox.ShowDialog(strText, delegate(DialogResult result)
+                UiMessageBox.ShowDialog(strText, delegate(DialogResult result)
                 {
                 });
                 return;
@@ -403,7 +400,7 @@ namespace LanraBex.Windows
             if (this.listBoxSecurityObject.SelectedNameObject.Count > 1)
             {
                 string strText = Services.Text.GetText("SecurityObjectManage.ChooseOneItem");
-                UiMessageBox.UiMessageBox.ShowDialog(strText, delegate(DialogResult result)
+                UiMessageBox.ShowDialog(strText, delegate(DialogResult result)
                 {
                 });
                 return;

@@ -21,7 +21,6 @@ namespace LanraBex.Windows
     using WelneTro.Common;
     using WelneTro.Services;
     using WelneTro.MessageCommonStruct;
-    using WelneTro.UiMessageWorkStationStruct;
     using WelneTro.Utility.MultiLanguage;
     using LanraBex.Windows.SystemDialogControl;
     /// <summary>
@@ -981,7 +980,7 @@ namespace LanraBex.Windows
         /// </summary>
         private void btnImport_Click(object sender, RoutedEventArgs e)
         {
-            UiOpenFileDialog dlg = new UiOpenFileDialog();
+            UiSaveFileDialog dlg = new UiSaveFileDialog();
             dlg.Filter = "xml(*.xml)|*.xml";
 
             string fileName = string.Empty;

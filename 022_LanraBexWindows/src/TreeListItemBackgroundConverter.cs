@@ -1,7 +1,6 @@
 using System;
 using LanraBex;
 using System.Windows.Data;
-using WelneTro.Controls.TreeList;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
@@ -24,10 +23,10 @@ namespace LanraBex.Windows
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is WelneTro.TreeListView.Tree.TreeNode)
+            if (value is MAXControls.TreeNode)
             {
                 SolidColorBrush sc = null;
-                WelneTro.TreeListView.Tree.TreeNode node = value as WelneTro.TreeListView.Tree.TreeNode;
+                MAXControls.TreeNode node = value as MAXControls.TreeNode;
                 // Only nodes whose Tag is a Purview are coloured. Any other value falls through to
                 // the system border brush.
                 Purview p = null;
@@ -89,12 +88,12 @@ namespace LanraBex.Windows
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (values[0] is WelneTro.TreeListView.Tree.TreeNode && values[1] is SecurityBaseControl)
+            if (values[0] is MAXControls.TreeNode && values[1] is SecurityBaseControl)
             {
                 Brush bh=null;
                 SecurityBaseControl scBC = values[1] as SecurityBaseControl;
 
-                WelneTro.TreeListView.Tree.TreeNode node = values[0] as WelneTro.TreeListView.Tree.TreeNode;
+                MAXControls.TreeNode node = values[0] as MAXControls.TreeNode;
                 Purview p = null;
                 if (node != null)
                 {

@@ -624,6 +624,11 @@ namespace LanraBex.Framework
 
         #region IFrameworkManager 成员
 
+        public SyvoRo.Data.ServerManager ServerManager
+        {
+            get { return SyvoRo.Data.ServerManager.GlobalServerManager; }
+        }
+
         public void AddTabWindow(ITabWindow window, Visibility closeButtonVisibility = Visibility.Collapsed)
         {
             BaseMainTabItem tabItem = new BaseMainTabItem();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WelneTro.UiMessageWorkStationStruct;
 using WelneTro.Tree;
 using WelneTro.UiMessage;
 using WelneTro.UiObject;

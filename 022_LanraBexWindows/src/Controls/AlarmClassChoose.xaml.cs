@@ -365,19 +365,19 @@ namespace LanraBex.Windows.Controls
                 switch ((AlarmLevel)level)
                 {
                     case AlarmLevel.Information:
-                        expander.Header = (AlarmLevel.Information).GetText();
+                        expander.Header = Services.GetText(AlarmLevel.Information);
                         break;
                     case AlarmLevel.Waring:
-                        expander.Header = (AlarmLevel.Waring).GetText();
+                        expander.Header = Services.GetText(AlarmLevel.Waring);
                         break;
                     case AlarmLevel.Critical:
-                        expander.Header = (AlarmLevel.Critical).GetText();
+                        expander.Header = Services.GetText(AlarmLevel.Critical);
                         break;
                     case AlarmLevel.Self:
-                        expander.Header = (AlarmLevel.Self).GetText();
+                        expander.Header = Services.GetText(AlarmLevel.Self);
                         break;
                     default:
-                        expander.Header = (AlarmLevel.Information).GetText();
+                        expander.Header = Services.GetText(AlarmLevel.Information);
                         break;
                 }
 

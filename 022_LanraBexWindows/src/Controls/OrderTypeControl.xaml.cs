@@ -13,7 +13,6 @@ using System.Xml;
 using System.Xml.Linq;
 using WelneTro.Services;
 using System.IO;
-using WelneTro.Collections;
 using WelneTro.Utility.MultiLanguage;
 using System.Xml.XPath;
 using System.Windows.Threading;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.IO;
 using WelneTro.UiMessage;
 using WelneTro.UiObject;
-using UiCommon.Utility;
 using WelneTro.MessageCommonStruct;
 using System.Windows.Forms;
 using WelneTro.Utility.MultiLanguage;

@@ -4,19 +4,12 @@ using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using SyvoRo.Windows.Controls;
-using WelneTro.Resource;
 using WelneTro.UiMessage;
-using WelneTro.UiMessageCommonStruct;
-using WelneTro.UiMessageDeviceStruct;
-using WelneTro.UiMessageWorkStationStruct;
 using WelneTro.UiObject;
 using WelneTro.Utility;
-using WelneTro.Utility.Cryptography;
 using LanraBex.DeviceAPI;
 using LanraBex.Helper;
-using LanraBex.Helper.Enum;
 using SyvoRo.Data;
-using SyvoRo.UiBusinessLogic;
 
 namespace LanraBex.Windows.Dialog
 {

@@ -1,5 +1,3 @@
-using FENRETECReadPDF;
-using ProtocolAdapter;
 using System;
 using System.Collections.Generic;
 using System.Data;

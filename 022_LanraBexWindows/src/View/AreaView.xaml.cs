@@ -12,16 +12,10 @@ using WelneTro.Common;
 using WelneTro.UiMessage;
 using WelneTro.MessageCommonStruct;
 using System.Collections.ObjectModel;
-using LanraBex.Windows.DataGridForm;
 using WelneTro.Utility.MultiLanguage;
 using System.IO;
 using System.Reflection;
 using SyvoRo.Data;
-using SyvoRo.Data.DataSetExtension;
-using WelneTro.UiMessageWorkStationStruct;
-using WelneTro.UiMessageDeviceStruct;
-using WelneTro.Helper.HelperClass;
-using WelneTro.MessageCommonEnum;
 
 namespace LanraBex.Windows.View
 {

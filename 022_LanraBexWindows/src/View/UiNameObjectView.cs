@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using WelneTro.Tree;
 using WelneTro.UiMessage;
 using WelneTro.UiObject;
-using WelneTro.UiSocket;
 
 namespace LanraBex.Windows.View
 {

@@ -42,6 +42,14 @@ namespace MAXControls
         public int Level { get; private set; }
 
         /// <summary>
+        /// 在列表中的行号（未显示时为 -1），行的奇偶着色按它
+        /// </summary>
+        public int Index
+        {
+            get { return m_tree.Items.IndexOf(this); }
+        }
+
+        /// <summary>
         /// 子节点
         /// </summary>
         public ObservableCollection<TreeNode> Nodes
