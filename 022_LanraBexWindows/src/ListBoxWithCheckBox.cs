@@ -50,7 +50,7 @@ namespace LanraBex.Windows
         public bool IsMultiChecked { get; set; }
 
         /// <summary>
-        /// Text colour of the selected row.
+        /// Text colour of the rows.
         /// </summary>
         public Brush SelectTextColor
         {

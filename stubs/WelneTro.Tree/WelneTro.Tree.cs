@@ -1,9 +1,9 @@
 // Stand-in for WelneTro.Tree, the object tree of the WelneTro workstation server's client
 // platform: the tree data the servers send (UiTreeData, UiTreeDataNode), its views built on the
-// list tree of WelneTro.TreeView.Tree (011: UiTreeView, UiTreeNode, TreeDataView, TreeDataViewNode),
-// the searchable tree control, and the tree icon and image services (WelneTro.Services). The assembly is not available; only the
-// members 022 LanraBex.Windows calls. No server fills the tree here: it holds the nodes it is
-// given, and a lookup of a node that is not there finds nothing.
+// list tree of WelneTro.TreeView.Tree (011: UiTreeView, UiTreeNode, TreeDataView,
+// TreeDataViewNode), the searchable tree control, and the tree icon and image services
+// (WelneTro.Services). The assembly is not available; only the members 022 LanraBex.Windows
+// calls. No server fills the tree here: the tree data stays empty and there are no tree icons.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -17,66 +17,28 @@ using WelneTro.UiObject;
 namespace WelneTro.Tree
 {
     /// <summary>
-    /// A node of the server tree data: an object with its place among its parent's children.
+    /// A node of the server tree data: an object, its server connection and its place among its
+    /// parent's children.
     /// </summary>
     public class UiTreeDataNode
     {
-        public UiTreeDataNode(UiTreeData tree, ItemDisplayer objectInfo, UiServerTcpCommunication communicator)
-        {
-            Tree = tree;
-            ObjectInfo = objectInfo;
-            Communicator = communicator;
-        }
-
-        public UiTreeData Tree { get; private set; }
-        public ItemDisplayer ObjectInfo { get; private set; }
-        public UiServerTcpCommunication Communicator { get; private set; }
-        public UiTreeDataNode ParentNode { get; private set; }
-        public UiTreeDataNode FirstChildNode { get; private set; }
-        public UiTreeDataNode NextNode { get; private set; }
+        public UiTreeData Tree { get; set; }
+        public ItemDisplayer ObjectInfo { get; set; }
+        public UiServerTcpCommunication Communicator { get; set; }
+        public UiTreeDataNode ParentNode { get; set; }
+        public UiTreeDataNode FirstChildNode { get; set; }
+        public UiTreeDataNode NextNode { get; set; }
+        public UiTreeDataNode ServerNode { get; set; }
         public bool IsVirtual { get; set; }
+        public string FullPath { get; set; }
 
         public string DisplayText { get { return ObjectInfo == null ? string.Empty : ObjectInfo.FullName; } }
+        public string NameObjectPath { get { return FullPath; } }
         public UiServerNO ServerNO { get { return ObjectInfo == null ? UiServerNO.Empty : ObjectInfo.ServerNO; } }
         public UiServerNO TopLevelServerNO { get { return Communicator == null ? UiServerNO.Empty : Communicator.TopLevelServerNO; } }
         public int TopLevelServerNodeID { get { return Communicator == null ? 0 : Communicator.TopLevelServerNodeID; } }
 
-        /// <summary>
-        /// The server node above this node (the top node of its branch).
-        /// </summary>
-        public UiTreeDataNode ServerNode
-        {
-            get
-            {
-                UiTreeDataNode node = this;
-                while (node.ParentNode != null && node.ParentNode.ParentNode != null)
-                {
-                    node = node.ParentNode;
-                }
-                return node;
-            }
-        }
-
-        public string FullPath { get { return ParentNode == null || ParentNode.ParentNode == null ? DisplayText : ParentNode.FullPath + "/" + DisplayText; } }
-        public string NameObjectPath { get { return FullPath; } }
-
         public T GetMainCommunicator<T>() where T : class { return Communicator as T; }
-
-        public void AddChild(UiTreeDataNode child)
-        {
-            child.ParentNode = this;
-            if (FirstChildNode == null)
-            {
-                FirstChildNode = child;
-                return;
-            }
-            UiTreeDataNode last = FirstChildNode;
-            while (last.NextNode != null)
-            {
-                last = last.NextNode;
-            }
-            last.NextNode = child;
-        }
 
         public bool IsParentOf(UiTreeDataNode node) { return node != null && node.ParentNode == this; }
 
@@ -90,7 +52,8 @@ namespace WelneTro.Tree
         }
 
         /// <summary>
-        /// The ancestor at the given level (0 is the top), or this node when it is not that deep.
+        /// The ancestor at the given level below the root (0 is the top), or this node when it is
+        /// not that deep.
         /// </summary>
         public UiTreeDataNode GetLevelParentNode(int level)
         {
@@ -107,15 +70,10 @@ namespace WelneTro.Tree
         /// </summary>
         public void ForEachChildren(Action<UiTreeDataNode> action)
         {
-            foreach (UiTreeDataNode node in Descendants()) action(node);
-        }
-
-        internal IEnumerable<UiTreeDataNode> Descendants()
-        {
             for (UiTreeDataNode child = FirstChildNode; child != null; child = child.NextNode)
             {
-                yield return child;
-                foreach (UiTreeDataNode node in child.Descendants()) yield return node;
+                action(child);
+                child.ForEachChildren(action);
             }
         }
     }
@@ -125,58 +83,26 @@ namespace WelneTro.Tree
     /// </summary>
     public class UiTreeServerDataNode : UiTreeDataNode
     {
-        public UiTreeServerDataNode(UiTreeData tree, ItemDisplayer objectInfo, UiServerTcpCommunication communicator) : base(tree, objectInfo, communicator) { }
-
         public UiServer UiServer { get { return ObjectInfo == null ? null : ObjectInfo.NameObject as UiServer; } }
     }
 
     /// <summary>
-    /// The tree data of all servers, under one root.
+    /// The tree data of all servers under one root. No server fills it: the root has no child and
+    /// a lookup finds nothing.
     /// </summary>
     public class UiTreeData
     {
-        public UiTreeData()
-        {
-            RootNode = new UiTreeDataNode(this, null, null);
-        }
+        private readonly UiTreeDataNode m_rootNode = new UiTreeDataNode();
 
-        public UiTreeDataNode RootNode { get; private set; }
+        public UiTreeDataNode RootNode { get { return m_rootNode; } }
 
-        public UiTreeDataNode GetNode(int topLevelServerNodeID, UiClassID classId, int id)
-        {
-            foreach (UiTreeDataNode node in RootNode.Descendants())
-            {
-                if (node.TopLevelServerNodeID == topLevelServerNodeID && node.ObjectInfo.ObjectClassId == classId && node.ObjectInfo.Id == id) return node;
-            }
-            return null;
-        }
+        public UiTreeDataNode GetNode(int topLevelServerNodeID, UiClassID classId, int id) { return null; }
 
-        public UiTreeServerDataNode GetServerNode(int topLevelServerNodeID, UiServerNO serverNO)
-        {
-            for (UiTreeDataNode node = RootNode.FirstChildNode; node != null; node = node.NextNode)
-            {
-                if (node.TopLevelServerNodeID == topLevelServerNodeID && node.ServerNO == serverNO) return node as UiTreeServerDataNode;
-            }
-            return null;
-        }
+        public UiTreeServerDataNode GetServerNode(int topLevelServerNodeID, UiServerNO serverNO) { return null; }
 
-        public UiTreeServerDataNode GetServerNodeByCommunication(UiServerTcpCommunication communication)
-        {
-            for (UiTreeDataNode node = RootNode.FirstChildNode; node != null; node = node.NextNode)
-            {
-                if (node.Communicator == communication) return node as UiTreeServerDataNode;
-            }
-            return null;
-        }
+        public UiTreeServerDataNode GetServerNodeByCommunication(UiServerTcpCommunication communication) { return null; }
 
-        public UiTreeDataNode GetDeviceNode(int topLevelServerNodeID, int deviceId)
-        {
-            foreach (UiTreeDataNode node in RootNode.Descendants())
-            {
-                if (node.TopLevelServerNodeID == topLevelServerNodeID && node.ObjectInfo.ObjectClassId == UiClassID.PhysicalDevice && node.ObjectInfo.Id == deviceId) return node;
-            }
-            return null;
-        }
+        public UiTreeDataNode GetDeviceNode(int topLevelServerNodeID, int deviceId) { return null; }
     }
 
     /// <summary>

@@ -114,22 +114,11 @@ namespace WelneTro.UiObject
     }
 
     /// <summary>
-    /// Attribute flags of an object, set per class.
+    /// Attribute flags of an object per class, which the server sets: none here.
     /// </summary>
     public class UiObjectAttribute
     {
-        private readonly HashSet<KeyValuePair<UiClassID, UiObjectAttributeType>> m_set = new HashSet<KeyValuePair<UiClassID, UiObjectAttributeType>>();
-
-        public void SetAttribute(UiClassID classId, UiObjectAttributeType attribute, bool value)
-        {
-            if (value) m_set.Add(new KeyValuePair<UiClassID, UiObjectAttributeType>(classId, attribute));
-            else m_set.Remove(new KeyValuePair<UiClassID, UiObjectAttributeType>(classId, attribute));
-        }
-
-        public bool TestAttribute(UiClassID classId, UiObjectAttributeType attribute)
-        {
-            return m_set.Contains(new KeyValuePair<UiClassID, UiObjectAttributeType>(classId, attribute));
-        }
+        public bool TestAttribute(UiClassID classId, UiObjectAttributeType attribute) { return false; }
     }
 
     public class UiNameObject
