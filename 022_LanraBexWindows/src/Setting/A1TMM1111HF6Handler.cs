@@ -270,7 +270,7 @@ namespace LanraBex.Windows.Setting
             // Anything past 40 bytes is dropped. The length written is the clamped count, so a
             // later read never asks for more than the block holds.
             byte[] temp = new byte[40];
-            byte[] datat = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
+            byte[] datat = BaseDeviceObject.RegisterToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
             int length = datat.Length;
             if (length > temp.Length)
             {

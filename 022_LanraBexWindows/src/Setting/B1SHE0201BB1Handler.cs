@@ -228,9 +228,9 @@ namespace LanraBex.Windows.Setting
             byteList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPNetMask));
             byteList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPGateway));
             byteList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
-            byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.Int));
-            byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.Int));
-            byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.Int));
+            byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.Int, true));
+            byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.Int, true));
+            byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.Int, true));
             byte[] AttachData = new byte[40];
             byte[] attachData = BaseDeviceObject.KeepliveToBytes((int)obj.NetWorkList[0].KeepPackType, obj.NetWorkList[0].KeeplivePack);
             // A payload longer than 40 bytes is truncated, and the length written is the truncated
@@ -241,37 +241,37 @@ namespace LanraBex.Windows.Setting
                 copyLength = AttachData.Length;
             }
             Array.Copy(attachData, AttachData, copyLength);
-            byteList.AddRange(DeviceDataParse.ObjectToBytes(copyLength, FieldType.Int));
+            byteList.AddRange(DeviceDataParse.ObjectToBytes(copyLength, FieldType.Int, true));
             byteList.AddRange(AttachData);
 
             int socketCountPerCom = obj.SocketList.Length / obj.ComList.Length;
             for (int i = 0; i < obj.ComList.Length; i++)
             {
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UInt));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UInt));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UInt, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UInt, true));
                 byteList.AddRange(new byte[16]);
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Int));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Int, true));
 
 
                 // Only the first socket of each port provides the shared work mode, local port and
                 // flag; values on other sockets of that port are ignored.
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].WorkMode, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].LocalPort, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketCountPerCom].UseSocket)), FieldType.Int));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].WorkMode, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].LocalPort, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketCountPerCom].UseSocket)), FieldType.Int, true));
                 for (int j = 0; j < socketCountPerCom; j++)
                 {
                     byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerName, FieldType.String, false, 64));
-                    byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerPort, FieldType.Int));
+                    byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerPort, FieldType.Int, true));
                 }
 
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[i].RegisterSwitch), FieldType.Int));
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].RegisterType, FieldType.Int));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[i].RegisterSwitch), FieldType.Int, true));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].RegisterType, FieldType.Int, true));
                 AttachData = new byte[40];
                 attachData = BaseDeviceObject.RegisterToBytes(obj.ComList[i].RegisterType, obj.ComList[i].RegisterData);
                 // Register data is clipped to the 40-byte slot just like the keep-alive payload.
@@ -282,7 +282,7 @@ namespace LanraBex.Windows.Setting
                 }
                 Array.Copy(attachData, AttachData, copyLength);
 
-                byteList.AddRange(DeviceDataParse.ObjectToBytes(copyLength, FieldType.Int));
+                byteList.AddRange(DeviceDataParse.ObjectToBytes(copyLength, FieldType.Int, true));
                 byteList.AddRange(AttachData);
 
             }

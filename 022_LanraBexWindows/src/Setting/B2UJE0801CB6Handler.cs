@@ -222,15 +222,15 @@ namespace LanraBex.Windows.Setting
 			List<byte> dataList = new List<byte>();
             // Leading 0 is the block index, matching the 4 bytes skipped on read. Total 4 + 4 + 16
             // + 12 + 4 + 40 = 80.
-            dataList.AddRange(DeviceDataParse.ObjectToBytes(0,FieldType.INT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].UseStaticIP, FieldType.INT32));
+            dataList.AddRange(DeviceDataParse.ObjectToBytes(0,FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].UseStaticIP, FieldType.INT32, true));
 			dataList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPAddr));
 			dataList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPNetMask));
 			dataList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPGateway));
 			dataList.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.INT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.INT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.INT32));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.INT32, true));
 			byte[] data = new byte[40];
 			var keepPack = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].KeepPackType, obj.NetWorkList[0].KeeplivePack);
 			int len = keepPack.Length;
@@ -241,7 +241,7 @@ namespace LanraBex.Windows.Setting
 			// The packet is zero-padded to 40 bytes. The length field carries the copied count, at
 			// most 40.
 			Array.Copy(keepPack, data, len);
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32, true));
 			dataList.AddRange(data);
 			return dataList.ToArray();
 		}
@@ -250,21 +250,21 @@ namespace LanraBex.Windows.Setting
 		{
 			List<byte> dataList = new List<byte>();
 			// Port numbers on the wire are 1-based.
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(comIndex + 1));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(comIndex + 1, FieldType.INT32, true));
 			ComParameters com = obj.ComList[comIndex];
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Baudrate));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Databit));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Parity));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Stopbit));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.FlowCtrl));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.IntervalTimeout, FieldType.UINT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.MaxFrameLength, FieldType.UINT32));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Baudrate, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Databit, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Parity, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.Stopbit, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.FlowCtrl, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.IntervalTimeout, FieldType.UINT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.MaxFrameLength, FieldType.UINT32, true));
 			// Zero-filled 16 bytes occupy the gap that ComParamFromBytes skips.
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.WorkMode));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UINT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.WorkMode, FieldType.INT32, true));
 			for (int socketIndex = 0; socketIndex < 6; socketIndex++)
 			{
 				int socketOffset = comIndex * 6 + socketIndex;
@@ -273,17 +273,17 @@ namespace LanraBex.Windows.Setting
 				// other five sockets contribute name and port only.
 				if (socketIndex == 0)
 				{
-					dataList.AddRange(DeviceDataParse.ObjectToBytes(socket.WorkMode));
-					dataList.AddRange(DeviceDataParse.ObjectToBytes(socket.LocalPort));
-					dataList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(socket.UseSocket))));
+					dataList.AddRange(DeviceDataParse.ObjectToBytes(socket.WorkMode, FieldType.INT32, true));
+					dataList.AddRange(DeviceDataParse.ObjectToBytes(socket.LocalPort, FieldType.INT32, true));
+					dataList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(socket.UseSocket)), FieldType.INT32, true));
 				}
 				dataList.AddRange(DeviceDataParse.StringToBytes(socket.PeerName, 64));
-				dataList.AddRange(DeviceDataParse.ObjectToBytes(socket.PeerPort));
+				dataList.AddRange(DeviceDataParse.ObjectToBytes(socket.PeerPort, FieldType.INT32, true));
 			}
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.ComForwardingMode));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(com.DataCache)));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(com.RegisterSwitch)));
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.RegisterType));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.ComForwardingMode, FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(com.DataCache), FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(com.RegisterSwitch), FieldType.INT32, true));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(com.RegisterType, FieldType.INT32, true));
 			byte[] data = new byte[40];
 			var register = BaseDeviceObject.RegisterToBytes(com.RegisterType, com.RegisterData);
 			int len = register.Length;
@@ -292,14 +292,14 @@ namespace LanraBex.Windows.Setting
 				len = data.Length;
 			}
 			Array.Copy(register, data, len);
-			dataList.AddRange(DeviceDataParse.ObjectToBytes(len));
+			dataList.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32, true));
 			dataList.AddRange(data);
 		    // Without the three extension ints the block is 532 bytes rather than 544.
 		    if (com.ExtParamVisible == Visibility.Visible)
 		    {
-				dataList.AddRange(DeviceDataParse.ObjectToBytes(com.HeadTimeOut));
-				dataList.AddRange(DeviceDataParse.ObjectToBytes(com.AliveTime));
-				dataList.AddRange(DeviceDataParse.ObjectToBytes(com.CacheValidTime));
+				dataList.AddRange(DeviceDataParse.ObjectToBytes(com.HeadTimeOut, FieldType.INT32, true));
+				dataList.AddRange(DeviceDataParse.ObjectToBytes(com.AliveTime, FieldType.INT32, true));
+				dataList.AddRange(DeviceDataParse.ObjectToBytes(com.CacheValidTime, FieldType.INT32, true));
 		    }
 
 			return dataList.ToArray();

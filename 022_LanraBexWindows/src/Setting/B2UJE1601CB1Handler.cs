@@ -304,12 +304,12 @@ namespace LanraBex.Windows.Setting
             list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].Parity, FieldType.DWORD, true));
             list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].Stopbit, FieldType.DWORD, true));
             list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].FlowCtrl, FieldType.DWORD, true));
-            list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].IntervalTimeout, FieldType.WORD, true));
-            list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].MaxFrameLength, FieldType.WORD, true));
-            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.WORD, true));// 保留0
-            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.WORD, true));// 保留0
-            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.WORD, true));// 保留0
-            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.WORD, true));// 保留0
+            list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].IntervalTimeout, FieldType.DWORD, true));
+            list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].MaxFrameLength, FieldType.DWORD, true));
+            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.DWORD, true));// 保留0
+            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.DWORD, true));// 保留0
+            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.DWORD, true));// 保留0
+            list.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.DWORD, true));// 保留0
             list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].WorkMode, FieldType.DWORD, true));
             list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[comIndex].ComForwardingMode, FieldType.DWORD, true));
             list.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[comIndex].RegisterSwitch), FieldType.DWORD, true));

@@ -162,9 +162,9 @@ namespace LanraBex.Windows.Setting
             list.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPNetMask));
             list.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPGateway));
             list.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
-            list.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch));
-            list.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType));
-            list.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime));
+            list.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.Int, true));
+            list.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.Int, true));
+            list.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.Int, true));
             byte[] bt = new byte[40];
             byte[] keeplivebytes = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].KeepPackType, obj.NetWorkList[0].KeeplivePack);
             int bytelen = keeplivebytes.Length;
@@ -173,7 +173,7 @@ namespace LanraBex.Windows.Setting
             Array.Copy(keeplivebytes, bt, bytelen);
             // The length written is the truncated byte count, so a packet longer than 40 bytes is
             // cut and its length reported as 40, keeping length and content consistent.
-            list.AddRange(DeviceDataParse.ObjectToBytes(bytelen));
+            list.AddRange(DeviceDataParse.ObjectToBytes(bytelen, FieldType.Int, true));
             list.AddRange(bt);
 
             //Socket参数
@@ -182,36 +182,36 @@ namespace LanraBex.Windows.Setting
             {
                 // Only the first socket of each port supplies the shared work mode and listen
                 // port, matching the single pair read per port in SettingFromBytes.
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen].WorkMode));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen].LocalPort));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen].WorkMode, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen].LocalPort, FieldType.Int, true));
 
                 for (int j = 0; j < socketLen; j++)
                 {
                     // Peer names occupy a fixed 64-character field, matching the 64-byte read, so
                     // longer names do not shift the following fields.
                     list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen + j].PeerName, FieldType.String, false, 64));
-                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen + j].PeerPort));
+                    list.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketLen + j].PeerPort, FieldType.Int, true));
                 }
 
                 // UseSocket is also taken from the first socket only, and inverted to match the
                 // device's stored form.
-                list.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketLen].UseSocket))));
+                list.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketLen].UseSocket)), FieldType.Int, true));
 
                 //串口参数
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.Int, true));
                 // Frame interval and frame length are written with FieldType.UInt to match the
                 // ReadUInt32 calls used when reading them.
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UInt));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UInt));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UInt, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UInt, true));
                 list.AddRange(new byte[16]);//无线终端信息
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode));
-                list.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[i].RegisterSwitch)));
-                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].RegisterType));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[i].RegisterSwitch), FieldType.Int, true));
+                list.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].RegisterType, FieldType.Int, true));
                 bt = new byte[40];
                 byte[] registerbytes = BaseDeviceObject.RegisterToBytes(obj.ComList[i].RegisterType, obj.ComList[i].RegisterData);
                 bytelen = registerbytes.Length;
@@ -220,7 +220,7 @@ namespace LanraBex.Windows.Setting
                 Array.Copy(registerbytes, bt, bytelen);
                 // Registration length is written after truncation to the 40-byte slot, in the same
                 // order the reader expects: length, then content.
-                list.AddRange(DeviceDataParse.ObjectToBytes(bytelen));
+                list.AddRange(DeviceDataParse.ObjectToBytes(bytelen, FieldType.Int, true));
                 list.AddRange(bt);
             }
 

@@ -68,8 +68,9 @@ namespace LanraBex.Windows.Setting
             int maxLength = 40;
             byte[] netBuf = DeviceDataParse.ReadBytes(data, ref offset, maxLength);
             if (netWorkObj.KeepPackLen < maxLength) maxLength = (int)netWorkObj.KeepPackLen;
-            // Type 0 is treated as text; any other type shows hex bytes like "0A 1B".
-            if (netWorkObj.KeepPackType == 0)
+            // Type 0 shows hex bytes like "0A 1B", the form KeepliveToBytes writes back; any other
+            // type is text.
+            if (netWorkObj.KeepPackType != 0)
             {
                 netWorkObj.KeeplivePack = Encoding.ASCII.GetString(netBuf, 0, maxLength).Trim('\0');
             }
@@ -127,8 +128,7 @@ namespace LanraBex.Windows.Setting
                 maxLength = 40;
                 netBuf = DeviceDataParse.ReadBytes(data, ref offset, maxLength);
                 if (comObj.RegisterLength < maxLength) maxLength = comObj.RegisterLength;
-                // Register data uses the reverse of the keep-alive rule: type 0 is hex and any
-                // other type is text.
+                // Register data uses the keep-alive rule: type 0 is hex and any other type is text.
                 if (comObj.RegisterType == 0)
                 {
                     comObj.RegisterData = BitConverter.ToString(netBuf, 0, maxLength).Replace("-", " ");
@@ -160,9 +160,9 @@ namespace LanraBex.Windows.Setting
             settingBytes.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPNetMask));
             settingBytes.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPGateway));
             settingBytes.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
-            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.INT32));
-            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.INT32));
-            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.INT32));
+            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.INT32, true));
+            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.INT32, true));
+            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.INT32, true));
 
             byte[] bytes = new byte[40];
             // The packet is cut to 40 bytes and the stored length is the copied length, so a
@@ -171,42 +171,42 @@ namespace LanraBex.Windows.Setting
             int len = buff.Length;
             if (len > bytes.Length) len = bytes.Length;
             Array.Copy(buff, bytes, len);
-            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32));
+            settingBytes.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32, true));
             settingBytes.AddRange(bytes);
             int socketCountPerCom = obj.SocketList.Length / obj.ComList.Length;
             for (int i = 0; i < obj.ComList.Length; i++)
             {
                 // The first socket of each port supplies the shared work mode, local port and the
                 // inverted use flag.
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].WorkMode, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].LocalPort, FieldType.INT32));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].WorkMode, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom].LocalPort, FieldType.INT32, true));
                 for (int j = 0; j < socketCountPerCom; j++)
                 {
                     settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerName, FieldType.String, false, 64));
-                    settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerPort, FieldType.INT32));
+                    settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.SocketList[i * socketCountPerCom + j].PeerPort, FieldType.INT32, true));
                 }
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketCountPerCom].UseSocket)), FieldType.INT32));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(!Convert.ToBoolean(obj.SocketList[i * socketCountPerCom].UseSocket)), FieldType.INT32, true));
 
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UINT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UINT32));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Baudrate, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Databit, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Parity, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].Stopbit, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].FlowCtrl, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].IntervalTimeout, FieldType.UINT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].MaxFrameLength, FieldType.UINT32, true));
                 // 16 reserved zero bytes keep the following fields where the device expects them.
                 settingBytes.AddRange(new byte[16]);
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[i].RegisterSwitch), FieldType.INT32));
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].RegisterType, FieldType.INT32));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].WorkMode, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].ComForwardingMode, FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(Convert.ToInt32(obj.ComList[i].RegisterSwitch), FieldType.INT32, true));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(obj.ComList[i].RegisterType, FieldType.INT32, true));
 
                 bytes = new byte[40];
                 buff = BaseDeviceObject.RegisterToBytes(obj.ComList[i].RegisterType, obj.ComList[i].RegisterData);
                 len = buff.Length;
                 if (len > bytes.Length) len = bytes.Length;
                 Array.Copy(buff, bytes, len);
-                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32));
+                settingBytes.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.INT32, true));
                 settingBytes.AddRange(bytes);
             }
             return settingBytes.ToArray();

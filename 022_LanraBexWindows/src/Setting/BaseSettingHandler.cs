@@ -399,7 +399,7 @@ namespace LanraBex.Windows
         //  注册包：20字节字符串
         //  心跳包：开关2、类型2、时间4、长度4、内容40
         // 1000：网络+串口(一个串口一个Socket时252字节)
-        // 1001：1000+WIFI+[STA扩展，数据长于524时]+注册包+心跳包(524字节)
+        // 1001：1000+WIFI+[STA扩展，WIFI之后的数据长于注册包加心跳包时]+注册包+心跳包(一个串口一个Socket时524字节)
         // 1002：1000+WIFI+STA扩展+Socket开关4+MQTT类型4+注册包+心跳包(548字节)
         // 1004：1000+注册包(类型4、长度4、内容40)+心跳包
         // 1005：1000+WIFI+注册包(472字节)
@@ -421,7 +421,7 @@ namespace LanraBex.Windows
             int index = 0;
             NetWorkParameters net = NetComFromBytes(data, ref index, obj);
             WifiFromBytes(data, ref index, net);
-            net.CanSetSTAExtParam = data.Length > 524;
+            net.CanSetSTAExtParam = data.Length - index > 20 + 52;
             if (net.CanSetSTAExtParam)
             {
                 StaExtFromBytes(data, ref index, net);

@@ -203,7 +203,7 @@ namespace LanraBex.Windows.Setting
             bytes.AddRange(DeviceDataParse.IPStringToBytes(obj.NetWorkList[0].IPDnsServer));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveSwitch, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepPackType, FieldType.T_UINT4));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.T_UINT4));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].KeepliveTime, FieldType.T_UINT4, true));
             // Both the keep-alive and register fields are a fixed 40 bytes. Longer content is cut
             // at 40 bytes, shorter content is padded with zeros, and the length word holds the
             // number of bytes copied.
@@ -217,7 +217,7 @@ namespace LanraBex.Windows.Setting
             Array.Copy(keepalive, temp, len);
             // The length word comes before the packet, in the same order NetParamFromBytes reads
             // KeepPackLen and then the bytes.
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.T_UINT4));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(len, FieldType.T_UINT4, true));
             bytes.AddRange(temp);
             return bytes.ToArray();
         }
@@ -240,8 +240,8 @@ namespace LanraBex.Windows.Setting
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.Parity, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.Stopbit, FieldType.T_UINT4));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.FlowCtrl, FieldType.T_UINT4));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.IntervalTimeout, FieldType.UInt));
-            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.MaxFrameLength, FieldType.UInt));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.IntervalTimeout, FieldType.UInt, true));
+            bytes.AddRange(DeviceDataParse.ObjectToBytes(cpara.MaxFrameLength, FieldType.UInt, true));
             bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//RS485Delay1
             bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//RS485Delay2
             bytes.AddRange(DeviceDataParse.ObjectToBytes(0, FieldType.UInt));//Reserved1

@@ -521,7 +521,7 @@ namespace LanraBex.Windows.Setting
             // written length and the data are cut to 40. For example, 50 bytes gives length 40 and
             // the first 40 bytes.
             byte[] tmp = new byte[40];
-            byte[] registerTmp = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].RegisterType,
+            byte[] registerTmp = BaseDeviceObject.RegisterToBytes(obj.NetWorkList[0].RegisterType,
                 obj.NetWorkList[0].RegisterData);
             int tmplen = registerTmp.Length;
             if (tmplen > tmp.Length)

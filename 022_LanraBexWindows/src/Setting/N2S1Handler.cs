@@ -396,11 +396,11 @@ namespace LanraBex.Windows.Setting
             arry.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].APPwd, 64));
             arry.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].STASSID, 32));
             arry.AddRange(DeviceDataParse.StringToBytes(obj.NetWorkList[0].STAPwd, 64));
-            // RegisterType and RegisterData are written with KeepliveToBytes, the same encoder
-            // used for the keep-alive packet below, so both fields are encoded the same way.
+            // RegisterType and RegisterData are written with RegisterToBytes, the encoder the
+            // network page checks the register text with.
             arry.AddRange(DeviceDataParse.ObjectToBytes(obj.NetWorkList[0].RegisterType, FieldType.UInt, false));
             byte[] netParamRegisterData = new byte[40];
-            byte[] temp1 = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
+            byte[] temp1 = BaseDeviceObject.RegisterToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
             int dataLen1 = temp1.Length;
             // The encoded data is cut to 40 bytes and the zero-filled buffer pads it out. The
             // length written is the copied count, for example 50 encoded bytes give length 40

@@ -250,7 +250,7 @@ namespace LanraBex.Windows.Setting
             // The registration data is padded or truncated to exactly 40 bytes. The length written
             // before it is the clamped length, so it never exceeds 40.
             byte[] keeplivedata = new byte[40];
-            byte[] temp = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
+            byte[] temp = BaseDeviceObject.RegisterToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
             int length = temp.Length;
             if (length > keeplivedata.Length)
             {

@@ -255,7 +255,7 @@ namespace LanraBex.Windows.Setting
             // The area is always 40 bytes and zero-padded. Data longer than 40 bytes is cut off,
             // so 50 bytes of data give a length of 40 and the last 10 bytes are dropped.
             byte[] buffer = new byte[40];
-            byte[] data = BaseDeviceObject.KeepliveToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
+            byte[] data = BaseDeviceObject.RegisterToBytes(obj.NetWorkList[0].RegisterType, obj.NetWorkList[0].RegisterData);
             int length = data.Length;
             if (length > buffer.Length)
             {
