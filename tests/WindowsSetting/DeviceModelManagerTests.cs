@@ -46,15 +46,15 @@ namespace Tests.WindowsSetting
             Assert.False(manager.IsSettingComCode(4098, "4.0.0.0"));
             Assert.False(manager.IsSettingComCode(784, "4.0.0.0"));
             // Unconfigured models in 0x1000-0x1300 need firmware 4.0.0.0 or later (hex parts).
-            Assert.True(manager.IsSettingComCode(0x1113, "4.0.0.0"));
-            Assert.True(manager.IsSettingComCode(0x1113, "4.0.A"));
-            Assert.False(manager.IsSettingComCode(0x1113, "3.F.F.F"));
-            Assert.False(manager.IsSettingComCode(0x1113, ""));
+            Assert.True(manager.IsSettingComCode(0x1100, "4.0.0.0"));
+            Assert.True(manager.IsSettingComCode(0x1100, "4.0.A"));
+            Assert.False(manager.IsSettingComCode(0x1100, "3.F.F.F"));
+            Assert.False(manager.IsSettingComCode(0x1100, ""));
             // 0x225 needs 4.0.6.0.
             Assert.False(manager.IsSettingComCode(0x225, "4.0.5"));
             Assert.True(manager.IsSettingComCode(0x225, "4.0.6"));
             // A part that is not hex is swallowed as false.
-            Assert.False(manager.IsSettingComCode(0x1113, "4.x"));
+            Assert.False(manager.IsSettingComCode(0x1100, "4.x"));
         }
     }
 }
