@@ -146,10 +146,14 @@ namespace LanraBex.Comm
             {
                 return;
             }
-            // Runs when the receive loop fails, after LostConnected; it can throw on an already
-            // broken socket.
-            m_Sock.Disconnect(false);
-            m_Sock.Shutdown(SocketShutdown.Both);               
+            // Runs when the receive loop fails, after LostConnected; an already broken socket
+            // throws here, which is caught as in DisConnection.
+            try
+            {
+                m_Sock.Disconnect(false);
+                m_Sock.Shutdown(SocketShutdown.Both);
+            }
+            catch { }
             // After this, Write and DisConnection do nothing until Connection is called again.
             m_Sock = null;
         }

@@ -49,7 +49,7 @@ namespace Tests.Base
         }
 
         [Fact]
-        public void ServerResetRaisesLostConnected()
+        public void ServerResetRaisesLostConnectedAndLeavesTheCommDisposed()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 41002);
             listener.Start();
@@ -64,6 +64,8 @@ namespace Tests.Base
                 server.Close();
                 Assert.True(lost.WaitOne(5000));
                 Thread.Sleep(200);
+                // the receive thread disposed the broken socket without throwing; disposing again is quiet
+                comm.Dispose();
             }
             finally
             {
