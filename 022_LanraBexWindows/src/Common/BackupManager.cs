@@ -56,7 +56,10 @@ namespace LanraBex.Windows.Common
                             System.IO.Directory.CreateDirectory(path);
                         }
                         //客户端配置文件备份
-                        System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory + "data.xml", path + "\\data.xml", true);
+                        if (System.IO.File.Exists(AppDomain.CurrentDomain.BaseDirectory + "data.xml"))
+                        {
+                            System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory + "data.xml", path + "\\data.xml", true);
+                        }
 
                         //服务器配置文件备份
                         GetServerAllConfigFile(ServerCommunicationManager.Singleton.GetCommunication(info), delegate(List<String> fileNameList)
