@@ -96,6 +96,8 @@ namespace LanraBex.Framework
             // Styles are loaded before any tab is created, because AddTabWindow fetches
             // BaseTabItemStyle from StyleManager.
             StyleManager.LoadStyle();
+            // The chrome with MainMenuBtn and the command buttons comes from the theme (Style\FrameworkWindow.xaml).
+            Style = StyleManager.GetStyle("FrameworkWindowStyle");
             InitCommand();
 
             // Device models are loaded in the constructor, before the automatic login on Loaded,
