@@ -83,14 +83,14 @@ namespace LanraBex.Comm
                 if (m_Sock != null) {
                     m_Sock.ReceiveBufferSize = 20000;
                     // Loops until Receive throws a SocketException; a graceful close by the peer
-                    // returns 0 and only keeps looping with the 10 ms pause, so LostConnected is
-                    // not raised for it.
+                    // (Receive returns 0) ends it the same way.
                     while (true) {
                         // A fresh buffer each pass, sized from ReceiveBufferSize (20000 here),
                         // caps one read at that many bytes.
                         byte[] buff = new byte[m_Sock.ReceiveBufferSize];
 
                         int num = m_Sock.Receive(buff);
+                        if (num == 0) throw new SocketException((int)SocketError.ConnectionReset);
 
                         if (num > 0) {
                             // Handlers get a copy trimmed to the bytes read, e.g. 37 bytes out of

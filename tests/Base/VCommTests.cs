@@ -48,19 +48,22 @@ namespace Tests.Base
             }
         }
 
-        [Fact]
-        public void ServerResetRaisesLostConnectedAndLeavesTheCommDisposed()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ServerResetOrCloseRaisesLostConnectedAndLeavesTheCommDisposed(bool reset)
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 41002);
+            int port = reset ? 41002 : 41004;
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             try
             {
                 VComm comm = new VComm();
                 ManualResetEvent lost = new ManualResetEvent(false);
                 comm.LostConnected += c => lost.Set();
-                Assert.True(comm.Connection("127.0.0.1", 41002));
+                Assert.True(comm.Connection("127.0.0.1", port));
                 Socket server = listener.AcceptSocket();
-                server.LingerState = new LingerOption(true, 0);
+                if (reset) server.LingerState = new LingerOption(true, 0);
                 server.Close();
                 Assert.True(lost.WaitOne(5000));
                 Thread.Sleep(200);
