@@ -84,7 +84,7 @@ namespace LanraBex.GPRSDTUService.Processing
                                     this.m_GPRSDTUDeviceInfo = deviceInfo;
 
                                     // If the serial number is already registered, the manager
-                                    // closes the older connection first.
+                                    // stores this link first, then closes the older connection.
                                     DTUDeviceManager.Single.AddDTUDevice(deviceInfo, this);
                                     //应答
                                     DTUMessageBag bag = new DTUMessageBag(0xff04);

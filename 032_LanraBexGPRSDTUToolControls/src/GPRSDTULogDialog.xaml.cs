@@ -96,8 +96,8 @@ namespace LanraBex.GPRSDTUTool.Controls
             this.Width = 800;
             this.Height = 600;
             this.Header = "查询日志";
-            // The default range runs from midnight today to now; the query through the service
-            // asks for the logs it stored in this range.
+            // The default range runs from midnight today to now; the request built in
+            // btnQuery_Click does not use either time.
             this.StartTime = DateTime.Now.Date;
             this.EndTime = DateTime.Now;
             this.dgvLog.ItemsSource = this.m_LogList;
@@ -118,12 +118,18 @@ namespace LanraBex.GPRSDTUTool.Controls
             {
                 this.btnQuery.IsEnabled = false;
 
-                // Through the service the logs it stored for this device between the two times
-                // are asked for (WS message 5); the list comes back in the first slot.
-                WSMessageBag tempMsg = new WSMessageBag(WSMessageID.WSM_0x00000005);
+                // The same 0xFF13 request, type 1 and count 65535, is built for both transports;
+                // the count 65535 means no limit, so a change must be made in both branches.
+                DTUMessageBag msg = new DTUMessageBag((ushort)0xFF13);
+                msg.MessageBagHead.DeviceNumber = this.m_CurrentDeviceInfo.DeviceSerialNumber;
+                msg.MessageData.Add((UInt16)1);//类型
+                msg.MessageData.Add((UInt16)65535);//数量,不限制
+
+                WSMessageBag tempMsg = new WSMessageBag(1);
                 tempMsg.MessageData.Add(this.m_CurrentDeviceInfo.DeviceSerialNumber);
-                tempMsg.MessageData.Add(this.StartTime);
-                tempMsg.MessageData.Add(this.EndTime);
+                // The relay envelope carries the device serial number first and the serialized
+                // device request second; the reply is read back from the same second slot.
+                tempMsg.MessageData.Add(msg.ToBytes());
                 this.m_TcpCommunication.Communicator.SendMessageBag(tempMsg, new MessageBagResponseCallback<WSMessageHead, WSMessageBag>(delegate(Communicator<WSMessageHead, WSMessageBag> comm, WSMessageBag rndmsg, WSMessageBag sndMsg, Boolean isTimeout, Object userData)
                 {
                     // The reply arrives on a communicator thread, so every list and button change
@@ -131,14 +137,40 @@ namespace LanraBex.GPRSDTUTool.Controls
                     // the grid from that thread would fail.
                     this.Dispatcher.BeginInvoke(new System.Action(delegate()
                     {
-                        if (rndmsg != null && rndmsg.MessageBagHead.IsSucceeded && rndmsg.MessageData.Count > 0)
+                        if (rndmsg != null && rndmsg.MessageBagHead.IsSucceeded)
                         {
-                            List<GPRSDTULog> logList = rndmsg.MessageData[0] as List<GPRSDTULog>;
-                            if (logList != null)
+                            if (rndmsg.MessageData.Count > 1)
                             {
-                                foreach (GPRSDTULog log in logList)
+                                byte[] rndData = rndmsg.MessageData[1] as byte[];
+                                if (rndData != null && rndData.Length > 0)
                                 {
-                                    this.m_LogList.Add(log);
+                                    DTUMessageBag dtuMsg = DTUMessageBag.ParseFromBytes(rndData);
+                                    if (dtuMsg != null && dtuMsg.MessageData.Count > 1)
+                                    {
+                                        // The first reply value is read as a short and widened to
+                                        // int, so a negative code still counts as failure; only
+                                        // zero means the log list follows in the second slot.
+                                        int resultFlag = (short)dtuMsg.MessageData[0];
+                                        if (resultFlag == 0)
+                                        {
+                                            List<GPRSDTULog> logList = dtuMsg.MessageData[1] as List<GPRSDTULog>;
+                                            if (logList != null)
+                                            {
+                                                foreach (GPRSDTULog log in logList)
+                                                {
+                                                    this.m_LogList.Add(log);
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            UiMessageBox.ShowDialog("查询日志失败!");
+                                        }
+                                    }
+                                    else
+                                    {
+                                        UiMessageBox.ShowDialog("查询日志失败!");
+                                    }
                                 }
                             }
                         }
