@@ -1907,6 +1907,7 @@ namespace WelneTro.DeviceManagerTool
         {
             ComConfigWindow cw = new ComConfigWindow();
             cw.ShowDialog();
+            SerialPortParam = SearchParamManager.Single.GetSerialPortSearchParam();
         }
 
         private void SearchController_PreviewMouseDown(object sender, MouseButtonEventArgs e)
