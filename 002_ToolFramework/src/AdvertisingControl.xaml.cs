@@ -87,7 +87,7 @@ namespace Tool.Framework
             AppDomain.CurrentDomain.BaseDirectory, @"data.adf");
             if (System.IO.File.Exists(dalaPath))
             {
-                using (System.IO.FileStream br = File.Open(dalaPath, FileMode.Open))
+                using (System.IO.FileStream br = File.Open(dalaPath, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
