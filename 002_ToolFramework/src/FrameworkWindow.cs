@@ -460,10 +460,12 @@ namespace Tool.Framework
                 // inside, since CreateRoundRectRgn excludes its lower-right bound. Radian is
                 // passed as both ellipse width and height, so the default 8 gives 8x8 corners.
                 IntPtr hRgn = CreateRoundRectRgn(0, 0, rect.right - rect.left + 1, rect.bottom - rect.top + 1, Radian, Radian);
-                SetWindowRgn(hwndSource.Handle, hRgn, true);
-                // SetWindowRgn takes ownership of a region it accepts, so this handle is not used
-                // again after the call.
-                DeleteObject(hRgn);
+                // SetWindowRgn takes ownership of a region it accepts, so this handle is only
+                // deleted here when the call fails.
+                if (SetWindowRgn(hwndSource.Handle, hRgn, true) == 0)
+                {
+                    DeleteObject(hRgn);
+                }
             }
         }
 
