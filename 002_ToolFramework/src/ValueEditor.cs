@@ -1112,7 +1112,11 @@ namespace Tool.Framework
 
                     DispatcherTimer timer = new DispatcherTimer();
                     timer.Interval = new TimeSpan(0, 0, 2);
-                    timer.Tick += (sender, e) => toolTip.IsOpen = false;
+                    timer.Tick += (sender, e) =>
+                        {
+                            timer.Stop();
+                            toolTip.IsOpen = false;
+                        };
                     timer.IsEnabled = true;
                 }));
         }
@@ -1167,9 +1171,8 @@ namespace Tool.Framework
         }
 
         /// <summary>
-        /// This works like SelectContentBetween but always selects the three characters before the
-        /// next separator after the found one, or before the end of the text. That covers one full
-        /// IP field.
+        /// This works like SelectContentBetween but selects the characters between the found
+        /// separator and the next one, or the end of the text. That covers one full field.
         /// </summary>
         private void LocateCursor(Func<int, int, bool> condition, int startIndex, char chr, bool ignorePlaceHolder = false)
         {
@@ -1203,7 +1206,7 @@ namespace Tool.Framework
                             offset = Text.Length;
                         }
 
-                        Select(offset - 3, 3);
+                        Select(prevIndex + 1, offset - prevIndex - 1);
                     }
                 }
             }
