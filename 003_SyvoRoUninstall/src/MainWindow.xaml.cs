@@ -39,6 +39,40 @@ namespace SyvoRo.Uninstall
 
         [DllImport("kernel32")]
         private static extern bool FreeLibrary(IntPtr lib);
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        private struct TokPriv1Luid
+        {
+            public int Count;
+            public long Luid;
+            public int Attr;
+        }
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr processHandle, int desiredAccess, ref IntPtr tokenHandle);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool LookupPrivilegeValue(string systemName, string name, ref long luid);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool AdjustTokenPrivileges(IntPtr tokenHandle, bool disableAll, ref TokPriv1Luid newState, int bufferLength, IntPtr previousState, IntPtr returnLength);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        /// <summary>
+        /// 啟用關機權限
+        /// </summary>
+        private static void EnableShutdownPrivilege()
+        {
+            IntPtr htok = IntPtr.Zero;
+            if (!OpenProcessToken(Process.GetCurrentProcess().Handle, 0x0028, ref htok))
+                return;
+            TokPriv1Luid tp = new TokPriv1Luid { Count = 1, Attr = 2 };
+            if (LookupPrivilegeValue(null, "SeShutdownPrivilege", ref tp.Luid))
+                AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+            CloseHandle(htok);
+        }
         #endregion
 
         /// <summary>
@@ -257,6 +291,7 @@ namespace SyvoRo.Uninstall
                                         if (KMessageBox.ShowDialog(m_UninstallSuccessReset, m_Tip, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                         {
                                             //重啟Windows
+                                            EnableShutdownPrivilege();
                                             ExitWindowsEx(0x0002, 0);
 
                                             Close();
@@ -493,10 +528,10 @@ m_UninstallPath + "\\Style", m_UninstallPath + "\\server\\driver");
 "del /F  \"{14}\" \r\n", m_UninstallPath + "\\CopyFile.xml", m_UninstallPath + "\\Uninstall.exe",m_UninstallPath + "\\VirtualComDll.dll", m_UninstallPath + "\\server\\VirtualComDll.dll", m_UninstallPath + "\\server", m_UninstallPath + "\\Config", m_UninstallPath + "\\Language", m_UninstallPath + "\\Image", m_UninstallPath + "\\Help",
 m_UninstallPath + "\\Style", m_UninstallPath + "\\Dump", m_UninstallPath + "\\Log", m_UninstallPath + "\\WelneTro.DumpHelper.dll", m_UninstallPath + "\\WelneTro.Utility.MultiLanguage.dll", m_UninstallPath + "\\data.xml");
             }
-            // The script is written to a fixed path and overwritten on each run. It uses the
+            // The script is written to a new, uniquely named file in the Windows temp folder. It uses the
             // system ANSI code page so non-ASCII install paths reach cmd unchanged.
-            string KillerPath = @"C:\Windows\Temp\kill.bat";
-            using (StreamWriter sw = new StreamWriter(KillerPath, false, System.Text.Encoding.Default))
+            string KillerPath = @"C:\Windows\Temp\" + Guid.NewGuid().ToString("N") + ".bat";
+            using (StreamWriter sw = new StreamWriter(new FileStream(KillerPath, FileMode.CreateNew, FileAccess.Write, FileShare.None), System.Text.Encoding.Default))
             {
                 sw.Write(UnisFile);
             }
