@@ -12,6 +12,8 @@ namespace LanraBex.GPRSDTUService.Processing
     //VCOM服务端
     public class LANRABEXClientManager : BaseClientManager<LANRABEXMessageHead,LANRABEXMessageBag,LANRABEXTcpClient>
     {
+        private readonly object registeredClientLock = new object();
+        private LANRABEXTcpClient registeredClient;
         /// <summary>
         /// Events are hooked before the client joins the port map, so a close or data arriving
         /// right after registration is still seen.
@@ -22,7 +24,15 @@ namespace LanraBex.GPRSDTUService.Processing
             tcpClient.MessageBagReceived += new EventHandler<MessageBagEventArgs<LANRABEXMessageHead, LANRABEXMessageBag>>(tcpClient_MessageBagReceived);
 
             //加入VCOM监听列表
-            LANRABEXMessageManager.Single.AddTcpClient(this.ListenPort, tcpClient); 
+            lock (registeredClientLock)
+            {
+                LANRABEXMessageManager.Single.AddTcpClient(this.ListenPort, tcpClient); 
+                // A client refused because its DTU is offline is closed there and never joins the map.
+                if (!tcpClient.IsManualClosed)
+                {
+                    registeredClient = tcpClient;
+                }
+            }
 
             TestHelper.OutputMsg(string.Format("收到虚拟串口连接，IP：{0} 端口号：{1}",tcpClient.IPAddress,tcpClient.Port), true);
 
@@ -75,7 +85,14 @@ namespace LanraBex.GPRSDTUService.Processing
         /// </summary>
         private void tcpClient_Closed(object sender, EventArgs e)
         {
-            LANRABEXMessageManager.Single.RemoveTcpClient(this.ListenPort);
+            lock (registeredClientLock)
+            {
+                if (object.ReferenceEquals(sender, registeredClient))
+                {
+                    LANRABEXMessageManager.Single.RemoveTcpClient(this.ListenPort);
+                    registeredClient = null;
+                }
+            }
 
             LANRABEXTcpClient client = sender as LANRABEXTcpClient;
             if(client != null)
