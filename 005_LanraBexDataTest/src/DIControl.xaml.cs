@@ -141,9 +141,11 @@ namespace LanraBex.DataTest
         public DIControl(int portNum, int index, bool isRebel)
             : this(portNum, index)
         {
-            // This is set after the chained constructors have run. It therefore only affects
-            // images chosen on later DIValue changes, not the image already set.
+            // This is set after the chained constructors have run, so the image already set
+            // is chosen again here to match the inversion.
             this.m_IsRebel = isRebel;
+            string fileName = ValueConvert(this.DIValue, this.m_IsRebel) ? "DI1.png" : "DI0.png";
+            this.DIImage = new BitmapImage(new Uri(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Image", "Switch", fileName)));
         }
 
     }
