@@ -1324,7 +1324,17 @@ namespace LanraBex.DataTest
                 return;
             }
 
-            string ip = GetIPAddress(txtResquestIP.Text.Trim());
+            string ip = "";
+            try
+            {
+                ip = GetIPAddress(txtResquestIP.Text.Trim());
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("NetTestControl.ConnectionFail", this));
+                TestHelper.WriteLog(ex.Message);
+                return;
+            }
             if (!string.IsNullOrEmpty(ip))
             {
                 if (cmbResquestConnectionType.SelectedIndex == 0)
@@ -1596,8 +1606,8 @@ namespace LanraBex.DataTest
                     {
                         // For TCP and UDP rows, clearing the flag before Close lets the receive
                         // loop leave once the blocked call throws. Native rows are removed later
-                        // by OnConnectCloseFun.
-                        if (info.Sock != null)
+                        // by OnConnectCloseFun. The shared UDP listening socket stays open.
+                        if (info.Sock != null && info.Sock != m_UDPSocket)
                         {
                             info.IsReceiveData = false;
                             info.Sock.Close();
@@ -1819,7 +1829,7 @@ namespace LanraBex.DataTest
                     {
                         // For non-native rows, the flag is cleared before Close, the same way as
                         // btnStopConnection_Click.
-                        if (info.Sock != null)
+                        if (info.Sock != null && info.Sock != m_UDPSocket)
                         {
                             info.IsReceiveData = false;
                             info.Sock.Close();
