@@ -649,9 +649,10 @@ namespace LanraBex.DataTest
 
             try
             {
-                // A new SerialPort is built on every open. Flow control is not passed, so
-                // FlowCtrlSelectedValue has no effect on the port here.
+                // A new SerialPort is built on every open. Flow control is applied from
+                // FlowCtrlSelectedValue before the port is opened.
                 m_SerialPort = new SerialPort(ComSelectedValue, BaudrateSelectedValue, ParitySelectedValue, DatabitSelectedValue, StopbitSelectedValue);
+                m_SerialPort.Handshake = FlowCtrlSelectedValue == 1 ? Handshake.RequestToSend : (FlowCtrlSelectedValue == 2 ? Handshake.XOnXOff : Handshake.None);
 
                 // The handler is attached before Open so that no early DataReceived is missed.
                 m_SerialPort.DataReceived += new SerialDataReceivedEventHandler(m_SerialPort_DataReceived);
