@@ -955,6 +955,7 @@ namespace LanraBex.DataTest
                 timer.Interval = new TimeSpan(0, 0, 2);
                 timer.Tick += (sender, e) =>
                     {
+                        timer.Stop();
                         toolTip.IsOpen = false;
                     };
                 timer.IsEnabled = true;
