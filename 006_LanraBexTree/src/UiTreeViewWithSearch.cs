@@ -423,7 +423,7 @@ namespace LanraBex.Tree
             else
             {
                 if (node.NextSiblingNode == null)
-                    indexNode = node.ParentListNode.NextSiblingNode;
+                    indexNode = node.ParentListNode != null ? node.ParentListNode.NextSiblingNode : null;
                 else
                     indexNode = node.NextSiblingNode;
             }
@@ -639,6 +639,7 @@ namespace LanraBex.Tree
 
 
                     //移动节点
+                    SetServerNode(sourceNode, parentNode);
                     sourceNode.ParentListNode.Nodes.Remove(sourceNode);
 
                     if (s_IsSort)
@@ -676,6 +677,8 @@ namespace LanraBex.Tree
                         AddNode(parentNode, sourceNode);
                     }
 
+                    SetServerNode(sourceNode, parentNode);
+
                     //序列化文件
                     if (sourceNode.ServerNode != null)
                     {
@@ -690,6 +693,15 @@ namespace LanraBex.Tree
             }
 
             UploadConfigFileToServer(sourceNode);
+        }
+
+        private void SetServerNode(UiTreeListNode node, UiTreeListNode parentNode)
+        {
+            node.ServerNode = parentNode.TreeNodeType == ClassID.Server ? parentNode : parentNode.ServerNode;
+            foreach (UiTreeListNode child in node.Nodes)
+            {
+                SetServerNode(child, node);
+            }
         }
 
         /// <summary>
