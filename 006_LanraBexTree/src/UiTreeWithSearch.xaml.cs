@@ -185,8 +185,7 @@ namespace LanraBex.Tree
                                 {
                                     // The device was not found in the event's DeviceInfos list, so
                                     // its name is fetched from the server. The callback may run on
-                                    // another thread, and it adds the node from there without
-                                    // going back through the dispatcher.
+                                    // another thread, so it adds the node through the dispatcher.
                                     string mac = e.MAC;
                                     Action<BaseDeviceObject> getDeviceInfo = (BaseDeviceObject tempObj) =>
                                     {
@@ -197,11 +196,14 @@ namespace LanraBex.Tree
                                             {
                                                 deviceInfo.Name = deviceInfo.Model;
                                             }
-                                            UiTreeListNode newNode = this.m_treeListView.AddTreeNode(m_ConnectedNoCreateNode, deviceInfo, false);
-                                            if (newNode != null)
+                                            this.Dispatcher.BeginInvoke(new Action(() =>
                                             {
-                                                newNode.IsOnline = true;
-                                            }
+                                                UiTreeListNode newNode = this.m_treeListView.AddTreeNode(m_ConnectedNoCreateNode, tempObj, false);
+                                                if (newNode != null)
+                                                {
+                                                    newNode.IsOnline = true;
+                                                }
+                                            }));
                                         }
                                     };
                                     GetDeviceInfoFromServer(mac, getDeviceInfo);
