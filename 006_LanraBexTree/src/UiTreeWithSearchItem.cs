@@ -25,8 +25,8 @@ namespace LanraBex.Tree
         /// </summary>
         void Singleton_DeviceNameChanged(string arg1, string arg2,string arg3)
         {
-            // Node is read without a null check here, unlike the other handlers.
-            if (this.Node.TreeNodeType == Entity.ClassID.Device && this.Node.Data != null)
+            // Node is checked for null here, as in the other handlers.
+            if (this.Node != null && this.Node.TreeNodeType == Entity.ClassID.Device && this.Node.Data != null)
             {
                 Entity.BaseDeviceObject bdo = this.Node.Data as Entity.BaseDeviceObject;
                 if (bdo != null && bdo.MAC == arg1)
