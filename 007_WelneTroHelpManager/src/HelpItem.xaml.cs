@@ -13,7 +13,7 @@ namespace WelneTro.HelpManager
     public partial class HelpItem: UserControl
     {
         /// <summary>
-        /// Subscribers are added only through ShowItem's handler argument and are raised from
+        /// The subscriber is set only through ShowItem's handler argument and is raised from
         /// sb_Completed.
         /// </summary>
         private event EventHandler<ShowCompleEventArgs> ShowCompleted;
@@ -271,12 +271,11 @@ namespace WelneTro.HelpManager
                     sb.Children.Add(xAnimation);
                     sb.Children.Add(showTitleAnimation);
                     sb.Completed += new EventHandler(sb_Completed);
-                    // The handler is added and never removed, so each call with a handler adds
-                    // another subscriber, and every earlier subscriber runs again when later
-                    // storyboards complete.
+                    // Each call with a handler replaces the previous subscriber, so only the
+                    // latest handler runs when later storyboards complete.
                     if (null != ShowCompletedHandler)
                     {
-                        this.ShowCompleted += ShowCompletedHandler;
+                        this.ShowCompleted = ShowCompletedHandler;
                     }
                     // The second argument makes the storyboard controllable through this control.
                     sb.Begin(this, true);
@@ -288,8 +287,8 @@ namespace WelneTro.HelpManager
             return false;
         }
         /// <summary>
-        /// Same animation as ShowItem, except the handler argument is ignored. Only handlers
-        /// already subscribed by earlier ShowItem calls are notified.
+        /// Same animation as ShowItem, except the handler argument is ignored. Only the handler
+        /// set by the latest ShowItem call with one is notified.
         /// </summary>
         public bool ShowItemV2(ShowEffect showEffect, EventHandler<ShowCompleEventArgs> ShowCompletedHandler = null)
         {
