@@ -322,7 +322,14 @@ namespace WelneTro.BaseService
                 {
                     foreach (var item in list)
                     {
-                        item.KeepAlive();
+                        try
+                        {
+                            item.KeepAlive();
+                        }
+                        catch (Exception itemEx)
+                        {
+                            TestHelper.OutputMsg(String.Format("保活失败, 原因: {0}", itemEx.Message), true);
+                        }
                     }
                 }
             }
