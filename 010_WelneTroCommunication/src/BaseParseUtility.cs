@@ -526,9 +526,9 @@ namespace WelneTro.Communication
             // The scalar read runs first, so for a scalar type position has already moved before
             // the array check.
             var varValue = ReadVar(bodyBytes, varenum, ref position);
-            // IsDefined is true only when varenum equals a single declared member. When the
-            // VT_ARRAY bit is set, the scalar result is replaced by dataLength raw bytes.
-            if (Enum.IsDefined(typeof(VARENUM), varenum))
+            // When the VT_ARRAY bit is set, alone or combined with an element type, the scalar
+            // result is replaced by dataLength raw bytes.
+            if ((varenum & VARENUM.VT_ARRAY) != 0)
             {
                 if ((varenum & VARENUM.VT_ARRAY) != 0)
                 {
