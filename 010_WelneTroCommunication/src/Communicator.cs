@@ -584,9 +584,9 @@ namespace WelneTro.Communication
             else
             {
                 // The operator precedence reads as (isTimeout and timeout-on-main-thread) or the
-                // per-message-ID predicate; when msgResponse is null, as in a timeout callback, a
-                // set predicate would throw on the MsgID read.
-                if ( isTimeout && this.FireMessageBagCallBackOnMainThreadWhenTimeout || this.ShouldFireMessageBagCallBackOnMainThread != null && this.ShouldFireMessageBagCallBackOnMainThread( msgResponse.MessageBagHead.MsgID ) )
+                // per-message-ID predicate; the predicate is consulted only when msgResponse is
+                // not null, since it is null in a timeout callback.
+                if ( isTimeout && this.FireMessageBagCallBackOnMainThreadWhenTimeout || this.ShouldFireMessageBagCallBackOnMainThread != null && msgResponse != null && this.ShouldFireMessageBagCallBackOnMainThread( msgResponse.MessageBagHead.MsgID ) )
                 {
                     // This passes the raw callback, not the wrapper, so an exception it throws is
                     // caught only by the handler in InvokeAsyncProcessCommMethod.
@@ -1146,11 +1146,14 @@ namespace WelneTro.Communication
             this.StopWrapKeepAlive();
 
             //事件注册
+            if (this.m_messagePackager != null)
+            {
             this.m_messagePackager.PackageFailed -= new EventHandler<MessagePackageEventArgs>(this.m_messagePackager_PackageFailed);
             // This handler is removed before CloseCore, so data still buffered in the packager no
             // longer raises packets or callbacks after Close; m_messagePackager is null when
             // MsgHeadLength is 0 and no other InitMessagePacker overload was called.
             this.m_messagePackager.PackageSucceeded -= new EventHandler<MessagePackagSuceededEventArgs<TMessageBagHead>>(this.m_messagePackager_PackageSucceeded);
+            }
 
             //派生类关闭
             this.CloseCore();
