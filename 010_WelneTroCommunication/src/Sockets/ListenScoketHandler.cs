@@ -133,9 +133,8 @@ namespace WelneTro.Communication.Sockets
                         if (System.Net.IPAddress.TryParse(IPAddress, out ipAddr))
                         {
                             IPEndPoint localEndPoint = new IPEndPoint(ipAddr, ListenPort);
-                            // The socket is always InterNetwork, so an IPv6 listen address fails
-                            // at Bind.
-                            m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            // The socket uses the address family of the listen address.
+                            m_socket = new Socket(ipAddr.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                             m_socket.Bind(localEndPoint);
                             m_socket.Listen(BackBlog);
 
@@ -190,6 +189,7 @@ namespace WelneTro.Communication.Sockets
                 finally
                 {
                     m_socket = null;
+                    m_isOpen = false;
                 }
             }
 
