@@ -28,7 +28,7 @@ namespace WelneTro.Communication.Sockets
 
         /// <summary>
         /// Set only after the socket is bound and the first receive has been posted. CloseCore
-        /// never clears it.
+        /// clears it.
         /// </summary>
         bool m_isOpened;
         /// <summary>
@@ -190,7 +190,18 @@ namespace WelneTro.Communication.Sockets
                     Socket socket = udpSocketCommunicationState.ComSocket;
                     EndPoint remoteEndPoint = udpSocketCommunicationState.RemoteEndPoint;
                     // Returns the datagram length and fills remoteEndPoint with the sender.
-                    int iRx = socket.EndReceiveFrom(ar, ref remoteEndPoint);
+                    int iRx;
+                    try
+                    {
+                        iRx = socket.EndReceiveFrom(ar, ref remoteEndPoint);
+                    }
+                    catch (SocketException receiveEx)
+                    {
+                        // A datagram that failed to arrive whole is reported and skipped.
+                        TestHelper.OutputMsg(String.Format("接收Udp客户端的消息失败, 原因: {0}",
+                                                    receiveEx.Message), true);
+                        iRx = 0;
+                    }
 
                     if (iRx > 0)
                     {
@@ -210,28 +221,22 @@ namespace WelneTro.Communication.Sockets
                             //接收客户端的数据消息
                             ReceiveDataFromRemote(data);
                         }
+                    }
 
-                        // Re-posting the receive only after the data is handled keeps exactly one
-                        // receive outstanding.
-                        socket.BeginReceiveFrom(udpSocketCommunicationState.Buffer,
-                                                  udpSocketCommunicationState.BufferOffSet,
-                                                  udpSocketCommunicationState.BufferLength,
-                                                  _SocketFlags,
-                                                  ref remoteEndPoint,
-                                                  new AsyncCallback(ReceiveCallback),
-                                                  udpSocketCommunicationState);
-                    }
-                    else
-                    {
-                        // A zero-length datagram closes the endpoint, and no further receive is
-                        // posted.
-                        CloseCore();
-                    }
+                    // Re-posting the receive only after the data is handled keeps exactly one
+                    // receive outstanding.
+                    socket.BeginReceiveFrom(udpSocketCommunicationState.Buffer,
+                                              udpSocketCommunicationState.BufferOffSet,
+                                              udpSocketCommunicationState.BufferLength,
+                                              _SocketFlags,
+                                              ref remoteEndPoint,
+                                              new AsyncCallback(ReceiveCallback),
+                                              udpSocketCommunicationState);
                 }
             }
             catch (System.Exception ex)
             {
-                // Any receive failure closes the socket, and receiving stops for good.
+                // Any other failure closes the socket, and receiving stops for good.
                 CloseCore();
                 string errMsg = String.Format("接收Udp客户端的消息失败, 原因: {0}",
                                                     ex.Message);
@@ -343,6 +348,7 @@ namespace WelneTro.Communication.Sockets
             finally
             {
                 m_socket = null;
+                m_isOpened = false;
             }
         }
     }
