@@ -176,11 +176,11 @@ namespace WelneTro.TreeView.Tree
             m_dicTreeListNodeIndex = new Dictionary<UiTreeListNode, int>();
             m_expandedChangedTreelistNodeSet = new HashSet<UiTreeListNode>();
             m_expandedChangedTreelistNodeTimer = new System.Windows.Threading.DispatcherTimer();
-            // The 50 ms timer polls the expansion queue; it starts at construction and keeps
-            // running for the life of the control.
+            // The 50 ms timer polls the expansion queue; it runs while the control is loaded.
             m_expandedChangedTreelistNodeTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
             m_expandedChangedTreelistNodeTimer.Tick += m_expandedChangedTreelistNodeTimer_Tick;
-            m_expandedChangedTreelistNodeTimer.Start();
+            this.Loaded += (s, e) => m_expandedChangedTreelistNodeTimer.Start();
+            this.Unloaded += (s, e) => m_expandedChangedTreelistNodeTimer.Stop();
             this.m_shouldDoActiveNodeChangedEvent = true;
             this.m_shouldDoIsActiveChangedEvent = true;
             // Nodes
@@ -351,13 +351,17 @@ namespace WelneTro.TreeView.Tree
             {
                 var originalActiveNode = ActiveNode;
                 // Setting ActiveNode fires the property callback, which may already raise
-                // ActiveNodeChanged; this method then raises it again.
+                // ActiveNodeChanged; this method raises it only when the callback did not.
+                bool raisedByCallback = !selectedNode.IsActive || (originalActiveNode != null && originalActiveNode.IsActive);
                 ActiveNode = selectedNode;
 
                 var eventArgs = new ActiveNodeChangedEventArgs();
                 eventArgs.NewActiveTreeNode = selectedNode;
                 eventArgs.OriginalActiveTreeNode = originalActiveNode;
-                OnActiveNodeChanged(eventArgs);
+                if (!raisedByCallback)
+                {
+                    OnActiveNodeChanged(eventArgs);
+                }
             }
         }
         #endregion
@@ -977,9 +981,9 @@ namespace WelneTro.TreeView.Tree
                                     // that have a deeper Level, which is the owner's visible
                                     // subtree.
                                     var treeListItem = ItemContainerGenerator.ContainerFromItem(uiTreeListNode) as UiTreeListItem;
-                                    if (treeListItem != null)
+                                    var itemIndex = treeListItem != null ? ItemContainerGenerator.IndexFromContainer(treeListItem) : Items.IndexOf(uiTreeListNode);
+                                    if (itemIndex >= 0)
                                     {
-                                        var itemIndex = ItemContainerGenerator.IndexFromContainer(treeListItem);
                                         // The index i is not incremented, because RemoveAt moves
                                         // the next row down into position i.
                                         for (int i = itemIndex + 1; i < Items.Count; )
