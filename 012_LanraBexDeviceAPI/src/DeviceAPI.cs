@@ -192,7 +192,7 @@ namespace LanraBex.DeviceAPI
         /// nCharCount为字符个数
         [DllImport("Modbus_SDK32.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern int KND_GetIpStringW(int nIP,
-            string szIpName, int nCharCount); 
+            [In, Out] StringBuilder szIpName, int nCharCount); 
         #endregion
 
         #region 设备相关

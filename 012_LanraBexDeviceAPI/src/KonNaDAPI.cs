@@ -665,12 +665,10 @@ namespace LanraBex.DeviceAPI
         /// <param name="szIpName"></param>
         /// <param name="nCharCount"></param>
         /// <returns></returns>
-        public static Int32 KND_GetIpStringW(Int32 nIP, string szIpName, Int32 nCharCount)
+        public static Int32 KND_GetIpStringW(Int32 nIP, StringBuilder szIpName, Int32 nCharCount)
         {
             try
             {
-                // A .NET string is immutable, so any text the native side writes into szIpName is
-                // not visible to the caller.
                 return DeviceAPI.KND_GetIpStringW(nIP, szIpName, nCharCount);
             }
             catch
