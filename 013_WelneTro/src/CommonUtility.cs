@@ -78,6 +78,7 @@ namespace WelneTro
                             if (nResult != ZipResultCode.OK)
                             {
                                 TestHelper.OutputMsg(string.Format("调用{0}方法失败,结果:{1},值:{2}", action.Method.Name, nResult, (int)nResult), true);
+                                return null;
                             }
                         }
                     }
@@ -244,7 +245,14 @@ namespace WelneTro
             {
                 if (!ReferenceEquals(byteArray1, byteArray2))
                 {
-                    result = Convert.ToBase64String(byteArray1).CompareTo(Convert.ToBase64String(byteArray2));
+                    for (int i = 0; result == 0 && i < Math.Min(byteArray1.Length, byteArray2.Length); i++)
+                    {
+                        result = byteArray1[i].CompareTo(byteArray2[i]);
+                    }
+                    if (result == 0)
+                    {
+                        result = byteArray1.Length.CompareTo(byteArray2.Length);
+                    }
                 }
             }
             else if (byteArray1 == null)
