@@ -287,7 +287,7 @@ namespace WelneTro
             //写日志文件
             if (bWriteLog)
             {
-                WriteLog(strMsg, true, LogLevel.Debug);
+                WriteLog(strMsg, true, LogLevel.Error);
             }
         }
 
