@@ -190,12 +190,12 @@ namespace SyvoRo.SetupV2
             try
             {
                 const string registryKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
-                // The key is opened writable. If access is denied, the exception is swallowed and
+                // The key is opened read-only. If access is denied, the exception is swallowed and
                 // the product is reported as not installed.
-                RegistryKey currentUserKey = Registry.LocalMachine.OpenSubKey(registryKeyPath, true);
-                if (currentUserKey.OpenSubKey(setupInfo.general.regKey, true) != null)
+                RegistryKey currentUserKey = Registry.LocalMachine.OpenSubKey(registryKeyPath, false);
+                if (currentUserKey.OpenSubKey(setupInfo.general.regKey, false) != null)
                 {
-                    RegistryKey myregKey = currentUserKey.OpenSubKey(setupInfo.general.regKey, true);
+                    RegistryKey myregKey = currentUserKey.OpenSubKey(setupInfo.general.regKey, false);
                     // A missing UninstallString value yields an empty string, which also reads as
                     // not installed.
                     uninstallPath = myregKey.GetValue("UninstallString", "").ToString();
