@@ -86,7 +86,7 @@ namespace SyvoRo.SetupV2
             string strPath = AppDomain.CurrentDomain.BaseDirectory + @"Resource\ApplicationFile\Config\Version.ini";
             if (File.Exists(strPath))
             {
-                StringBuilder temp = new StringBuilder();
+                StringBuilder temp = new StringBuilder(100);
                 // The size of 100 tells the API how many characters it may write.
                 GetPrivateProfileString("VersionInfo", "Version", m_CurrentVersion, temp, 100, strPath);
 
@@ -733,9 +733,9 @@ namespace SyvoRo.SetupV2
                 CmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 CmdProcess.Start();
 
-                // This waits for cmd to end before copying. sc stop only sends the stop request;
-                // it is not shown to wait until the service has exited.
-                CmdProcess.StandardInput.WriteLine("sc stop C2000Service");
+                // This waits for cmd to end before copying. net stop waits until the service has
+                // stopped before returning.
+                CmdProcess.StandardInput.WriteLine("net stop C2000Service");
                 CmdProcess.StandardInput.WriteLine("exit");
 
                 // 同步等待
