@@ -990,7 +990,7 @@ namespace WelneTro.DataSerialization
         public static object ReadVar(this byte[] bodyBytes, VARENUM varenum, int dataLength, ref int position)
         {
             object obj = ReadVar(bodyBytes, varenum, ref position);
-            if (Enum.IsDefined(typeof(VARENUM), varenum))
+            if (Enum.IsDefined(typeof(VARENUM), varenum & ~VARENUM.VT_ARRAY))
             {
                 //带数组标记
                 if ((varenum & VARENUM.VT_ARRAY) != 0)
@@ -1858,9 +1858,9 @@ namespace WelneTro.DataSerialization
         {
             if (checkZero)
             {
-                for (int i = index; i < index + length; i++)
+                for (int i = index; i + 1 < index + length; i += 2)
                 {
-                    if (buffer[i] == 0)
+                    if (buffer[i] == 0 && buffer[i + 1] == 0)
                     {
                         length = i - index;
                         break;
@@ -1889,15 +1889,35 @@ namespace WelneTro.DataSerialization
         /// <returns></returns>
         public static string ToString(byte[] buffer, ref int position)
         {
-            int length = GetLengthForStringEnd(buffer, position);
+            int length = GetLengthForUnicodeStringEnd(buffer, position);
             try
             {
                 return s_encoding.GetString(buffer, position, length);
             }
             finally
             {
-                position = position + length + 1;
+                position = position + length + 2;
             }
+        }
+
+        /// <summary>
+        /// 获取Unicode字符串长度(以两个0字节结束，不包含结束位置)
+        /// </summary>
+        /// <param name="buffer">字节数组</param>
+        /// <param name="position">索引位置</param>
+        /// <returns>长度</returns>
+        private static int GetLengthForUnicodeStringEnd(byte[] buffer, int position)
+        {
+            int length = buffer.Length - position;
+            for (int i = position; i + 1 < buffer.Length; i += 2)
+            {
+                if (buffer[i] == 0 && buffer[i + 1] == 0)
+                {
+                    length = i - position;
+                    break;
+                }
+            }
+            return length;
         }
 
         /// <summary>
