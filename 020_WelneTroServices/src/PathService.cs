@@ -101,8 +101,8 @@ namespace WelneTro.Services
 
                 #region 配置文件目录
 
-                // This reads GetEntryAssembly directly with no null fallback, so a missing entry
-                // assembly throws into the outer catch and the workstation config is skipped.
+                // This reads GetEntryAssembly with the executing assembly as the fallback, as
+                // above.
                 InitServiceConfigPath();                
 
                 #endregion                
@@ -376,7 +376,7 @@ namespace WelneTro.Services
         {
             // 使用正则获得一个类似 LdfPublish 这样的字符串
             // 截掉最后一个"."之前的东西.     
-            string location = System.Reflection.Assembly.GetEntryAssembly().Location;
+            string location = (System.Reflection.Assembly.GetEntryAssembly() ?? System.Reflection.Assembly.GetExecutingAssembly()).Location;
 
             string fileNameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(location);
 
