@@ -793,7 +793,19 @@ namespace WelneTro.DeviceManagerTool
                         break;
 
                     case FieldType.IP:
-                        val = BytesToIPString(data, ref offset);
+                        if (isReverse && data.Length >= offset + 4)
+                        {
+                            byte[] ipBuf = new byte[4];
+                            Array.Copy(data, offset, ipBuf, 0, ipBuf.Length);
+                            Array.Reverse(ipBuf);
+                            int ipOffset = 0;
+                            val = BytesToIPString(ipBuf, ref ipOffset);
+                            offset += 4;
+                        }
+                        else
+                        {
+                            val = BytesToIPString(data, ref offset);
+                        }
 
                         break;
                     case FieldType.MAC:
@@ -921,8 +933,8 @@ namespace WelneTro.DeviceManagerTool
                         break;
 
                     case FieldType.UShort:
-                    // Baudrate is written as a 2-byte value regardless of the width it was read
-                    // with, and no rate-to-code mapping is applied.
+                    // Baudrate is written as 4 bytes when len is 4 and as 2 bytes otherwise,
+                    // and no rate-to-code mapping is applied.
                     case FieldType.Baudrate:
 
                         double ushortVal = 0;
@@ -938,7 +950,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                         }
 
-                        byte[] testVal = BitConverter.GetBytes((UInt16)ushortVal);
+                        byte[] testVal = (devicePointType == FieldType.Baudrate && len == 4) ? BitConverter.GetBytes((UInt32)Math.Round(ushortVal)) : BitConverter.GetBytes((UInt16)Math.Round(ushortVal));
 
 
                         if (isReverse)
