@@ -446,7 +446,7 @@ namespace WelneTro.DeviceManagerTool
                                 {
                                     // Formula cells are read through their cached string result
                                     // and do not count toward keeping the row.
-                                    string str = sheet.GetRow(i).GetCell(j).StringCellValue;
+                                    string str = sheet.GetRow(i).GetCell(j).CachedFormulaResultType == NPOI.SS.UserModel.CellType.Numeric ? sheet.GetRow(i).GetCell(j).NumericCellValue.ToString() : sheet.GetRow(i).GetCell(j).StringCellValue;
                                     dataRow[j] = str;
                                 }
                                 else
