@@ -232,6 +232,7 @@ namespace LanraBex.Windows
                         // The loop variable is typed UiAlarmTemplate, so foreach casts each
                         // element and throws InvalidCastException if the list holds any other
                         // UiNameObject.
+                        lock (m_LockObject)
                         foreach (UiAlarmTemplate temp in temps)
                         {
                             SortedDictionary<int, UiAlarmTemplate> tempDic;
@@ -301,9 +302,8 @@ namespace LanraBex.Windows
             msgBag.MessageData.Add(-1);
             communication.SendMessageBag(msgBag, delegate(UiServerTcpCommunication comm, UiMessageBag rndMsg, UiMessageBag rstMsg)
             {
-                // Unlike the template reply, rndMsg is not null-checked here, so a null reply
-                // throws inside the callback.
-                if (rndMsg.MessageData != null && rndMsg.MessageData.Count > 6)
+                // As with the template reply, a null reply is ignored.
+                if (rndMsg != null && rndMsg.MessageData != null && rndMsg.MessageData.Count > 6)
                 {
                     List<UiNameObject> classes = rndMsg.MessageData[6] as List<UiNameObject>;
                     if (classes != null)
@@ -493,26 +493,29 @@ namespace LanraBex.Windows
             bool isAdd = true;
             if (nameObject.ObjectClassId == UiClassID.P_AlarmClass)
             {
-                SortedDictionary<int, UiAlarmClass> classes;
-                if (m_AlarmClassList.TryGetValue(machineCode, out classes))
+                lock (m_LockObject)
                 {
-                    if (classes.ContainsKey(nameObject.Id))
+                    SortedDictionary<int, UiAlarmClass> classes;
+                    if (m_AlarmClassList.TryGetValue(machineCode, out classes))
                     {
-                        // The old entry is removed before the new one is added, because
-                        // SortedDictionary.Add throws on a duplicate key. isAdd becomes false so
-                        // that AlarmInfoChanged is raised instead of AddedAlarm.
-                        classes.Remove(nameObject.Id);
-                        isAdd = false;
+                        if (classes.ContainsKey(nameObject.Id))
+                        {
+                            // The old entry is removed before the new one is added, because
+                            // SortedDictionary.Add throws on a duplicate key. isAdd becomes false so
+                            // that AlarmInfoChanged is raised instead of AddedAlarm.
+                            classes.Remove(nameObject.Id);
+                            isAdd = false;
+                        }
+                        // The "as" cast stores null if the object is not a UiAlarmClass, even though
+                        // its ObjectClassId says it is one.
+                        classes.Add(nameObject.Id, nameObject as UiAlarmClass);
                     }
-                    // The "as" cast stores null if the object is not a UiAlarmClass, even though
-                    // its ObjectClassId says it is one.
-                    classes.Add(nameObject.Id, nameObject as UiAlarmClass);
-                }
-                else
-                {
-                    classes = new SortedDictionary<int, UiAlarmClass>();
-                    classes.Add(nameObject.Id, nameObject as UiAlarmClass);
-                    m_AlarmClassList.Add(machineCode, classes);
+                    else
+                    {
+                        classes = new SortedDictionary<int, UiAlarmClass>();
+                        classes.Add(nameObject.Id, nameObject as UiAlarmClass);
+                        m_AlarmClassList.Add(machineCode, classes);
+                    }
                 }
             }
             else if (nameObject.ObjectClassId == UiClassID.Client_TemplateBaseData)
@@ -629,9 +632,10 @@ namespace LanraBex.Windows
         /// <returns></returns>
         private List<UiAlarmClass> GetAlarmClassList(string machineCode)
         {
-            // This copy is taken without m_LockObject, unlike the template list.
+            // This copy is taken under m_LockObject, like the template list.
             List<UiAlarmClass> clses = new List<UiAlarmClass>();
             SortedDictionary<int, UiAlarmClass> alarmDic;
+            lock (m_LockObject)
             if (m_AlarmClassList.TryGetValue(machineCode, out alarmDic))
             {
                 foreach (UiAlarmClass cls in alarmDic.Values)
