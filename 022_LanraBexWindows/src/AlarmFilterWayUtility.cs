@@ -56,6 +56,13 @@ namespace LanraBex.Windows
 
         private readonly object m_AlarmFilterWayBrushResultListLock = new object();
 
+        /// <summary>
+        /// Connections whose scheme reload request is still waiting for its object tree reply.
+        /// </summary>
+        private HashSet<UiServerTcpCommunication> m_PendingReloadList = new HashSet<UiServerTcpCommunication>();
+
+        private readonly object m_PendingReloadListLock = new object();
+
         private AlarmFilterWayUtility()
         {
         }
@@ -224,12 +231,22 @@ namespace LanraBex.Windows
                         break;
                     case MsgCmdID.CMD_GET_WITHPARAMOBJECTTREE:
                     case MsgCmdID.CMD_GET_INITPARAMOBJECTTREE:
-                        // A full reload starts only after a successful object tree request. Every
-                        // such reply, including the one this class sends itself, starts another
-                        // fetch of the schemes.
+                        // A full reload starts only after a successful object tree request. The
+                        // reply to the reload this class sends itself does not start another one.
                         if(ResultCodeEnumJudgeHelper.IsSucceeded(e.MessageBag.Head.ErrorCode))
                         {
-                            GetAllAlarmFilterWay(e.Communication);
+                            bool ownReply = false;
+                            if (e.MessageBag.CmdID == MsgCmdID.CMD_GET_WITHPARAMOBJECTTREE)
+                            {
+                                lock (m_PendingReloadListLock)
+                                {
+                                    ownReply = m_PendingReloadList.Remove(e.Communication);
+                                }
+                            }
+                            if (!ownReply)
+                            {
+                                GetAllAlarmFilterWay(e.Communication);
+                            }
                         }
                         break;
                     case MsgCmdID.CMD_GET_SINGLEOBJECT:
@@ -278,15 +295,27 @@ namespace LanraBex.Windows
             getBag.MessageData.Add(true);
             getBag.MessageData.Add(communicator.TopLevelServerNO.Value);
 
+            lock (m_PendingReloadListLock)
+            {
+                m_PendingReloadList.Add(communicator);
+            }
+
             communicator.SendMessageBag(getBag, delegate(UiServerTcpCommunication comm, UiMessageBag rndMsg, UiMessageBag rstMsg)
             {
-                if (ResultCodeEnumJudgeHelper.IsFailed(rndMsg.Head.ErrorCode))
+                if (rndMsg == null || ResultCodeEnumJudgeHelper.IsFailed(rndMsg.Head.ErrorCode))
+                {
+                    lock (m_PendingReloadListLock)
+                    {
+                        m_PendingReloadList.Remove(communicator);
+                    }
+                }
+                if (rndMsg != null && ResultCodeEnumJudgeHelper.IsFailed(rndMsg.Head.ErrorCode))
                 {
                     WelneTro.TestHelper.OutputErrorMsg(Services.GetText(rndMsg.Head.ErrorCode), true);
                 }
                 else
                 {
-                    if (rndMsg.MessageData != null && rndMsg.MessageData.Count > 6)
+                    if (rndMsg != null && rndMsg.MessageData != null && rndMsg.MessageData.Count > 6)
                     {
                         List<UiNameObject> listUia = rndMsg.MessageData[6] as List<UiNameObject>;
                         if (listUia != null)
