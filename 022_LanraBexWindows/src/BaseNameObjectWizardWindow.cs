@@ -311,8 +311,8 @@ namespace LanraBex.Windows
                         {
                             List<OperatingResultsStruct> results = rndMsgBag.MessageData[0] as List<OperatingResultsStruct>;
                             // A failed per-object result takes priority and ends the flow with
-                            // action(false). A non-empty list without a failure shows nothing and
-                            // never calls action.
+                            // action(false). Otherwise the flow continues to the success
+                            // handling below.
                             if (results.Count > 0)
                             {
                                 OperatingResultsStruct result = results[0];
@@ -330,7 +330,7 @@ namespace LanraBex.Windows
                                     return;
                                 }
                             }
-                            else if (rndMsgBag.Head.ErrorCode.IsSucceeded())
+                            if (rndMsgBag.Head.ErrorCode.IsSucceeded())
                             {
                                 List<UiNameObject> listObject = (List<UiNameObject>)rndMsgBag.MessageData[1];
                                 if (listObject != null && listObject.Count > 0)
