@@ -1253,6 +1253,10 @@ namespace LanraBex.Windows
                         }
                     }, null, 120000);
                 }
+                if (m_CurrentSearchCommunications.Count == 0)
+                {
+                    OnReportShowed(new EventArgs());
+                }
             }
             catch (Exception ex)
             {
