@@ -36,7 +36,7 @@ namespace LanraBex.Windows
             this.Height = 630;
             m_IsStatusView = true;
 
-            bool isSettingComCode = DeviceModelManager.Singleton.IsSettingComCode((int)obj.ModelId, obj.Version);
+            bool isSettingComCode = obj != null && DeviceModelManager.Singleton.IsSettingComCode((int)obj.ModelId, obj.Version);
             if (isSettingComCode)
             {
                 DeviceSettingManager.Singleton.LoadComCodes(obj.MAC, obj.ComList);
