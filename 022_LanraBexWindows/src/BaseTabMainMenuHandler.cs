@@ -97,16 +97,16 @@ namespace LanraBex.Windows
             List<Object> parameterValues = new List<object>();
             // An unresolved method yields an empty list here and is never invoked below.
             var parameterInfos = method != null ? method.GetParameters() : new ParameterInfo[0];
-            // Arguments are matched by parameter type, not by position in the XML. IsSubclassOf
-            // excludes the type itself, so a parameter declared exactly as Control or EventArgs,
-            // or as object, receives the data dictionary.
+            // Arguments are matched by parameter type, not by position in the XML. A parameter
+            // takes the sender only in the first position, and otherwise takes the event
+            // argument when its type accepts it, so object, Control and EventArgs all work.
             foreach (ParameterInfo info in parameterInfos)
             {
-                if (info.ParameterType.IsSubclassOf(typeof(Control)))
+                if (info.Position == 0 && info.ParameterType.IsInstanceOfType(sender))
                 {
                     parameterValues.Add(sender);
                 }
-                else if (info.ParameterType.IsSubclassOf(typeof(EventArgs)))
+                else if (info.ParameterType.IsInstanceOfType(e))
                 {
                     parameterValues.Add(e);
                 }
