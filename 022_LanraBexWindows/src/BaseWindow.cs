@@ -289,9 +289,10 @@ namespace LanraBex.Windows
                 // reach the last pixel row and column.
                 IntPtr winRgn = CreateRoundRectRgn(0, 0, rcClient.right - rcClient.left + 1, rcClient.bottom - rcClient.top + 1, Radian, Radian);
 
-                SetWindowRgn(hwnd.Handle, winRgn, true);
-
-                WindowsFunction.DeleteObject(winRgn);
+                if (SetWindowRgn(hwnd.Handle, winRgn, true) == 0)
+                {
+                    WindowsFunction.DeleteObject(winRgn);
+                }
             }
         }
 
@@ -887,6 +888,8 @@ namespace LanraBex.Windows
                             // 0, so coercion lets the 0 through. On restore, visibility is set
                             // back first, so a visible caption gets its old height raised to at
                             // least 30.
+                            this.m_captionVisibility = CaptionVisibility;
+
                             this.CaptionVisibility = Visibility.Collapsed;
 
                             this.m_dOldHeight = CaptionHeight;
