@@ -153,16 +153,19 @@ namespace LanraBex.Windows.Common
         }
 
         /// <summary>
-        /// Clearing the flag stops every worker, not only the one for this server.
+        /// The flag is cleared, stopping every worker, only once no registered server remains.
         /// </summary>
         void Singleton_LostConnected(ServerInfo serverInfo, LanraBexServerTcpCommunication arg2)
         {
-            m_IsHandlerConnectionState = false;
             lock (m_ConnectedInfoList)
             {
                 if (serverInfo != null && m_ConnectedInfoList.ContainsKey(serverInfo))
                 {
                     m_ConnectedInfoList.Remove(serverInfo);
+                }
+                if (m_ConnectedInfoList.Count == 0)
+                {
+                    m_IsHandlerConnectionState = false;
                 }
             }
         }
