@@ -109,7 +109,7 @@ namespace LanraBex.Windows.Common
                     // ModbusType 1 selects the E232 layout, and any other value selects the
                     // general ModbusInfo layout. The write path makes the same choice, so both
                     // directions must stay in step.
-                    if (modelConfig.ModbusType == 1)//E232
+                    if (modelConfig != null && modelConfig.ModbusType == 1)//E232
                     {
                         var modbusInfo = (E232_Modbus_Info)BytesToStruct(netWorkInfo.pbUnused, typeof(E232_Modbus_Info));
                         obj.ModbusMode = modbusInfo.nModbusMode;
@@ -243,7 +243,7 @@ namespace LanraBex.Windows.Common
                 var modelConfig = DeviceModelManager.Singleton.GetModelConfig((int)modelId);
                 // This reads ModbusType from the model config, exactly as the read path does, so a
                 // device is written with the same layout it was read with.
-                if (modelConfig.ModbusType == 1)//E232
+                if (modelConfig != null && modelConfig.ModbusType == 1)//E232
                 {
                     var structInfo = new E232_Modbus_Info();
                     structInfo.nModbusMode = obj.ModbusMode;
@@ -350,8 +350,8 @@ namespace LanraBex.Windows.Common
                 var model = new C2000_E210TU_SETTING();
                 model.m_IpAddr = obj.E210UDPIpAddr;
                 model.m_IpAddr = obj.E210UDPIpAddr;
-                model.m_nStartPort = obj.NE210UDPStartPort;
-                model.m_nPortCount = obj.NE210UDPPortCount;
+                model.m_nStartPort = BitConverter.ToInt32(BitConverter.GetBytes(obj.NE210UDPStartPort).Reverse().ToArray(), 0);
+                model.m_nPortCount = BitConverter.ToInt32(BitConverter.GetBytes(obj.NE210UDPPortCount).Reverse().ToArray(), 0);
                 // Unlike the network and serial writers, this buffer is exactly the struct size,
                 // not padded to a fixed length.
                 data.pbUnused = StructToBytes(model);
