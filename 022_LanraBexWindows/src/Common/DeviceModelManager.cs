@@ -65,6 +65,7 @@ namespace LanraBex.Windows.Common
                 {
                     C2000MODEL[] dev = new C2000MODEL[1];
                     int result = 0;
+                    bool fromConfig = false;
                     lock (C2000API.s_C2000APILock)
                     {
                         // A return of 0 is the case where the counts below are filled from the
@@ -84,6 +85,7 @@ namespace LanraBex.Windows.Common
                             // ConnCount 4 and ComCount 2 give 8.
                             dev[0].dwSocketCount = (uint)(modelConfig.ConnCount * modelConfig.ComCount);
                             result = 1;
+                            fromConfig = true;
                         }
                     }
 
@@ -92,6 +94,10 @@ namespace LanraBex.Windows.Common
                     if (result != 0)
                     {
                         ModelObject modelObject = DeviceConvertor.ModelInfoToModelObject(dev[0]);
+                        if (fromConfig)
+                        {
+                            modelObject.ModelID = (int)modelIdArray[i];
+                        }
                         DeviceModelConfigInfo modelConfigInfo = GetModelConfig(modelObject.ModelID);
                         // A configured display name replaces the library's name. An empty name
                         // keeps the library's.
