@@ -88,7 +88,7 @@ namespace LanraBex.Windows.Common
                 communication.SendMessageBag(msgBag,
                     (comm, rndMsg, sndMsg) =>
                     {
-                        ResponseError result = rndMsg.Head.ErrorCode;
+                        ResponseError result = (null != rndMsg) ? rndMsg.Head.ErrorCode : ResponseError.ErrorHandle;
                         // The count check keeps the slot 0 read in bounds when a successful reply
                         // carries no data.
                         if (result.IsSucceeded() && (rndMsg.MessageData.Count > 0))
@@ -141,7 +141,7 @@ namespace LanraBex.Windows.Common
                         {
                             // Only the reply's head code reaches the callback. No per-object
                             // results are read here.
-                            action(rndMsg.Head.ErrorCode);
+                            action((null != rndMsg) ? rndMsg.Head.ErrorCode : ResponseError.ErrorHandle);
                         }
                     });
             }
@@ -167,7 +167,7 @@ namespace LanraBex.Windows.Common
                 {
                     if (null != action)
                     {
-                        action(rndMsg.Head.ErrorCode);
+                        action((null != rndMsg) ? rndMsg.Head.ErrorCode : ResponseError.ErrorHandle);
                     }
                 });
         }
@@ -188,8 +188,8 @@ namespace LanraBex.Windows.Common
             List<UiNameObject> nameObjectList = new List<UiNameObject>();
             communication.SendMessageBag(msgBag, (com, responseMessage, requestmsg) =>
             {
-                // A missing reply ends the request with null instead of a partial list.
-                if (null == responseMessage)
+                // A missing or failed reply ends the request with null instead of a partial list.
+                if ((null == responseMessage) || (false == responseMessage.Head.ErrorCode.IsSucceeded()))
                 {
                     if (null != action)
                     {
