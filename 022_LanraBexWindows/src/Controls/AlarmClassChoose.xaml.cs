@@ -540,10 +540,8 @@ namespace LanraBex.Windows.Controls
                         CheckBox ck = new CheckBox();
                         ck.Margin = new Thickness(5);
                         ck.Height = 30;
-                        // This is a substring test on the stored comma list, not an id match. For
-                        // example, with condition "12,30", the ids 1, 2 and 3 are also ticked,
-                        // because "12" contains "1" and "2" and "30" contains "3".
-                        ck.IsChecked = condtion.Contains(ac.Id.ToString());
+                        // The stored comma list is split and each id is matched whole.
+                        ck.IsChecked = condtion.Split(',').Contains(ac.Id.ToString());
                         ck.Click += new RoutedEventHandler(ck_Click1);
                         ck.Tag = conditionTemp;
                        
