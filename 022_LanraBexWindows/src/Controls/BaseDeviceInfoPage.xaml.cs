@@ -137,7 +137,11 @@ namespace LanraBex.Windows.Controls
                 BaseDeviceObject dataobj = dataAccepter as BaseDeviceObject;
                 if (dataobj != null)
                 {
-                    if (m_PasswordType == 1)
+                    if (m_IsStatusView)
+                    {
+                        // The status view leaves the stored password as it is.
+                    }
+                    else if (m_PasswordType == 1)
                     {
                        
                         dataobj.StrVerifyPassword = this.txtPassword.Password;
