@@ -57,6 +57,7 @@ namespace LanraBex.Windows.Controls
         protected override void OnSubmenuOpened(RoutedEventArgs e)
         {
             SetSubMenuItemHeight(this.Items);
+            base.OnSubmenuOpened(e);
         }
 
         /// <summary>
