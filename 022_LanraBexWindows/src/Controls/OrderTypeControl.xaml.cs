@@ -121,17 +121,16 @@ namespace LanraBex.Windows.Controls
 
         void OrderTypeControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // All three handlers detach here. If the control is loaded again after an unload,
-            // neither Loaded nor the template-save handler runs again.
-            this.Unloaded -= new RoutedEventHandler(OrderTypeControl_Unloaded);
+            // The template-save handler detaches here and is attached again by Loaded.
             BaseReportWindow.ReportTemplateSaveComplete -= new EventHandler<ReportDataSaveEventArgs>(BaseReportWindow_ReportTemplateSaveComplete);
-            this.Loaded -= new RoutedEventHandler(OrderTypeControl_Loaded);
         }
         void OrderTypeControl_Loaded(object sender, RoutedEventArgs e)
         {
             // The cached choice is read before hooking the search event. The first search
             // therefore reports the restored index, not the default 0.
             ReadOperateOrderType();
+            BaseReportWindow.ReportTemplateSaveComplete -= new EventHandler<ReportDataSaveEventArgs>(BaseReportWindow_ReportTemplateSaveComplete);
+            BaseReportWindow.ReportTemplateSaveComplete += new EventHandler<ReportDataSaveEventArgs>(BaseReportWindow_ReportTemplateSaveComplete);
             BaseReportWindow rw = GetParentWindow(this);
             if (rw != null)
             {
