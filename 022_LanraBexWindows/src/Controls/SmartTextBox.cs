@@ -133,6 +133,10 @@ namespace LanraBex.Windows.Controls
             if (sender == null)
             {
                 m_PopAllSelections.Clear();
+                lock (m_ItemsLock)
+                {
+                    m_PopAllSelections.AddRange(new List<object>(m_Items));
+                }
             }
             m_PopAllSelections.IsOpen = false;
 
@@ -159,12 +163,6 @@ namespace LanraBex.Windows.Controls
                 // UI thread.
                 Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    if (sender == null)
-                    {
-                        // The all-entries popup is filled regardless of generation, since only
-                        // internal refreshes rebuild it.
-                        m_PopAllSelections.AddRange(selectionItems);
-                    }
                     if (genNo == m_GenNo)
                     {
                         m_Pop.AddRange(selectionItems);
@@ -372,6 +370,7 @@ namespace LanraBex.Windows.Controls
                     {
                         m_Pop.Remove(item);
                     }
+                    m_PopAllSelections.Remove(item);
                     m_Items.Remove(item);
                 }
             }
@@ -383,6 +382,8 @@ namespace LanraBex.Windows.Controls
             {
                 m_Items.Clear();
             }
+            m_Pop.Clear();
+            m_PopAllSelections.Clear();
         }
 
         #endregion
