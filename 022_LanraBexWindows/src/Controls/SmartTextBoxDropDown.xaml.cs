@@ -72,6 +72,11 @@ namespace LanraBex.Windows.Controls
 
         public void Clear()
         {
+            if (this.Dispatcher.CheckAccess())
+            {
+                Items.Clear();
+                return;
+            }
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 Items.Clear();
