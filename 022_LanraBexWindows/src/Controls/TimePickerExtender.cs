@@ -539,6 +539,10 @@ namespace LanraBex.Windows.Controls
             Checked = true;
             (((Popup)((StackPanel)((Calendar)sender).Parent).Parent)).IsOpen = false;
 
+            if (e.AddedItems.Count == 0)
+            {
+                return;
+            }
             DateTime day = (DateTime)e.AddedItems[0];
             // Keeps the existing time of day and replaces only the date.
             EditingDateTime = new DateTime(day.Year, day.Month, day.Day, InternalValue.Hour, InternalValue.Minute, InternalValue.Second);
