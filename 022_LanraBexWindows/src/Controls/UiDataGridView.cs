@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -57,6 +58,7 @@ namespace LanraBex.Windows.Controls
             set { SetValue(ShouldShowOrderProperty, value); }
         }
         System.Windows.Threading.DispatcherTimer m_setOrderTimer;
+        ConditionalWeakTable<DataGridRow, EventHandler> m_rowLayoutHandlers = new ConditionalWeakTable<DataGridRow, EventHandler>();
 
         public UiDataGridView()
         {
@@ -73,13 +75,18 @@ namespace LanraBex.Windows.Controls
 
         void UiDataGridView_LoadingRow(object sender, DataGridRowEventArgs e)
         {
+            EventHandler existingHandler;
+            if (m_rowLayoutHandlers.TryGetValue(e.Row, out existingHandler))
+                return;
             e.Row.Loaded += new RoutedEventHandler(Row_Loaded);
             // LayoutUpdated fires on every layout pass, so the number is rewritten whenever a
             // recycled row gets a new index.
-            e.Row.LayoutUpdated += new EventHandler((obj, args) =>
+            EventHandler layoutHandler = new EventHandler((obj, args) =>
             {
                 SetOrder(e.Row);
             });
+            m_rowLayoutHandlers.Add(e.Row, layoutHandler);
+            e.Row.LayoutUpdated += layoutHandler;
         }
 
         void Row_Loaded(object sender, RoutedEventArgs e)
