@@ -278,7 +278,7 @@ namespace LanraBex.Windows
 
             communication.SendMessageBag(msg, (comm, rndMsg, rstMsg) =>
             {
-                if (rndMsg.MessageData != null && rndMsg.MessageData.Count > 6)
+                if (rndMsg != null && rndMsg.MessageData != null && rndMsg.MessageData.Count > 6)
                 {
                     List<UiNameObject> objList = rndMsg.MessageData[6] as List<UiNameObject>;
                     if (objList != null)
