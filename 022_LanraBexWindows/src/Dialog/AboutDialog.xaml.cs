@@ -36,7 +36,7 @@ namespace LanraBex.Windows.Dialog
             // Unsubscribing keeps the version line from being appended more than once.
             this.Loaded -= AboutDialog_Loaded;
 
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            System.Text.StringBuilder sb = new System.Text.StringBuilder(100);
           
             GetPrivateProfileString("VersionInfo", "Version", "V10.0.0.0", sb, 100, System.AppDomain.CurrentDomain.BaseDirectory + @"\Config\Version.ini");
 
