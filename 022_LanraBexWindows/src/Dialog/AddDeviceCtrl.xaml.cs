@@ -208,7 +208,7 @@ namespace LanraBex.Windows.Dialog
                 this.m_Device.Name = this.DeviceName;
                 if (this.m_Device.Name == "")
                 {
-                    this.m_Device.Name = this.SelectedModel.ModelName;
+                    this.m_Device.Name = this.SelectedModel != null ? this.SelectedModel.ModelName : this.m_Device.Model;
                 }
                 // The model config is looked up from the device's ModelId. For a device read from
                 // hardware, that is the reported model, not the one picked in the combo box. The
