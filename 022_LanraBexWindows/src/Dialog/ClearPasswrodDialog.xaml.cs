@@ -58,6 +58,7 @@ namespace LanraBex.Windows.Dialog
                         bigEndian = 1;
                     else
                         bigEndian = 0;
+                    C2000API.SetC2000LittleEndian(m_CurrentMAC, bigEndian);
                     bResult = C2000API.ResetC2000Password(m_CurrentMAC, pwd, 1000);
                     if (bResult)
                     {
