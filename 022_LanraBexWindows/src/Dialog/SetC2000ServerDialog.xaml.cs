@@ -58,8 +58,8 @@ namespace LanraBex.Windows.Dialog
                     return;
                 }
                 // Convert.ToInt32 throws on non-numeric text, and the catch below shows that
-                // message. A port outside 1..32767, e.g. 40000, is refused.
-                if (Convert.ToInt32(txtPort.Value) < 1 || Convert.ToInt32(txtPort.Value) > 32767)
+                // message. A port outside 1..65535 is refused.
+                if (Convert.ToInt32(txtPort.Value) < 1 || Convert.ToInt32(txtPort.Value) > 65535)
                 {
                     UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetC2000ServerDialog.PortValueError", this));
                     return;
