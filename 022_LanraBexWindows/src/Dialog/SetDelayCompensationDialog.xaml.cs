@@ -98,6 +98,7 @@ namespace LanraBex.Windows.Dialog
             btnOK.IsEnabled = false;
             Thread thd = new Thread(new ThreadStart(() =>
             {
+                Exception error = null;
                 try
                 {
                     // The keys are copied so the send order stays fixed for the whole run.
@@ -136,14 +137,24 @@ namespace LanraBex.Windows.Dialog
                         Thread.Sleep(10);
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
                 finally
                 {
                     // Runs after the loop ends on the worker thread, so the message and the button
                     // go through the Dispatcher.
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetDelayCompensationDialog.SettingSuccess", this));
+                        if (error != null)
+                        {
+                            UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetDelayCompensationDialog.DelayCompensationFail", this) + error.Message);
+                        }
+                        else
+                        {
+                            UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetDelayCompensationDialog.SettingSuccess", this));
+                        }
                         btnOK.IsEnabled = true;
                     }));
                 }
