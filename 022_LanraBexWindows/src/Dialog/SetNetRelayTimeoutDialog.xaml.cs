@@ -105,6 +105,7 @@ namespace LanraBex.Windows.Dialog
             btnOK.IsEnabled = false;
             Thread thread = new Thread(new ThreadStart(() =>
             {
+                Exception error = null;
                 try
                 {
                     List<int> NetRelayTimeoutKeys = m_NetRelayTimeoutInfoList.Keys.ToList();
@@ -123,8 +124,8 @@ namespace LanraBex.Windows.Dialog
 
                             m_Communication.SendMessageBag(msgInfo, (LanraBexServerTcpCommunication comm, LanraBexMessageBag rndMsg, LanraBexMessageBag sndMsg) =>
                             {
-                                // A FAILED reply is shown as success, the same as SUCCESS.
-                                if (rndMsg.Head.ErrorCode == ResponseResult.SUCCESS || rndMsg.Head.ErrorCode == ResponseResult.FAILED)
+                                // A NoChange reply is shown as success, the same as SUCCESS.
+                                if (rndMsg.Head.ErrorCode == ResponseResult.SUCCESS || rndMsg.Head.ErrorCode == ResponseResult.NoChange)
                                 {
                                     info.OperationResult = WelneTro.Utility.MultiLanguage.Services.GetText(ResponseResult.SUCCESS);
                                 }
@@ -140,16 +141,24 @@ namespace LanraBex.Windows.Dialog
                         Thread.Sleep(10);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    error = ex;
                 }
                 finally
                 {
-                    // This runs on the UI thread and always shows the success message, even when
-                    // the loop threw and the exception was swallowed.
+                    // This runs on the UI thread and shows the success message, or the error
+                    // message when the loop threw.
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
-                        UiMessageBox.ShowDialog(WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("SetNetRelayTimeoutDialog.SettingSuccess", this));
+                        if (error != null)
+                        {
+                            UiMessageBox.ShowDialog(error.Message);
+                        }
+                        else
+                        {
+                            UiMessageBox.ShowDialog(WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("SetNetRelayTimeoutDialog.SettingSuccess", this));
+                        }
                         btnOK.IsEnabled = true;
                     }));
                 }
