@@ -51,7 +51,8 @@ namespace LanraBex.Windows.Dialog
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(txtBackupFrequency.Value))
+            int backupFrequency;
+            if (!int.TryParse(txtBackupFrequency.Value, out backupFrequency))
             {
                 UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SystemSettingDialog.PlsInputBackupFrequency", this));
                 return;
@@ -63,10 +64,10 @@ namespace LanraBex.Windows.Dialog
                 return;
             }
 
-            // Only the keep-days value is range-checked here. Non-numeric text makes
-            // Convert.ToInt32 throw a FormatException from this handler instead of showing a
-            // message.
-            if (Convert.ToInt32(txtReservesDay.Value) < 1)
+            // Only the keep-days value is range-checked here. Non-numeric text shows the same
+            // message as an out-of-range value.
+            int reservesDay;
+            if (!int.TryParse(txtReservesDay.Value, out reservesDay) || reservesDay < 1)
             {
                 UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SystemSettingDialog.BackupKeepCountError", this));
                 return;
