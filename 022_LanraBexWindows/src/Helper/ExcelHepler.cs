@@ -150,9 +150,9 @@ namespace LanraBex.Windows.Helper
                 sheet = workbook.GetSheetAt(0);
                 if (sheet != null)
                 {
-                    IRow firstRow = sheet.GetRow(0);
+                    IRow firstRow = sheet.GetRow(sheet.FirstRowNum);
                     // LastCellNum is one past the last cell index, so it equals the column count;
-                    // a row three cells wide gives 3. If row 0 is missing, firstRow is null, the
+                    // a row three cells wide gives 3. If the sheet has no rows, firstRow is null, the
                     // call throws, and an empty table is returned.
                     int cellCount = firstRow.LastCellNum; //一行最后一个cell的编号 即总的列数
 
