@@ -234,6 +234,10 @@ namespace LanraBex.Windows
         private void AddOperatorFingerData(int fingerCount, UiOperator operatorObject)
         {
             var fingerprintData = this.m_wizardContent.FingerData;
+            if (fingerprintData == null)
+            {
+                return;
+            }
             foreach (var fPair in fingerprintData)
             {
                 int index = fPair.Key;
