@@ -270,8 +270,9 @@ namespace LanraBex.Windows
 
                 xmlDoc.Save(fileName);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
 
