@@ -109,6 +109,20 @@ namespace LanraBex.Windows
                         m_operator = objectList[0] as UiOperator;
                     }
                 }
+                else
+                {
+                    System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current.Dispatcher;
+                    dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        UiMessageBox.ShowDialog(
+                            string.Format("{0} {1}", MultiLanguageHelper.GetMultiLanguage("OperatorInfoModifyWizard.GetOperatorFailed", this),
+                            Services.Text.GetText(m.Head.ErrorCode)),
+                            finishedEvent =>
+                            {
+                                DialogResult = LanraBex.Windows.DialogResult.Cancel;
+                            });
+                    }));
+                }
             }
         }
 
@@ -228,7 +242,7 @@ namespace LanraBex.Windows
         /// </summary>
         private void SaveOperatorObject()
         {
-            if (!CheckData())
+            if (m_operator == null || !CheckData())
             {
                 return;
             }
