@@ -116,9 +116,9 @@ namespace LanraBex.Windows
             switch (e.MessageBag.CmdID)
             {
                 // The created object is MessageData[1]. A row is added only when it is an
-                // operator, the focused tree node is a directory, and a node with the same class
-                // and Id is already found under that directory. A newly created operator gets no
-                // row while a group, or nothing, is focused.
+                // operator, the focused tree node is a directory or an operator group, and a node
+                // with the same class and Id is already found under that node. A newly created
+                // operator gets no row while nothing is focused.
                 case Msg.icSysConfigProcessor_CreateObject:
                     try
                     {
@@ -129,7 +129,11 @@ namespace LanraBex.Windows
                         if (uio.ObjectClassId == UiClassID.Operator && focusedNode != null && focusedNode.DataNode != null && focusedNode.DataNode.ObjectInfo != null)
                         {
                             if (focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.Directory ||
-                                focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.Dir_Builtin)
+                                focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.Dir_Builtin ||
+                                focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.OperatorGroup ||
+                                focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.OpGroupInterface ||
+                                focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.OpGroupService ||
+                                focusedNode.DataNode.ObjectInfo.ObjectClassId == UiClassID.OpGroupSystem)
                             {
                                 var subDataNode = focusedNode.Find((UiTreeNode subTreeNode) =>
                                 {
@@ -318,8 +322,8 @@ namespace LanraBex.Windows
         #endregion
         #region 右侧表格右键菜单
         /// <summary>
-        /// A right-click on a grid row stores that row's wrapper for the delete and password
-        /// handlers, which read SelectedItems[0] at click time. A click outside any row removes the
+        /// A right-click on a grid row stores that row's wrapper for the delete handler; the
+        /// password handler reads SelectedItems[0] at click time. A click outside any row removes the
         /// grid menu.
         /// </summary>
         private void xdgSchemeTableList_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -411,7 +415,7 @@ namespace LanraBex.Windows
         /// <summary>
         /// The new operator is placed under the focused node's object and sent to that node's
         /// server. The dialog result is not used here. Rows appear through the CreateObject
-        /// notification, which adds a row only while a directory is focused.
+        /// notification, which adds a row only while a directory or an operator group is focused.
         /// </summary>
         void TreeView_AddOperator_Click(object sender, EventArgs e)
         {
@@ -554,9 +558,9 @@ namespace LanraBex.Windows
                             if (communication != null)
                             {
                                 UiMessageBag msgSend = new UiMessageBag(Msg.msgDeleteObject, TreeView.FocusedNode.DataNode.ServerNO);
-                                // The selected row is read inside the confirmation callback. When
-                                // it is not an OperatorWrapper, nothing is sent.
-                                OperatorWrapper operatorRecord = xdgSchemeTableList.SelectedItems[0] as OperatorWrapper;
+                                // The right-clicked row is read inside the confirmation callback.
+                                // When there is none, nothing is sent.
+                                OperatorWrapper operatorRecord = m_OperatorSelected;
                                 if (operatorRecord == null)
                                 {
                                     return;
