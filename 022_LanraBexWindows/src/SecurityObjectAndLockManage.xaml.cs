@@ -316,6 +316,7 @@ namespace LanraBex.Windows
                     if (ResultCodeEnumJudgeHelper.IsSucceeded(rstMsg.Head.ErrorCode))
                     {
                         listBoxSecurityObject.DeleteItem(obj);
+                        m_PrivilegeList.RemoveAll(p => ReferenceEquals(p, obj));
                     }
                     else
                     {
