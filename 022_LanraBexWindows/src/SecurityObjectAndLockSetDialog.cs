@@ -765,16 +765,20 @@ namespace LanraBex.Windows
                             {
                                 List<OperatingResultsStruct> resultList = rndMsg.MessageData[0]
                                     as List<OperatingResultsStruct>;
-                                // For operation objects, any entry in the result list is shown as
-                                // a message and keeps the dialog open, even a success code. The
-                                // dialog closes only when the list is empty and the header reports
-                                // no error.
+                                // For operation objects, a failed entry in the result list is shown
+                                // as a message and keeps the dialog open. A successful entry closes
+                                // the dialog, as does an empty list when the header reports no
+                                // error.
                                 if (resultList.Count > 0)
                                 {
                                     OperatingResultsStruct result = resultList[0];
-                                    string resultStr = WelneTro.Utility.MultiLanguage.Services.Text.GetText(result.OperationResult);
-                                    UiMessageBox.ShowDialog(resultStr);
-                                    return;
+                                    if (ResultCodeEnumJudgeHelper.IsFailed(result.OperationResult))
+                                    {
+                                        string resultStr = WelneTro.Utility.MultiLanguage.Services.Text.GetText(result.OperationResult);
+                                        UiMessageBox.ShowDialog(resultStr);
+                                        return;
+                                    }
+                                    this.DialogResult = DialogResult.OK;
                                 }
                                 else if (rndMsg.Head.ErrorCode == ResponseError.eNoError)
                                 {
