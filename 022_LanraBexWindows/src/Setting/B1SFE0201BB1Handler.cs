@@ -272,6 +272,7 @@ namespace LanraBex.Windows.Setting
             else
             {
                 // As in GetParam, the older layout gets one socket slot per port.
+                StatusDataLength = 0x110;
                 obj.SocketList = new SocketParameters[obj.ComList.Length];
                 return base.GetStatusParam(obj);
             }
