@@ -378,6 +378,7 @@ namespace LanraBex.Windows.Setting
                 // Firmware before 4.3 has one socket per port, which matches the resize done in
                 // GetParam.
                 obj.SocketList=new SocketParameters[obj.ComList.Length];
+                StatusDataLength = 272;
                 return base.GetStatusParam(obj);
             }
         }
