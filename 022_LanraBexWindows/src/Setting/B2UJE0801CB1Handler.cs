@@ -69,6 +69,8 @@ namespace LanraBex.Windows.Setting
                         Thread.Sleep(200);
                     }
                 }
+                if (i == 3)
+                    return false;
             }
 
             // The selectable serial value lists are filled only when the 5.0 check passes;
