@@ -76,19 +76,19 @@ namespace LanraBex.Windows.Setting
 
             obj.NetWorkList[0] = netObj;
 
+            //按串口设置Socket的参数
+            int iSocketNumOfEachCom = obj.SocketList.Length / obj.ComList.Length;
             // Socket entries are not stored in the block. They are rebuilt on each read with
             // LocalPort starting at 1, which replaces anything previously held in SocketList.
             for (int i = 0; i < obj.SocketList.Length; i++)
             {
                 SocketParameters socketObj = new SocketParameters();
 
-                socketObj.ComIndex = i;
+                socketObj.ComIndex = iSocketNumOfEachCom > 0 ? i / iSocketNumOfEachCom : i;
                 socketObj.LocalPort = i + 1;
                 obj.SocketList[i] = socketObj;
             }
 
-            //按串口设置Socket的参数
-            int iSocketNumOfEachCom = obj.SocketList.Length / obj.ComList.Length;
             for (int i = 0; i < obj.ComList.Length; i++)
             {
                 ComParameters comObj = new ComParameters();
