@@ -38,7 +38,7 @@ namespace LanraBex.Windows.Setting
             NetParamFromBytes(data, obj);
             // A short pause between the network read and the first port read.
             System.Threading.Thread.Sleep(10);
-            size = 0xb8;
+            size = 0xbc;
             for (int i = 0; i < obj.ComList.Length; i++)
             {
                 for (int j = 0; j < 3; j++)
