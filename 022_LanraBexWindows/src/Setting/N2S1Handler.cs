@@ -316,13 +316,13 @@ namespace LanraBex.Windows.Setting
 
             byte[] setting = null;
             // The writer must match the layout that GetParam read, so the choice uses the stored
-            // DataLength. Below 600 bytes, the firmware version decides between the two older
-            // layouts.
+            // DataLength. Below 600 bytes, exactly 552 bytes selects the older flat layout and any
+            // other length the 1001 layout.
             if (obj.DataLength >= 600)
             {
                 setting = SettingToBytesV2(obj);
             }
-            else if (DeviceSettingManager.Singleton.VersionCompare("5.0", obj.Version))
+            else if (obj.DataLength == 552)
             {
                 setting = SettingToBytes(obj);
             }
