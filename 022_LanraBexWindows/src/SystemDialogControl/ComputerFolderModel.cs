@@ -116,9 +116,21 @@ namespace LanraBex.Windows.SystemDialogControl
                     // loop.
                     ImageHelper.GetDirectoryIcon(out largeIcon, out smallIcon, IconTypeIndex.Folder);
                     DirectoryInfo dir = new DirectoryInfo(folder.Path);
-                    // GetDirectories throws if the folder is missing or access is denied; nothing
-                    // here catches that.
-                    DirectoryInfo[] dirs = dir.GetDirectories();
+                    // GetDirectories throws if the folder is missing or access is denied; such a
+                    // folder is then treated as empty.
+                    DirectoryInfo[] dirs;
+                    try
+                    {
+                        dirs = dir.GetDirectories();
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        dirs = new DirectoryInfo[0];
+                    }
+                    catch (IOException)
+                    {
+                        dirs = new DirectoryInfo[0];
+                    }
                     foreach (DirectoryInfo subDir in dirs)
                     {
                         // Hidden folders are left out of the tree.
@@ -160,9 +172,18 @@ namespace LanraBex.Windows.SystemDialogControl
                 {
                     if (Directory.Exists(folder.Path))
                     {
-                        if (Directory.GetDirectories(folder.Path).Length > 0)
+                        try
                         {
-                            hasChild = true;
+                            if (Directory.GetDirectories(folder.Path).Length > 0)
+                            {
+                                hasChild = true;
+                            }
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                        }
+                        catch (IOException)
+                        {
                         }
                     }
                 }
