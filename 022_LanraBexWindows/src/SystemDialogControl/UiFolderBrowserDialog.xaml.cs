@@ -189,7 +189,18 @@ namespace LanraBex.Windows.SystemDialogControl
 
                 if (!Directory.Exists(fullPathName))
                 {
-                    System.IO.Directory.CreateDirectory(fullPathName);
+                    try
+                    {
+                        System.IO.Directory.CreateDirectory(fullPathName);
+                    }
+                    catch (IOException)
+                    {
+                        return;
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        return;
+                    }
                 }
 
                 hddNew.Path = fullPathName;
