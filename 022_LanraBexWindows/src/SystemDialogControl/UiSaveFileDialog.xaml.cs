@@ -781,7 +781,7 @@ namespace LanraBex.Windows.SystemDialogControl
 
             // The extension is added when it is missing or differs, e.g. "pic.bmp" with ".png"
             // gives "pic.bmp.png".
-            if ( fileName.LastIndexOf( '.' ) == -1 || System.IO.Path.GetExtension( fileName ).ToLower( ) != fileEndWith )
+            if ( !fileEndWith.Contains( "*" ) && ( fileName.LastIndexOf( '.' ) == -1 || System.IO.Path.GetExtension( fileName ).ToLower( ) != fileEndWith ) )
                 fileName += fileEndWith;
 
             if ( System.IO.File.Exists( fileName ) )
