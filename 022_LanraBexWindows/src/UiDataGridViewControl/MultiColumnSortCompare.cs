@@ -72,13 +72,14 @@ namespace LanraBex.Windows.UiDataGridViewControl
                 {
                     Type xType = x.GetType();
                     Type yType = y.GetType();
-                    // Both items must resolve to the same PropertyInfo, so items of unrelated
+                    // Both items must resolve to the same declared property, so items of unrelated
                     // types, or a path missing on either, throw instead of comparing.
                     PropertyInfo xPropertyInfo = xType.GetProperty(pathName);
                     PropertyInfo yPropertyInfo = yType.GetProperty(pathName);
 
                     if (xPropertyInfo != null && yPropertyInfo != null &&
-                        xPropertyInfo == yPropertyInfo)
+                        xPropertyInfo.MetadataToken == yPropertyInfo.MetadataToken &&
+                        xPropertyInfo.Module == yPropertyInfo.Module)
                     {
                         object xValue = xPropertyInfo.GetValue(x, null);
                         object yValue = yPropertyInfo.GetValue(y, null);
