@@ -438,8 +438,11 @@ namespace LanraBex.Windows.UiDataGridViewControl
 
             rowLoaded = new RoutedEventHandler((obj, args) =>
             {
+                e.Row.Loaded -= rowLoaded;
                 e.Row.LayoutUpdated -= layoutUpdated;
                 e.Row.LayoutUpdated += layoutUpdated;
+                e.Row.Unloaded -= rowUnloaded;
+                e.Row.Unloaded += rowUnloaded;
             });
 
             e.Row.LayoutUpdated -= layoutUpdated;
