@@ -119,11 +119,13 @@ namespace LanraBex.Windows.View
                     }
                 }
                 MenuItem addArea = new MenuItem();
+                addArea.Header = MultiLanguageHelper.GetMultiLanguage("Common.Add");
                 // The clicked point travels to the handler in Tag, because one shared handler
                 // serves every menu.
                 addArea.Tag = dragDevicePoint;
                 addArea.Click += new RoutedEventHandler(AddAreaMenuItem_Click);
                 MenuItem clearitem = new MenuItem();
+                clearitem.Header = MultiLanguageHelper.GetMultiLanguage("Common.Delete");
                 clearitem.Tag = dragDevicePoint;
                 clearitem.Click += new RoutedEventHandler(clearMenuItem_Click);
                 contextMenu.Items.Add(addArea);
