@@ -297,12 +297,12 @@ namespace LanraBex.Message.MessagePackaging
                     #region **如果不是读取消息头的状态（意味着消息头已经成功读取）：
                     // Body reading starts in the same call once the head completes, using the
                     // bytes left over in this chunk.
-                    if (!IsHeadReading && mBytesCount > startReadPos)
+                    if (!IsHeadReading && (mBytesCount > startReadPos || BodyLength == 0))
                     {
                         mBytesCountWillRead = Math.Min(BodyLength - m_bytesCountRead, mBytesCount - startReadPos);
 
                         #region 读取消息体未读数据大于0时
-                        if (mBytesCountWillRead > 0)
+                        if (mBytesCountWillRead > 0 || BodyLength == 0)
                         {
                             #region 读取字节操作
                             // The buffer must be grown before the copy, because BlockCopy would
@@ -532,6 +532,7 @@ namespace LanraBex.Message.MessagePackaging
                 {
                     checkBytes = new byte[4];
                     Buffer.BlockCopy(checkCodeArray, 0, checkBytes, 0, checkCodeArray.Length);
+                    sumValue = sumValue & ((1 << (8 * checkCodeArray.Length)) - 1);
                 }
                 else
                 {
