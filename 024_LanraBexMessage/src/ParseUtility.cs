@@ -95,9 +95,8 @@ namespace LanraBex.Message
         //写一个日期到流中
         public static void WriteObject(this Stream memoryStream, DateTime dateTime)
         {
-            // Dates go out as an 8-byte OLE Automation double, not the 16-byte SYSTEMTIME that
-            // ReadDateTime expects.
-            memoryStream.WriteObject(BitConverter.GetBytes(dateTime.ToOADate()));
+            // Dates go out as the 16-byte SYSTEMTIME that ReadDateTime expects.
+            memoryStream.WriteObject(ParseDateTime(dateTime));
         }
 
         //写一个decimal到流中
@@ -672,11 +671,10 @@ namespace LanraBex.Message
             //是否检查0?防止字符串有0的字节在后面
             if (checkZero)
             {
-                // Stops at the first zero byte, which also cuts a UTF-16 character whose high byte
-                // is zero.
-                for (int i = index; i < (index + length); i++)
+                // Stops at the first UTF-16 zero character, checked two bytes at a time.
+                for (int i = index; i + 1 < (index + length); i += 2)
                 {
-                    if (buffer[i] == 0)
+                    if (buffer[i] == 0 && buffer[i + 1] == 0)
                     {
                         length = i - index;
                         break;
@@ -702,9 +700,9 @@ namespace LanraBex.Message
             }
             finally
             {
-                // Position skips the text and the one terminating zero byte, even when the read
-                // throws.
-                position += (length + 1);
+                // Position skips the text and the two-byte terminating zero character, even when
+                // the read throws.
+                position += (length + 2);
             }
         }
 
@@ -716,11 +714,11 @@ namespace LanraBex.Message
         /// <returns></returns>
         public static int GetLengthForStringEnd(byte[] buffer, int position)
         {
-            // With no zero byte found, the rest of the buffer is taken as the string.
+            // With no zero character found, the rest of the buffer is taken as the string.
             int length = buffer.Length - position;
-            for (int i = position; i < buffer.Length; i++)
+            for (int i = position; i + 1 < buffer.Length; i += 2)
             {
-                if (buffer[i] == 0)
+                if (buffer[i] == 0 && buffer[i + 1] == 0)
                 {
                     length = i - position;
                     break;
