@@ -95,7 +95,7 @@ namespace LanraBex.Message
                             {
                                 foreach (Type type in assembly.GetTypes())
                                 {
-                                    if (typeof(Serializer).IsAssignableFrom(type))
+                                    if (typeof(Serializer).IsAssignableFrom(type) && type != typeof(Serializer) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
                                     {
                                         object obj = Activator.CreateInstance(type);
                                         if (obj != null)
