@@ -47,22 +47,55 @@ namespace LanraBex.DeviceManager
         private String m_Name;
         private Boolean m_IsConnected;
         private Int32 m_ConnectedId;
+        private readonly ComInfoListener m_Listener;
 
         //初始化
         public ComInfo()
         {
-            // Handlers are attached before any field is set, so events arriving earlier are
+            // Handlers are attached before any other field is set, so events arriving earlier are
             // compared against a null MAC and index 0.
-            C2000NetConnectionManager.Singleton.NetConnectionStatusChanged += new EventHandler<NetConnectionStatusArgs>(Singleton_NetConnectionStatusChanged);
-            DeviceSettingManager.Singleton.DeviceNameChanged += Singleton_DeviceNameChanged;
+            m_Listener = new ComInfoListener(this);
+            C2000NetConnectionManager.Singleton.NetConnectionStatusChanged += new EventHandler<NetConnectionStatusArgs>(m_Listener.OnNetConnectionStatusChanged);
+            DeviceSettingManager.Singleton.DeviceNameChanged += m_Listener.OnDeviceNameChanged;
         }
         //释放资源
         ~ComInfo()
         {
             // A new delegate over the same target and method compares equal, so this removes the
             // handler added in the constructor.
-            C2000NetConnectionManager.Singleton.NetConnectionStatusChanged -= new EventHandler<NetConnectionStatusArgs>(Singleton_NetConnectionStatusChanged);
-            DeviceSettingManager.Singleton.DeviceNameChanged -= Singleton_DeviceNameChanged;
+            C2000NetConnectionManager.Singleton.NetConnectionStatusChanged -= new EventHandler<NetConnectionStatusArgs>(m_Listener.OnNetConnectionStatusChanged);
+            DeviceSettingManager.Singleton.DeviceNameChanged -= m_Listener.OnDeviceNameChanged;
+        }
+
+        /// <summary>
+        /// Forwards shared events to the entry while holding it only weakly.
+        /// </summary>
+        private sealed class ComInfoListener
+        {
+            private readonly WeakReference m_Owner;
+
+            public ComInfoListener(ComInfo owner)
+            {
+                m_Owner = new WeakReference(owner);
+            }
+
+            public void OnNetConnectionStatusChanged(object sender, NetConnectionStatusArgs e)
+            {
+                ComInfo owner = m_Owner.Target as ComInfo;
+                if (owner != null)
+                {
+                    owner.Singleton_NetConnectionStatusChanged(sender, e);
+                }
+            }
+
+            public void OnDeviceNameChanged(string arg1, string arg2, string arg3)
+            {
+                ComInfo owner = m_Owner.Target as ComInfo;
+                if (owner != null)
+                {
+                    owner.Singleton_DeviceNameChanged(arg1, arg2, arg3);
+                }
+            }
         }
 
         /// <summary>
