@@ -246,6 +246,7 @@ namespace LanraBex.DeviceManager
                                                 device.IsRemoteSetting = true;
                                                 device.RemoteIP = dialog.GetRemoteIP();
                                                 device.RemotePort = dialog.GetRemotePort();
+                                                devices.Add(device);
                                             }
                                             DeviceSettingManager.Singleton.CloseRemoteSetting();
                                         }
@@ -436,6 +437,10 @@ namespace LanraBex.DeviceManager
                                         bool isSameMACandIndex = true;
                                         if (!isMappingSameLanraBex)
                                         {
+                                            if (infoList.Any(info => !result.Keys.Any(mac => mac.ToLower() == info.MAC.ToLower())))
+                                            {
+                                                isSameMACandIndex = false;
+                                            }
                                             foreach (string mac in result.Keys)
                                             {
                                                 foreach (ComInfo info in infoList)
