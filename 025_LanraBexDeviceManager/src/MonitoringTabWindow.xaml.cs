@@ -510,6 +510,8 @@ namespace LanraBex.DeviceManager
             // connection is left to send the cancel request over.
             m_IsDisplayData = false;
             m_timer.Tick -= m_timer_Tick;
+            ServerCommunicationManager.Singleton.Logined -= Singleton_Logined;
+            ServerCommunicationManager.Singleton.LostConnected -= Singleton_LostConnected;
 
             if (null != m_Communication && null != m_ComInfo)
             {
