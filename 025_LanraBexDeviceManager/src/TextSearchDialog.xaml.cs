@@ -55,6 +55,10 @@ namespace LanraBex.DeviceManager
             // Skipped when either text is empty.
             if (m_Txt != null && m_Txt.Text != "" && txtKey.Text != "")
             {
+                if (m_lastIndex > m_Txt.Text.Length)
+                {
+                    m_lastIndex = 0;
+                }
                 // Lower-casing both strings makes the search case-insensitive.
                 int nIndex = m_Txt.Text.ToLower().IndexOf(txtKey.Text.ToLower(), m_lastIndex);
                 if (nIndex >= 0)
