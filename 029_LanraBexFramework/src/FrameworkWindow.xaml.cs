@@ -601,10 +601,12 @@ namespace LanraBex.Framework
                 // for both ellipse dimensions, so the default of 12 gives the same rounding on
                 // every corner.
                 IntPtr hRGN = CreateRoundRectRgn(0, 0, rc.right - rc.left + 1, rc.bottom - rc.top + 1, this.Radian, this.Radian);
-                // After a successful SetWindowRgn the system owns the region. Deleting our handle
-                // right after is the usual pattern, so nothing leaks on each resize.
-                SetWindowRgn(hs.Handle, hRGN, true);
-                DeleteObject(hRGN);
+                // After a successful SetWindowRgn the system owns the region. Our handle is only
+                // deleted when the call fails, so nothing leaks on each resize.
+                if (SetWindowRgn(hs.Handle, hRGN, true) == 0)
+                {
+                    DeleteObject(hRGN);
+                }
             }
         }
 
