@@ -259,14 +259,15 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
 
                         if (bag != null)
                         {
-                            // The buffer is cleared later, on the dispatcher. Data arriving before
-                            // that is appended to bytes that already parsed.
+                            // The parsed bytes are taken out of the buffer here, so data arriving
+                            // later starts a new message.
+                            byte[] parsedData = m_DataList.ToArray();
+                            m_DataList.Clear();
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 TestHelper.OutputMsg(string.Format("解析串口数据成功，数据：{0}",
-                                    BitConverter.ToString(m_DataList.ToArray()).Replace("-", " ")), true);
+                                    BitConverter.ToString(parsedData).Replace("-", " ")), true);
 
-                                m_DataList.Clear();
                                 lock (m_SendMessageInfoListLock)
                                 {
                                     // The reply is matched to the oldest pending request only, not
