@@ -37,9 +37,8 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
             pwMessageBagData.Add(dataLength);
 
             byte[] bodyData = BaseParseUtility.ReadByteArray(bodyByteArray, ref offSet, dataLength);
-            // The trims run in sequence, so a trailing "\r\n" followed by zero padding is only
-            // partly removed.
-            pwMessageBagData.Add(Encoding.GetEncoding("GBK").GetString(bodyData).Trim(new char[] { '\r' }).Trim(new char[] { '\n' }).Trim(new char[] { '\0' }));
+            // A single trim removes any mix of "\r", "\n" and zero padding at either end.
+            pwMessageBagData.Add(Encoding.GetEncoding("GBK").GetString(bodyData).Trim(new char[] { '\r', '\n', '\0' }));
 
 
         }
