@@ -31,10 +31,11 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
             if (pwMessageBagData.Count > 1)
             {
                 // Item 0 must be a boxed Int16 for the unboxing cast to succeed.
-                BaseParseUtility.WriteObject(stream, (Int16)pwMessageBagData[0]);
+                Int16 ret = (Int16)pwMessageBagData[0];
+                BaseParseUtility.WriteObject(stream, ret);
 
                 List<GPRSDTULog> logs = pwMessageBagData[1] as List<GPRSDTULog>;
-                if (logs != null)
+                if (ret == 0x0000 && logs != null)
                 {
                     BaseParseUtility.WriteObject(stream, (UInt16)logs.Count);
 
@@ -47,7 +48,7 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
                         BaseParseUtility.WriteObject(stream, contents);
                     }
                 }
-                else
+                else if (ret == 0x0000)
                 {
                     // A missing log list is sent as a count of 0 so the body still has the list
                     // field.
