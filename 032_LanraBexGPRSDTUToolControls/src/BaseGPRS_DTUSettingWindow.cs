@@ -183,9 +183,9 @@ namespace LanraBex.GPRSDTUTool.Controls
                 }
             }
             // This waits on the UI thread, keeping it responsive, until a callback sets isFinished
-            // or the 3000 ms limit passes. The 30000 ms server reply can therefore come too late
-            // to count as success.
-            ThreadRunHelper.MakeUIAlive(ref isFinished, 3000);
+            // or the limit passes. The server path waits past its 30000 ms reply timeout so that a
+            // late reply still counts as success.
+            ThreadRunHelper.MakeUIAlive(ref isFinished, IsSerialPort ? 3000 : 3000 + 30000);
             return isSuccess;
         }
 
