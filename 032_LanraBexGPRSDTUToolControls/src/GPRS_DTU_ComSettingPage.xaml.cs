@@ -23,6 +23,8 @@ namespace LanraBex.GPRSDTUTool.Controls
         public GPRS_DTU_ComSettingPage()
         {
             InitializeComponent();
+            SpecificNumberItems = new ObservableCollection<SpecificNumberItem>();
+            TimeOnlineItems = new ObservableCollection<TimeOnlineItem>();
             // The option lists are filled before the first binding pass, so the combo boxes have
             // items when their selected keys are applied.
             Init();
