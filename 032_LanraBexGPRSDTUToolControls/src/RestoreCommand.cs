@@ -80,7 +80,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                                     if (mbd != null && mbd.Length > 0)
                                     {
                                         // A frame that cannot be parsed or holds no data shows no
-                                        // message but still runs the caller's action.
+                                        // message.
                                         DTUMessageBag messageBag = DTUMessageBag.ParseFromBytes(mbd);
                                         if (messageBag != null && messageBag.MessageData.Count > 0)
                                         {
@@ -126,15 +126,16 @@ namespace LanraBex.GPRSDTUTool.Controls
                                     }));
                                 }
 
-                                // In this path the caller's action runs after every reply,
-                                // whatever the outcome, not when the page closes.
-                                if (action != null)
-                                {
-                                    action();
-                                }
                             }, 30000, null);
                         };
-                        passwordPage.ShowDialog();
+                        // The caller's action runs when the page closes, not after each reply.
+                        passwordPage.ShowDialog((obj1, args1) =>
+                        {
+                            if (action != null)
+                            {
+                                action();
+                            }
+                        });
                     }));
                 return;
             }
