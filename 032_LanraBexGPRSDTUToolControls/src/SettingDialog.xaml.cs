@@ -93,7 +93,7 @@ namespace LanraBex.GPRSDTUTool.Controls
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = LanraBex.Windows.DialogResult.OK;
+            this.DialogResult = LanraBex.Windows.DialogResult.Cancel;
         }
     }
 }
