@@ -360,7 +360,7 @@ namespace LanraBex.Entity
                     Array.Reverse(bValue);
                 }
 
-                value = Convert.ToBoolean(BitConverter.ToInt16(bValue, 0));
+                value = bValue.Take(2).Any(b => b != 0);
             }
 
             return value;
@@ -847,7 +847,9 @@ namespace LanraBex.Entity
                             // A value in range is truncated toward zero by the cast, so 2.9 is
                             // written as 2.
                             UInt16 temp = (UInt16)value;
-                            byte[] uTemp = BitConverter.GetBytes(temp);
+                            byte[] uTemp = (devicePointType == FieldType.Baudrate && (len == 4 || (len != 2 && value > UInt16.MaxValue)))
+                                ? BitConverter.GetBytes((UInt32)value)
+                                : BitConverter.GetBytes(temp);
                             if (isReverse)
                             {
                                 Array.Reverse(uTemp);
