@@ -179,18 +179,7 @@ namespace LanraBex.Entity
         }
         
 
-        /// <summary>
-        /// Only members declared in this class raise this event; the inherited base properties do
-        /// not.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            if (this.PropertyChanged != null)
-            {
-                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
+        // Changes are raised through the base class's PropertyChanged, the event that
+        // INotifyPropertyChanged maps to, so bindings see these members and the inherited ones.
     }
 }
