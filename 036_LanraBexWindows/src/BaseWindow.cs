@@ -828,7 +828,7 @@ namespace LanraBex.Windows
                                     if (windows[i] is BaseWindow)
                                     {
                                         if (((BaseWindow)windows[i]).m_isModal &&
-                                            (windows[i].Owner == null || (windows[i].Owner.GetType() == Application.Current.MainWindow.GetType() || ((BaseWindow)windows[i].Owner).m_isModal)))
+                                            (windows[i].Owner == null || (windows[i].Owner.GetType() == Application.Current.MainWindow.GetType() || (windows[i].Owner is BaseWindow && ((BaseWindow)windows[i].Owner).m_isModal))))
                                         {
                                             win.Owner = windows[i];
                                             win.Owner.IsHitTestVisible = false;
