@@ -1215,7 +1215,9 @@ namespace LanraBex.Windows.UiDataGridViewControl
                     System.Reflection.PropertyInfo rightPropertyInfo = rightType.GetProperty(pathName);
                     // Both items must resolve to the same property declaration. Items of unrelated
                     // types that share a property name end up in the exception below.
-                    if (leftPropertyInfo != null && rightPropertyInfo != null && leftPropertyInfo == rightPropertyInfo)
+                    if (leftPropertyInfo != null && rightPropertyInfo != null
+                        && leftPropertyInfo.Module == rightPropertyInfo.Module
+                        && leftPropertyInfo.MetadataToken == rightPropertyInfo.MetadataToken)
                     {
                         object leftValue = leftPropertyInfo.GetValue(x, null);
                         object rightValue = rightPropertyInfo.GetValue(y, null);
