@@ -669,8 +669,8 @@ namespace WelneTro.DeviceManagerTool
 				UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.MaxFrameLenCantNull"));
 				return false;
 			}
-			// Only an upper limit of 1024 is enforced here.
-			if (!int.TryParse(this.MaxFrameLength.Trim(), out maxFrameLength) || maxFrameLength > 1024)
+			// The value must lie between 0 and 1024.
+			if (!int.TryParse(this.MaxFrameLength.Trim(), out maxFrameLength) || maxFrameLength < 0 || maxFrameLength > 1024)
 			{
 				UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.MaxFrameLenInvalid"));
 				return false;
