@@ -222,8 +222,8 @@ namespace WelneTro.DeviceManagerTool
             UiMessageBox.ShowDialog("是否删除选择的设备类型?", "提示", UiMessageButtons.OKCancel,
               (obj) =>
               {
-                  // Runs when the confirmation box closes, and deletes only on a Yes result.
-                  if (obj == DialogResult.Yes)
+                  // Runs when the confirmation box closes, and deletes only on an OK result.
+                  if (obj == DialogResult.OK)
                   {
                       List<Converter.ConverterDeviceTypeInfo> list = new List<Converter.ConverterDeviceTypeInfo>();
                       Converter.ConverterDeviceTypeInfo info1 = null;
