@@ -57,11 +57,12 @@ namespace WelneTro.DeviceManagerTool
             {
                 // Search request; the first item of the reply is expected to be the device info.
                 DTUMessageBag namesBag = new DTUMessageBag(0xff01);
+                DTUSerialPortClient searchClient = m_SearchClient;
                 m_SearchClient.SendMessage(namesBag, (rndBag) =>
                 {
                     // The search port is disposed as soon as any reply or timeout arrives, before
                     // the UI work runs, so the port is free for the next search.
-                    m_SearchClient.Dispose();
+                    searchClient.Dispose();
                     // The reply arrives off the UI thread; the device is built and the callback
                     // run on the dispatcher so callers may touch WPF objects.
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
