@@ -114,8 +114,8 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
         /// <param name="e"></param>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // The inverse of the current state is sent as 0 or 1. PointValue itself is not changed
-            // here, so the image keeps showing the old state after a successful write.
+            // The inverse of the current state is sent as 0 or 1. PointValue is changed only once
+            // the write succeeds, so the image follows the written state.
             int value = Convert.ToInt32(!this.PointValue);
             object devicePointValue = value;
             DevicePointControlManager.Single.SetDevicePointValue(this.m_Communication, this.m_CurrentDevice, this.m_CurrentDevicePoint, devicePointValue, (result) =>
@@ -126,6 +126,10 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
                     if (!result)
                     {
                         UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.ControlPointValueFailed"));
+                    }
+                    else
+                    {
+                        this.PointValue = value != 0;
                     }
                 }));
             });
