@@ -60,6 +60,7 @@ namespace WelneTro.DeviceManagerTool
             // The list is cleared so that pages from an earlier Init call are not bound to this
             // device's ports.
             m_LanraBexSettingPageList.Clear();
+            m_ProtocolInfoSettingPage = null;
             // The block length alone selects the layout. Each case adds parts to DeviceInfoList in
             // the order SetBytes is expected to split the block, so reordering the Add calls
             // shifts every field. A length with no case adds no pages and leaves m_DeviceInfo as
@@ -247,9 +248,9 @@ namespace WelneTro.DeviceManagerTool
                     }
 
 
-                    // This adds whatever m_ProtocolInfoSettingPage currently holds. Init does not
+                    // This adds the protocol page only if one exists. Init does not
                     // create it in this case.
-                    AddContentControl(m_ProtocolInfoSettingPage);
+                    if (m_ProtocolInfoSettingPage != null) AddContentControl(m_ProtocolInfoSettingPage);
                     break;
                 case 524:
                     m_DeviceInfo = new DeviceInfo();
@@ -283,7 +284,7 @@ namespace WelneTro.DeviceManagerTool
                         AddContentControl(_wifiSettingPage7);
                     }
 
-                    AddContentControl(m_ProtocolInfoSettingPage);
+                    if (m_ProtocolInfoSettingPage != null) AddContentControl(m_ProtocolInfoSettingPage);
                     break;
                 case 548:
                     m_DeviceInfo = new DeviceInfo();
@@ -309,7 +310,7 @@ namespace WelneTro.DeviceManagerTool
                     _wifiSettingPage8.WizardContentTitle = MultiLanguageHelper.GetMultiLanguage("Common.WIFIParam");
                     AddContentControl(_wifiSettingPage8);
 
-                    AddContentControl(m_ProtocolInfoSettingPage);
+                    if (m_ProtocolInfoSettingPage != null) AddContentControl(m_ProtocolInfoSettingPage);
                     break;
                 case 660:
                     m_DeviceInfo = new DeviceInfo();
@@ -336,7 +337,7 @@ namespace WelneTro.DeviceManagerTool
                     _wifiSettingPage93.WizardContentTitle = MultiLanguageHelper.GetMultiLanguage("Common.WIFIParam");
                     AddContentControl(_wifiSettingPage93);
 
-                    AddContentControl(m_ProtocolInfoSettingPage);
+                    if (m_ProtocolInfoSettingPage != null) AddContentControl(m_ProtocolInfoSettingPage);
                     break;
                 case 684:
                     m_DeviceInfo = new DeviceInfo();
@@ -362,7 +363,7 @@ namespace WelneTro.DeviceManagerTool
                     _wifiSettingPage94.WizardContentTitle = MultiLanguageHelper.GetMultiLanguage("Common.WIFIParam");
                     AddContentControl(_wifiSettingPage94);
 
-                    AddContentControl(m_ProtocolInfoSettingPage);
+                    if (m_ProtocolInfoSettingPage != null) AddContentControl(m_ProtocolInfoSettingPage);
                     break;
                 case 468:
                     m_DeviceInfo = new DeviceInfo();
@@ -562,7 +563,7 @@ namespace WelneTro.DeviceManagerTool
                     AddContentControl(_252SubDeviceSettingPage97);
                     m_LanraBexSettingPageList.Add(_252SubDeviceSettingPage97);
 
-                    AddContentControl(m_ProtocolInfoSettingPage);
+                    if (m_ProtocolInfoSettingPage != null) AddContentControl(m_ProtocolInfoSettingPage);
                     break;
                 case 192:
                     m_DeviceInfo = new DeviceInfo();
