@@ -201,7 +201,7 @@ namespace WelneTro.DeviceManagerTool
             SyvoRo.SearchNetworkDeviceInfo searchNetworkDeviceInfo = new SyvoRo.SearchNetworkDeviceInfo();
             if (this.GetNetWorkDeviceData(ip, ref searchNetworkDeviceInfo, port))
             {
-                result = GetNetWorkDeviceSettingDataByTcp(ip, port);
+                result = GetNetWorkDeviceSettingData((int)searchNetworkDeviceInfo.dwModel, DeviceDataParse.BytesToMACString(searchNetworkDeviceInfo.byMac), ip);
             }
             return result;
         }
@@ -262,14 +262,14 @@ namespace WelneTro.DeviceManagerTool
                                         Array.Copy(buff, result, byteCount);
                                     }
                                 }
-                                // These handles are closed both here and in finally; the finally
-                                // block checks them again with KanNaDHandleIsTrue only, so a
-                                // second close depends on how the library treats a handle that was
-                                // already closed.
+                                // These handles are closed here and reset to zero, so the finally
+                                // block only closes handles left open by an exception.
                                 SyvoRo.KonNaDAPI.CloseKndHandle(deviceHandle);
+                                deviceHandle = IntPtr.Zero;
                             }
                         }
                         SyvoRo.KonNaDAPI.CloseKndHandle(handle);
+                        handle = IntPtr.Zero;
                     }
                     catch (Exception ex)
                     {
