@@ -89,9 +89,8 @@ namespace WelneTro.DeviceManagerTool.Dialog
                 {
                     foreach (var condition in conditionList)
                     {
-                        // A null Point here would throw, since Point has a public setter and
-                        // nothing guards the read.
-                        desc += string.Format("[{0}{1}{2}]", condition.Point.Name, LinkageConditionHelper.Single.GetConditionDesc(condition.Condition), condition.Value);
+                        // Point has a public setter and may be null; an empty name is used then.
+                        desc += string.Format("[{0}{1}{2}]", condition.Point != null ? condition.Point.Name : "", LinkageConditionHelper.Single.GetConditionDesc(condition.Condition), condition.Value);
                     }
                 }
             }
