@@ -83,16 +83,18 @@ namespace WelneTro.DeviceManagerTool.Dialog
         LoRaCommunication m_Communication;
         bool m_IsClosed;
         /// <summary>
-        /// Opens a connection and polls once a second until the dialog closes. If the link drops
+        /// Opens a connection and polls once a second until the dialog closes or the link drops. If the link drops
         /// while the dialog is open, the Closed handler opens a fresh connection, so this method
         /// can re-enter many times.
         /// </summary>
         void AutoRefreshData(string host, int port)
         {
             var comm = new LoRaCommunication(host, port);
+            var isLinkClosed = false;
 
             comm.Closed += (sender, args) =>
             {
+                isLinkClosed = true;
                 if (!m_IsClosed)
                 {
                     comm.Close();
@@ -118,7 +120,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
                     // run on the UI thread.
                     while (true)
                     {
-                        if (m_IsClosed)
+                        if (m_IsClosed || isLinkClosed)
                         {
                             comm.Close();
                             return;
@@ -132,7 +134,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
 
                         while (true)
                         {
-                            if (m_IsClosed)
+                            if (m_IsClosed || isLinkClosed)
                             {
                                 comm.Close();
                                 return;
