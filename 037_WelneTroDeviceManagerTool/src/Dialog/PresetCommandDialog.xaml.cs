@@ -284,7 +284,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
             ms.WriteObject(DeviceDataParse.ObjectToBytes(0, FieldType.Int));
             ms.WriteObject(DeviceDataParse.ObjectToBytes(m_TimeOut, FieldType.UnsignedInt));
             // Always writes 30 slots for a fixed size of 16 + 30 * 44 = 1336 bytes. A command that
-            // fails to convert writes nothing, which shifts every later slot.
+            // fails to convert writes an empty slot, so later slots stay in place.
             for (int i = 0; i < 30; i++)
             {
                 if (CommandList.Count > i)
@@ -302,6 +302,10 @@ namespace WelneTro.DeviceManagerTool.Dialog
 
                         ms.WriteObject(DeviceDataParse.ObjectToBytes(len, FieldType.Int));
                         ms.WriteObject(bs1);
+                    }
+                    else
+                    {
+                        ms.WriteObject(new byte[44]);
                     }
                 }
                 else
