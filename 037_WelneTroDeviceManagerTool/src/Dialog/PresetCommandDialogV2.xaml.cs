@@ -111,13 +111,16 @@ namespace WelneTro.DeviceManagerTool.Dialog
                             else
                             {
                                 // For the first port a mismatched reply ends the retries straight
-                                // away, leaving the empty entry set in Init.
+                                // away, leaving the empty entry set in Init and marking the load
+                                // failed.
                                 if (i == 0)
                                 {
+                                    isSuccess = false;
                                     break;
                                 }
                                 else if (count == 2)
                                 {
+                                    isSuccess = false;
                                     m_ComPresetCommandInfoList[i] = new ComPresetCommandInfoV2()
                                     {
                                         Com=i
@@ -341,8 +344,12 @@ namespace WelneTro.DeviceManagerTool.Dialog
                 if (CommandList.Count > i)
                 {
                     byte[] bs = StringCommandToBytes( CommandList[i].Command, CommandList[i].CommandType);
-                    // A command that fails to convert writes no slot at all, which shifts every
-                    // later record and shortens the payload.
+                    // A command that fails to convert is written as an empty slot of its type, so
+                    // later records keep their place.
+                    if (bs == null)
+                    {
+                        bs = new byte[0];
+                    }
                     if (bs != null)
                     {
                         int len = bs.Length;
