@@ -103,6 +103,8 @@ namespace WelneTro.DeviceManagerTool
             ForwardingProtocolList = InitForwardingProtocolList();
             OnlineModeList = InitOnlineModeList();
             CommunicationModeList = InitCommunicationModeList();
+            SpecificNumberItems = new ObservableCollection<SpecificNumberItem>();
+            TimeOnlineItems = new ObservableCollection<TimeOnlineItem>();
         }
 
         /// <summary>
