@@ -96,7 +96,7 @@ namespace WelneTro.DeviceManagerTool
             buf.AddRange(DeviceDataParse.ObjectToBytes(RegisterPackType, FieldType.UInt16));
 
             byte[] regDatas = new byte[40];
-            byte[] datas = this.RegisterToBytes();
+            byte[] datas = this.RegisterToBytes() ?? new byte[0];
             int len = datas.Length;
             if (len > regDatas.Length) len = regDatas.Length;
             Array.Copy(datas, regDatas, len);
@@ -108,7 +108,7 @@ namespace WelneTro.DeviceManagerTool
             buf.AddRange(DeviceDataParse.ObjectToBytes(KeepliveTime, FieldType.UInt32));
 
             regDatas = new byte[40];
-            byte[] b = KeepliveToBytes();
+            byte[] b = KeepliveToBytes() ?? new byte[0];
             len = b.Length;
             if (len > regDatas.Length) len = regDatas.Length;
             Array.Copy(b, regDatas, len);
