@@ -101,9 +101,8 @@ namespace WelneTro.DeviceManagerTool
 
                 IWizardContent comInfoPage = null;
 
-                // modelInfo is used here even when the check above found it null, in which case
-                // this throws.
-                switch (modelInfo.SettingType)
+                // When modelInfo is null the default page is used.
+                switch (modelInfo != null ? (int)modelInfo.SettingType : -1)
                 {
                     //串口
                     case 0:
