@@ -179,7 +179,7 @@ namespace WelneTro.DeviceManagerTool
             SearchNetworkDeviceInfo info = new SearchNetworkDeviceInfo();
             if (GetNetWorkDeviceData(ip, ref info, port))
             {
-                data = GetNetWorkDeviceSettingDataByTcp(ip, port);
+                data = GetNetWorkDeviceSettingData((int)info.dwModel, DeviceDataParse.BytesToMACString(info.byMac), ip);
             }
             return data;
         }
@@ -263,10 +263,12 @@ namespace WelneTro.DeviceManagerTool
                                         }
                                     }
                                     KonNaDAPI.CloseKndHandle(deviceHandle);
+                                    deviceHandle = IntPtr.Zero;
                                 }
                             }
                         }
                         KonNaDAPI.CloseKndHandle(handle);
+                        handle = IntPtr.Zero;
                     }
                     catch(Exception ex)
                     {
