@@ -164,9 +164,8 @@ namespace WelneTro.DeviceManagerTool
                         TestHelper.OutputMsg(string.Format("串口名称：{0} 串口号：{1}", comTitle, com.ComIndex));
 
                         IWizardContent comInfoConent = null;
-                        // config is not null-checked here, unlike above, so a model without config
-                        // throws on its first port.
-                        switch (config.SettingType)
+                        // A model without config takes the default case.
+                        switch (config?.SettingType)
                         {
                             case 0:
                                 GeneralDeviceComInfoPage generalComInfoPage = new GeneralDeviceComInfoPage(obj, isStatusView, false);
