@@ -101,11 +101,13 @@ namespace WelneTro.DeviceManagerTool.LoRa
         void OnAutoRefreshData(int refreshIndex, int rate, string host, int port)
         {
             var comm = new LoRaCommunication(host, port);
+            bool isClosed = false;
 
             // When the link drops, reconnect with the same generation unless a stop or restart has
             // happened since.
             comm.Closed += (sender, args) =>
             {
+                isClosed = true;
                 if (m_AutoRefreshDataIndex != refreshIndex)
                 {
                     return;
@@ -137,7 +139,7 @@ namespace WelneTro.DeviceManagerTool.LoRa
                 // auto-refresh lasts. It ends only when the generation changes.
                 while (true)
                 {
-                    if (m_AutoRefreshDataIndex != refreshIndex)
+                    if (m_AutoRefreshDataIndex != refreshIndex || isClosed)
                     {
                         comm.Close();
                         return;
@@ -153,7 +155,7 @@ namespace WelneTro.DeviceManagerTool.LoRa
                     // each time so a stop takes effect without waiting for a response.
                     while (true)
                     {
-                        if (m_AutoRefreshDataIndex != refreshIndex)
+                        if (m_AutoRefreshDataIndex != refreshIndex || isClosed)
                         {
                             comm.Close();
                             return;
