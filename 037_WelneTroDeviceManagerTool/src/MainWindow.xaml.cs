@@ -48,6 +48,7 @@ namespace WelneTro.DeviceManagerTool
         public static Dictionary<uint, string> s_DeviceModelList = new Dictionary<uint, string>();
         private Device m_CurrentSelectedDevice = null;
         private bool m_IsAutoRefresh = false;
+        private volatile int m_AutoRefreshGeneration = 0;
         private GifImage m_LoadingGifImage = null;
         private bool m_PointTableIsMax = false;
         private bool m_menuIsChecked = false;
@@ -1154,7 +1155,7 @@ namespace WelneTro.DeviceManagerTool
                         m_LoraTH03Control.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     // Re-running the auto-refresh handler starts a loop for the new device. Any
-                    // loop already running also reconnects when the selection changes.
+                    // loop already running stops when the new one starts.
                     if (cbAutoRefresh.IsChecked.Value)
                     {
                         cbAutoRefresh_Click(cbAutoRefresh, new RoutedEventArgs());
@@ -3321,6 +3322,7 @@ namespace WelneTro.DeviceManagerTool
                 {
                     btnRefresh.IsEnabled = false;
                     cbAutoRefresh.IsChecked = false;
+                    m_IsAutoRefresh = false;
                     cbAutoRefresh.IsEnabled = false;
                 }
                 else
@@ -3336,6 +3338,7 @@ namespace WelneTro.DeviceManagerTool
                 btnClearPassword.IsEnabled = false;
                 btnRefresh.IsEnabled = false;
                 cbAutoRefresh.IsChecked = false;
+                m_IsAutoRefresh = false;
                 cbAutoRefresh.IsEnabled = false;
             }
         }
@@ -3419,6 +3422,7 @@ namespace WelneTro.DeviceManagerTool
             if (cbAutoRefresh.IsChecked.GetValueOrDefault())
             {
                 m_IsAutoRefresh = true;
+                int generation = ++m_AutoRefreshGeneration;
                 if (m_CurrentSelectedDevice != null)
                 {
                     int rate = 1000;
@@ -3441,9 +3445,9 @@ namespace WelneTro.DeviceManagerTool
                                     btnRefresh.IsEnabled = false;
                                 }));
                                 // This loop runs on a pool thread until the checkbox clears
-                                // m_IsAutoRefresh. The sleep uses the same rate as the collection,
-                                // so each cycle takes about 2 x rate.
-                                while (m_IsAutoRefresh)
+                                // m_IsAutoRefresh or a newer loop starts. The sleep uses the same
+                                // rate as the collection, so each cycle takes about 2 x rate.
+                                while (m_IsAutoRefresh && generation == m_AutoRefreshGeneration)
                                 {
                                     if (m_CurrentSelectedDevice != null)
                                     {
@@ -3456,6 +3460,7 @@ namespace WelneTro.DeviceManagerTool
                                             }
                                             bool isReturn = false;
                                             TestHelper.OutputMsg("开始自动连接设备..", true);
+                                            nvrHashCode = m_CurrentSelectedDevice.GetHashCode();
                                             // This is a blocking wait, polled every 10 ms, for the
                                             // asynchronous connect to finish. It assumes the
                                             // callback always fires, which
@@ -3502,7 +3507,8 @@ namespace WelneTro.DeviceManagerTool
                                 }
                                 Dispatcher.Invoke(new Action(() =>
                                 {
-                                    btnRefresh.IsEnabled = true;
+                                    if (generation == m_AutoRefreshGeneration && cbAutoRefresh.IsEnabled)
+                                        btnRefresh.IsEnabled = true;
                                 }));
                             });
                         }
