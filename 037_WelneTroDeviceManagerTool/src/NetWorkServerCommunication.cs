@@ -109,7 +109,7 @@ namespace WelneTro.DeviceManagerTool
                                 device.DeviceClass = SyvoroClass.IO;
                                 // The name is decoded as GBK, and NUL padding from the
                                 // fixed-length register block is removed.
-                                device.Name = Encoding.GetEncoding("GBK").GetString(resultInfo.szName).Replace("\0", "");
+                                device.Name = resultInfo.szName == null ? "" : Encoding.GetEncoding("GBK").GetString(resultInfo.szName).Replace("\0", "");
                                 device.MACAddress = DeviceDataParse.BytesToMACString(resultInfo.byMac);
                                 device.IPAddress = DeviceDataParse.UIntToIPString(resultInfo.dwIP);
                                 device.MainVersion = DeviceDataParse.UShortToVersionString(resultInfo.wVersion1);
