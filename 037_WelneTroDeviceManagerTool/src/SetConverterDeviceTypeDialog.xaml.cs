@@ -316,7 +316,7 @@ namespace WelneTro.DeviceManagerTool
                     {
                         UiMessageBox.ShowDialog("下载参数成功!", dialogResult =>
                         {
-                            this.DialogResult = DialogResult.None;
+                            this.DialogResult = DialogResult.OK;
                         });
                     }
                     else
