@@ -464,7 +464,7 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                 return;
             }
 
-            if ((e.PropertyName != "DevicePointValue") || (!this.m_CurrentDevice.DevicePointList.Contains(devicePoint)))
+            if ((e.PropertyName != "DevicePointValue") || (this.m_CurrentDevice == null) || (!this.m_CurrentDevice.DevicePointList.Contains(devicePoint)))
             {
                 return;
             }
@@ -909,18 +909,38 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                         return;
                     }
 
-                    List<Tuple<int, string, int>> nameList = new List<Tuple<int, string, int>>();
+                    List<Tuple<int, string, long?>> nameList = new List<Tuple<int, string, long?>>();
                     // Rows whose first cell is not an integer are skipped, which also drops a
-                    // header row. A device ID cell that is not a decimal integer throws, and then
-                    // nothing is written.
+                    // header row. The device ID cell may be decimal, 0x-prefixed hex as written by
+                    // the export, or blank, as exported for an ID not yet read; a blank ID writes
+                    // only the name. Any other device ID text skips its row.
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         int id = 0;
                         if (int.TryParse(dt.Rows[i][0].ToString().Trim(), out id))
                         {
                             string name = dt.Rows[i][1].ToString().Trim();
-                            int deviceID = Convert.ToInt32(dt.Rows[i][2].ToString().Trim());
-                            nameList.Add(new Tuple<int, string, int>(id, name, deviceID));
+                            string deviceIDText = dt.Rows[i][2].ToString().Trim();
+                            long? deviceID = null;
+                            if (deviceIDText.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                            {
+                                uint hexID = 0;
+                                if (!uint.TryParse(deviceIDText.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out hexID))
+                                {
+                                    continue;
+                                }
+                                deviceID = hexID;
+                            }
+                            else if (deviceIDText.Length > 0)
+                            {
+                                int decimalID = 0;
+                                if (!int.TryParse(deviceIDText, out decimalID))
+                                {
+                                    continue;
+                                }
+                                deviceID = decimalID;
+                            }
+                            nameList.Add(new Tuple<int, string, long?>(id, name, deviceID));
                         }
                     }
 
@@ -956,7 +976,7 @@ namespace WelneTro.DeviceManagerTool.Zigbee
         /// not stop the chain. Indexes outside 1..256 and missing points are skipped. The action
         /// runs once, when the list is empty.
         /// </summary>
-        private void OnImportName(List<Tuple<int, string, int>> nameList, Dictionary<int, DevicePointModel> devicePointDic, Action action)
+        private void OnImportName(List<Tuple<int, string, long?>> nameList, Dictionary<int, DevicePointModel> devicePointDic, Action action)
         {
             if (nameList.Count == 0)
             {
@@ -986,13 +1006,13 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                         devicePoint, item.Item2,
                         (result1) =>
                         {
-                            // The ID is written even if the name write failed.
-                            if (devicePointDic.TryGetValue(deviceIDPointIndex, out devicePoint))
+                            // The ID is written even if the name write failed, unless the row has none.
+                            if (item.Item3.HasValue && devicePointDic.TryGetValue(deviceIDPointIndex, out devicePoint))
                             {
                                 WelneTro.DeviceManagerTool.DevicePointControl.DevicePointControlManager.Single.SetDevicePointValue(
                                     null, 
                                     this.m_CurrentDevice,
-                                    devicePoint, item.Item3,
+                                    devicePoint, item.Item3.Value,
                                     (result2) =>
                                     {
                                         OnImportName(nameList, devicePointDic, action);
