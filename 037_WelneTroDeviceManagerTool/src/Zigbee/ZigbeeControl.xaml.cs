@@ -354,7 +354,7 @@ namespace WelneTro.DeviceManagerTool.Zigbee
             if (devicePoint != null && e.PropertyName == "DevicePointValue")
             {
                 // Points belonging to a device that is no longer current are ignored.
-                if (this.m_CurrentDevice.DevicePointList.Contains(devicePoint))
+                if (this.m_CurrentDevice != null && this.m_CurrentDevice.DevicePointList != null && this.m_CurrentDevice.DevicePointList.Contains(devicePoint))
                 {
                     if (devicePoint.DevicePointIndex == 28)
                     {
