@@ -266,6 +266,10 @@ namespace WelneTro.DeviceManagerTool
 
         public bool ExitPage(object dataAccepter)
         {
+            if (m_DeviceConfigInfo == null)
+            {
+                return true;
+            }
             m_DeviceConfigInfo.Baudrate = Baudrate;
             m_DeviceConfigInfo.DataBit = DataBit;
             m_DeviceConfigInfo.Parity = Parity;
