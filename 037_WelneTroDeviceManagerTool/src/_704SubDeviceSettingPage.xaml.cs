@@ -104,7 +104,7 @@ namespace WelneTro.DeviceManagerTool
         {
             UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.ConfirmDeleteLinkageDev"), MultiLanguageHelper.GetMultiLanguage("Common.AppTitle"), UiMessageButtons.OKAndCancel, (result) =>
             {
-                if (result == DialogResult.Yes)
+                if (result == DialogResult.OK)
                 {
                     // The checked rows are copied out first because removing from SubDeviceList
                     // while looping over it would throw.
