@@ -73,8 +73,8 @@ namespace WelneTro.Utility.MultiLanguage
                     if (prop != null)
                     {
                         // The CLR property with the dependency property's name is used later
-                        // through reflection, so a dependency property without a same-named CLR
-                        // wrapper leaves this null and the Add below throws into the catch.
+                        // through reflection; a dependency property without a same-named CLR
+                        // wrapper leaves this null, so later language changes do not reach it.
                         _targetProperty = dependencyObject.GetType().GetProperty(prop.Name);
                         // use attach property to save list of property and its' language resource key.
                         List<KeyValuePair<Type, KeyValuePair<string, string>>> propertyLangueKeyList = UiElementMulAttached.GetPropertyLangueKeyList(dependencyObject);
@@ -94,7 +94,7 @@ namespace WelneTro.Utility.MultiLanguage
                             // the key up without a type.
                             p_Type = typeof(DBNull);
                         }
-                        propertyLangueKeyList.Add(new KeyValuePair<Type, KeyValuePair<string, string>>(p_Type, new KeyValuePair<string, string>(_targetProperty.Name, this._key)));
+                        propertyLangueKeyList.Add(new KeyValuePair<Type, KeyValuePair<string, string>>(p_Type, new KeyValuePair<string, string>(prop.Name, this._key)));
                         UiElementMulAttached.SetPropertyLangueKeyList(dependencyObject, propertyLangueKeyList);
                     }
                 }
@@ -105,14 +105,14 @@ namespace WelneTro.Utility.MultiLanguage
                     {
                         // dataContextExistAtLast is never set to true, so the root type is always
                         // recorded when ClassUri exists.
-                        if (!dataContextExistAtLast)
+                        if (!dataContextExistAtLast && objectProvider != null)
                         {
                             DummyContextProvider.ClassUri.Add(objectProvider.RootObject.GetType().ToString());
                         }
                     }
                 }
                 //计算字符串资源属性的类型名称
-                _classPath = objectProvider.RootObject.GetType().ToString();
+                _classPath = objectProvider != null ? objectProvider.RootObject.GetType().ToString() : null;
 
                 //增加监听者，如果语言发生变化，触发语言变化事件，自动更新值
                 MultiLanguageProvider.Instance.AddListener(this);
@@ -123,8 +123,7 @@ namespace WelneTro.Utility.MultiLanguage
             }
             catch (Exception)
             {
-                // Any failure, including a missing root object provider, shows the raw key instead
-                // of a translation.
+                // Any failure shows the raw key instead of a translation.
                 return _key;
             }
         }
@@ -134,7 +133,16 @@ namespace WelneTro.Utility.MultiLanguage
             // Unsubscribing with a new delegate instance still works because delegate equality
             // compares target and method.
             _targetObject.Unloaded -= new RoutedEventHandler(_targetObject_Unloaded);
+            _targetObject.Loaded += new RoutedEventHandler(_targetObject_Loaded);
             MultiLanguageProvider.Instance.RemoveListener(this);
+        }
+
+        private void _targetObject_Loaded(object sender, RoutedEventArgs e)
+        {
+            _targetObject.Loaded -= new RoutedEventHandler(_targetObject_Loaded);
+            _targetObject.Unloaded += new RoutedEventHandler(_targetObject_Unloaded);
+            MultiLanguageProvider.Instance.AddListener(this);
+            InformCultureChanged();
         }
 
         /// <summary>
