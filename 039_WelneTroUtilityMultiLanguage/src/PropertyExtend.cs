@@ -131,10 +131,15 @@ namespace WelneTro.Utility.MultiLanguage
             m_classPath = m_rootType.ToString();
             m_targertElement = targetProvider.TargetObject as FrameworkElement;
             DependencyProperty dp = targetProvider.TargetProperty as DependencyProperty;
-            // Only a dependency property resolves to a CLR property of the same name. Otherwise
-            // m_targetProperty stays null, no default converts, and Value ends up throwing.
+            // Only a dependency property, set directly or through a Setter, resolves to a CLR
+            // property of the same name. Otherwise m_targetProperty stays null, no default
+            // converts, and Value ends up throwing.
             if (dp != null) {
-                m_targetProperty = m_targertElement.GetType().GetProperty(dp.Name);
+                m_targetProperty = targetProvider.TargetObject.GetType().GetProperty(dp.Name);
+            }
+            else if (targetProvider.TargetObject is Setter && ((Setter)targetProvider.TargetObject).Property != null) {
+                DependencyProperty setterDp = ((Setter)targetProvider.TargetObject).Property;
+                m_targetProperty = setterDp.OwnerType.GetProperty(setterDp.Name);
             }
             // No binding is created in the designer. The converted default is returned directly,
             // or null when there is none.
@@ -293,7 +298,7 @@ namespace WelneTro.Utility.MultiLanguage
                 try
                 {
                     System.ComponentModel.BooleanConverter converter = new System.ComponentModel.BooleanConverter();
-                    converter.ConvertFromString(stringValue);
+                    value = converter.ConvertFromString(stringValue);
                 }
                 catch
                 {
