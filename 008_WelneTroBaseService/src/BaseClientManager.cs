@@ -486,7 +486,14 @@ namespace WelneTro.BaseService
                 {
                     foreach (var tcpClientComHandler in tcpClientComHandlers)
                     {
-                        tcpClientComHandler.KeepAlive();
+                        try
+                        {
+                            tcpClientComHandler.KeepAlive();
+                        }
+                        catch (Exception itemEx)
+                        {
+                            TestHelper.OutputMsg(string.Format("保活失败, 原因: {0}", itemEx.Message), true);
+                        }
                     }
                 }
             }
