@@ -112,7 +112,7 @@ namespace WelneTro.Communication.Sockets.SAEA
                             ipe = new IPEndPoint(ip, this.ListenPort);
 
                             //开始监听socket连接
-                            this.m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            this.m_socket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                             this.m_socket.Bind(ipe);
                             this.m_socket.Listen(this.BackBlog);
 
@@ -200,6 +200,7 @@ namespace WelneTro.Communication.Sockets.SAEA
                     // m_socket is cleared even when closing throws. Pending accept work compares
                     // against m_socket, so it sees a different socket and does nothing.
                     this.m_socket = null;
+                    this.m_isOpen = false;
                 }
             }
 
