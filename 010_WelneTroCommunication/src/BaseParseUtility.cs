@@ -810,10 +810,11 @@ namespace WelneTro.Communication
         {
             if (checkZero)
             {
-                // With checkZero, the length is cut at the first zero byte found inside the range.
-                for (int i = index; i < index + length; i++)
+                // With checkZero, the length is cut at the first zero character (two zero bytes)
+                // found inside the range.
+                for (int i = index; i + 1 < index + length; i += 2)
                 {
-                    if (buffer[i] == 0)
+                    if (buffer[i] == 0 && buffer[i + 1] == 0)
                     {
                         length = i - index;
                         break;
@@ -838,9 +839,9 @@ namespace WelneTro.Communication
         /// </summary>
         public static string ToString(byte[] buffer, ref int position)
         {
-            // The span runs up to the first zero byte, or to the end of the buffer if there is
-            // none.
-            int length = GetLengthForStringEnd(buffer, position);
+            // The span runs up to the first zero character (two zero bytes), or to the end of
+            // the buffer if there is none.
+            int length = GetLengthForUnicodeStringEnd(buffer, position);
 
             try
             {
@@ -848,11 +849,25 @@ namespace WelneTro.Communication
             }
             finally
             {
-                // Skips the text plus one terminator byte. This runs in finally, so position
-                // advances even if GetString throws. It also adds the one byte when no terminator
+                // Skips the text plus the two terminator bytes. This runs in finally, so position
+                // advances even if GetString throws. It also adds the two bytes when no terminator
                 // was found.
-                position += (length + 1);
+                position += (length + 2);
             }
+        }
+
+        private static int GetLengthForUnicodeStringEnd(byte[] buffer, int position)
+        {
+            int length = buffer.Length - position;
+            for (int i = position; i + 1 < buffer.Length; i += 2)
+            {
+                if (buffer[i] == 0 && buffer[i + 1] == 0)
+                {
+                    length = i - position;
+                    break;
+                }
+            }
+            return length;
         }
 
         public static int GetLengthForStringEnd(byte[] buffer, int position)
