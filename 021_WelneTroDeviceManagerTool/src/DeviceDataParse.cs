@@ -975,7 +975,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                         }
 
-                        byte[] shorts = BitConverter.GetBytes((Int16)shortVal);
+                        byte[] shorts = BitConverter.GetBytes((Int16)Math.Round(shortVal));
 
                         if (isReverse)
                         {
@@ -999,7 +999,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                         }
 
-                        byte[] uints = BitConverter.GetBytes((UInt32)intVal);
+                        byte[] uints = BitConverter.GetBytes((UInt32)Math.Round(intVal));
 
                         if (isReverse)
                         {
@@ -1023,7 +1023,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                         }
 
-                        byte[] ints = BitConverter.GetBytes((Int32)iVal);
+                        byte[] ints = BitConverter.GetBytes((Int32)Math.Round(iVal));
 
                         if (isReverse)
                         {
