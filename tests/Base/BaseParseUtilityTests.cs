@@ -108,5 +108,24 @@ namespace Tests.Base
             Assert.Equal(-1, bytes.ReadInt32(ref position));
             Assert.Equal(0, position);
         }
+
+        [Fact]
+        public void UnicodeTextEndsAtTheTwoByteZeroCharacter()
+        {
+            byte[] bytes = { 0x41, 0, 0x42, 0, 0, 0, 0x43, 0 };
+            int position = 0;
+            Assert.Equal("AB", BaseParseUtility.ToString(bytes, ref position));
+            Assert.Equal(6, position);
+            Assert.Equal("AB", BaseParseUtility.ToString(bytes, 0, bytes.Length, true));
+        }
+
+        [Fact]
+        public void ArrayFlagCombinedWithAnElementTypeReadsTheRawBytes()
+        {
+            byte[] bytes = { 1, 2, 3, 4 };
+            int position = 0;
+            Assert.Equal(new byte[] { 1, 2, 3 }, bytes.ReadVar(VARENUM.VT_ARRAY | VARENUM.VT_UI1, 3, ref position));
+            Assert.Equal(3, position);
+        }
     }
 }
