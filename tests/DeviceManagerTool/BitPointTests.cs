@@ -38,5 +38,21 @@ namespace Tests.DeviceManagerTool
             // A bit past the data leaves it as it was.
             Assert.Equal(new byte[] { 0x12, 0x34 }, c.Set(DataConversionType.HighLow, new byte[] { 0x12, 0x34 }, 16, true));
         }
+
+        [Fact]
+        public void PointValues_WrittenBackAsRead()
+        {
+            // A value shown with ratio 0.1 goes back as the register value it came from.
+            Assert.Equal(new byte[] { 23, 0 }, DeviceDataParse.ObjectToBytes("2.3", FieldType.UShort, false, 2, 0.1));
+            Assert.Equal(new byte[] { 23, 0, 0, 0 }, DeviceDataParse.ObjectToBytes("2.3", FieldType.Int, false, 4, 0.1));
+            // A four-byte baud rate keeps its four bytes.
+            Assert.Equal(new byte[] { 0x00, 0xC2, 0x01, 0x00 }, DeviceDataParse.ObjectToBytes(115200u, FieldType.Baudrate, false, 4));
+            // A reversed IP reads in the order it is written.
+            int offset = 0;
+            object ip = DeviceDataParse.BytesToObject(new byte[] { 10, 1, 168, 192 }, 4, ref offset, FieldType.IP, true);
+            Assert.Equal("192.168.1.10", ip);
+            Assert.Equal(4, offset);
+            Assert.Equal(new byte[] { 10, 1, 168, 192 }, DeviceDataParse.ObjectToBytes(ip, FieldType.IP, true, 4));
+        }
     }
 }
