@@ -172,6 +172,28 @@ namespace Tests.Comm
         }
 
         [Fact]
+        public void PendingRequest_GetsTimeoutCallback_WhenClosed_WithPerMsgIDThreadChoiceSet()
+        {
+            var manager = new EchoClientManager();
+            Assert.True(manager.StartListen(IP, 42008));
+            try
+            {
+                var client = ConnectClient(42008);
+                client.ShouldFireMessageBagCallBackOnMainThread = msgID => false;
+                var done = new TaskCompletionSource<bool>();
+                client.SendMessageBag(new TestBag(2, new byte[0]), (c, rsp, rq, timeout, u) => done.TrySetResult(timeout && rsp == null), 0);
+                client.Close();
+
+                Assert.True(done.Task.Wait(Wait), "callback not flushed on close");
+                Assert.True(done.Task.Result);
+            }
+            finally
+            {
+                manager.StopListen();
+            }
+        }
+
+        [Fact]
         public void WrapKeepAlive_IsSentAsWrapFrame_AndReceivedKeepAliveIsSkipped()
         {
             var listener = new TcpListener(IPAddress.Parse(IP), 42004);
