@@ -75,6 +75,7 @@ namespace LanraBex.Windows.Controls
         {
             this.SetSubmenuItemPanelSize();
             this.SetSubMenuItemHeight(this.Items);
+            base.OnSubmenuOpened(e);
         }
 
         private void SetSubmenuItemPanelSize()
