@@ -311,6 +311,7 @@ namespace LanraBex.Windows
                         string machineCode = GetMachineCode(comm);
                         // Each element is cast to UiAlarmClass by foreach; an element of another
                         // type throws.
+                        lock (m_LockObject)
                         foreach (UiAlarmClass cls in classes)
                         {
                             SortedDictionary<int, UiAlarmClass> classDic;
