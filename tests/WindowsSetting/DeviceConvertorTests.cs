@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Runtime.InteropServices;
+using LanraBex.DeviceAPI;
+using LanraBex.Entity;
 using LanraBex.Windows.Common;
 using Xunit;
 
@@ -54,6 +56,20 @@ namespace Tests.WindowsSetting
             Assert.Equal(sample.Flag, back.Flag);
             Assert.Equal(sample.Value, back.Value);
             Assert.Equal("COM1", back.Name);
+        }
+
+        [Fact]
+        public void E210TUSocketPorts_AreWrittenInTheByteOrderTheyAreReadIn()
+        {
+            SocketParameters socket = new SocketParameters() { E210UDPIpAddr = "10.0.0.1", NE210UDPStartPort = 8080, NE210UDPPortCount = 4 };
+
+            C2000SOCKETSETTING record = DeviceConvertor.SocketParametersToSocketInfo(socket, 606);
+
+            // The start port follows the 20-byte address in network byte order: 00 00 1F 90.
+            Assert.Equal(new byte[] { 0, 0, 0x1F, 0x90 }, record.pbUnused.Skip(20).Take(4).ToArray());
+            SocketParameters back = DeviceConvertor.SocketInfoToSocketParameters(record);
+            Assert.Equal(8080, back.NE210UDPStartPort);
+            Assert.Equal(4, back.NE210UDPPortCount);
         }
     }
 }
