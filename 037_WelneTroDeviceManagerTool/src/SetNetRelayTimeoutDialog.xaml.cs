@@ -145,6 +145,7 @@ namespace WelneTro.DeviceManagerTool
             //设置网络中继超时时间
             Thread th = new Thread(new ThreadStart(() =>
             {
+                Exception error = null;
                 try
                 {
                     // The keys are copied once, so the loop walks a fixed list of ports by index.
@@ -184,15 +185,24 @@ namespace WelneTro.DeviceManagerTool
                         Thread.Sleep(10);
                     }
                 }
-                catch
-                { }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
                 finally
                 {
                     // The worker is not on the UI thread, so the message box and the button have
                     // to be reached through the Dispatcher.
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        UiMessageBox.ShowDialog(WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("SetNetRelayTimeoutDialog.SettingSuccess", this));
+                        if (error != null)
+                        {
+                            UiMessageBox.ShowDialog(error.Message);
+                        }
+                        else
+                        {
+                            UiMessageBox.ShowDialog(WelneTro.Utility.MultiLanguage.MultiLanguageHelper.GetMultiLanguage("SetNetRelayTimeoutDialog.SettingSuccess", this));
+                        }
                         btnOK.IsEnabled = true;
                     }));
                 }
