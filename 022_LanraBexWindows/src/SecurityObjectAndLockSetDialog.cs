@@ -822,14 +822,14 @@ namespace LanraBex.Windows
                                 {
                                     OperatingResultsStruct result = resultList[0];
                                     // For locks, only failed result codes are shown. A successful
-                                    // entry neither shows a message nor closes the dialog, because
-                                    // closing is tied to an empty result list.
+                                    // entry closes the dialog without a message.
                                     if (ResultCodeEnumJudgeHelper.IsFailed(result.OperationResult))
                                     {
                                         string resultStr = WelneTro.Utility.MultiLanguage.Services.Text.GetText(result.OperationResult);
                                         UiMessageBox.ShowDialog(resultStr);
                                         return;
                                     }
+                                    this.DialogResult = DialogResult.OK;
                                 }
                                 else if (ResultCodeEnumJudgeHelper.IsSucceeded(rndMsg.Head.ErrorCode))
                                 {
