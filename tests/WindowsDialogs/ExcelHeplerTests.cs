@@ -38,6 +38,50 @@ namespace Tests.WindowsDialogs
         }
 
         [Fact]
+        public void Import_SheetWhoseTopRowIsBlank_GivesTheRowsBelow()
+        {
+            // NPOI is not visible to this project at compile time, so the sheet is built through
+            // reflection: rows 2 and 3 hold data, rows 0 and 1 do not exist.
+            Type bookType = Type.GetType("NPOI.HSSF.UserModel.HSSFWorkbook, NPOI.Core", true);
+            object book = Activator.CreateInstance(bookType);
+            object sheet = bookType.GetMethod("CreateSheet", Type.EmptyTypes).Invoke(book, null);
+            string[][] cells = { new[] { "COM1", "9600" }, new[] { "COM2", "115200" } };
+            for (int i = 0; i < cells.Length; i++)
+            {
+                object row = sheet.GetType().GetMethod("CreateRow", new[] { typeof(int) }).Invoke(sheet, new object[] { i + 2 });
+                for (int j = 0; j < cells[i].Length; j++)
+                {
+                    object cell = row.GetType().GetMethod("CreateCell", new[] { typeof(int) }).Invoke(row, new object[] { j });
+                    cell.GetType().GetMethod("SetCellValue", new[] { typeof(string) }).Invoke(cell, new object[] { cells[i][j] });
+                }
+            }
+            string file = Path.Combine(Path.GetTempPath(), "win3_excel_" + Guid.NewGuid().ToString("N") + ".xls");
+            try
+            {
+                using (FileStream stream = new FileStream(file, FileMode.Create, FileAccess.Write))
+                {
+                    System.Reflection.MethodInfo write = Array.Find(bookType.GetMethods(), m => m.Name == "Write" && m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Stream));
+                    object[] args = new object[write.GetParameters().Length];
+                    args[0] = stream;
+                    for (int k = 1; k < args.Length; k++)
+                    {
+                        args[k] = write.GetParameters()[k].DefaultValue;
+                    }
+                    write.Invoke(book, args);
+                }
+
+                DataTable read = ExcelHepler.Import(file);
+                Assert.Equal(2, read.Rows.Count);
+                Assert.Equal(new object[] { "COM1", "9600" }, read.Rows[0].ItemArray);
+                Assert.Equal(new object[] { "COM2", "115200" }, read.Rows[1].ItemArray);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Import_MissingFile_GivesAnEmptyTable()
         {
             Assert.Equal(0, ExcelHepler.Import(Path.Combine(Path.GetTempPath(), "win3_missing.xls")).Rows.Count);
