@@ -140,6 +140,7 @@ namespace WelneTro.DeviceManagerTool
             this.btnOK.IsEnabled = false;
             new Thread(() => 
             {
+                Exception error = null;
                 try
                 {
                     var keys = m_DelayCompensationInfoList.Keys.ToList();
@@ -176,14 +177,24 @@ namespace WelneTro.DeviceManagerTool
                         Thread.Sleep(10);
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
                 finally
                 {
                     // The UI may only be touched from its own thread, so this is marshalled
                     // through the Dispatcher.
                     this.Dispatcher.BeginInvoke(new Action(() => 
                     {
-                        UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetDelayCompensationDialog.SettingSuccess", this));
+                        if (error != null)
+                        {
+                            UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetDelayCompensationDialog.DelayCompensationFail", this) + error.Message);
+                        }
+                        else
+                        {
+                            UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("SetDelayCompensationDialog.SettingSuccess", this));
+                        }
                         this.btnOK.IsEnabled = true;
                     }));
                 }
