@@ -41,7 +41,8 @@ namespace LanraBex.Windows.Setting
             size = 0xbc;
             for (int i = 0; i < obj.ComList.Length; i++)
             {
-                for (int j = 0; j < 3; j++)
+                int j = 0;
+                for (; j < 3; j++)
                 {
                     // Each port block is requested by index i + 1, and the first int32 of the
                     // reply echoes that index. A reply carrying another index is discarded and
@@ -53,9 +54,7 @@ namespace LanraBex.Windows.Setting
                     }
                     int dataIndex = 0;
                     int value = DeviceDataParse.ReadInt32(data, ref dataIndex);
-                    // After three mismatches nothing is parsed for this port: the ComList and
-                    // SocketList entries keep their previous values, the loop moves on, and the
-                    // method can still return true.
+                    // After three mismatches nothing is parsed for this port and the read fails.
                     if (value == i + 1)
                     {
                         ComParamFromBytes(data, obj, i);
@@ -63,6 +62,10 @@ namespace LanraBex.Windows.Setting
                     }
                     System.Threading.Thread.Sleep(200);
                 }     
+                if (j == 3)
+                {
+                    return false;
+                }
             }
             
             // 3 获取串口参数
