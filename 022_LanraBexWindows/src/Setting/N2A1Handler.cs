@@ -411,13 +411,13 @@ namespace LanraBex.Windows.Setting
 
             byte[] data = null;
 
-            // The 600+ layout is chosen from the length stored by GetParam. Otherwise the firmware
-            // version picks the layout.
+            // The layout is chosen from the length stored by GetParam, as it was read: 600 or
+            // more, exactly 552, or otherwise the 1001 layout.
             if (obj.DataLength >= 600)
             {
                 data = SettingToBytesV2(obj);
             }
-            else if (DeviceSettingManager.Singleton.VersionCompare("5.0", obj.Version))
+            else if (obj.DataLength == 552)
             {
                 data = SettingToBytes(obj, false);
             }
