@@ -597,6 +597,7 @@ namespace LanraBex.Windows.Setting
                 return GetStatusParamV4(obj);
             }
 
+            StatusDataLength = 132;
             return base.GetStatusParam(obj);
         }
     }
