@@ -753,6 +753,7 @@ namespace LanraBex.Windows.Setting
             }
             else
             {
+                StatusDataLength = 132;
                 return base.GetStatusParam(obj);
             }
         }
