@@ -419,13 +419,13 @@ namespace LanraBex.Windows.Setting
             if (obj == null)
                 return false;
             // Checked before the 5.0 branch so firmware that passes both comparisons takes the V4
-            // status path; StatusDataLength is set to 136 first, and the assignment stays on the
-            // handler for every later call.
+            // status path with 136 bytes; the other paths use the constructor's 132.
             if (DeviceSettingManager.Singleton.VersionCompare("5.7", obj.Version))
             {
                 StatusDataLength = 136;
                 return GetStatusParamV4(obj);
             }
+            StatusDataLength = 132;
             if (DeviceSettingManager.Singleton.VersionCompare("5.0", obj.Version))
             {
                 return base.GetStatusParam(obj);
