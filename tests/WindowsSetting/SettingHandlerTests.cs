@@ -138,5 +138,23 @@ namespace Tests.WindowsSetting
             Assert.False(handler.GetParam(null));
             Assert.False(handler.GetStatusParam(obj));
         }
+
+        [Theory]
+        [InlineData(4099)]
+        [InlineData(4098)]
+        public void GetStatusParam_OlderFirmwareAfterNewer_UsesTheOlderStatusLength(int modelId)
+        {
+            BaseSettingHandler handler = BaseSettingHandler.GetSettingHandler(modelId);
+            int olderLength = BaseSettingHandler.GetSettingHandler(modelId).StatusDataLength;
+            BaseDeviceObject obj = NewDevice();
+
+            obj.Version = "4.3.6.0";
+            handler.GetStatusParam(obj);
+            obj.Version = "4.2.0.0";
+            handler.GetStatusParam(obj);
+
+            Assert.Equal(272, olderLength);
+            Assert.Equal(olderLength, handler.StatusDataLength);
+        }
     }
 }
