@@ -559,8 +559,12 @@ namespace LanraBex.Windows
                     this.Radian            // height of ellipse for rounded corners
                 );
 
-                SetWindowRgn(hwndSource.Handle, hRgn, true);
-                WelneTro.WindowsAPI.WindowsFunction.DeleteObject(hRgn);
+                // After a successful SetWindowRgn the system owns the region, so it is only
+                // deleted when the call fails.
+                if (SetWindowRgn(hwndSource.Handle, hRgn, true) == 0)
+                {
+                    WelneTro.WindowsAPI.WindowsFunction.DeleteObject(hRgn);
+                }
             }
         }
 
