@@ -358,6 +358,7 @@ namespace WelneTro.MessagePackaging
                 {
                     temp = new byte[4];
                     Buffer.BlockCopy(checkCodeArray, 0, temp, 0, checkCodeArray.Length);
+                    sum = sum & ((1 << (8 * checkCodeArray.Length)) - 1);
                 }
                 else
                 {
