@@ -99,5 +99,35 @@ namespace Tests.Message
             LanraBexMessageBag bag = Assert.Single(received);
             Assert.Equal(2, bag.MessageData[0]);
         }
+
+        [Fact]
+        public void FrameWithEmptyBodyAndNoCheckCodeIsDeliveredAndTheNextFrameStillParses()
+        {
+            // 4-byte head holding the body length, no check code.
+            var packager = new LanraBex.Message.MessagePackaging.MessagePackager<int[]>(4);
+            packager.HeadChecker = head => new[] { BitConverter.ToInt32(head, 0) };
+            packager.BodyLengthParser = head => head[0];
+            List<int> bodyLengths = new List<int>();
+            packager.PackageSucceeded += (s, e) => bodyLengths.Add(e.MessageHead[0]);
+
+            packager.PackageMessage(BitConverter.GetBytes(0));
+            packager.PackageMessage(BitConverter.GetBytes(2).Concat(new byte[] { 7, 8 }).ToArray());
+
+            Assert.Equal(new[] { 0, 2 }, bodyLengths);
+        }
+
+        [Fact]
+        public void DateTimeWrittenWithWriteObjectReadsBackWithReadDateTime()
+        {
+            DateTime time = new DateTime(2024, 5, 17, 13, 45, 30, 250);
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            stream.WriteObject(time);
+            stream.WriteObject(77);
+            byte[] bytes = stream.ToArray();
+
+            int position = 0;
+            Assert.Equal(time, bytes.ReadDateTime(ref position));
+            Assert.Equal(77, bytes.ReadInt32(ref position));
+        }
     }
 }
