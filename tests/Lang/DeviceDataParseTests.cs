@@ -92,5 +92,18 @@ namespace Tests.Lang
             pos = 0;
             Assert.Equal((ushort)9600, DeviceDataParse.BytesToObject(DeviceDataParse.ObjectToBytes(9600, FieldType.Baudrate, false), 2, ref pos, FieldType.UShort, false));
         }
+
+        [Fact]
+        public void OneByteBoolAndFourByteBaudrate_RoundTrip()
+        {
+            int pos = 0;
+            Assert.Equal(true, DeviceDataParse.BytesToObject(new byte[] { 1 }, 1, ref pos, FieldType.Bool, false));
+            Assert.Equal(1, pos);
+
+            byte[] baud = DeviceDataParse.ObjectToBytes(115200, FieldType.Baudrate, false, 4);
+            Assert.Equal(BitConverter.GetBytes(115200), baud);
+            pos = 0;
+            Assert.Equal(115200u, DeviceDataParse.BytesToObject(baud, 4, ref pos, FieldType.Baudrate, false));
+        }
     }
 }
