@@ -479,9 +479,8 @@ namespace WelneTro.DeviceManagerTool
                 LanraBex.Windows.UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.MaxFrameLenCantNull"));
                 return false;
             }
-            // The upper limit is 1024; negatives are not rejected here and would wrap when cast to
-            // uint.
-            if (!int.TryParse(MaxFrameLength.Trim(), out maxFarmeLength) || maxFarmeLength > 1024)
+            // The value must lie between 0 and 1024.
+            if (!int.TryParse(MaxFrameLength.Trim(), out maxFarmeLength) || maxFarmeLength < 0 || maxFarmeLength > 1024)
             {
                 LanraBex.Windows.UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.MaxFrameLenInvalid"));
                 return false;
