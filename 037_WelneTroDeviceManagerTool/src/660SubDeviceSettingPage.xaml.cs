@@ -608,9 +608,8 @@ namespace WelneTro.DeviceManagerTool
                 UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.MaxFrameLenCantNull"));
                 return false;
             }
-            // The frame length may be at most 1024. It is not bounded below here, so a negative
-            // number passes and wraps when cast to uint.
-            if (!int.TryParse(this.MaxFrameLength.Trim(), out iMaxFrameLength) || iMaxFrameLength > 1024)
+            // The frame length must lie between 0 and 1024.
+            if (!int.TryParse(this.MaxFrameLength.Trim(), out iMaxFrameLength) || iMaxFrameLength < 0 || iMaxFrameLength > 1024)
             {
                 UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.MaxFrameLenInvalid"));
                 return false;
