@@ -69,7 +69,8 @@ namespace WelneTro.DeviceManagerTool.Dialog
             {
                 bool isSuccess = true;
                 // Each port is tried once; a reply with the wrong port number is swapped for an
-                // empty entry, and a failed send keeps the default from Init.
+                // empty entry and marks the load failed, and a failed send keeps the default from
+                // Init.
                 for (int i = 0; i < m_ComCount; i++)
                 {
                     byte[]bs = BitConverter.GetBytes(i);
@@ -89,6 +90,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
                         }
                         else 
                         {
+                            isSuccess = false;
                             m_ComPresetCommandInfoList[i] = new ComPresetCommandInfo()
                             {
                                 Com=i
