@@ -86,6 +86,10 @@ namespace LanraBex.Windows.Dialog
                                 System.Threading.Thread.Sleep(100);
                                 break;
                             }
+                            if (count == 2)
+                            {
+                                isSuccess = false;
+                            }
                             System.Threading.Thread.Sleep(200);
                         }
                         else
