@@ -92,13 +92,14 @@ namespace LanraBex.Windows.Dialog
                         item.FromBytes(results);
 
                         // A reply for another port is replaced by an empty entry for this port, so
-                        // a wrong port's data cannot be stored here.
+                        // a wrong port's data cannot be stored here, and the load counts as failed.
                         if (item.Com == i)
                         {
                             m_ComPresetCommandInfoList[i] = item;
                         }
                         else
                         {
+                            isSuccess = false;
                             m_ComPresetCommandInfoList[i] = new ComPresetCommandInfo
                             {
                                 Com = i
