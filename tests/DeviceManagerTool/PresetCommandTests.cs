@@ -59,5 +59,27 @@ namespace Tests.DeviceManagerTool
             Assert.Null(ComPresetCommandInfoV2.StringCommandToBytes("A", 0));
             Assert.Null(ComPresetCommandInfo.StringCommandToBytes("0G"));
         }
+
+        [Fact]
+        public void UnconvertibleCommand_KeepsLaterSlotsInPlace()
+        {
+            var info = new ComPresetCommandInfo { Com = 0 };
+            info.CommandList.Add("ABC");            // odd digit count
+            info.CommandList.Add("01 02");
+            byte[] data = info.ToBytes();
+            Assert.Equal(16 + 30 * 44, data.Length);
+            Assert.Equal(0, BitConverter.ToInt32(data, 16));
+            Assert.Equal(2, BitConverter.ToInt32(data, 16 + 44));
+            Assert.Equal(new byte[] { 0x01, 0x02 }, data.Skip(16 + 44 + 4).Take(2).ToArray());
+
+            var info2 = new ComPresetCommandInfoV2 { Com = 0 };
+            info2.CommandList.Add(new PresetCommandInfoV2 { CommandType = 0, Command = null });   // slot read empty
+            info2.CommandList.Add(new PresetCommandInfoV2 { CommandType = 0, Command = "0A 0B" });
+            byte[] data2 = info2.ToBytes();
+            Assert.Equal(16 + 30 * 46, data2.Length);
+            Assert.Equal(0, BitConverter.ToInt32(data2, 16 + 2));
+            Assert.Equal(2, BitConverter.ToInt32(data2, 16 + 46 + 2));
+            Assert.Equal(new byte[] { 0x0A, 0x0B }, data2.Skip(16 + 46 + 6).Take(2).ToArray());
+        }
     }
 }
