@@ -185,5 +185,15 @@ namespace Tests.DeviceManagerTool
             Assert.Equal(60u, r.KeepliveTime);
             Assert.Equal(2u, r.KeepPackLen);
         }
+
+        [Fact]
+        public void KeepAlivePackets_OddHexDigits_StillGiveTheFullBlock()
+        {
+            var k2 = new KeepliveDeviceInfo2 { RegisterPackType = 0, RegisterData = "01 A", KeepPackType = 0, KeeplivePack = "AB C" };
+            byte[] b2 = k2.GetBytes();
+            Assert.Equal(96, b2.Length);
+            Assert.Equal(0, BitConverter.ToUInt16(b2, 2));
+            Assert.Equal(0u, BitConverter.ToUInt32(b2, 52));
+        }
     }
 }
