@@ -481,9 +481,9 @@ namespace WelneTro.DeviceManagerTool
                 {
                     UiMessageBox.ShowDialog(MultiLanguageHelper.GetMultiLanguage("Common.NameLengthTip"), MultiLanguageHelper.GetMultiLanguage("Common.AppTitle"), UiMessageButtons.OKCancel, (tipResult) =>
                     {
-                        // Only a Yes result continues with the save. Any other answer reports
+                        // Only an OK result continues with the save. Any other answer reports
                         // false to the caller.
-                        if (tipResult == DialogResult.Yes)
+                        if (tipResult == DialogResult.OK)
                         {
                             settingAction();
                         }
