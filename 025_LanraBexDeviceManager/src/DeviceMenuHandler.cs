@@ -566,10 +566,9 @@ namespace LanraBex.DeviceManager
                         intreated = new UiMessageBox.OKAndCanelEvenTreatment(
                             delegate(DialogResult result)
                             {
-                                // The box is shown with OKCancel, but the node is only deleted
-                                // when the result equals DialogResult.Yes. Any other result leaves
-                                // the tree untouched.
-                                if (result == DialogResult.Yes)
+                                // The node is only deleted when the user confirms with OK. Any other
+                                // result leaves the tree untouched.
+                                if (result == DialogResult.OK)
                                 {
                                     UiTreeViewWithSearch treeView = node.TreeListView as UiTreeViewWithSearch;
                                     if (treeView != null)
@@ -628,10 +627,10 @@ namespace LanraBex.DeviceManager
                         intreated = new UiMessageBox.OKAndCanelEvenTreatment(
                             delegate(DialogResult result)
                             {
-                                // The node is only deleted when the result equals
-                                // DialogResult.Yes. Removing the group node takes every node under
-                                // it along, as the confirmation text warns.
-                                if (result == DialogResult.Yes)
+                                // The node is only deleted when the user confirms with OK. Removing
+                                // the group node takes every node under it along, as the
+                                // confirmation text warns.
+                                if (result == DialogResult.OK)
                                 {
                                     UiTreeViewWithSearch treeView = node.TreeListView as UiTreeViewWithSearch;
                                     if (treeView != null)
