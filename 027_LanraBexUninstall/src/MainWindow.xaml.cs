@@ -42,6 +42,38 @@ namespace LanraBex.Uninstall
         //释放加载的动态链接库
         [DllImport("kernel32.dll")]
         private static extern bool FreeLibrary(IntPtr lib); 
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        private struct TokPriv1Luid
+        {
+            public int Count;
+            public long Luid;
+            public int Attr;
+        }
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool OpenProcessToken(IntPtr processHandle, int desiredAccess, ref IntPtr tokenHandle);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool LookupPrivilegeValue(string systemName, string name, ref long luid);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool AdjustTokenPrivileges(IntPtr tokenHandle, bool disableAll, ref TokPriv1Luid newState, int bufferLength, IntPtr previousState, IntPtr returnLength);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        //启用关机权限
+        private static void EnableShutdownPrivilege()
+        {
+            IntPtr htok = IntPtr.Zero;
+            if (!OpenProcessToken(Process.GetCurrentProcess().Handle, 0x0028, ref htok))
+                return;
+            TokPriv1Luid tp = new TokPriv1Luid { Count = 1, Attr = 2 };
+            if (LookupPrivilegeValue(null, "SeShutdownPrivilege", ref tp.Luid))
+                AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+            CloseHandle(htok);
+        }
         /// <summary>
         /// 关闭窗口
         /// </summary>
@@ -250,6 +282,7 @@ namespace LanraBex.Uninstall
                                     if (MessageBox.Show(m_UninstallSuccessReset, m_Tip, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                     {
                                         //重启系统
+                                        EnableShutdownPrivilege();
                                         ExitWindowsEx(2, 0);
                                         Close();
                                     }
@@ -502,10 +535,10 @@ del /F  ""{14}""
             }
 
 
-            // The path is fixed and the file is overwritten on each run. Encoding.Default writes
-            // it in the system ANSI code page.
-            string path = @"C:\Windows\Temp\kill.bat";
-            using (StreamWriter sw = new StreamWriter(path, false, Encoding.Default))
+            // The script is written to a new, uniquely named file in the Windows temp folder.
+            // Encoding.Default writes it in the system ANSI code page.
+            string path = @"C:\Windows\Temp\" + Guid.NewGuid().ToString("N") + ".bat";
+            using (StreamWriter sw = new StreamWriter(new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None), Encoding.Default))
             {
                 sw.Write(sCmd);
             }
