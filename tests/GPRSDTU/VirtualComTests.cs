@@ -106,6 +106,52 @@ namespace Tests.GPRSDTU
         }
 
         [Fact]
+        public void RefusedVirtualComClient_LeavesTheRegisteredClientOnItsPort()
+        {
+            const ulong serial = 0x2008151433010033, offlineSerial = 0x2008151433010034;
+            int port = GprsDtuService.VcomPort1;
+            Assert.True(DTUMappingConfig.Single.Save(new Dictionary<ulong, int> { { serial, port } }));
+            LANRABEXProtocolHandler vcom = new LANRABEXProtocolHandler();
+            Assert.True(vcom.ClientManager.StartListen(GprsDtuService.IP, port));
+            try
+            {
+                using (FakeDtu dtu = new FakeDtu())
+                using (TcpClient client = new TcpClient())
+                {
+                    Assert.NotNull(dtu.Register(serial));
+                    client.Connect(GprsDtuService.IP, port);
+                    client.ReceiveTimeout = 5000;
+                    Assert.NotNull(dtu.Receive(DTUMessageFuncCode.DTU_COM_On));
+
+                    // the port is mapped to a DTU that is offline: a second connection is refused
+                    Assert.True(DTUMappingConfig.Single.Save(new Dictionary<ulong, int> { { offlineSerial, port } }));
+                    using (TcpClient refused = new TcpClient())
+                    {
+                        refused.Connect(GprsDtuService.IP, port);
+                        refused.ReceiveTimeout = 5000;
+                        try
+                        {
+                            Assert.Equal(0, refused.GetStream().Read(new byte[16], 0, 16));
+                        }
+                        catch (IOException)
+                        {
+                            // a reset is a close too
+                        }
+                    }
+
+                    Assert.True(DTUMappingConfig.Single.Save(new Dictionary<ulong, int> { { serial, port } }));
+                    byte[] fromDevice = { 0x01, 0x03, 0x02, 0x00, 0x2C };
+                    dtu.Send(FakeDtu.NewBag(DTUMessageFuncCode.DTU_COM_Trans, serial, 1, fromDevice));
+                    Assert.Equal(fromDevice, ReadSome(client.GetStream(), fromDevice.Length));
+                }
+            }
+            finally
+            {
+                vcom.ClientManager.StopListen();
+            }
+        }
+
+        [Fact]
         public void VirtualComClient_IsClosedWhenItsDtuIsOffline()
         {
             const ulong serial = 0x2008151433010031;
