@@ -364,8 +364,8 @@ namespace WelneTro.DeviceManagerTool
         }
 
         /// <summary>
-        /// The buffer is decoded as an Int16 whatever len is, so len must be at least 2. Any
-        /// non-zero value is true.
+        /// len is the number of bytes consumed. Any non-zero value in the first two bytes, after
+        /// the optional reverse, reads as true.
         /// </summary>
         public static bool ReadBoolean(byte[] data, int len, ref int offset, bool isReverse = false)
         {
@@ -381,7 +381,7 @@ namespace WelneTro.DeviceManagerTool
                     Array.Reverse(buf);
                 }
 
-                val = Convert.ToBoolean(BitConverter.ToInt16(buf, 0));
+                val = buf.Take(2).Any(b => b != 0);
             }
 
             return val;
@@ -933,8 +933,8 @@ namespace WelneTro.DeviceManagerTool
                         break;
 
                     case FieldType.UShort:
-                    // Baudrate is written as 4 bytes when len is 4 and as 2 bytes otherwise,
-                    // and no rate-to-code mapping is applied.
+                    // Baudrate is written as 4 bytes when len is 4, or when len is not 2 and the
+                    // rate exceeds 65535, and as 2 bytes otherwise; no rate-to-code mapping is applied.
                     case FieldType.Baudrate:
 
                         double ushortVal = 0;
@@ -950,7 +950,7 @@ namespace WelneTro.DeviceManagerTool
                             }
                         }
 
-                        byte[] testVal = (devicePointType == FieldType.Baudrate && len == 4) ? BitConverter.GetBytes((UInt32)Math.Round(ushortVal)) : BitConverter.GetBytes((UInt16)Math.Round(ushortVal));
+                        byte[] testVal = (devicePointType == FieldType.Baudrate && (len == 4 || (len != 2 && ushortVal > UInt16.MaxValue))) ? BitConverter.GetBytes((UInt32)Math.Round(ushortVal)) : BitConverter.GetBytes((UInt16)Math.Round(ushortVal));
 
 
                         if (isReverse)
