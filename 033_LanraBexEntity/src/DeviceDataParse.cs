@@ -724,7 +724,19 @@ namespace LanraBex.Entity
                         }
                         break;
                     case FieldType.IP:
-                        objValue = BytesToIPString(data, ref offset);
+                        if (isReverse && data.Length >= offset + 4)
+                        {
+                            byte[] bIp = new byte[4];
+                            Array.Copy(data, offset, bIp, 0, bIp.Length);
+                            Array.Reverse(bIp);
+                            int ipOffset = 0;
+                            objValue = BytesToIPString(bIp, ref ipOffset);
+                            offset += 4;
+                        }
+                        else
+                        {
+                            objValue = BytesToIPString(data, ref offset);
+                        }
                         break;
                     case FieldType.MAC:
                         {
@@ -844,11 +856,11 @@ namespace LanraBex.Entity
                                     }
                                 }
                             }
-                            // A value in range is truncated toward zero by the cast, so 2.9 is
-                            // written as 2.
-                            UInt16 temp = (UInt16)value;
+                            // The value is rounded to the nearest whole number, so 2.9 is
+                            // written as 3.
+                            UInt16 temp = (UInt16)Math.Round(value);
                             byte[] uTemp = (devicePointType == FieldType.Baudrate && (len == 4 || (len != 2 && value > UInt16.MaxValue)))
-                                ? BitConverter.GetBytes((UInt32)value)
+                                ? BitConverter.GetBytes((UInt32)Math.Round(value))
                                 : BitConverter.GetBytes(temp);
                             if (isReverse)
                             {
@@ -874,7 +886,7 @@ namespace LanraBex.Entity
                                     }
                                 }
                             }
-                            Int16 temp = (Int16)value;
+                            Int16 temp = (Int16)Math.Round(value);
                             byte[] uTemp = BitConverter.GetBytes(temp);
                             if (isReverse)
                             {
@@ -900,7 +912,7 @@ namespace LanraBex.Entity
                                     }
                                 }
                             }
-                            UInt32 temp = (UInt32)value;
+                            UInt32 temp = (UInt32)Math.Round(value);
                             byte[] uTemp = BitConverter.GetBytes(temp);
                             if (isReverse)
                             {
@@ -926,7 +938,7 @@ namespace LanraBex.Entity
                                     }
                                 }
                             }
-                            Int32 temp = (Int32)value;
+                            Int32 temp = (Int32)Math.Round(value);
                             byte[] uTemp = BitConverter.GetBytes(temp);
                             if (isReverse)
                             {
