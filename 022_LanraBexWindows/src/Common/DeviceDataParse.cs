@@ -317,9 +317,8 @@ namespace LanraBex.Windows.Common
                 Array.Copy(data, offset, bytes, 0, bytes.Length);
                 offset += len;
                 if (isReverse) Array.Reverse(bytes);
-                // Only the first two bytes are interpreted, and any non-zero value is true. len
-                // must be at least 2, or ToInt16 throws.
-                b = Convert.ToBoolean(BitConverter.ToInt16(bytes, 0));
+                // Only the first two bytes are interpreted, and any non-zero value is true.
+                b = bytes.Take(2).Any(x => x != 0);
             }
             return b;
         }
@@ -593,7 +592,6 @@ namespace LanraBex.Windows.Common
                             obj = DeviceDataParse.ReadInt64(data, ref offset, isReverse);
                         break;
                     case LanraBex.Helper.FieldType.Bool:
-                        // valueLength must be at least 2 here, because ReadBoolean reads an Int16.
                         obj = DeviceDataParse.ReadBoolean(data, valueLength, ref offset, isReverse);
                         break;
                     case LanraBex.Helper.FieldType.Bytes:
@@ -612,7 +610,17 @@ namespace LanraBex.Windows.Common
                             obj = DeviceDataParse.ReadFloat(data, ref offset, isReverse);
                         break;
                     case LanraBex.Helper.FieldType.IP:
-                        obj = DeviceDataParse.BytesToIPString(data, ref offset);
+                        if (isReverse && data.Length >= offset + 4)
+                        {
+                            byte[] ipBuf = new byte[4];
+                            Array.Copy(data, offset, ipBuf, 0, ipBuf.Length);
+                            Array.Reverse(ipBuf);
+                            int ipOffset = 0;
+                            obj = DeviceDataParse.BytesToIPString(ipBuf, ref ipOffset);
+                            offset += 4;
+                        }
+                        else
+                            obj = DeviceDataParse.BytesToIPString(data, ref offset);
                         break;
                     case LanraBex.Helper.FieldType.MAC:
                         // The MAC is taken only when six bytes remain. Otherwise the result is
@@ -724,8 +732,9 @@ namespace LanraBex.Windows.Common
                         bytesList.Add(bv);
                         break;
                     case LanraBex.Helper.FieldType.UShort:
-                    // Baudrate is written as a plain 2-byte value. The code lookup done on read is
-                    // not reversed here.
+                    // Baudrate is written as 4 bytes when len is 4, or when len is not 2 and the
+                    // rate exceeds 65535, and as 2 bytes otherwise. The code lookup done on read
+                    // is not reversed here.
                     case LanraBex.Helper.FieldType.Baudrate:
                         double uShortValue = 0;
                         if (objectValue != null)
@@ -741,9 +750,11 @@ namespace LanraBex.Windows.Common
                                     uShortValue = uShortValue / ratio;
                             }
                         }
-                        // The cast from double truncates toward zero, so 123.9 is written as 123.
-                        ushort ushortv = (ushort)uShortValue;
-                        byte[] ushortbytes = BitConverter.GetBytes(ushortv);
+                        // The value is rounded to the nearest whole number, so 123.9 is written as 124.
+                        ushort ushortv = (ushort)Math.Round(uShortValue);
+                        byte[] ushortbytes = (devicePointType == LanraBex.Helper.FieldType.Baudrate && (len == 4 || (len != 2 && uShortValue > ushort.MaxValue)))
+                            ? BitConverter.GetBytes((uint)Math.Round(uShortValue))
+                            : BitConverter.GetBytes(ushortv);
                         if (isReverse)
                             Array.Reverse(ushortbytes);
                         bytesList.AddRange(ushortbytes);
@@ -760,7 +771,7 @@ namespace LanraBex.Windows.Common
                                     shortValue = shortValue / ratio;
                             }
                         }
-                        short shortv = (short)shortValue;
+                        short shortv = (short)Math.Round(shortValue);
                         byte[] shortbytes = BitConverter.GetBytes(shortv);
                         if (isReverse)
                             Array.Reverse(shortbytes);
@@ -778,7 +789,7 @@ namespace LanraBex.Windows.Common
                                     uIntValue = uIntValue / ratio;
                             }
                         }
-                        uint uintv = (uint)uIntValue;
+                        uint uintv = (uint)Math.Round(uIntValue);
                         byte[] uintbytes = BitConverter.GetBytes(uintv);
                         if (isReverse)
                             Array.Reverse(uintbytes);
@@ -796,7 +807,7 @@ namespace LanraBex.Windows.Common
                                     intValue = intValue / ratio;
                             }
                         }
-                        int intv = (int)intValue;
+                        int intv = (int)Math.Round(intValue);
                         byte[] intbytes = BitConverter.GetBytes(intv);
                         if (isReverse)
                             Array.Reverse(intbytes);
