@@ -409,7 +409,7 @@ namespace LanraBex.Message
             // The scalar read happens first and moves position; for array types the raw bytes
             // after it then replace the value.
             object value = ReadVar(bodyBytes, varenum, ref position);
-            if (Enum.IsDefined(typeof(VARENUM), varenum) && ((varenum & VARENUM.VT_ARRAY) != 0))
+            if (Enum.IsDefined(typeof(VARENUM), varenum & ~VARENUM.VT_ARRAY) && ((varenum & VARENUM.VT_ARRAY) != 0))
             {
                 byte[] writebuffer = ReadByteArray(bodyBytes, ref position, dataLength);
                 value = writebuffer;
