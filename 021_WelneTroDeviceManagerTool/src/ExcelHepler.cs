@@ -338,9 +338,9 @@ namespace WelneTro.DeviceManagerTool
                 sheet = workBook.GetSheetAt(0);
                 if (sheet != null)
                 {
-                    // Throws when row 0 is missing; the catch below turns that into an empty
+                    // Throws when the sheet has no rows; the catch below turns that into an empty
                     // result.
-                    int cellCount = sheet.GetRow(0).LastCellNum; //总列数 
+                    int cellCount = sheet.GetRow(sheet.FirstRowNum).LastCellNum; //总列数 
                     startRow = sheet.FirstRowNum;
                     int rowCount = sheet.LastRowNum; //总行数 
                     for (int i = 0; i < cellCount; i++)
@@ -348,11 +348,10 @@ namespace WelneTro.DeviceManagerTool
                         data.Columns.Add(new DataColumn(i.ToString()));
                     }
 
-                    // The header is skipped only when the sheet starts at row 0; a sheet that
-                    // starts later already begins past it.
-                    if (startRow == 0 & hasHead)
+                    // The header is the sheet's first existing row.
+                    if (hasHead)
                     {
-                        startRow = 1;
+                        startRow++;
                     }
                     for (int i = startRow; i <= rowCount; ++i)
                     {
@@ -360,7 +359,7 @@ namespace WelneTro.DeviceManagerTool
                         if (row == null) continue; //没有数据的行默认是null　　　　
                         DataRow dataRow = data.NewRow();
                         bool isEmpty = true;
-                        // Cells beyond the row-0 width are ignored.
+                        // Cells beyond the first row's width are ignored.
                         for (int j = row.FirstCellNum; j < cellCount; ++j)
                         {
                             if (row.GetCell(j) != null)
