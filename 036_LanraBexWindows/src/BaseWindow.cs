@@ -1153,6 +1153,8 @@ namespace LanraBex.Windows
                             // CaptionHeight_Coerce raises any height below 30 while the window is
                             // loaded and the caption is not collapsed. With the order reversed,
                             // the height would stay at 30.
+                            m_captionVisibility = this.CaptionVisibility;
+
                             this.CaptionVisibility = System.Windows.Visibility.Collapsed;
 
                             m_dOldHeight = this.CaptionHeight;
