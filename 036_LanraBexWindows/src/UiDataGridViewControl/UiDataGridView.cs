@@ -486,8 +486,11 @@ namespace LanraBex.Windows.UiDataGridViewControl
 
             rowLoadedHandler = (obj, args) =>
             {
+                e.Row.Loaded -= rowLoadedHandler;
                 e.Row.LayoutUpdated -= layoutUpdatedHandler;
                 e.Row.LayoutUpdated += layoutUpdatedHandler;
+                e.Row.Unloaded -= rowUnloadedHandler;
+                e.Row.Unloaded += rowUnloadedHandler;
             };
 
             // Each handler is removed before it is added, so it is never attached twice to the
