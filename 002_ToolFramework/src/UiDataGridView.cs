@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using System.Collections.Specialized;
 using System.Windows.Media.Animation;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 
 namespace Tool.Framework
 {
@@ -46,6 +47,7 @@ namespace Tool.Framework
 		private DispatcherTimer m_setOrderTimer = null;
 		private bool m_shouldSetOrder = false;
 		private int m_nTryTime = 0;
+		private ConditionalWeakTable<DataGridRow, EventHandler> m_rowLayoutHandlers = new ConditionalWeakTable<DataGridRow, EventHandler>();
 
 		private System.Windows.Controls.Primitives.Popup m_pageRemainCountTipPanel;
 		private TextBlock m_pageRemainTip;
@@ -69,13 +71,18 @@ namespace Tool.Framework
 
 		void UiDataGridView_LoadingRow(object sender, DataGridRowEventArgs e)
 		{
+			EventHandler existingHandler;
+			if (m_rowLayoutHandlers.TryGetValue(e.Row, out existingHandler))
+				return;
 			e.Row.Loaded += new RoutedEventHandler(Row_Loaded);
 			// Every layout pass renumbers the row, so its number follows its current index after
 			// inserts, removals or sorting.
-			e.Row.LayoutUpdated += new EventHandler((obj, args)=>
+			EventHandler layoutHandler = new EventHandler((obj, args)=>
 			{
 				this.SetOrder(e.Row);
 			});
+			m_rowLayoutHandlers.Add(e.Row, layoutHandler);
+			e.Row.LayoutUpdated += layoutHandler;
 		}
 
 		void Row_Loaded(object sender, RoutedEventArgs e)
