@@ -53,6 +53,9 @@ namespace Tests.DeviceManagerTool
             Assert.Equal("192.168.1.10", ip);
             Assert.Equal(4, offset);
             Assert.Equal(new byte[] { 10, 1, 168, 192 }, DeviceDataParse.ObjectToBytes(ip, FieldType.IP, true, 4));
+            // A one-byte Bool reads as its flag.
+            offset = 0;
+            Assert.Equal(true, DeviceDataParse.BytesToObject(new byte[] { 1 }, 1, ref offset, FieldType.Bool, false));
         }
     }
 }

@@ -59,11 +59,6 @@ namespace Tests.Lang
             {
                 foreach (var c in cases)
                 {
-                    // IP is read in wire order whatever isReverse says (as in every copy of this class).
-                    if (reverse && c.Item1 == FieldType.IP)
-                    {
-                        continue;
-                    }
                     byte[] bytes = DeviceDataParse.ObjectToBytes(c.Item2, c.Item1, reverse, c.Item3);
                     Assert.Equal(c.Item3, bytes.Length);
                     int offset = 0;
@@ -78,6 +73,8 @@ namespace Tests.Lang
             // A ratio divides on write and multiplies on read.
             byte[] scaled = DeviceDataParse.ObjectToBytes(12.5, FieldType.Int, false, 0, 0.5);
             Assert.Equal(BitConverter.GetBytes(25), scaled);
+            // A division landing just below the integer is rounded, not cut.
+            Assert.Equal(new byte[] { 23, 0 }, DeviceDataParse.ObjectToBytes("2.3", FieldType.UShort, false, 2, 0.1));
             int pos = 0;
             Assert.Equal(12.5, DeviceDataParse.BytesToObject(scaled, 4, ref pos, FieldType.Int, false, 0.5));
             // Text that does not parse is written as zero.
