@@ -129,5 +129,14 @@ namespace Tests.Message
             Assert.Equal(time, bytes.ReadDateTime(ref position));
             Assert.Equal(77, bytes.ReadInt32(ref position));
         }
+
+        [Fact]
+        public void ArrayFlagCombinedWithAnElementTypeReadsTheRawBytes()
+        {
+            byte[] bytes = { 1, 2, 3, 4 };
+            int position = 0;
+            Assert.Equal(new byte[] { 1, 2, 3 }, bytes.ReadVar(System.Runtime.InteropServices.VarEnum.VT_ARRAY | System.Runtime.InteropServices.VarEnum.VT_UI1, 3, ref position));
+            Assert.Equal(3, position);
+        }
     }
 }
