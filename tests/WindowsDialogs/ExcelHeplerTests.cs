@@ -74,6 +74,8 @@ namespace Tests.WindowsDialogs
                 Assert.Equal(2, read.Rows.Count);
                 Assert.Equal(new object[] { "COM1", "9600" }, read.Rows[0].ItemArray);
                 Assert.Equal(new object[] { "COM2", "115200" }, read.Rows[1].ItemArray);
+                // The device manager tool's copy reads the same sheet; with a header it skips the first existing row.
+                Assert.Equal(new object[] { "COM2", "115200" }, WelneTro.DeviceManagerTool.ExcelHepler.Import(file, true).Rows[0].ItemArray);
             }
             finally
             {
