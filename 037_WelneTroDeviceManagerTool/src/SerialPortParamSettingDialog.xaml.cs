@@ -29,17 +29,16 @@ namespace WelneTro.DeviceManagerTool
 
 		private void Init()
 		{
-			List<KeyValuePair<int, string>> list = new List<KeyValuePair<int, string>>();
+			List<KeyValuePair<int, string>> comList = new List<KeyValuePair<int, string>>();
 			string[] portNames = SerialPort.GetPortNames();
-			bool flag = portNames != null && portNames.Length != 0;
-			if (flag)
+			if (portNames != null && portNames.Length != 0)
 			{
 				foreach (string s in portNames)
 				{
 					try
 					{
-						int num = Convert.ToInt32(s.ToUpper().Replace("COM", ""));
-						list.Add(new KeyValuePair<int, string>(num, s));
+						int comNumber = Convert.ToInt32(s.ToUpper().Replace("COM", ""));
+						comList.Add(new KeyValuePair<int, string>(comNumber, s));
 					}
 					catch (Exception ex)
 					{
@@ -47,7 +46,7 @@ namespace WelneTro.DeviceManagerTool
 					}
 				}
 			}
-			this.cmbCom.ItemsSource = list;
+			this.cmbCom.ItemsSource = comList;
 			List<KeyValuePair<int, string>> baudrateCodeList = SerialPortCommonManager.Single.GetBaudrateCodeList();
 			this.cmbBaudrate.ItemsSource = baudrateCodeList;
 			this.cmbBaudrate.SelectedIndex = 0;
@@ -66,28 +65,19 @@ namespace WelneTro.DeviceManagerTool
 			this.cmbDataBit.SelectedValue = serialPortSearchParam.DataBit;
 			this.cmbParity.SelectedValue = serialPortSearchParam.Parity;
 			this.cmbStopBit.SelectedValue = serialPortSearchParam.StopBit;
-			ValueEditor valueEditor = this.txtStartAddress;
-			int num2 = serialPortSearchParam.StartAddress;
-			valueEditor.Text = num2.ToString();
-			ValueEditor valueEditor2 = this.txtEndAddress;
-			num2 = serialPortSearchParam.EndAddress;
-			valueEditor2.Text = num2.ToString();
-			ValueEditor valueEditor3 = this.txtTimeOut;
-			num2 = serialPortSearchParam.TimeOut;
-			valueEditor3.Text = num2.ToString();
+			this.txtStartAddress.Text = serialPortSearchParam.StartAddress.ToString();
+			this.txtEndAddress.Text = serialPortSearchParam.EndAddress.ToString();
+			this.txtTimeOut.Text = serialPortSearchParam.TimeOut.ToString();
 			this.cbStopSearch.IsChecked = new bool?(serialPortSearchParam.StopSearchingWhenSearchOne);
-			bool flag2 = serialPortSearchParam.SearchProtocolTypeList == null || serialPortSearchParam.SearchProtocolTypeList.Count == 0 || serialPortSearchParam.SearchProtocolTypeList.Contains(0);
-			if (flag2)
+			if (serialPortSearchParam.SearchProtocolTypeList == null || serialPortSearchParam.SearchProtocolTypeList.Count == 0 || serialPortSearchParam.SearchProtocolTypeList.Contains(0))
 			{
 				this.cbIO.IsChecked = new bool?(true);
 			}
-			bool flag3 = serialPortSearchParam.SearchProtocolTypeList == null || serialPortSearchParam.SearchProtocolTypeList.Count == 0 || serialPortSearchParam.SearchProtocolTypeList.Contains(1);
-			if (flag3)
+			if (serialPortSearchParam.SearchProtocolTypeList == null || serialPortSearchParam.SearchProtocolTypeList.Count == 0 || serialPortSearchParam.SearchProtocolTypeList.Contains(1))
 			{
 				this.cbLora.IsChecked = new bool?(true);
 			}
-			bool flag4 = serialPortSearchParam.SearchProtocolTypeList == null || serialPortSearchParam.SearchProtocolTypeList.Count == 0 || serialPortSearchParam.SearchProtocolTypeList.Contains(2);
-			if (flag4)
+			if (serialPortSearchParam.SearchProtocolTypeList == null || serialPortSearchParam.SearchProtocolTypeList.Count == 0 || serialPortSearchParam.SearchProtocolTypeList.Contains(2))
 			{
 				this.cbDTU.IsChecked = new bool?(true);
 			}
@@ -95,45 +85,39 @@ namespace WelneTro.DeviceManagerTool
 
 		private void btnOK_Click(object sender, RoutedEventArgs e)
 		{
-			int num = 1;
-			int num2 = 10;
-			bool flag = this.cmbCom.SelectedIndex < 0;
-			if (flag)
+			int startAddress = 1;
+			int endAddress = 10;
+			if (this.cmbCom.SelectedIndex < 0)
 			{
 				MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("Common.PleaseSelectCom"));
 			}
 			else
 			{
-				bool flag2 = string.IsNullOrEmpty(this.txtStartAddress.Text) || string.IsNullOrEmpty(this.txtEndAddress.Text);
-				if (flag2)
+				if (string.IsNullOrEmpty(this.txtStartAddress.Text) || string.IsNullOrEmpty(this.txtEndAddress.Text))
 				{
 					MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("Common.PleaseInputAddressRange"));
 				}
 				else
 				{
-					bool flag3 = !int.TryParse(this.txtStartAddress.Value, out num) || !int.TryParse(this.txtEndAddress.Value, out num2);
-					if (flag3)
+					if (!int.TryParse(this.txtStartAddress.Value, out startAddress) || !int.TryParse(this.txtEndAddress.Value, out endAddress))
 					{
 						MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("Common.AddressRangeError"));
 					}
 					else
 					{
-						bool flag4 = num > num2;
-						if (flag4)
+						if (startAddress > endAddress)
 						{
 							MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("Common.StartAddressError"));
 						}
 						else
 						{
-							bool flag5 = num < 0 || num2 > 255;
-							if (flag5)
+							if (startAddress < 0 || endAddress > 255)
 							{
 								MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("Common.AddressRangeError"));
 							}
 							else
 							{
-								bool flag6 = string.IsNullOrEmpty(this.txtTimeOut.Text);
-								if (flag6)
+								if (string.IsNullOrEmpty(this.txtTimeOut.Text))
 								{
 									MessageBox.Show(MultiLanguageHelper.GetMultiLanguage("Common.PleaseInputTimeout"));
 								}
@@ -147,22 +131,19 @@ namespace WelneTro.DeviceManagerTool
 										serialPortSearchParam.Parity = (int)this.cmbParity.SelectedValue;
 										serialPortSearchParam.DataBit = (int)this.cmbDataBit.SelectedValue;
 										serialPortSearchParam.StopBit = (int)this.cmbStopBit.SelectedValue;
-										serialPortSearchParam.StartAddress = num;
-										serialPortSearchParam.EndAddress = num2;
+										serialPortSearchParam.StartAddress = startAddress;
+										serialPortSearchParam.EndAddress = endAddress;
 										serialPortSearchParam.TimeOut = Convert.ToInt32(this.txtTimeOut.Value);
 										serialPortSearchParam.SearchProtocolTypeList = new List<int>();
-										bool flag8 = this.cbIO.IsChecked.Value;
-										if (flag8)
+										if (this.cbIO.IsChecked.Value)
 										{
 											serialPortSearchParam.SearchProtocolTypeList.Add(0);
 										}
-										bool flag9 = this.cbLora.IsChecked.Value;
-										if (flag9)
+										if (this.cbLora.IsChecked.Value)
 										{
 											serialPortSearchParam.SearchProtocolTypeList.Add(1);
 										}
-										bool flag10 = this.cbDTU.IsChecked.Value;
-										if (flag10)
+										if (this.cbDTU.IsChecked.Value)
 										{
 											serialPortSearchParam.SearchProtocolTypeList.Add(2);
 										}
@@ -192,8 +173,7 @@ namespace WelneTro.DeviceManagerTool
 		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		public void InitializeComponent()
 		{
-			bool contentLoaded = this._contentLoaded;
-			if (!contentLoaded)
+			if (!this._contentLoaded)
 			{
 				this._contentLoaded = true;
 				Uri resourceLocator = new Uri("/WelneTro.DeviceManagerTool;component/serialportparamsettingdialog.xaml", UriKind.Relative);
