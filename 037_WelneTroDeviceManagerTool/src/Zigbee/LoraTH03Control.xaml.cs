@@ -69,15 +69,15 @@ namespace WelneTro.DeviceManagerTool.Zigbee
 
         private void Init()
         {
-            List<LoraTHDevicePointInfo> list = new List<LoraTHDevicePointInfo>();
+            List<LoraTHDevicePointInfo> pointInfoList = new List<LoraTHDevicePointInfo>();
             for (int i = 1; i <= 100; i++)
             {
                 LoraTHDevicePointInfo loraTHDevicePointInfo = new LoraTHDevicePointInfo();
                 loraTHDevicePointInfo.Index = i;
                 this.m_LoraDevicePointInfoDic.Add(i, loraTHDevicePointInfo);
-                list.Add(loraTHDevicePointInfo);
+                pointInfoList.Add(loraTHDevicePointInfo);
             }
-            this.dgvList.ItemsSource = list;
+            this.dgvList.ItemsSource = pointInfoList;
             this.dgvList.PreviewMouseRightButtonDown += new MouseButtonEventHandler(this.DgvList_PreviewMouseRightButtonDown);
             this.dgvList.SelectionChanged += new SelectionChangedEventHandler(this.DgvList_SelectionChanged);
             this.bandwidthCtrl.ValueList.Clear();
@@ -129,12 +129,12 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                                 // Separators are stripped from the MAC address, which becomes the
                                 // history key. The same form is used by btnQuery_Click, so saved
                                 // and queried rows match.
-                                string text = this.m_CurrentDevice.MACAddress.Replace(":", "").Replace(".", "");
-                                if (!string.IsNullOrWhiteSpace(text))
+                                string mac = this.m_CurrentDevice.MACAddress.Replace(":", "").Replace(".", "");
+                                if (!string.IsNullOrWhiteSpace(mac))
                                 {
                                     // All values in one snapshot share a single timestamp.
                                     DateTime dateTime = DateTime.Now;
-                                    List<HistoryDevicePointValue> list = new List<HistoryDevicePointValue>();
+                                    List<HistoryDevicePointValue> historyValues = new List<HistoryDevicePointValue>();
                                     // Only points at or after the first terminal ID point are
                                     // saved. Gateway-level parameters below that index are
                                     // skipped.
@@ -143,17 +143,17 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                                         if (keyValuePair.Key >= this.m_DeviceIDStartIndex)
                                         {
                                             HistoryDevicePointValue historyDevicePointValue = new HistoryDevicePointValue();
-                                            historyDevicePointValue.MAC = text;
+                                            historyDevicePointValue.MAC = mac;
                                             historyDevicePointValue.Index = keyValuePair.Key;
                                             historyDevicePointValue.Value = keyValuePair.Value.DevicePointValue;
                                             historyDevicePointValue.Time = dateTime;
-                                            list.Add(historyDevicePointValue);
+                                            historyValues.Add(historyDevicePointValue);
                                         }
                                     }
-                                    if (list.Count > 0)
+                                    if (historyValues.Count > 0)
                                     {
-                                        bool flag = HistoryPointValueHelper.Single.SaveHistoryDevicePointValues(list);
-                                        TestHelper.OutputMsg(string.Format("保存历史点值，MAC：{0} 数量：{1} 结果：{2}", text, list.Count, flag), true);
+                                        bool saved = HistoryPointValueHelper.Single.SaveHistoryDevicePointValues(historyValues);
+                                        TestHelper.OutputMsg(string.Format("保存历史点值，MAC：{0} 数量：{1} 结果：{2}", mac, historyValues.Count, saved), true);
                                     }
                                 }
                             }
@@ -191,57 +191,57 @@ namespace WelneTro.DeviceManagerTool.Zigbee
             if (loraTHDevicePointInfo != null)
             {
                 ContextMenu contextMenu = new ContextMenu();
-                MenuItem menuItem = new MenuItem();
-                menuItem.Header = "解绑";
-                menuItem.Click += new RoutedEventHandler(this.UnbindingMenuItem_Click);
-                contextMenu.Items.Add(menuItem);
-                MenuItem menuItem2 = new MenuItem();
-                menuItem2.Header = "添加待绑定终端ID";
-                menuItem2.Click += new RoutedEventHandler(this.SetDeviceIDMenuItem_Click);
-                contextMenu.Items.Add(menuItem2);
-                MenuItem menuItem3 = new MenuItem();
-                menuItem3.Header = "设置上传间隔";
-                menuItem3.Click += new RoutedEventHandler(this.SetIntervalMenuItem_Click);
-                contextMenu.Items.Add(menuItem3);
+                MenuItem unbindItem = new MenuItem();
+                unbindItem.Header = "解绑";
+                unbindItem.Click += new RoutedEventHandler(this.UnbindingMenuItem_Click);
+                contextMenu.Items.Add(unbindItem);
+                MenuItem setDeviceIdItem = new MenuItem();
+                setDeviceIdItem.Header = "添加待绑定终端ID";
+                setDeviceIdItem.Click += new RoutedEventHandler(this.SetDeviceIDMenuItem_Click);
+                contextMenu.Items.Add(setDeviceIdItem);
+                MenuItem setIntervalItem = new MenuItem();
+                setIntervalItem.Header = "设置上传间隔";
+                setIntervalItem.Click += new RoutedEventHandler(this.SetIntervalMenuItem_Click);
+                contextMenu.Items.Add(setIntervalItem);
                 // Models 0x436C and 0x4370 get a sensitivity item in place of the temperature and
                 // humidity threshold items.
                 if (loraTHDevicePointInfo.ModelId.ToUpper() == "0X436C" || loraTHDevicePointInfo.ModelId.ToUpper() == "0X4370")
                 {
-                    MenuItem menuItem4 = new MenuItem();
-                    menuItem4.Header = "设置灵敏度";
-                    menuItem4.Click += new RoutedEventHandler(this.SetSensitivityMenuItem_Click);
-                    contextMenu.Items.Add(menuItem4);
+                    MenuItem setSensitivityItem = new MenuItem();
+                    setSensitivityItem.Header = "设置灵敏度";
+                    setSensitivityItem.Click += new RoutedEventHandler(this.SetSensitivityMenuItem_Click);
+                    contextMenu.Items.Add(setSensitivityItem);
                 }
                 else
                 {
-                    MenuItem menuItem5 = new MenuItem();
-                    menuItem5.Header = "设置温度阈值";
-                    menuItem5.Click += new RoutedEventHandler(this.SetTemperatureThresholdMenuItem_Click);
-                    contextMenu.Items.Add(menuItem5);
-                    MenuItem menuItem6 = new MenuItem();
-                    menuItem6.Header = "设置湿度阈值";
-                    menuItem6.Click += new RoutedEventHandler(this.SetHumidityThresholdMenuItem_Click);
-                    contextMenu.Items.Add(menuItem6);
+                    MenuItem setTempThresholdItem = new MenuItem();
+                    setTempThresholdItem.Header = "设置温度阈值";
+                    setTempThresholdItem.Click += new RoutedEventHandler(this.SetTemperatureThresholdMenuItem_Click);
+                    contextMenu.Items.Add(setTempThresholdItem);
+                    MenuItem setHumThresholdItem = new MenuItem();
+                    setHumThresholdItem.Header = "设置湿度阈值";
+                    setHumThresholdItem.Click += new RoutedEventHandler(this.SetHumidityThresholdMenuItem_Click);
+                    contextMenu.Items.Add(setHumThresholdItem);
                 }
-                MenuItem menuItem7 = new MenuItem();
-                menuItem7.Header = "设置低压阈值";
-                menuItem7.Click += new RoutedEventHandler(this.SetLowVoltageThresholdMenuItem_Click);
-                contextMenu.Items.Add(menuItem7);
+                MenuItem setLowVoltageThresholdItem = new MenuItem();
+                setLowVoltageThresholdItem.Header = "设置低压阈值";
+                setLowVoltageThresholdItem.Click += new RoutedEventHandler(this.SetLowVoltageThresholdMenuItem_Click);
+                contextMenu.Items.Add(setLowVoltageThresholdItem);
                 // Compensation items appear only when their columns are visible, which happens
                 // only for model 631.
                 if (this.columnTemperatureCompensation.Visibility == Visibility.Visible)
                 {
-                    MenuItem menuItem8 = new MenuItem();
-                    menuItem8.Header = "设置温度补偿";
-                    menuItem8.Click += new RoutedEventHandler(this.SetTemperatureCompensationMenuItem_Click);
-                    contextMenu.Items.Add(menuItem8);
+                    MenuItem setTempCompensationItem = new MenuItem();
+                    setTempCompensationItem.Header = "设置温度补偿";
+                    setTempCompensationItem.Click += new RoutedEventHandler(this.SetTemperatureCompensationMenuItem_Click);
+                    contextMenu.Items.Add(setTempCompensationItem);
                 }
                 if (this.columnHumidityCompensation.Visibility == Visibility.Visible)
                 {
-                    MenuItem menuItem9 = new MenuItem();
-                    menuItem9.Header = "设置湿度补偿";
-                    menuItem9.Click += new RoutedEventHandler(this.SetHumidityCompensationMenuItem_Click);
-                    contextMenu.Items.Add(menuItem9);
+                    MenuItem setHumCompensationItem = new MenuItem();
+                    setHumCompensationItem.Header = "设置湿度补偿";
+                    setHumCompensationItem.Click += new RoutedEventHandler(this.SetHumidityCompensationMenuItem_Click);
+                    contextMenu.Items.Add(setHumCompensationItem);
                 }
                 contextMenu.Placement = PlacementMode.MousePoint;
                 contextMenu.IsOpen = true;
@@ -408,12 +408,12 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                                     // Non-numeric input passes verification unchanged. Numeric
                                     // input must be a multiple of 10, and values below 30 need
                                     // confirmation.
-                                    int num = 0;
-                                    if (int.TryParse(value.ToString(), out num))
+                                    int interval = 0;
+                                    if (int.TryParse(value.ToString(), out interval))
                                     {
                                         // When the value is not a multiple of 10, the callback is
                                         // invoked with false after the warning.
-                                        if (num % 10 != 0)
+                                        if (interval % 10 != 0)
                                         {
                                             UiMessageBox.ShowDialog("请填写数值为10秒的倍数(如60秒、70秒、80秒等)", "提示", null);
                                             if (action != null)
@@ -422,7 +422,7 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                                                 return;
                                             }
                                         }
-                                        else if (num < 30)
+                                        else if (interval < 30)
                                         {
                                             UiMessageBox.ShowDialog("设置上传间隔过小，建议输入数值大于30秒，是否继续设置?", "提示", UiMessageButtons.OKAndCanel, delegate (DialogResult dialogResult)
                                             {
@@ -639,9 +639,9 @@ namespace WelneTro.DeviceManagerTool.Zigbee
             // cleared, so old points stop updating the grid.
             lock (this.m_DevicePointDicLock)
             {
-                foreach (KeyValuePair<int, DevicePointModel> keyValuePair2 in this.m_DevicePointDic)
+                foreach (KeyValuePair<int, DevicePointModel> keyValuePair in this.m_DevicePointDic)
                 {
-                    keyValuePair2.Value.PropertyChanged -= new PropertyChangedEventHandler(this.DevicePoint_PropertyChanged);
+                    keyValuePair.Value.PropertyChanged -= new PropertyChangedEventHandler(this.DevicePoint_PropertyChanged);
                 }
                 this.m_DevicePointDic.Clear();
             }
@@ -721,31 +721,31 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                         }
                         else if (devicePoint.DevicePointIndex >= this.m_DeviceIDStartIndex + 400 && devicePoint.DevicePointIndex < this.m_DeviceIDStartIndex + 500)
                         {
-                            string devicePointValue = devicePoint.DevicePointValue;
+                            string temperature = devicePoint.DevicePointValue;
                             // These two raw values are shown as "-" in place of a reading.
-                            if (devicePointValue == "655.35" || devicePointValue == "327.68")
+                            if (temperature == "655.35" || temperature == "327.68")
                             {
-                                devicePointValue = "-";
+                                temperature = "-";
                             }
-                            loraTHDevicePointInfo.Temperature = devicePointValue;
+                            loraTHDevicePointInfo.Temperature = temperature;
                         }
                         else if (devicePoint.DevicePointIndex >= this.m_DeviceIDStartIndex + 500 && devicePoint.DevicePointIndex < this.m_DeviceIDStartIndex + 600)
                         {
-                            string devicePointValue2 = devicePoint.DevicePointValue;
-                            if (devicePointValue2 == "655.35" || devicePointValue2 == "327.68")
+                            string humidity = devicePoint.DevicePointValue;
+                            if (humidity == "655.35" || humidity == "327.68")
                             {
-                                devicePointValue2 = "-";
+                                humidity = "-";
                             }
-                            loraTHDevicePointInfo.Humidity = devicePointValue2;
+                            loraTHDevicePointInfo.Humidity = humidity;
                         }
                         else if (devicePoint.DevicePointIndex >= this.m_DeviceIDStartIndex + 600 && devicePoint.DevicePointIndex < this.m_DeviceIDStartIndex + 700)
                         {
-                            string devicePointValue3 = devicePoint.DevicePointValue;
-                            if (devicePointValue3 == "655.35" || devicePointValue3 == "327.68")
+                            string voltage = devicePoint.DevicePointValue;
+                            if (voltage == "655.35" || voltage == "327.68")
                             {
-                                devicePointValue3 = "-";
+                                voltage = "-";
                             }
-                            loraTHDevicePointInfo.Voltage = devicePointValue3;
+                            loraTHDevicePointInfo.Voltage = voltage;
                         }
                         else if (devicePoint.DevicePointIndex >= this.m_DeviceIDStartIndex + 700 && devicePoint.DevicePointIndex < this.m_DeviceIDStartIndex + 800)
                         {
@@ -785,12 +785,12 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                         }
                         else if (devicePoint.DevicePointIndex >= this.m_ModelStartIndex && devicePoint.DevicePointIndex <= this.m_ModelStartIndex + 100)
                         {
-                            int num = 0;
-                            if (int.TryParse(devicePoint.DevicePointValue, out num))
+                            int modelId = 0;
+                            if (int.TryParse(devicePoint.DevicePointValue, out modelId))
                             {
                                 // The model ID is shown as 4-digit hex, for example 17260 becomes
                                 // "0x436C". The context menu compares against this format.
-                                loraTHDevicePointInfo.ModelId = string.Format("0x{0}", num.ToString("X4"));
+                                loraTHDevicePointInfo.ModelId = string.Format("0x{0}", modelId.ToString("X4"));
                             }
                         }
                     }
@@ -811,28 +811,28 @@ namespace WelneTro.DeviceManagerTool.Zigbee
         /// </summary>
         private int GetIndex(string devicePointName)
         {
-            int num = -1;
-            int num2 = -1;
+            int digitStart = -1;
+            int digitEnd = -1;
             for (int i = 0; i < devicePointName.Length; i++)
             {
                 if (char.IsNumber(devicePointName[i]))
                 {
-                    if (num == -1)
+                    if (digitStart == -1)
                     {
-                        num = i;
+                        digitStart = i;
                     }
-                    num2 = i;
+                    digitEnd = i;
                 }
-                else if (num >= 0)
+                else if (digitStart >= 0)
                 {
                     break;
                 }
             }
-            if (num >= 0 && num2 >= num)
+            if (digitStart >= 0 && digitEnd >= digitStart)
             {
-                string text = devicePointName.Substring(num, num2 - num + 1);
+                string digits = devicePointName.Substring(digitStart, digitEnd - digitStart + 1);
                 int result = 0;
-                if (int.TryParse(text, out result))
+                if (int.TryParse(digits, out result))
                 {
                     return result;
                 }
@@ -1080,61 +1080,61 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                             }
                             // Channel numbers in the file are 1-based. Subtracting 1 turns channel
                             // 1 into offset 0 from each start index.
-                            int num = Convert.ToInt32(dataTable.Rows[i][1].ToString().Trim()) - 1;
-                            int num2 = Convert.ToInt32(dataTable.Rows[i][2].ToString().Trim());
-                            int num3 = Convert.ToInt32(dataTable.Rows[i][3].ToString().Trim());
+                            int channelOffset = Convert.ToInt32(dataTable.Rows[i][1].ToString().Trim()) - 1;
+                            int deviceId = Convert.ToInt32(dataTable.Rows[i][2].ToString().Trim());
+                            int interval = Convert.ToInt32(dataTable.Rows[i][3].ToString().Trim());
                             // Intervals are rounded up to the next multiple of 10. For example, 65
                             // becomes 70, and 60 stays 60.
-                            if (num3 % 10 > 0)
+                            if (interval % 10 > 0)
                             {
-                                num3 += 10 - num3 % 10;
+                                interval += 10 - interval % 10;
                             }
-                            double value = Convert.ToDouble(dataTable.Rows[i][4].ToString().Trim());
-                            double value2 = Convert.ToDouble(dataTable.Rows[i][5].ToString().Trim());
-                            int value3 = Convert.ToInt32(dataTable.Rows[i][6].ToString().Trim());
+                            double tempThreshold = Convert.ToDouble(dataTable.Rows[i][4].ToString().Trim());
+                            double humThreshold = Convert.ToDouble(dataTable.Rows[i][5].ToString().Trim());
+                            int lowVoltageThreshold = Convert.ToInt32(dataTable.Rows[i][6].ToString().Trim());
                             // Each value is encoded with the definition of that channel's own
                             // point. The byte lists therefore assume every point in a block has
                             // the same width.
-                            int num4 = this.m_DeviceIDStartIndex + num;
-                            byte[] array = this.DevicePointValueToBytes(num4, num2);
-                            if (array == null)
+                            int pointIndex = this.m_DeviceIDStartIndex + channelOffset;
+                            byte[] bytes = this.DevicePointValueToBytes(pointIndex, deviceId);
+                            if (bytes == null)
                             {
                                 UiMessageBox.ShowDialog("导入失败：数据转换失败", null);
                                 return;
                             }
-                            idList.AddRange(array);
-                            num4 = this.m_IntervalStartIndex + num;
-                            array = this.DevicePointValueToBytes(num4, num3);
-                            if (array == null)
+                            idList.AddRange(bytes);
+                            pointIndex = this.m_IntervalStartIndex + channelOffset;
+                            bytes = this.DevicePointValueToBytes(pointIndex, interval);
+                            if (bytes == null)
                             {
                                 UiMessageBox.ShowDialog("导入失败：数据转换失败", null);
                                 return;
                             }
-                            timeList.AddRange(array);
-                            num4 = this.m_TempThresholdStartIndex + num;
-                            array = this.DevicePointValueToBytes(num4, value);
-                            if (array == null)
+                            timeList.AddRange(bytes);
+                            pointIndex = this.m_TempThresholdStartIndex + channelOffset;
+                            bytes = this.DevicePointValueToBytes(pointIndex, tempThreshold);
+                            if (bytes == null)
                             {
                                 UiMessageBox.ShowDialog("导入失败：数据转换失败", null);
                                 return;
                             }
-                            tempList.AddRange(array);
-                            num4 = this.m_HumThresholdStartIndex + num;
-                            array = this.DevicePointValueToBytes(num4, value2);
-                            if (array == null)
+                            tempList.AddRange(bytes);
+                            pointIndex = this.m_HumThresholdStartIndex + channelOffset;
+                            bytes = this.DevicePointValueToBytes(pointIndex, humThreshold);
+                            if (bytes == null)
                             {
                                 UiMessageBox.ShowDialog("导入失败：数据转换失败", null);
                                 return;
                             }
-                            humList.AddRange(array);
-                            num4 = this.m_LowVolAlarmStartIndex + num;
-                            array = this.DevicePointValueToBytes(num4, value3);
-                            if (array == null)
+                            humList.AddRange(bytes);
+                            pointIndex = this.m_LowVolAlarmStartIndex + channelOffset;
+                            bytes = this.DevicePointValueToBytes(pointIndex, lowVoltageThreshold);
+                            if (bytes == null)
                             {
                                 UiMessageBox.ShowDialog("导入失败：数据转换失败", null);
                                 return;
                             }
-                            alarmList.AddRange(array);
+                            alarmList.AddRange(bytes);
                         }
                         // The import button stays disabled and the overlay visible until
                         // ImportFinished runs on the UI thread.
@@ -1165,12 +1165,12 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                                         {
                                             // The gateway ID is encoded with point 24's definition
                                             // and written as 2 registers at address 906.
-                                            byte[] array2 = DevicePointValueToBytes(24, gateId);
-                                            if (array2 == null)
+                                            byte[] gateIdBytes = DevicePointValueToBytes(24, gateId);
+                                            if (gateIdBytes == null)
                                             {
                                                 this.ImportFinished(false, "");
                                             }
-                                            else if (!comm.BatchSetDevicePoint(906, 2, 16, array2))
+                                            else if (!comm.BatchSetDevicePoint(906, 2, 16, gateIdBytes))
                                             {
                                                 this.ImportFinished(false, "");
                                             }
@@ -1243,62 +1243,62 @@ namespace WelneTro.DeviceManagerTool.Zigbee
             {
                 return null;
             }
-            byte[] array = DeviceDataParse.ObjectToBytes(value, devicePointModel.DevicePointType, false, devicePointModel.AddressCount * 2, devicePointModel.Ratio);
-            if (array == null)
+            byte[] encoded = DeviceDataParse.ObjectToBytes(value, devicePointModel.DevicePointType, false, devicePointModel.AddressCount * 2, devicePointModel.Ratio);
+            if (encoded == null)
             {
                 return null;
             }
             // Byte reordering applies only to whole-register points (Bit == 0) with more than one
             // byte. LowHigh swaps each 2-byte pair and HighLow reverses the whole array.
-            if (array.Length > 1 && devicePointModel.Bit == 0)
+            if (encoded.Length > 1 && devicePointModel.Bit == 0)
             {
                 if (devicePointModel.ConversionType == DataConversionType.LowHigh)
                 {
-                    for (int i = 0; i < array.Length; i += 2)
+                    for (int i = 0; i < encoded.Length; i += 2)
                     {
-                        if (array.Length > i + 1)
+                        if (encoded.Length > i + 1)
                         {
-                            Array.Reverse(array, i, 2);
+                            Array.Reverse(encoded, i, 2);
                         }
                     }
                 }
                 else if (devicePointModel.ConversionType == DataConversionType.HighLow)
                 {
-                    Array.Reverse(array);
+                    Array.Reverse(encoded);
                 }
             }
             // The output length is fixed by the point definition. For example, AddressCount 2
             // gives 4 bytes, so longer encodings are truncated and shorter ones are zero-padded.
-            byte[] array2 = new byte[devicePointModel.AddressCount * 2];
-            if (array.Length >= array2.Length)
+            byte[] registerBytes = new byte[devicePointModel.AddressCount * 2];
+            if (encoded.Length >= registerBytes.Length)
             {
-                Array.Copy(array, array2, array2.Length);
+                Array.Copy(encoded, registerBytes, registerBytes.Length);
             }
             else
             {
-                Array.Copy(array, array2, array.Length);
+                Array.Copy(encoded, registerBytes, encoded.Length);
                 // When a UInt16 encoding is shorter than its register span, the padded buffer is
                 // reordered again by the same conversion rule. The earlier reorder only covered
                 // the unpadded bytes.
-                if (devicePointModel.DevicePointType == FieldType.UInt16 && array2.Length > 1 && devicePointModel.Bit == 0)
+                if (devicePointModel.DevicePointType == FieldType.UInt16 && registerBytes.Length > 1 && devicePointModel.Bit == 0)
                 {
                     if (devicePointModel.ConversionType == DataConversionType.LowHigh)
                     {
-                        for (int i = 0; i < array2.Length; i += 2)
+                        for (int i = 0; i < registerBytes.Length; i += 2)
                         {
-                            if (array2.Length > i + 1)
+                            if (registerBytes.Length > i + 1)
                             {
-                                Array.Reverse(array2, i, 2);
+                                Array.Reverse(registerBytes, i, 2);
                             }
                         }
                     }
                     else if (devicePointModel.ConversionType == DataConversionType.HighLow)
                     {
-                        Array.Reverse(array2);
+                        Array.Reverse(registerBytes);
                     }
                 }
             }
-            return array2;
+            return registerBytes;
         }
 
         /// <summary>
@@ -1353,58 +1353,58 @@ namespace WelneTro.DeviceManagerTool.Zigbee
                     dataTable.Columns.Add("低压阀值");
                     // Gateway ID defaults to "0" when point 24 is absent. Any missing per-channel
                     // point is exported as 0.
-                    string a = "0";
-                    DevicePointModel value = null;
-                    if (this.m_DevicePointDic.TryGetValue(24, out value))
+                    string gateId = "0";
+                    DevicePointModel devicePoint = null;
+                    if (this.m_DevicePointDic.TryGetValue(24, out devicePoint))
                     {
-                        a = value.DevicePointValue;
+                        gateId = devicePoint.DevicePointValue;
                     }
                     // Always writes exactly 100 rows, which is the row count that import requires.
                     for (int i = 0; i < 100; i++)
                     {
                         DataRow dataRow = dataTable.NewRow();
-                        dataRow[0] = a;
+                        dataRow[0] = gateId;
                         dataRow[1] = i + 1;
                         int key = this.m_DeviceIDStartIndex + i;
-                        if (this.m_DevicePointDic.TryGetValue(key, out value))
+                        if (this.m_DevicePointDic.TryGetValue(key, out devicePoint))
                         {
-                            dataRow[2] = value.DevicePointValue;
+                            dataRow[2] = devicePoint.DevicePointValue;
                         }
                         else
                         {
                             dataRow[2] = 0;
                         }
                         key = this.m_IntervalStartIndex + i;
-                        if (this.m_DevicePointDic.TryGetValue(key, out value))
+                        if (this.m_DevicePointDic.TryGetValue(key, out devicePoint))
                         {
-                            dataRow[3] = value.DevicePointValue;
+                            dataRow[3] = devicePoint.DevicePointValue;
                         }
                         else
                         {
                             dataRow[3] = 0;
                         }
                         key = this.m_TempThresholdStartIndex + i;
-                        if (this.m_DevicePointDic.TryGetValue(key, out value))
+                        if (this.m_DevicePointDic.TryGetValue(key, out devicePoint))
                         {
-                            dataRow[4] = value.DevicePointValue;
+                            dataRow[4] = devicePoint.DevicePointValue;
                         }
                         else
                         {
                             dataRow[4] = 0;
                         }
                         key = this.m_HumThresholdStartIndex + i;
-                        if (this.m_DevicePointDic.TryGetValue(key, out value))
+                        if (this.m_DevicePointDic.TryGetValue(key, out devicePoint))
                         {
-                            dataRow[5] = value.DevicePointValue;
+                            dataRow[5] = devicePoint.DevicePointValue;
                         }
                         else
                         {
                             dataRow[5] = 0;
                         }
                         key = this.m_LowVolAlarmStartIndex + i;
-                        if (this.m_DevicePointDic.TryGetValue(key, out value))
+                        if (this.m_DevicePointDic.TryGetValue(key, out devicePoint))
                         {
-                            dataRow[6] = value.DevicePointValue;
+                            dataRow[6] = devicePoint.DevicePointValue;
                         }
                         else
                         {
@@ -1440,12 +1440,12 @@ namespace WelneTro.DeviceManagerTool.Zigbee
 
         private void btnOpenComLog_Click(object sender, RoutedEventArgs e)
         {
-            DevicePointModel value = null;
+            DevicePointModel comLogPoint = null;
             // The communication log is opened by writing 1 to point 34. Nothing happens when the
             // device has no such point.
-            if (this.m_DevicePointDic.TryGetValue(34, out value))
+            if (this.m_DevicePointDic.TryGetValue(34, out comLogPoint))
             {
-                DevicePointControlManager.Single.SetDevicePointValue(null, this.m_CurrentDevice, value, 1, delegate (bool result)
+                DevicePointControlManager.Single.SetDevicePointValue(null, this.m_CurrentDevice, comLogPoint, 1, delegate (bool result)
                 {
                     base.Dispatcher.BeginInvoke(new Action(delegate ()
                     {
