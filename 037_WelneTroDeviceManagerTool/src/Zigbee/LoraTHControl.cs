@@ -190,8 +190,8 @@ namespace WelneTro.DeviceManagerTool.Zigbee
 
                                     if(historyPointValueList.Count > 0)
                                     {
-                                        bool flag = HistoryPointValueHelper.Single.SaveHistoryDevicePointValues(historyPointValueList);
-                                        TestHelper.OutputMsg($"保存历史点值，MAC：{mac} 数量：{historyPointValueList.Count} 结果：{flag}", true);
+                                        bool saved = HistoryPointValueHelper.Single.SaveHistoryDevicePointValues(historyPointValueList);
+                                        TestHelper.OutputMsg($"保存历史点值，MAC：{mac} 数量：{historyPointValueList.Count} 结果：{saved}", true);
                                     }
                                 }
                             }
