@@ -185,7 +185,7 @@ namespace WelneTro.DeviceManagerTool.Converter
         public bool GetDeviceType(int modelId, string mac, string ip, int index, out ConverterDeviceTypeDetailInfo info, bool isRemote)
         {
             info = null;
-            bool flag = false;
+            bool success = false;
             IntPtr udpHandle = IntPtr.Zero;
             IntPtr deviceHandle = IntPtr.Zero;
             try
@@ -264,7 +264,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                     // or partial read leaves info null and returns false.
                     if (length > 0 && allData.Count == length && allData.Count >= 24)
                     {
-                        flag = true;
+                        success = true;
                         byte[] detail = allData.ToArray();
                         offset = 0;
                         info = new ConverterDeviceTypeDetailInfo();
@@ -295,7 +295,7 @@ namespace WelneTro.DeviceManagerTool.Converter
             catch (Exception ex)
             {
                 TestHelper.OutputMsg(ex.ToString(), true);
-                flag = false;
+                success = false;
             }
             finally
             {
@@ -308,7 +308,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                     KonNaDAPI.CloseKndHandle(udpHandle);
                 }
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace WelneTro.DeviceManagerTool.Converter
         /// <returns></returns>
         public bool SetDeviceType(int modelId, string mac, string ip, int index, string name, ConverterDeviceTypeDetailInfo info, out string errMsg, bool isRemote)
         {
-            bool flag = false;
+            bool success = false;
             IntPtr udpHandle = IntPtr.Zero;
             IntPtr deviceHandle = IntPtr.Zero;
             errMsg = "";
@@ -416,7 +416,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                             int resultCode = BaseParseUtility.ReadInt32(recvData, ref mOffset);
                             if (resultCode == 0)
                             {
-                                flag = true;
+                                success = true;
                                 TestHelper.OutputMsg("下载设备类型参数成功!", true);
                             }
                             else
@@ -446,7 +446,7 @@ namespace WelneTro.DeviceManagerTool.Converter
             {
                 errMsg = ex.Message;
                 TestHelper.OutputMsg(ex.ToString(), true);
-                flag = false;
+                success = false;
             }
             finally
             {
@@ -459,7 +459,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                     KonNaDAPI.CloseKndHandle(udpHandle);
                 }
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace WelneTro.DeviceManagerTool.Converter
         /// <returns></returns>
         public bool DeleteDeviceType(int modelId, string mac, string ip, List<ConverterDeviceTypeInfo> deleteList, ref List<ConverterDeviceTypeInfo> deleteSuccessList, ref ConverterDeviceTypeInfo failedInfo, bool isRemote)
         {
-            bool flag = false;
+            bool success = false;
             IntPtr udpHandle = IntPtr.Zero;
             IntPtr deviceHandle = IntPtr.Zero;
             try
@@ -566,7 +566,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                 {
                     // With a usable channel and an empty deleteList the method returns true. If
                     // the channel cannot be opened or an exception is thrown, it returns false.
-                    flag = true;
+                    success = true;
                     // Deletes entries in list order and stops at the first failure. Items deleted
                     // before the failure stay in deleteSuccessList, and failedInfo names the entry
                     // that failed.
@@ -586,19 +586,19 @@ namespace WelneTro.DeviceManagerTool.Converter
                             if (resultCode == 0)
                             {
                                 deleteSuccessList.Add(info);
-                                flag = true;
+                                success = true;
                             }
                             else
                             {
                                 failedInfo = info;
-                                flag = false;
+                                success = false;
                                 break;
                             }
                         }
                         else
                         {
                             failedInfo = info;
-                            flag = false;
+                            success = false;
                             TestHelper.OutputMsg("发送0xFE0B失败，结果：" + result.ToString(), true);
                             break;
                         }
@@ -620,7 +620,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                     KonNaDAPI.CloseKndHandle(udpHandle);
                 }
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -684,7 +684,7 @@ namespace WelneTro.DeviceManagerTool.Converter
         {
             IntPtr deviceHandle = IntPtr.Zero;
             IntPtr udpHandle = IntPtr.Zero;
-            bool flag = false;
+            bool success = false;
             try
             {
                 GetCommunication(modelId, mac, ip, ref deviceHandle, ref udpHandle, isRemote);
@@ -723,7 +723,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                         int resultCode = BaseParseUtility.ReadInt32(recvData, ref offset);
                         if (resultCode == 0)
                         {
-                            flag = true;
+                            success = true;
                         }
                     }
                 }
@@ -743,7 +743,7 @@ namespace WelneTro.DeviceManagerTool.Converter
                     KonNaDAPI.CloseKndHandle(udpHandle);
                 }
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
