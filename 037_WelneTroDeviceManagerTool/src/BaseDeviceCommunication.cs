@@ -49,7 +49,7 @@ namespace WelneTro.DeviceManagerTool
         /// <returns></returns>
         public virtual byte[] GetDeviceMAC()
         {
-            List<byte> list = new List<byte>();
+            List<byte> macBytes = new List<byte>();
             //获取厂家MAC地址:单字节设备
             ushort startAddress = 100;
             // Reads 6 bytes (three registers) starting at register 100.
@@ -71,11 +71,11 @@ namespace WelneTro.DeviceManagerTool
                     if (data.Length > (i + 1))
                     {
                         byte[] tempData = new byte[] { data[i + 1], data[i] };
-                        list.AddRange(tempData);
+                        macBytes.AddRange(tempData);
                     }
                 }
             }
-            return list.ToArray();
+            return macBytes.ToArray();
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace WelneTro.DeviceManagerTool
         internal List<CommandBlockInfo> GetCommandBlockInfoList(int modelId, List<DevicePointModel> devicePointRelationInfoList,int loraType=0)
         {
             List<CommandBlockInfo> subFunCodeAddressInfoList = new List<CommandBlockInfo>();
-            bool flag = false;
+            bool blockOpen = false;
             bool commandBreak = false;
             int tempCommandBlockAddress = 0;//起始地址
             int lastFuncCode = 0;
@@ -226,7 +226,7 @@ namespace WelneTro.DeviceManagerTool
                     {
                         dataConversionType = devicePointRelationInfo.ConversionType;//同一编组数据转换方式必须相同
                         lastAdreess = deviceIo.Address;
-                        if (flag)
+                        if (blockOpen)
                         {
                             // A block closes on a gap, a change of read command, a total above 120
                             // addresses, a change of auto-upload flag, a CommandBreak on the
@@ -246,7 +246,7 @@ namespace WelneTro.DeviceManagerTool
                                 addressInfo.ConversionType = dataConversionType;
                                 addressInfo.IsAutoUploadData = isAutoUploadData;
                                 subFunCodeAddressInfoList.Add(addressInfo);
-                                flag = false;
+                                blockOpen = false;
                                 tempCommandBlockAddress = 0;
                                 lastFuncCode = 0;
                                 curAddressCount = 0;
@@ -255,9 +255,9 @@ namespace WelneTro.DeviceManagerTool
                                 isAutoUploadData = false;
                             }
                         }
-                        if (!flag)
+                        if (!blockOpen)
                         {
-                            flag = true;
+                            blockOpen = true;
                             tempCommandBlockAddress = deviceIo.Address;
                             lastFuncCode = deviceIo.ReadCommand;
                         }
