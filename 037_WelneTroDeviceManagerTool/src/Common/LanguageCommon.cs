@@ -48,7 +48,7 @@ namespace WelneTro.DeviceManagerTool.Common
             {
                 try
                 {
-                    bool flag = true;
+                    bool dbExisted = true;
                     string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "PointValue.db");
                     // The table is created only when the file is new. A file that exists but lacks
                     // the table makes later inserts and selects fail, and those errors are only
@@ -57,16 +57,16 @@ namespace WelneTro.DeviceManagerTool.Common
                     {
                         Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"));
                         System.Data.SQLite.SQLiteConnection.CreateFile(filePath);
-                        flag = false;
+                        dbExisted = false;
                     }
 
-                    string str = "data source = " + filePath;
-                    m_Connection = new System.Data.SQLite.SQLiteConnection(str);
+                    string connectionString = "data source = " + filePath;
+                    m_Connection = new System.Data.SQLite.SQLiteConnection(connectionString);
                     m_Connection.Open();
 
                     string sql = "";
                     System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(m_Connection);
-                    if (!flag)
+                    if (!dbExisted)
                     {
                         //创建表：点值使用者标识、点值序号、要存储的数据值、修改时间
                         sql = "create table if not exists PointValue(id integer PRIMARY KEY autoincrement,strMAC text,pIndex int,strValue text,rTime datetime);";
@@ -84,8 +84,7 @@ namespace WelneTro.DeviceManagerTool.Common
                         m_Connection = null;
                     }
 
-                    string s = "打开SQLite数据库失败：" + ex.ToString();
-                    TestHelper.OutputMsg(s,true);
+                    TestHelper.OutputMsg("打开SQLite数据库失败：" + ex.ToString(), true);
                 }
             }
             catch (Exception ex)
@@ -143,8 +142,7 @@ namespace WelneTro.DeviceManagerTool.Common
             }
             catch (Exception ex)
             {
-                string s = "保存历史点值失败：" + ex.ToString();
-                TestHelper.OutputMsg(s, true);
+                TestHelper.OutputMsg("保存历史点值失败：" + ex.ToString(), true);
             }
 
             return result;
@@ -202,8 +200,7 @@ namespace WelneTro.DeviceManagerTool.Common
             {
                 // The log text is the same as in the save method, although this failure happens
                 // while reading.
-                string s = "保存历史点值失败：" + ex.ToString();
-                TestHelper.OutputMsg(s, true);
+                TestHelper.OutputMsg("保存历史点值失败：" + ex.ToString(), true);
             }
 
             return pointValueList;
