@@ -280,19 +280,19 @@ namespace WelneTro.DeviceManagerTool
         Tuple<bool, uint> HexStringToUint(string str)
         {
             // Any failure returns (false, 0), so callers must check Item1 before trusting Item2.
-            bool flag = false;
+            bool parsed = false;
             uint uintVal = 0;
 
             try
             {
                 // Empty entries are dropped, so extra or doubled spaces are accepted. A null
                 // string throws here and is caught below.
-                string[] arr = str.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] tokens = str.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 // Exactly four tokens are required. "00 00 00" and "00 00 00 00 00" are rejected.
-                if (arr.Length == 4)
+                if (tokens.Length == 4)
                 {
                     List<byte> byteList = new List<byte>();
-                    foreach (var item in arr)
+                    foreach (var item in tokens)
                     {
                         // Each token must be a hex byte from 0 to FF, and one digit is allowed, so
                         // "1 2 3 4" passes. "100" overflows a byte and is rejected through the
@@ -304,12 +304,12 @@ namespace WelneTro.DeviceManagerTool
                     // The first token becomes the least significant byte on little-endian hosts,
                     // so "78 56 34 12" gives 0x12345678.
                     uintVal = BitConverter.ToUInt32(byteList.ToArray(), 0);
-                    flag = true;
+                    parsed = true;
                 }
             }
             catch { }
 
-            return new Tuple<bool, uint>(flag, uintVal);
+            return new Tuple<bool, uint>(parsed, uintVal);
         }
 
         /// <summary>
