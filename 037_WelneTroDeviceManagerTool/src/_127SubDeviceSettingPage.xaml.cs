@@ -178,13 +178,11 @@ namespace WelneTro.DeviceManagerTool
                             // decimal, so "0x1F" and "31" both give 31.
                             if (value.Contains("0x"))
                             {
-                                int tmp = Convert.ToInt32(value, 16);
-                                m_NotSetSocketDeviceList.Add(tmp);
+                                m_NotSetSocketDeviceList.Add(Convert.ToInt32(value, 16));
                             }
                             else
                             {
-                                int tmp = Convert.ToInt32(value);
-                                m_NotSetSocketDeviceList.Add(tmp);
+                                m_NotSetSocketDeviceList.Add(Convert.ToInt32(value));
                             }
                         }
                     }
@@ -208,17 +206,17 @@ namespace WelneTro.DeviceManagerTool
                             string id = attr.Value.Trim().ToLower();
                             if (!string.IsNullOrWhiteSpace(id))
                             {
-                                int dv = 0;
+                                int deviceId = 0;
                                 if (id.Contains("0x"))
                                 {
-                                    dv = Convert.ToInt32(id, 16);
+                                    deviceId = Convert.ToInt32(id, 16);
                                 }
                                 else
                                 {
-                                    dv = Convert.ToInt32(id);
+                                    deviceId = Convert.ToInt32(id);
                                 }
 
-                                List<KeyValuePair<int, string>> dt = new List<KeyValuePair<int,string>>();
+                                List<KeyValuePair<int, string>> comTypes = new List<KeyValuePair<int,string>>();
                                 // Each child element's text names a serial type; any text other
                                 // than 232, 485 or 422 is ignored.
                                 foreach (XElement tp in e.Elements())
@@ -251,29 +249,29 @@ namespace WelneTro.DeviceManagerTool
                                         {
                                             // Skips a type that is already listed, so repeated
                                             // entries appear once.
-                                            bool flag = true;
-                                            foreach (var p in dt)
+                                            bool notListed = true;
+                                            foreach (var p in comTypes)
                                             {
                                                 if (p.Key == ctype)
                                                 {
-                                                    flag = false;
+                                                    notListed = false;
                                                     break;
                                                 }
                                             }
 
-                                            if (flag)
+                                            if (notListed)
                                             {
 
-                                                dt.Add(new KeyValuePair<int, string>(ctype, value));
+                                                comTypes.Add(new KeyValuePair<int, string>(ctype, value));
                                             }
                                         }
                                     }
                                 }
                                 // Ids with no recognised type are left out, and when an id appears
                                 // twice the first entry wins.
-                                if (dt.Count > 0 && !m_DeviceComWorkType.ContainsKey(dv))
+                                if (comTypes.Count > 0 && !m_DeviceComWorkType.ContainsKey(deviceId))
                                 {
-                                    m_DeviceComWorkType.Add(dv, dt);
+                                    m_DeviceComWorkType.Add(deviceId, comTypes);
                                 }
                             }
                         }
