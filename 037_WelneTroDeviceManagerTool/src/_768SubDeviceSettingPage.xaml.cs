@@ -85,21 +85,20 @@ namespace WelneTro.DeviceManagerTool
 
 		private void Init()
 		{
-			List<KeyValuePair<int, string>> list = new List<KeyValuePair<int, string>>();
-			list.Add(new KeyValuePair<int, string>(2, "4800"));
-			list.Add(new KeyValuePair<int, string>(3, "9600"));
-			list.Add(new KeyValuePair<int, string>(4, "19200"));
-			list.Add(new KeyValuePair<int, string>(5, "38400"));
-			list.Add(new KeyValuePair<int, string>(6, "57600"));
-			list.Add(new KeyValuePair<int, string>(7, "115200"));
-			this.BaudrateList = list;
+			List<KeyValuePair<int, string>> baudrateList = new List<KeyValuePair<int, string>>();
+			baudrateList.Add(new KeyValuePair<int, string>(2, "4800"));
+			baudrateList.Add(new KeyValuePair<int, string>(3, "9600"));
+			baudrateList.Add(new KeyValuePair<int, string>(4, "19200"));
+			baudrateList.Add(new KeyValuePair<int, string>(5, "38400"));
+			baudrateList.Add(new KeyValuePair<int, string>(6, "57600"));
+			baudrateList.Add(new KeyValuePair<int, string>(7, "115200"));
+			this.BaudrateList = baudrateList;
 			this.ParityList = SerialPortCommonManager.Single.GetParityList();
 		}
 
 		public bool EnterPage(object initiator)
 		{
-			bool flag = !this.m_IsLoadedData;
-			if (flag)
+			if (!this.m_IsLoadedData)
 			{
 				this.m_IsLoadedData = true;
 				this.Baudrate = (int)this.m_DeviceInfo.BaudRate;
@@ -111,9 +110,8 @@ namespace WelneTro.DeviceManagerTool
 
 		public bool ExitPage(object dataAccepter)
 		{
-			bool flag = !this.m_IsLoadedData;
 			bool result;
-			if (flag)
+			if (!this.m_IsLoadedData)
 			{
 				result = true;
 			}
@@ -133,8 +131,7 @@ namespace WelneTro.DeviceManagerTool
 		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		public void InitializeComponent()
 		{
-			bool contentLoaded = this._contentLoaded;
-			if (!contentLoaded)
+			if (!this._contentLoaded)
 			{
 				this._contentLoaded = true;
 				Uri resourceLocator = new Uri("/WelneTro.DeviceManagerTool;component/zigbee/768subdevicesettingpage.xaml", UriKind.Relative);
