@@ -444,7 +444,7 @@ namespace WelneTro.Communication.Sockets
         /// <returns>true: 在连接状态, false: 没在连接状态</returns>
         protected bool IsConnecting(Socket socket)
         {
-            bool flag = false;
+            bool connected = false;
             if (socket != null)
             {
                 bool blocking = socket.Blocking;
@@ -453,7 +453,7 @@ namespace WelneTro.Communication.Sockets
                     byte[] data = new byte[1];
                     socket.Blocking = false;
                     socket.Send(data, 0, SocketFlags.None);
-                    flag = true;
+                    connected = true;
                 }
                 catch (SocketException se)
                 {
@@ -461,7 +461,7 @@ namespace WelneTro.Communication.Sockets
                     // means the link is alive.
                     if (se.NativeErrorCode.Equals(10035))
                     {
-                        flag = true;
+                        connected = true;
                     }
                     else
                     {
@@ -473,7 +473,7 @@ namespace WelneTro.Communication.Sockets
                     socket.Blocking = blocking;
                 }
             }
-            return flag;
+            return connected;
         }     
     }
 }
