@@ -170,23 +170,23 @@ namespace LanraBex.Windows
                 m_dicMethods.Add(invokeMethod, method);
             }
 
-            if (method != (MethodInfo)null)
+            if (method != null)
             {
                 // Arguments are passed positionally to match the signature that was found. datas
                 // may be null when the menu element had no children.
                 int paramcount = method.GetParameters().Length;
-                List<object> list = new List<object>();
+                List<object> args = new List<object>();
 
                 if (paramcount >= 1)
                 {
-                    list.Add(sender);
+                    args.Add(sender);
                 }
                 if (paramcount >= 2)
                 {
-                    list.Add(datas);
+                    args.Add(datas);
                 }
                 // Exceptions thrown by the handler come out wrapped in TargetInvocationException.
-                method.Invoke(this, list.ToArray());
+                method.Invoke(this, args.ToArray());
             }
         }
         #endregion
@@ -399,7 +399,7 @@ namespace LanraBex.Windows
         /// </summary>
         private bool IsDescendantOfAnyInSet(UiClassID uiClassID, HashSet<UiClassID> classIDSet)
         {
-            bool flag = false;
+            bool isDescendant = false;
 
             if (classIDSet != null && classIDSet.Count > 0)
             {
@@ -407,13 +407,13 @@ namespace LanraBex.Windows
                 {
                     if (uiClassID.IsDerivedFrom(item))
                     {
-                        flag = true;
+                        isDescendant = true;
                         break;
                     }
                 }
             }
 
-            return flag;
+            return isDescendant;
         }
 
         protected Dictionary<UiClassID, IShowObjectType> m_showObjectTypes;
