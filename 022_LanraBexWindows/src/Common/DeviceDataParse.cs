@@ -365,16 +365,16 @@ namespace LanraBex.Windows.Common
             // and the text is truncated to fit: "ABC" with len 3 gives 'A','B',0.
             byte[] bytes = new byte[len];
 
-            byte[] bytes2 = Encoding.GetEncoding("GB2312").GetBytes(str);
+            byte[] textBytes = Encoding.GetEncoding("GB2312").GetBytes(str);
             bool isadd = false;
             for (int i = 0; i < len; i++)
             {
-                if (bytes2.Length > i)
+                if (textBytes.Length > i)
                 {
                     if (i == len - 1)
                         bytes[i] = 0;
                     else
-                        bytes[i] = bytes2[i];
+                        bytes[i] = textBytes[i];
                 }
                 else
                 {
@@ -637,16 +637,15 @@ namespace LanraBex.Windows.Common
                         }
                         break;
                     case LanraBex.Helper.FieldType.Model:
-                        ushort code1 = DeviceDataParse.ReadUInt16(data, ref offset, isReverse);
-                        obj = code1;
+                        obj = DeviceDataParse.ReadUInt16(data, ref offset, isReverse);
                         break;
                     case LanraBex.Helper.FieldType.ModelString:
-                        ushort code2 = DeviceDataParse.ReadUInt16(data, ref offset, isReverse);
+                        ushort modelCode = DeviceDataParse.ReadUInt16(data, ref offset, isReverse);
                         // Device models are tried first, then sub-device models. The result may
                         // still be null or empty when neither knows the code.
-                        string model = DeviceModelManager.Single.GetDeviceModelString(code2);
+                        string model = DeviceModelManager.Single.GetDeviceModelString(modelCode);
                         if (string.IsNullOrEmpty(model))
-                            model = DeviceModelManager.Single.GetSubDeviceModelString(code2);
+                            model = DeviceModelManager.Single.GetSubDeviceModelString(modelCode);
                         obj = model;
                         break;
                     case LanraBex.Helper.FieldType.String:
@@ -877,8 +876,7 @@ namespace LanraBex.Windows.Common
                                     doublev = doublev / ratio;
                             }
                         }
-                        double doubleValue = (double)doublev;
-                        byte[] doublebytes = BitConverter.GetBytes(doubleValue);
+                        byte[] doublebytes = BitConverter.GetBytes(doublev);
                         if (isReverse)
                             Array.Reverse(doublebytes);
                         bytesList.AddRange(doublebytes);
