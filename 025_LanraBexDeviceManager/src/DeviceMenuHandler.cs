@@ -288,7 +288,7 @@ namespace LanraBex.DeviceManager
                 BaseDeviceObject data = node.Data as BaseDeviceObject;
                 // The batch setting item is hidden for model 599. Its status item is hidden
                 // further down as well.
-                if (data != null && data.ModelId == 599u)
+                if (data != null && data.ModelId == (uint)DeviceModelName.C2000_M208)
                 {
                     BatchSettingItem.Visibility = Visibility.Collapsed;
                 }
@@ -376,7 +376,7 @@ namespace LanraBex.DeviceManager
                             statusItem.IsEnabled = false;
                         }
                     }
-                    if (device.ModelId == 599u)
+                    if (device.ModelId == (uint)DeviceModelName.C2000_M208)
                     {
                         statusItem.Visibility = Visibility.Collapsed;
                     }
@@ -507,7 +507,7 @@ namespace LanraBex.DeviceManager
                             // Whether the com code field shows depends on both the model and the
                             // device version. The check is made once, and every port page then
                             // uses it.
-                            bool IsSettingComCode = DeviceModelManager.Singleton.IsSettingComCode((int)deviceStatus.ModelId,deviceStatus.Version);
+                            bool isSettingComCode = DeviceModelManager.Singleton.IsSettingComCode((int)deviceStatus.ModelId,deviceStatus.Version);
                             foreach (LanraBex.Entity.ComParameters param in deviceStatus.ComList)
                             {
                                 // ComIndex is zero-based, while both the language keys and
@@ -526,7 +526,7 @@ namespace LanraBex.DeviceManager
                                 // One status page is added per port in ComList. An empty ComList
                                 // still opens the window, just with no pages.
                                 GeneralDeviceComInfoPage page = new GeneralDeviceComInfoPage(deviceStatus, true,false) { WizardContentTitle = comName };
-                                if(IsSettingComCode)
+                                if(isSettingComCode)
                                 {
                                     page.ComCodeVisibility = Visibility.Visible;
                                 }
@@ -742,9 +742,9 @@ namespace LanraBex.DeviceManager
                         if (device != null)
                         {
                             // The batch window takes a list. Here it holds just this one device.
-                            List<BaseDeviceObject> list = new List<BaseDeviceObject>();
-                            list.Add(device);
-                            BaseBatchComSettingWindow window = new BaseBatchComSettingWindow(list);
+                            List<BaseDeviceObject> deviceList = new List<BaseDeviceObject>();
+                            deviceList.Add(device);
+                            BaseBatchComSettingWindow window = new BaseBatchComSettingWindow(deviceList);
                             window.ShowDialog();
                         }
                         else
@@ -772,9 +772,9 @@ namespace LanraBex.DeviceManager
                                                     device.IsRemoteSetting = true;
                                                     device.RemoteIP = dialog.GetRemoteIP();
                                                     device.RemotePort = dialog.GetRemotePort();
-                                                    List<BaseDeviceObject> list = new List<BaseDeviceObject>();
-                                                    list.Add(device);
-                                                    BaseBatchComSettingWindow window = new BaseBatchComSettingWindow(list);
+                                                    List<BaseDeviceObject> deviceList = new List<BaseDeviceObject>();
+                                                    deviceList.Add(device);
+                                                    BaseBatchComSettingWindow window = new BaseBatchComSettingWindow(deviceList);
                                                     window.ShowDialog();
                                                 }
                                                 else
@@ -821,19 +821,19 @@ namespace LanraBex.DeviceManager
                     BaseDeviceObject device = node.Data as BaseDeviceObject;
                     if (device != null)
                     {
-                        BaseDeviceObject obj = DeviceSettingManager.Singleton.GetDeviceDetailInfo(device.MAC);
-                        if (obj != null)
+                        BaseDeviceObject deviceInfo = DeviceSettingManager.Singleton.GetDeviceDetailInfo(device.MAC);
+                        if (deviceInfo != null)
                         {
 
                             //保险208B设备
-                            if (obj.ModelId == 599u)
+                            if (deviceInfo.ModelId == (uint)DeviceModelName.C2000_M208)
                             {
-                                BaseM208SettingWindow settingWindow = new BaseM208SettingWindow(obj);
+                                BaseM208SettingWindow settingWindow = new BaseM208SettingWindow(deviceInfo);
                                 settingWindow.ShowDialog();
                             }
                             else
                             {
-                                BaseComSettingWindow window = new BaseComSettingWindow(obj);
+                                BaseComSettingWindow window = new BaseComSettingWindow(deviceInfo);
                                 window.ShowDialog();
                             }
                         }
@@ -853,23 +853,23 @@ namespace LanraBex.DeviceManager
                                             // record is marked remote with the chosen IP and port
                                             // before a window opens. If the dialog is cancelled,
                                             // nothing further happens.
-                                            obj = DeviceSettingManager.Singleton.GetDeviceDetailInfo(device.MAC);
+                                            deviceInfo = DeviceSettingManager.Singleton.GetDeviceDetailInfo(device.MAC);
                                             DeviceSettingManager.Singleton.CloseRemoteSetting();
-                                            if (obj != null)
+                                            if (deviceInfo != null)
                                             {
-                                                obj.IsRemoteSetting = true;
-                                                obj.RemoteIP = dialog.GetRemoteIP();
-                                                obj.RemotePort = dialog.GetRemotePort();
+                                                deviceInfo.IsRemoteSetting = true;
+                                                deviceInfo.RemoteIP = dialog.GetRemoteIP();
+                                                deviceInfo.RemotePort = dialog.GetRemotePort();
 
                                                 //保险208B设备
-                                                if (obj.ModelId == 599u)
+                                                if (deviceInfo.ModelId == (uint)DeviceModelName.C2000_M208)
                                                 {
-                                                    BaseM208SettingWindow settingWindow = new BaseM208SettingWindow(obj);
+                                                    BaseM208SettingWindow settingWindow = new BaseM208SettingWindow(deviceInfo);
                                                     settingWindow.ShowDialog();
                                                 }
                                                 else
                                                 {
-                                                    BaseComSettingWindow window = new BaseComSettingWindow(obj);
+                                                    BaseComSettingWindow window = new BaseComSettingWindow(deviceInfo);
                                                     window.ShowDialog();
                                                 }
                                             }
