@@ -109,7 +109,7 @@ namespace LanraBex.GPRSDTUTool.Controls
         /// <returns></returns>
         public bool Save(SettingInfo info)
         {
-            bool flag = false;
+            bool saved = false;
             if (info != null)
             {
                 try
@@ -136,7 +136,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                     xeConfig.Save(filePath);
                     // The file is written before memory is updated, so a failed write (for
                     // example, a missing Config folder) leaves the old settings in use.
-                    flag = true;
+                    saved = true;
                     //更改设置
                     m_SettingInfo.ServerIP = info.ServerIP;
                     m_SettingInfo.ServerPort = info.ServerPort;
@@ -148,7 +148,7 @@ namespace LanraBex.GPRSDTUTool.Controls
                     TestHelper.OutputMsg("保存设置信息出错，原因：" + ex.Message, true);
                 }
             }
-            return flag;
+            return saved;
         }
         /// <summary>
         /// 获取配置信息
