@@ -125,7 +125,7 @@ namespace LanraBex.GPRSDTUService.Windows
         /// <returns>是否保存成功</returns>
         public bool Save(Dictionary<ulong, int> mappingInfo)
         {
-            bool flag = false;
+            bool saved = false;
             if (mappingInfo != null)
             {
                 lock (m_MappingListLock)
@@ -151,7 +151,7 @@ namespace LanraBex.GPRSDTUService.Windows
 
                         //文件保存成功后再更新内存
                         m_MappingList = newList;
-                        flag = true;
+                        saved = true;
                     }
                     catch (Exception ex)
                     {
@@ -159,7 +159,7 @@ namespace LanraBex.GPRSDTUService.Windows
                     }
                 }
             }
-            return flag;
+            return saved;
         }
     }
 }
