@@ -560,7 +560,7 @@ m_UninstallPath + "\\Style", m_UninstallPath + "\\Dump", m_UninstallPath + "\\Lo
                     }
                 };
                 proc.Start();
-                proc.StandardInput.WriteLine("sc stop C2000Service");
+                proc.StandardInput.WriteLine("net stop C2000Service");
                 // "exit" ends cmd so that WaitForExit returns.
                 proc.StandardInput.WriteLine("exit");
                 proc.WaitForExit();

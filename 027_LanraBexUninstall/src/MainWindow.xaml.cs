@@ -563,7 +563,7 @@ del /F  ""{14}""
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.Start();
-                process.StandardInput.WriteLine("sc stop C2000Service");
+                process.StandardInput.WriteLine("net stop C2000Service");
                 process.StandardInput.WriteLine("exit");
                 process.WaitForExit();
                 process.Close();
