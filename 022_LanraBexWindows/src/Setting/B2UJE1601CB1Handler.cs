@@ -74,9 +74,9 @@ namespace LanraBex.Windows.Setting
                 int times = 3;
                 // A reply of the right length can still carry another port's index. Only that case
                 // is retried, up to three times. A null or short reply ends the whole read at
-                // once. If all three replies carry the wrong index, this port's entries are left
-                // as they were and the loop goes on to the next port.
-                for (int t = 0; t < times; t++)
+                // once, and so do three replies that all carry the wrong index.
+                int t = 0;
+                for (; t < times; t++)
                 {
                     data = GetC2000SettingByIndex(obj.MAC, length, i + 1, 2000, 0);
                     if (data == null || data.Length != length)
@@ -94,6 +94,10 @@ namespace LanraBex.Windows.Setting
                         break;
                     }
                     Thread.Sleep(100);
+                }
+                if (t == times)
+                {
+                    return false;
                 }
             }
             return true;
