@@ -43,6 +43,7 @@ namespace LanraBex.Windows
                         // so the same device is never sent twice.
                         int nCurrentSetDevice = -1;
                         bool needErrBreak = false;
+                        string str = bnetWorkSettingPage.IPAddr;
                         while (nDevice < m_DeviceList.Count)
                         {
                             // Set by the callback when a write fails. The batch stops at that
@@ -63,11 +64,10 @@ namespace LanraBex.Windows
                             //2011-8-15 反控密码放在前面，避免已经下发，反控密码设置失败。
                             deviceInfo.VerifyPassword = bnetWorkSettingPage.C2000VerifyPassword;
                             // Only the very first network entry of the whole batch takes the
-                            // entered address unchanged. Every later entry starts again from the
-                            // entered address and goes through GetNextIPAddress.
+                            // entered address unchanged. Every later entry takes the address after
+                            // the one given to the entry before it.
                             for (int nNetWork = 0; nNetWork < deviceInfo.NetWorkList.Length; ++nNetWork)
                             {
-                                string str = bnetWorkSettingPage.IPAddr;
                                 //2012-3-27 更改为IP只有第一台不需要累加。
                                 if (!isSetIP)
                                 {
