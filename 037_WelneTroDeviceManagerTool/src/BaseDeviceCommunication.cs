@@ -224,7 +224,6 @@ namespace WelneTro.DeviceManagerTool
                     // without any closing check, so a run is cut only by a non-auto-upload point.
                     if (!(isAutoUploadData && deviceIo.IsAutoUploadData))//自动上传数据只能处理紧挨着的一片地址，遇到不紧挨着的不予接收
                     {
-                        dataConversionType = devicePointRelationInfo.ConversionType;//同一编组数据转换方式必须相同
                         lastAdreess = deviceIo.Address;
                         if (blockOpen)
                         {
@@ -240,9 +239,6 @@ namespace WelneTro.DeviceManagerTool
                                 //数据子功能码,即地址信息
                                 addressInfo.ReadCommand = lastFuncCode;
                                 addressInfo.AddressCount = curAddressCount;
-                                // dataConversionType was already set from the current point, so
-                                // the closed block takes the new point's conversion type rather
-                                // than that of its own points.
                                 addressInfo.ConversionType = dataConversionType;
                                 addressInfo.IsAutoUploadData = isAutoUploadData;
                                 subFunCodeAddressInfoList.Add(addressInfo);
@@ -255,6 +251,7 @@ namespace WelneTro.DeviceManagerTool
                                 isAutoUploadData = false;
                             }
                         }
+                        dataConversionType = devicePointRelationInfo.ConversionType;//同一编组数据转换方式必须相同
                         if (!blockOpen)
                         {
                             blockOpen = true;
