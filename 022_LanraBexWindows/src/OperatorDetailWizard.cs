@@ -238,21 +238,26 @@ namespace LanraBex.Windows
             {
                 return;
             }
+            // The fingerCount slots from 100000 are shared out among the fingers in order, so
+            // each finger's chunks get slots of their own.
+            int slot = 100000;
+            int fingersLeft = fingerprintData.Count;
             foreach (var fPair in fingerprintData)
             {
                 int index = fPair.Key;
                 byte[] data = fPair.Value;
                 List<List<byte>> fingerprintList = new List<List<byte>>();
+                int chunkCount = Math.Max(1, (fingerCount - (slot - 100000)) / fingersLeft--);
 
-                // Each finger's data is split into fingerCount equal chunks, and any leftover
-                // bytes go onto the last chunk. For example, 10 bytes with fingerCount 3 gives
+                // Each finger's data is split into chunkCount equal chunks, and any leftover
+                // bytes go onto the last chunk. For example, 10 bytes with chunkCount 3 gives
                 // chunks of 3, 3 and 4.
-                int length = data.Length / fingerCount;
+                int length = data.Length / chunkCount;
                 //找出余数
                 int remainder = 0;
-                if (length * fingerCount != data.Length)
+                if (length * chunkCount != data.Length)
                 {
-                    remainder = data.Length - length * fingerCount;
+                    remainder = data.Length - length * chunkCount;
                 }
                 for (int i = 0; i != data.Length - remainder; i += length)
                 {
@@ -261,7 +266,7 @@ namespace LanraBex.Windows
                 if (remainder != 0)
                 {
                     List<byte> tmpList = null;
-                    for (int i = length * fingerCount; i < data.Length; i++)
+                    for (int i = length * chunkCount; i < data.Length; i++)
                     {
                         tmpList = fingerprintList[fingerprintList.Count - 1];
                         tmpList.Add(data.ToList<byte>()[i]);
@@ -275,12 +280,10 @@ namespace LanraBex.Windows
                     fd.InsertRange(0, BitConverter.GetBytes(index));
                 }
 
-                for (int i = 0; i != fingerCount; i++)
+                for (int i = 0; i != chunkCount; i++)
                 {
-                    // Slots are numbered by chunk index only, so each dictionary entry writes to
-                    // slots 100000 to 100000+fingerCount-1, overwriting the previous entry's
-                    // slots.
-                    operatorObject.SetPhotoImage(100000 + i, DateTime.Now, fingerprintList[i].ToArray());
+                    // Chunks go to the next free slots, after the previous finger's chunks.
+                    operatorObject.SetPhotoImage(slot++, DateTime.Now, fingerprintList[i].ToArray());
                 }
             }
         }
