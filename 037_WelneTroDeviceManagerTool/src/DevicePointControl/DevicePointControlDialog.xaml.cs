@@ -17,8 +17,9 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
         #region 构造函数
 
         /// <summary>
-        /// Ratio scales between the stored value and the value shown. The shown value is the stored
-        /// value divided by ratio, and the sent value is the typed value multiplied by ratio.
+        /// Ratio scales between the stored value and the value shown in the list of items. The shown
+        /// value is the stored value divided by ratio, and the sent value is the chosen value
+        /// multiplied by ratio. Other editors show and send the stored value, unscaled.
         /// </summary>
         public DevicePointControlDialog(Device device, DevicePointModel devicePoint, BaseDeviceCommunication communication, List<KeyValuePair<int, string>> items = null, double ratio = 1)
         {
@@ -116,6 +117,7 @@ namespace WelneTro.DeviceManagerTool.DevicePointControl
             }
             else
             {
+                this.m_Ratio = 1;
                 switch (this.m_CurrentDevicePoint.DevicePointDisplayFormat)
                 {
                     case (int)ShowFormat.IP_PORT_UINT32:
