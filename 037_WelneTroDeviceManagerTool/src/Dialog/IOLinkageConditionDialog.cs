@@ -165,13 +165,13 @@ namespace WelneTro.DeviceManagerTool.Dialog
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
             IOLinkageConditionInfo info = new IOLinkageConditionInfo();
-            // With no points (both counts zero) the new row has no point; btnOK_Click reads
-            // Point.PointType, so such a row must not reach it.
+            // With no points (both counts zero) no row is added; btnOK_Click reads
+            // Point.PointType, so a row without a point must not reach it.
             if(this.PointList.Count > 0)
             {
                 info.Point = this.PointList.First();
+                this.m_LinkageConditionInfoList.Add(info);
             }
-            this.m_LinkageConditionInfoList.Add(info);
         }
     }
 }

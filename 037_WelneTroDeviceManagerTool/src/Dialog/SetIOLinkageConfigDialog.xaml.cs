@@ -373,13 +373,13 @@ namespace WelneTro.DeviceManagerTool.Dialog
         private void btnAdd_Click( object sender, RoutedEventArgs e )
         {
             IOLinkageConditionInfo info = new IOLinkageConditionInfo();
-            // A new row defaults to the first condition point. With no DI or AI points, its Point
-            // stays at the default for the type.
+            // A new row defaults to the first condition point. With no DI or AI points, no row
+            // is added.
             if( this.PointList.Count > 0 )
             {
                 info.Point = this.PointList.First();
+                m_LinkageConditionInfoList.Add( info );
             }
-            m_LinkageConditionInfoList.Add( info );
         }
 
         /// <summary>
