@@ -470,9 +470,9 @@ namespace WelneTro.DeviceManagerTool.Dialog
                     }
                     else
                     {
-                        // Scaled to thousandths to match GetConfig. The cast truncates, so 1.2345
-                        // is sent as 1234.
-                        BaseParseUtility.WriteObject(linkageBytes, (UInt16)(item.OutputValue * 1000));
+                        // Scaled to thousandths to match GetConfig and rounded, so a value read as
+                        // 4.007 goes back as 4007.
+                        BaseParseUtility.WriteObject(linkageBytes, (UInt16)Math.Round(item.OutputValue * 1000));
                     }
                     //延时时间
                     BaseParseUtility.WriteObject(linkageBytes, item.DelayTime);
@@ -496,7 +496,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
                             byte pointIndex = (byte)(((byte)(1 << 7)) | ((byte)(condition.Point.Index - 1)));
                             linkageBytes.WriteByte((byte)pointIndex);
                             linkageBytes.WriteByte((byte)condition.Condition);
-                            BaseParseUtility.WriteObject(linkageBytes, (UInt16)(condition.Value * 1000));
+                            BaseParseUtility.WriteObject(linkageBytes, (UInt16)Math.Round(condition.Value * 1000));
                         }
                     }
                 }
