@@ -606,12 +606,12 @@ namespace WelneTro.DeviceManagerTool.Dialog
             IOLinkageConditionDialog dialog = new IOLinkageConditionDialog(m_DICount, m_AICount);
             dialog.Owner = this;
             // The condition dialog receives the row's list. The row takes the edited list only
-            // when the dialog returns YES.
+            // when the dialog returns OK.
             dialog.SetLinkageConditionInfoList(info.ConditionList);
             dialog.ShowDialog(
                                   (obj, args) =>
                                      {
-                                         if (dialog.DialogResult == DialogResult.YES)
+                                         if (dialog.DialogResult == DialogResult.OK)
                                          {
                                              info.ConditionList = dialog.GetLinkageConditionInfoList();
                                          }
@@ -626,7 +626,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
             dialog.ShowDialog(
                                    (obj, args) =>
                                    {
-                                       if (dialog.DialogResult == DialogResult.YES)
+                                       if (dialog.DialogResult == DialogResult.OK)
                                        {
                                            IOLinkageConfigInfo info = new IOLinkageConfigInfo();
                                            info.Point = dialog.LinkagePoint;
@@ -671,7 +671,7 @@ namespace WelneTro.DeviceManagerTool.Dialog
             dialog.ShowDialog(
                                    (obj, args) =>
                                    {
-                                       if (dialog.DialogResult == DialogResult.YES)
+                                       if (dialog.DialogResult == DialogResult.OK)
                                        {
                                            info.Point = dialog.LinkagePoint;
                                            info.Enabled = dialog.IsEnableLinkage;
