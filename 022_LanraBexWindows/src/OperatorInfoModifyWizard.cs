@@ -191,8 +191,8 @@ namespace LanraBex.Windows
                 }
             }
 
-            // FingerNumber counts occupied slots, not distinct fingers. On save, it is used as the
-            // number of chunks each template is split into.
+            // FingerNumber counts occupied slots, not distinct fingers. On save, those slots are
+            // shared out again among the templates.
             m_wizardContent.FingerNumber = ImageCount;
             m_wizardContent.AddFingerprintImage(ImageCount);
 
@@ -311,6 +311,10 @@ namespace LanraBex.Windows
 
             if (m_wizardContent.FingerData != null)
             {
+                // The fingerCount slots from 100000 are shared out among the fingers in order,
+                // so each finger's chunks get slots of their own.
+                int slot = 100000;
+                int fingersLeft = m_wizardContent.FingerData.Count;
                 foreach (var finger in m_wizardContent.FingerData)
                 {
                     int idOfFinger = finger.Key;
@@ -319,14 +323,15 @@ namespace LanraBex.Windows
                     if (fingerprintData != null)
                     {
                         List<List<byte>> lists = new List<List<byte>>();
-                        // Each template is cut into fingerCount chunks of Length / fingerCount
+                        int chunkCount = Math.Max(1, (fingerCount - (slot - 100000)) / fingersLeft--);
+                        // Each template is cut into chunkCount chunks of Length / chunkCount
                         // bytes, with the leftover bytes added to the last chunk. For example, 10
-                        // bytes with fingerCount 3 gives chunks of 3, 3 and 4 bytes.
-                        int len = fingerprintData.Length / fingerCount;
+                        // bytes with chunkCount 3 gives chunks of 3, 3 and 4 bytes.
+                        int len = fingerprintData.Length / chunkCount;
                         int remain = 0;
-                        if (len * fingerCount != fingerprintData.Length)
+                        if (len * chunkCount != fingerprintData.Length)
                         {
-                            remain = fingerprintData.Length - len * (fingerCount);
+                            remain = fingerprintData.Length - len * (chunkCount);
                         }
                         int index = 0;
                         while (index != fingerprintData.Length - remain)
@@ -337,7 +342,7 @@ namespace LanraBex.Windows
                         if (remain != 0)
                         {
                             List<byte> abc = null;
-                            for (int i = len * fingerCount; i < fingerprintData.Length; i++)
+                            for (int i = len * chunkCount; i < fingerprintData.Length; i++)
                             {
                                 abc = lists[lists.Count - 1];
                                 abc.Add(fingerprintData.ToList()[i]);
@@ -350,12 +355,11 @@ namespace LanraBex.Windows
                             // that InitUIFromObject parses.
                             li.InsertRange(0, (BitConverter.GetBytes((int)idOfFinger)));
                         }
-                        for (int i = 0; i != fingerCount; i++)
+                        for (int i = 0; i != chunkCount; i++)
                         {
-                            // Chunk i goes to slot 100000 + i. Every finger entry writes the same
-                            // slot range, so a later entry in the dictionary overwrites an earlier
-                            // one.
-                            m_operator.SetPhotoImage(100000 + i, DateTime.Now, lists[i].ToArray());
+                            // Chunks go to the next free slots, after the previous finger's
+                            // chunks.
+                            m_operator.SetPhotoImage(slot++, DateTime.Now, lists[i].ToArray());
                         }
                     }
                 }
@@ -407,24 +411,27 @@ namespace LanraBex.Windows
         }
 
         /// <summary>
-        /// This splits each template in FingerData into fingerCount chunks, prefixes each chunk
-        /// with its finger id, and stores them in slots from 100000 up. fingerCount must be above
-        /// zero, or the division throws.
+        /// This shares the fingerCount slots from 100000 up among the templates in FingerData,
+        /// splits each template into its share of chunks, prefixes each chunk with its finger id,
+        /// and stores them in the next free slots.
         /// </summary>
         private void AddOperatorFingerData(int fingerCount, UiOperator operatorObject)
         {
             Dictionary<int, byte[]> fingerPrinter = m_wizardContent.FingerData;
+            int slot = 100000;
+            int fingersLeft = fingerPrinter.Count;
             foreach (var finger in fingerPrinter)
             {
                 int idOfFinger = finger.Key;
                 byte[] fingerprintData = finger.Value;
 
                 List<List<byte>> lists = new List<List<byte>>();
-                int len = fingerprintData.Length / fingerCount;
+                int chunkCount = Math.Max(1, (fingerCount - (slot - 100000)) / fingersLeft--);
+                int len = fingerprintData.Length / chunkCount;
                 int remain = 0;
-                if (len * fingerCount != fingerprintData.Length)
+                if (len * chunkCount != fingerprintData.Length)
                 {
-                    remain = fingerprintData.Length - len * (fingerCount);
+                    remain = fingerprintData.Length - len * (chunkCount);
                 }
                 int index = 0;
                 while (index != fingerprintData.Length - remain)
@@ -435,7 +442,7 @@ namespace LanraBex.Windows
                 if (remain != 0)
                 {
                     List<byte> abc = null;
-                    for (int i = len * fingerCount; i < fingerprintData.Length; i++)
+                    for (int i = len * chunkCount; i < fingerprintData.Length; i++)
                     {
                         abc = lists[lists.Count - 1];
                         abc.Add(fingerprintData.ToList()[i]);
@@ -446,9 +453,9 @@ namespace LanraBex.Windows
                 {
                     li.InsertRange(0, (BitConverter.GetBytes((int)idOfFinger)));
                 }
-                for (int i = 0; i != fingerCount; i++)
+                for (int i = 0; i != chunkCount; i++)
                 {
-                    operatorObject.SetPhotoImage(100000 + i, DateTime.Now, lists[i].ToArray());
+                    operatorObject.SetPhotoImage(slot++, DateTime.Now, lists[i].ToArray());
                 }
             }
 
