@@ -310,7 +310,7 @@ namespace LanraBex.DataTest
             m_patterns.Add(ValueCheckType.Double, @"^(([-0]?|-?[1-9]\d*?|-0)(\.\d{{0,{0}}})?)$");
             // Hours run 0-23 and minutes and seconds 0-59, with placeholders allowed in any digit
             // slot.
-            m_patterns.Add(ValueCheckType.Time, @"^([\d_]|[1_][\d_]|[2_][0-3_])(:([\d_]|[1-5_][\d_])){2}$");
+            m_patterns.Add(ValueCheckType.Time, @"^([\d_]|[01_][\d_]|[2_][0-3_])(:([\d_]|[0-5_][\d_])){2}$");
             
             this.Loaded += new RoutedEventHandler(ValueEditor_Loaded);
         }

@@ -36,7 +36,7 @@ namespace LanraBex.Windows.Controls.Editor
             this.m_patterns.Add(ValueCheckType.Numeric, @"^(0?|[1-9]\d{{0,{0}}})$");
             this.m_patterns.Add(ValueCheckType.MachineCode, @"^[0-9a-fA-F_]{0,32}$");
             this.m_patterns.Add(ValueCheckType.Double, @"^(([-0]?|-?[1-9]\d*?|-0)(\.\d{{0,{0}}})?)$");
-            this.m_patterns.Add(ValueCheckType.Time, @"^([\d_]|[1_][\d_]|[2_][0-3_])(:([\d_]|[1-5_][\d_])){2}$");
+            this.m_patterns.Add(ValueCheckType.Time, @"^([\d_]|[01_][\d_]|[2_][0-3_])(:([\d_]|[0-5_][\d_])){2}$");
             this.Loaded += new RoutedEventHandler(ValueEditor_Loaded);
         }
 
