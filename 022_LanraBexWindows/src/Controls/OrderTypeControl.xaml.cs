@@ -113,7 +113,7 @@ namespace LanraBex.Windows.Controls
 
             // This subscribes to a static event, so the event keeps the control alive until the
             // Unloaded handler detaches it. Every control instance gets each template-save
-            // notification, not only the one in the saving window.
+            // notification, and the handler skips those sent by another window.
             BaseReportWindow.ReportTemplateSaveComplete += new EventHandler<ReportDataSaveEventArgs>(BaseReportWindow_ReportTemplateSaveComplete);
             this.Loaded += new RoutedEventHandler(OrderTypeControl_Loaded);
             this.Unloaded += new RoutedEventHandler(OrderTypeControl_Unloaded);
@@ -159,6 +159,7 @@ namespace LanraBex.Windows.Controls
         /// </summary>
         private void BaseReportWindow_ReportTemplateSaveComplete(object sender, ReportDataSaveEventArgs e)
         {
+            if (sender != GetParentWindow(this)) { return; }
             string filePath = e.FilePath;
             // A missing template file is ignored silently. When it exists, all OrderType elements
             // are rebuilt from ListOrderTypes.
