@@ -42,8 +42,8 @@ namespace WelneTro
         {
             lock(m_tItemLock)
             {
-                // 未处于做项的操作状态 且 为第一个项(表示刚刚加入第一个项), 则开始执行第一项操作
-                if (!m_isDoingItemAction && this.m_tItemList.Count == 1)  // 此处解决由于PackageSuceeded加速打包回调中加消息时过快问题
+                // 未处于做项的操作状态 且 有项(另一线程可能已在本次检查前加入了项), 则开始执行第一项操作
+                if (!m_isDoingItemAction && this.m_tItemList.Count > 0)  // 此处解决由于PackageSuceeded加速打包回调中加消息时过快问题
                 {
                     DoNextItemActionCore();
                 }

@@ -55,5 +55,21 @@ namespace Tests.Base
             Assert.True((int)json["OpTimeSpan"] >= 0);
             Assert.Equal(new[] { "CommandID", "Content", "OpTimeSpan", "Source" }, json.Properties().Select(p => p.Name));
         }
+
+        [Fact]
+        public void QueueExecuterStartsWhenAnotherThreadAddedBeforeTheCheck()
+        {
+            var done = new System.Collections.Generic.List<int>();
+            var executer = new QueueExecuter<int>(i => done.Add(i), false);
+            // Stands for a second thread's AddItem that has added its item but not yet run its check.
+            var items = (System.Collections.Generic.List<int>)typeof(QueueExecuter<int>)
+                .GetField("m_tItemList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(executer);
+            items.Add(1);
+
+            executer.AddItem(2);
+
+            Assert.Equal(new[] { 1, 2 }, done);
+        }
     }
 }
