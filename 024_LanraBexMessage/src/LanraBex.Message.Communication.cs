@@ -246,10 +246,10 @@ namespace LanraBex.Message
                 }
                 lock (m_SendBagDataList)
                 {
-                    // After a wrap, an OrderID whose reply never arrived is still registered. The
-                    // new request is then logged and sent without being recorded, and a reply goes
-                    // to the old callback.
-                    if (!m_SendBagDataList.ContainsKey(bag.Head.OrderID))
+                    // After a wrap, an OrderID whose reply never arrived may still be registered.
+                    // Once its timeout has passed it is replaced by the new request; while it is
+                    // still pending the new request is logged and sent without being recorded.
+                    if (!m_SendBagDataList.ContainsKey(bag.Head.OrderID) || (DateTime.Now - m_SendBagDataList[bag.Head.OrderID].SendTime).TotalMilliseconds > m_SendBagDataList[bag.Head.OrderID].TimeoutValue)
                     {
                         SendBagData sendBagData = new SendBagData();
                         sendBagData.Callback = callBack;
@@ -257,7 +257,7 @@ namespace LanraBex.Message
                         sendBagData.SendTime = DateTime.Now;
                         sendBagData.TimeoutValue = timeout;
 
-                        m_SendBagDataList.Add(bag.Head.OrderID, sendBagData);
+                        m_SendBagDataList[bag.Head.OrderID] = sendBagData;
                     }
                     else
                     {

@@ -101,5 +101,34 @@ namespace Tests.Message
                 comm.DisConnection();
             }
         }
+
+        [Fact]
+        public void AfterTheOrderIDWrapsATimedOutRequestGivesWayToTheNewOne()
+        {
+            int unanswered = 0;
+            // only the request that takes the unanswered OrderID again is answered
+            using (LanraBexPeer peer = new LanraBexPeer(43006, request => (int)request.MessageData[0] == 6 && request.Head.OrderID == unanswered ? Answer(request) : null))
+            {
+                VComm comm;
+                LanraBexServerTcpCommunication communication = Connect(43006, out comm);
+                BlockingCollection<LanraBexMessageBag> answers = new BlockingCollection<LanraBexMessageBag>();
+
+                // no reply comes, and its 1 ms timeout passes
+                unanswered = communication.SendMessageBag(Request(5), (c, rndMsg, sndMsg) => answers.Add(rndMsg), 1);
+                Assert.NotEqual(0, unanswered);
+                // the OrderID goes round (65535 numbers) back to the unanswered one
+                int orderID = 0;
+                for (int i = 0; i < 0x20000 && orderID != unanswered; i++)
+                {
+                    orderID = communication.SendMessageBag(Request(6), (c, rndMsg, sndMsg) => answers.Add(rndMsg), 5000);
+                }
+                Assert.Equal(unanswered, orderID);
+
+                LanraBexMessageBag answer;
+                Assert.True(answers.TryTake(out answer, 10000));
+                Assert.Equal(60, answer.MessageData[0]);
+                comm.DisConnection();
+            }
+        }
     }
 }
