@@ -636,7 +636,7 @@ namespace LanraBex.DeviceAPI
             }
             catch
             {
-                return 1;
+                return 0;
             }
         }
 
@@ -1027,13 +1027,12 @@ namespace LanraBex.DeviceAPI
         {
             try
             {
-                // The exception fallback is 0, which is also the success code, so a failed call
-                // looks like success and Reg1 is left unchanged.
+                // 0 means success. 3 is returned on exception, and Reg1 is left unchanged.
                 return DeviceAPI.KND_DismantleHalfFloat(ref Reg1, RetValue);
             }
             catch
             {
-                return 0;
+                return 3;
             }
         }
 

@@ -76,6 +76,15 @@ namespace Tests.DeviceAPI
         }
 
         [Fact]
+        public void KonNaDAPI_AsynModbusAndHalfFloatSplit_ReportFailureWithoutTheSdk()
+        {
+            short reg = 7;
+            Assert.Equal(0, KonNaDAPI.AsynModbusCmd(IntPtr.Zero, 3, 0, 1, new byte[2], 2, null, IntPtr.Zero, 0, 100));
+            Assert.NotEqual(0, KonNaDAPI.KND_DismantleHalfFloat(ref reg, 1.5f));
+            Assert.Equal(7, reg);
+        }
+
+        [Fact]
         public void KonNaDAPI_HandleCheck_RejectsErrorCodesUpTo65535()
         {
             Assert.False(KonNaDAPI.KanNaDHandleIsTrue(new IntPtr(65535)));
