@@ -213,7 +213,7 @@ namespace LanraBex.Message
                 {
                     if (action != null)
                     {
-                        action(false, ResponseResult.Success);
+                        action(false, ResponseResult.FAILED);
                     }
                 }
             });

@@ -117,5 +117,15 @@ namespace Tests.Message
 
             Assert.False(Wait(results).Item1);
         }
+
+        [Fact]
+        public void LoginWithNoServerReportsNoSuccessCode()
+        {
+            ServerInfo server = new ServerInfo { ServerIP = "127.0.0.1", Port = 43007 };
+            BlockingCollection<Tuple<bool, ResponseResult>> results = new BlockingCollection<Tuple<bool, ResponseResult>>();
+            ServerCommunicationManager.Singleton.LoginServer(server, "admin", "123", (responded, result) => results.Add(Tuple.Create(responded, result)));
+
+            Assert.NotEqual(ResponseResult.Success, Wait(results).Item2);
+        }
     }
 }
