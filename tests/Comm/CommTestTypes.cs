@@ -117,4 +117,22 @@ namespace Tests.Comm
     public class TestServerManager : BaseServerManager<TestHead, TestBag, TestTcpClient>
     {
     }
+
+    /// <summary>UDP bag: the same head and raw body as TestBag, plus the peer address.</summary>
+    public class TestUdpBag : UdpMessageBag<TestHead>
+    {
+        public TestUdpBag(TestHead head) : base(head) { }
+
+        public byte[] Data { get; set; }
+
+        public override byte[] BodyToBytes() { return Data ?? new byte[0]; }
+        public override void ParseBody(byte[] body) { Data = body; }
+        public override byte[] ToBytes() { return new TestBag(MessageBagHead.MsgID, Data).ToBytes(); }
+    }
+
+    /// <summary>UDP endpoint bound to the given address and port.</summary>
+    public class TestUdpCommunicator : UdpCommunicator<TestHead, TestUdpBag>
+    {
+        public TestUdpCommunicator(string ip, int port) : base(ip, port) { }
+    }
 }

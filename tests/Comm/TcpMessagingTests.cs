@@ -308,6 +308,23 @@ namespace Tests.Comm
         }
 
         [Fact]
+        public void UdpCommunicator_Close_ClosesItsBoundSocket()
+        {
+            // Under Mono the Windows-only SIO_UDP_CONNRESET control fails after Bind, so IsOpen
+            // stays false here, but the socket is bound to the port all the same.
+            var udp = new TestUdpCommunicator(IP, 42011);
+            var socket = (Socket)typeof(WelneTro.Communication.Sockets.UdpCommunicator<TestHead, TestUdpBag>)
+                .GetField("m_socket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(udp);
+            Assert.Equal(42011, ((IPEndPoint)socket.LocalEndPoint).Port);
+
+            udp.Close();
+
+            Assert.False(udp.IsOpen);
+            Assert.Throws<ObjectDisposedException>(() => socket.LocalEndPoint);
+        }
+
+        [Fact]
         public void ServerManager_ConnectTo_ClosedPort_CallsActionWithNull()
         {
             var serverManager = new TestServerManager();

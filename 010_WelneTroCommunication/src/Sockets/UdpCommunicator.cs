@@ -325,8 +325,8 @@ namespace WelneTro.Communication.Sockets
         }
 
         /// <summary>
-        /// Shutdown may throw on an unconnected UDP socket. The finally block still drops the
-        /// socket.
+        /// Shutdown may throw on an unconnected UDP socket. The finally block still closes and
+        /// drops the socket.
         /// </summary>
         protected override void CloseCore()
         {
@@ -335,7 +335,6 @@ namespace WelneTro.Communication.Sockets
                 if (m_socket != null)
                 {
                     m_socket.Shutdown(SocketShutdown.Both);
-                    m_socket.Close();
                 }
             }
             catch (System.Exception ex)
@@ -347,6 +346,9 @@ namespace WelneTro.Communication.Sockets
             }
             finally
             {
+                // Read once, so a CloseCore running on a callback thread cannot null it between
+                // the check and the call.
+                m_socket?.Close();
                 m_socket = null;
                 m_isOpened = false;
             }
