@@ -147,10 +147,9 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
                 var head = DTUMessageHead.ParseHead(data);
                 if (head != null && data.Length >= 16 + head.BodyLength + 2)
                 {
-                    // The body length comes from the array size, not from head.BodyLength, so
-                    // trailing bytes beyond one frame end up in the body. With 16 + 5 + 2 = 23
-                    // bytes, the body is 5 bytes.
-                    byte[] body = new byte[data.Length - 16 - 2];
+                    // The body length comes from head.BodyLength, so bytes beyond one frame are
+                    // not read into the body. With 16 + 5 + 2 = 23 bytes, the body is 5 bytes.
+                    byte[] body = new byte[head.BodyLength];
                     if (body.Length > 0)
                     {
                         Array.Copy(data, 16, body, 0, body.Length);

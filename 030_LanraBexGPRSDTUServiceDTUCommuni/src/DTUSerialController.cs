@@ -259,10 +259,10 @@ namespace LanraBex.GPRSDTUService.DTUCommunication
 
                         if (bag != null)
                         {
-                            // The parsed bytes are taken out of the buffer here, so data arriving
-                            // later starts a new message.
-                            byte[] parsedData = m_DataList.ToArray();
-                            m_DataList.Clear();
+                            // The parsed frame is taken out of the buffer here, so data arriving
+                            // later starts a new message, after any frame that came with this one.
+                            byte[] parsedData = m_DataList.GetRange(0, 16 + bag.MessageBagHead.BodyLength + 2).ToArray();
+                            m_DataList.RemoveRange(0, parsedData.Length);
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 TestHelper.OutputMsg(string.Format("解析串口数据成功，数据：{0}",

@@ -112,6 +112,21 @@ namespace Tests.GPRSDTUTool
             }
         }
 
+        /// <summary>A buffer holding two frames, as a serial read can, parses the first frame's body alone.</summary>
+        [Fact]
+        public void ParseFromBytes_TwoFramesInTheBuffer_TakesOnlyTheFirstBody()
+        {
+            byte[] first = Bag(0xFF10, 1, 0x1991, new byte[] { 1, 2, 3 }).ToBytes();
+            byte[] second = Bag(0xFF10, 1, 0x1992, new byte[] { 4, 5 }).ToBytes();
+            byte[] buffer = new byte[first.Length + second.Length];
+            first.CopyTo(buffer, 0);
+            second.CopyTo(buffer, first.Length);
+
+            DTUMessageBag bag = DTUMessageBag.ParseFromBytes(buffer);
+            Assert.Equal(0x1991, bag.MessageData[0]);
+            Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])bag.MessageData[1]);
+        }
+
         private static DTUMessageBag Bag(int msgID, ulong serial, params object[] data)
         {
             DTUMessageBag bag = new DTUMessageBag(msgID);
