@@ -108,16 +108,16 @@ namespace LanraBex.Entity
         }
 
         /// <summary>
-        /// Kept apart from the base m_dwIP; see the note on that field.
+        /// Not read: DwIP keeps the address in the base m_dwIP, so a base-typed reference sees it too.
         /// </summary>
         private new String m_dwIP = "10.1.1.11";
 
         public new String DwIP
         {
-            get { return m_dwIP; }
+            get { return base.DwIP; }
             set
             {
-               m_dwIP = value; 
+               base.DwIP = value; 
                OnPropertyChanged("DwIP");
             }
         }

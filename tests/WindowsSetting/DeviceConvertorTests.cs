@@ -44,6 +44,16 @@ namespace Tests.WindowsSetting
         }
 
         [Fact]
+        public void M208IP_SetThroughTheBaseType_IsTheOneWrittenBack()
+        {
+            NetWorkParameters parameters = DeviceConvertor.NetWorkInfoToNetWorkParameters(new M208_V1_7() { m_dwIP = 0x0A01A8C0 });
+            Assert.Equal("192.168.1.10", parameters.DwIP);
+
+            parameters.DwIP = "192.168.1.20";
+            Assert.Equal(0x1401A8C0u, DeviceConvertor.NetWorkParametersToNetWorkInfo((M208NetWorkParameters)parameters).m_dwIP);
+        }
+
+        [Fact]
         public void StructBytes_RoundTrip()
         {
             Sample sample = new Sample() { Flag = 7, Value = 0x01020304, Name = "COM1" };
