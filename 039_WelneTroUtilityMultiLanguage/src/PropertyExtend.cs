@@ -89,7 +89,7 @@ namespace WelneTro.Utility.MultiLanguage
 
         ~PropertyExtend()
         {
-            LanguageService.LanguageChangeEvent -= LanguageService_LanguageChangeEvent;
+            LanguageService.LanguageChangeEvent -= m_Listener.OnLanguageChanged;
         }
 
         /// <summary>
@@ -112,8 +112,34 @@ namespace WelneTro.Utility.MultiLanguage
         public PropertyExtend()
         {
             // This subscribes to the static language event so that a switch raises PropertyChanged
-            // for Value.
-            LanguageService.LanguageChangeEvent += LanguageService_LanguageChangeEvent;
+            // for Value. The listener holds this instance weakly, so the event does not keep it and
+            // its element alive, and the finalizer can remove the listener.
+            m_Listener = new LanguageChangeListener(this);
+            LanguageService.LanguageChangeEvent += m_Listener.OnLanguageChanged;
+        }
+
+        private readonly LanguageChangeListener m_Listener;
+
+        /// <summary>
+        /// Forwards the language event to the extension while holding it only weakly.
+        /// </summary>
+        private sealed class LanguageChangeListener
+        {
+            private readonly WeakReference m_Owner;
+
+            public LanguageChangeListener(PropertyExtend owner)
+            {
+                m_Owner = new WeakReference(owner);
+            }
+
+            public void OnLanguageChanged(object sender, EventArgs e)
+            {
+                PropertyExtend owner = m_Owner.Target as PropertyExtend;
+                if (owner != null)
+                {
+                    owner.LanguageService_LanguageChangeEvent(sender, e);
+                }
+            }
         }
 
         public PropertyExtend(string defaultValue) : this()
