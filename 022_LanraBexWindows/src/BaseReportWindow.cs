@@ -142,6 +142,7 @@ namespace LanraBex.Windows
                 btn.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                 btn.Click += new RoutedEventHandler(btnSaveAs_Click);
                 btn.Margin = new Thickness(10, 0, 10, 0);
+                m_buttonPanel.Children.Insert(0, btn);
             }
             InitailQuickSearchButton();
         }
@@ -210,6 +211,7 @@ namespace LanraBex.Windows
                 btn.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                 btn.Margin = new Thickness(100, 0, 10, 0);
                 btn.Click += btnQuickSearch_Click;
+                m_buttonPanel.Children.Insert(0, btn);
             }
         }
 
