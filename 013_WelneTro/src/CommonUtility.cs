@@ -284,11 +284,14 @@ namespace WelneTro
                 IntPtr hTestWnd = hWnd;
                 if (WindowsFunction.IsWindow(hTestWnd))
                 {
-                    IntPtr windowFullDC = WindowsFunction.GetDC(hTestWnd);
-                    nOriginalLeft = WindowsFunction.GetSystemMetrics(SMFlag.SM_XVIRTUALSCREEN);
-                    nOriginalTop = WindowsFunction.GetSystemMetrics(SMFlag.SM_YVIRTUALSCREEN);
-                    nOriginalWidth = WindowsFunction.GetSystemMetrics(SMFlag.SM_CXVIRTUALSCREEN);
-                    nOriginalHeight = WindowsFunction.GetSystemMetrics(SMFlag.SM_CYVIRTUALSCREEN);
+                    // The window as seen on screen, frame included, is copied from the screen DC.
+                    IntPtr windowFullDC = WindowsFunction.GetDC(IntPtr.Zero);
+                    RECT rtWindowRect;
+                    WindowsFunction.GetWindowRect(hTestWnd, out rtWindowRect);
+                    nOriginalLeft = rtWindowRect.left;
+                    nOriginalTop = rtWindowRect.top;
+                    nOriginalWidth = rtWindowRect.right - rtWindowRect.left;
+                    nOriginalHeight = rtWindowRect.bottom - rtWindowRect.top;
                     fullSize = new Size(nOriginalWidth, nOriginalHeight);
                     if (windowFullDC != IntPtr.Zero)
                     {
@@ -307,7 +310,7 @@ namespace WelneTro
                             WindowsFunction.DeleteDC(fullMemDC);
                         }
                     }
-                    WindowsFunction.ReleaseDC(hTestWnd, windowFullDC);
+                    WindowsFunction.ReleaseDC(IntPtr.Zero, windowFullDC);
                 }
             }
             catch (Exception ex)
