@@ -134,8 +134,11 @@ namespace WelneTro.DeviceManagerTool
                 if (dataSet.Tables.Count>0)
                 {
                     // Completion runs only when the set has at least one table; with none,
-                    // completeCallback is never invoked.
-                    ExcelHepler.Export(dataSet,0, hssfWorkbook, isGenColumnHeader, columnHeaderRowSpan, callback, () => {
+                    // completeCallback is never invoked. Without a per-table callback, a table that
+                    // fails to fill ends the export as failed, and nothing is saved.
+                    ExcelHepler.Export(dataSet,0, hssfWorkbook, isGenColumnHeader, columnHeaderRowSpan, callback ?? ((filled, table, sheet, next) => {
+                        if (filled) next(); else if (completeCallback != null) completeCallback(false, table.TableName);
+                    }), () => {
                         bool result = false;
                         string resultMessage = "";
                         try
@@ -302,8 +305,8 @@ namespace WelneTro.DeviceManagerTool
             }
             catch (System.Exception)
             {
-                // A failed fill is still passed to the callback, and the export moves on to the
-                // next table anyway.
+                // A failed fill is still passed to the callback, which decides whether the export
+                // goes on; with no callback it moves on to the next table anyway.
                 result = false;
             }
             if (callback!=null)

@@ -38,6 +38,23 @@ namespace Tests.WindowsDialogs
         }
 
         [Fact]
+        public void ExportWithHeader_TableThatFailsToFill_ReportsFailureAndSavesNothing()
+        {
+            DataTable table = new DataTable("Points");
+            table.Columns.Add("Text", typeof(string));
+            table.Rows.Add(new string('a', 40000)); // longer than an .xls cell holds
+            DataSet set = new DataSet();
+            set.Tables.Add(table);
+            string file = Path.Combine(Path.GetTempPath(), "win3_excel_" + Guid.NewGuid().ToString("N") + ".xls");
+            bool? result = null;
+
+            WelneTro.DeviceManagerTool.ExcelHepler.Export(set, file, true, (ok, message) => result = ok);
+
+            Assert.False(result);
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
         public void Import_SheetWhoseTopRowIsBlank_GivesTheRowsBelow()
         {
             // NPOI is not visible to this project at compile time, so the sheet is built through
